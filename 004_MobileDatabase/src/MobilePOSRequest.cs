@@ -1,0 +1,7 @@
+using sollevik;
+using MobileDatabase.Download;
+using MobileDatabase.Upload;
+
+namespace MobileDatabase
+{
+}

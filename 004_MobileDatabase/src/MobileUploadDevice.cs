@@ -1,0 +1,10 @@
+using sollevik;
+using sollevik.PricingLogic;
+
+namespace MobileDatabase
+{
+  public partial class MobileUpload
+  {
+    public MobileDevice MobileDevice { get; private set; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace MobilePrinting
+{
+    public static partial class Spooler
+    {
+        private partial class ThermalVendServiceRecap
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace sollevik.PricingLogic
+{
+    public enum eOrderTypeOnMobileDevice
+    {
+        /// <summary>
+        /// Numbered implicitly from 0. Add new members at the end to keep existing numbers.
+        /// </summary>
+        Presale,
+        Offtruck,
+        HotShotOrderRequest,
+        InMarket,
+        DirectSwap,
+        OrderRequest,
+        Delivery
+    }
+}
