@@ -8,7 +8,7 @@ namespace sollevik
         /// A missing key gives default(T), which cannot be told apart from a stored default without
         /// TryGetValue.
         /// </summary>
-        public static T GetOrDefault<K, T>(this Dictionary<K, T> dictionary, K key)
+        public static T GetOrDefault<K, T>(this IDictionary<K, T> dictionary, K key)
         {
             T t;
 
@@ -18,7 +18,7 @@ namespace sollevik
             return default(T);
         }
 
-        public static T GetOrDefault<K, T>(this Dictionary<K, T> dictionary, K key, T defaultValue)
+        public static T GetOrDefault<K, T>(this IDictionary<K, T> dictionary, K key, T defaultValue)
         {
             T t;
 
@@ -26,6 +26,19 @@ namespace sollevik
                 return t;
 
             return defaultValue;
+        }
+
+        /// <summary>
+        /// A missing key gets the value that create makes, which is stored and returned.
+        /// </summary>
+        public static T GetOrInitialize<K, T>(this IDictionary<K, T> dictionary, K key, System.Func<T> create)
+        {
+            T t;
+
+            if (!dictionary.TryGetValue(key, out t))
+                dictionary[key] = t = create();
+
+            return t;
         }
     }
 }

@@ -80,8 +80,8 @@ namespace sollevik {
 				return TakeNegativeQty(itemNid, maxQty);
 			var myAltPackConversion = GetMyAltPackConversion(itemNid);
 			var altPackFamilyNid = myAltPackConversion.AltPackFamilyNid;
-			double altPackFamilyQty = GetAltPackFamilyNidQty(altPackFamilyNid);
-			double thisItemAltPackFractionOfFamily = new CaseQty(1, myAltPackConversion.AltPackConversion);
+			double altPackFamilyQty = (double)GetAltPackFamilyNidQty(altPackFamilyNid);
+			double thisItemAltPackFractionOfFamily = (double)new CaseQty(1, myAltPackConversion.AltPackConversion);
 			// Truncation drops the partial pack. For example, a family total of 2.5 with one pack
 			// worth 1 gives 2.
 			var qtyPerThisItemPack = (int)Decimal.Truncate((decimal)(altPackFamilyQty / thisItemAltPackFractionOfFamily));
@@ -97,8 +97,8 @@ namespace sollevik {
 		private int TakeNegativeQty(int ItemNid, int MinQty) {
 			var myAltPackConversion = GetMyAltPackConversion(ItemNid);
 			var altPackFamilyNid = myAltPackConversion.AltPackFamilyNid;
-			double altPackFamilyQty = GetAltPackFamilyNidQty(altPackFamilyNid);
-			double thisItemAltPackFractionOfFamily = new CaseQty(1, myAltPackConversion.AltPackConversion);
+			double altPackFamilyQty = (double)GetAltPackFamilyNidQty(altPackFamilyNid);
+			double thisItemAltPackFractionOfFamily = (double)new CaseQty(1, myAltPackConversion.AltPackConversion);
 			var qtyPerThisItemPack = (int)Decimal.Truncate((decimal)(altPackFamilyQty / thisItemAltPackFractionOfFamily));
 			int qtyToTake = MinQty < qtyPerThisItemPack ? qtyPerThisItemPack : MinQty;
 			AddQty(ItemNid, -qtyToTake);
@@ -164,11 +164,11 @@ namespace sollevik {
 				var myAltPackConversions = AllMyAltPackConversions.Values.Where(x => x.AltPackFamilyNid == altPackFamilyNid).ToList();
 				// Dropping conversions above 1 leaves pallets out of the split, so their share
 				// falls to the primary pack.
-				if (returnPalletsInPrimaryPacks) myAltPackConversions.RemoveAll(x => x.AltPackConversion > 1);
+				if (returnPalletsInPrimaryPacks) myAltPackConversions.RemoveAll(x => (double)x.AltPackConversion > 1);
 				if (returnPalletsInPrimaryPacks || returnLooseInPrimaryPacks) {
 					// Adds the family nid's own conversion when no pack of size 1 is in the list,
 					// so the leftover has a pack to go to.
-					if (!myAltPackConversions.Any(x => x.AltPackConversion == 1))
+					if (!myAltPackConversions.Any(x => x.AltPackConversion.IsCasecountOne))
 						myAltPackConversions.Add(GetMyAltPackConversion(altPackFamilyNid));
 				}
 				// Largest packs go first, so whatever cannot fill a large pack falls through to

@@ -27,7 +27,7 @@ namespace sollevik
 
         public RetailerListItem AddAndResequence(HashSet<int> followTheseItemNids, int itemNid)
         {
-            RetailerListItem toAdd = new RetailerListItem(this, itemNid, insertExpireRecord: 0);
+            RetailerListItem toAdd = new RetailerListItem(this, itemNid, displaySequence: 0);
 
             // Scans from the end so the new item goes after the last listed item found in the set.
             // With items 5, 7, 9 and the set {5, 7}, it lands between 7 and 9. If none match, it

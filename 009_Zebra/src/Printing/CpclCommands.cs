@@ -17,12 +17,12 @@ namespace Zebra.Printing
             get
             {
                 String command = "";
-                // On gives PACE and Detect gives AUTO-PACE. Any other selection gives NO-PACE.
-                if (this._PaceMode == (int)CpclPaceSelections.On)
+                // ManualPace gives PACE and AutoPace gives AUTO-PACE. Any other selection gives NO-PACE.
+                if (this._PaceMode == (int)CpclPaceSelections.ManualPace)
                 {
                     command = "PACE\r\n";
                 }
-                else if (this._PaceMode == (int)CpclPaceSelections.Detect)
+                else if (this._PaceMode == (int)CpclPaceSelections.AutoPace)
                 {
                     command = "AUTO-PACE\r\n";
                 }
@@ -484,59 +484,5 @@ namespace Zebra.Printing
                 return command;
             }
         }
-    }
-
-    /// <summary>
-    /// Holds a named integer setting with an inclusive range. A value outside the range is silently
-    /// rejected and the last accepted value is kept.
-    /// </summary>
-    class CpclCommandIntNumericRange
-    {
-        private String _Name;
-        private int _LowestValue;
-        private int _HighestValue;
-        private int _DefaultValue;
-
-        private int _val;
-        private String _Command = "";
-
-        public CpclCommandIntNumericRange(String name, int lowestValue, int higestValue, int defaultValue)
-        {
-            _Name = name;
-            _LowestValue = lowestValue;
-            _HighestValue = higestValue;
-            _DefaultValue = defaultValue;
-
-            // Starts at the given default. The default itself is not checked against the range.
-            this._val = _DefaultValue;
-        }
-
-        public int val
-        {
-            get
-            {
-                return this._val;
-            }
-            set
-            {
-                if (value >= _LowestValue && value <= _HighestValue)
-                {
-                    this._val = value;
-                }
-            }
-        }
-
-        public String Command
-        {
-            get
-            {
-                // Formats as the name, a space, the value and CRLF. For example, SPEED 3 gives
-                // "SPEED 3\r\n".
-                _Command = _Name + " " + this.val + "\r\n";
-                return _Command;
-            }
-        }
-
-
     }
 }

@@ -54,7 +54,7 @@ namespace Zebra.Printing
         /// </summary>
         static private String[] _CountryCodePageNames = {
         "USA", "GERMANY", "FRANCE", "SWEDEN", "SPAIN", "NORWAY", "ITALY", "CP850",
-        "UK","LATIN9", "CP847", "CHINA", "KOREA", "BIG5", "JAPAN-S"};
+        "UK","LATIN9", "CP874", "CHINA", "KOREA", "BIG5", "JAPAN-S"};
 
         private CpclCountryCodePageSelections _iCountryCodePage;
         private String _sCountryCodePage = "USA";

@@ -88,16 +88,16 @@ namespace Zebra.UI
                 // Any mode outside these four cases gets the setup prompt.
                 switch (_cf.CommunicationMode)
                 {
-                    case (int)ZebraPrinter.CommunicationType.ETHERNET:
+                    case (int)CommConfig.ConnectionMode.TCPIP:
                         this.lblCommInfo.Text += "\r\nIP Addr: " + _cf.IpAddress + "\r\n" + "TCP Port: " + _cf.TcpPort;
                         break;
-                    case (int)ZebraPrinter.CommunicationType.BLUETOOTH:
+                    case (int)CommConfig.ConnectionMode.Bluetooth:
                         this.lblCommInfo.Text += "\r\nBT Addr: " + _cf.BtAddress + "\r\n" + "Port: " + _cf.BtPort;
                         break;
-                    case (int)ZebraPrinter.CommunicationType.USB:
+                    case (int)CommConfig.ConnectionMode.USB:
                         this.lblCommInfo.Text += "\r\n" + "Port: " + _cf.UsbPort;
                         break;
-                    case (int)ZebraPrinter.CommunicationType.SERIAL_PORT:
+                    case (int)CommConfig.ConnectionMode.Serial:
                         this.lblCommInfo.Text += "\r\n" + "Port: " + _cf.SerialPort + "\r\n" + "Baud: " + _cf.SerialPortBaudRate;
                         break;
                     default:
