@@ -290,6 +290,18 @@ namespace sollevik
         CMAOffInvoice,
         CCFOffInvoice,
         CTMOffInvoice,
-        AdditionalFee
+        AdditionalFee,
+        /// <summary>
+        /// Priced like Default; ICPPromotion sections are applied before the others.
+        /// </summary>
+        ICPPromotion,
+        ICTPromotion,
+        /// <summary>
+        /// Sections that only mark items (discontinued, on a planogram, on display) and give no
+        /// discount.
+        /// </summary>
+        Discontinued,
+        Planogram,
+        Display
     }
 }

@@ -1066,7 +1066,7 @@ namespace sollevik
         /// </summary>
         /// <param name="val">Decimal</param>
         /// <returns>Money2</returns>
-        public static explicit operator Money2(Decimal val)
+        public static implicit operator Money2(Decimal val)
         {
             return new Money2(val);
         }

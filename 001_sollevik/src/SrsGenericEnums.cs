@@ -156,6 +156,7 @@ namespace sollevik
     {
         NoSinTax,
         CuyahogaCountyOH,
+        StateSingleDistributor,
     };
 
     public enum eSpecialPickMethod : int

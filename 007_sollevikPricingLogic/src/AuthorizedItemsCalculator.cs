@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using sollevik.CommonTypes;
 using System.Linq;
 
 namespace sollevik.PricingLogic {

@@ -1,5 +1,3 @@
-using CommonTypesCF;
-using CommonTypesDT;
 
 namespace sollevik.PricingLogic
 {

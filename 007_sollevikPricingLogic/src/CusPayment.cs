@@ -1,4 +1,3 @@
-using Eframe;
 using sollevik.Ledger;
 using System;
 

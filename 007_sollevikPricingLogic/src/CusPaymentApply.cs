@@ -1,11 +1,6 @@
-using CommonTypesCF.AzureDocuments;
-using CommonTypesDT;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonTypesCF;
-using CommonTypesCF.Database;
-using sollevik.DTOutputWriter;
 
 namespace sollevik.PricingLogic
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QUAROLIX.DomainModels.Common.CommonTypes;
 
 namespace sollevik.PricingLogic
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using sollevik.Common;
 
 namespace sollevik.PricingLogic
 {
@@ -85,7 +84,7 @@ namespace sollevik.PricingLogic
             _databaseCache = databaseCache;
             // The default earliest date is today. Callers that price earlier ship dates or promos
             // must lower it, or the caches below keep data that starts too late.
-            EarliestShipOrPromoDate = DateTime.Today;
+            EarliestShipOrPromoDate = (ShortDate)DateTime.Today;
         }
 
         CachedExciseTaxRates _cachedExciseTaxRates;

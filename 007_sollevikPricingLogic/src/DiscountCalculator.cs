@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonTypesCF;
 using System.Collections;
 
 namespace sollevik.PricingLogic
@@ -60,7 +59,7 @@ namespace sollevik.PricingLogic
         {
             this.customerPrices = customerPrices;
             cusNid = customerPrices.CusNid;
-            PromoDate = DateTime.Today;
+            PromoDate = (ShortDate)DateTime.Today;
 
             triggerQtys = new TriggerQtys(customerPrices.DatabaseCache);
             rescanPromoSections = true;
@@ -105,8 +104,8 @@ namespace sollevik.PricingLogic
         internal void ComputeDiscounts(OrderLine[] orderLines, int nbrPriceDecimals, List<FreebieNeedingNewOrderLine> freebiesNeedingNewOrderLines)
         {
             var promoPlanPriority = customerPrices.IsCokePluginInstalled ?
-                new List<ePromoPlan>() { ePromoPlan.CMAOnInvoice, ePromoPlan.CTMOnInvoice, ePromoPlan.CCFOnInvoice, ePromoPlan.CMAOffInvoice, ePromoPlan.CTMOffInvoice, ePromoPlan.CCFOffInvoice, ePromoPlan.Standard } :
-                new List<ePromoPlan>() { ePromoPlan.Standard };
+                new List<ePromoPlan>() { ePromoPlan.CMAOnInvoice, ePromoPlan.CTMOnInvoice, ePromoPlan.CCFOnInvoice, ePromoPlan.CMAOffInvoice, ePromoPlan.CTMOffInvoice, ePromoPlan.CCFOffInvoice, ePromoPlan.Default } :
+                new List<ePromoPlan>() { ePromoPlan.Default };
 
             if (activePromoPlans != null)
             {
@@ -117,7 +116,7 @@ namespace sollevik.PricingLogic
                 {
                     foreach (var ol in orderLines.Where(x => !x.IsManualDiscount))
                     {
-                        if (promoPlan == ePromoPlan.Standard)
+                        if (promoPlan == ePromoPlan.Default)
                             ol.ClearPromoData();
                         else
                             ol.SetPromoPlanData(promoPlan, 0, 0);
@@ -130,7 +129,7 @@ namespace sollevik.PricingLogic
                 {
                     foreach (var ol in orderLines.Where(x => !x.IsManualDiscount))
                     {
-                        if (promoPlan == ePromoPlan.Standard)
+                        if (promoPlan == ePromoPlan.Default)
                             ol.ClearPromoData();
                         else
                             ol.SetPromoPlanData(promoPlan, 0, 0);
@@ -191,7 +190,7 @@ namespace sollevik.PricingLogic
 
             var promoSections = GetAllPromoSectionsWithDiscountsForTheseItems(itemNidsOnOrdersGroupedIfNeeded)
                 .Where(x => x.PromoIsAllowedOnThisDayOfTheWeek(deliveryDayOfWeek))
-                .Where(x => x.IsTax == processingTaxes && (x.PromoPlan == promoPlan || (promoPlan == ePromoPlan.Standard && (x.IsStackedPromo || x.IsAdditionalFee))))
+                .Where(x => x.IsTax == processingTaxes && (x.PromoPlan == promoPlan || (promoPlan == ePromoPlan.Default && (x.IsStackedPromo || x.IsAdditionalFee))))
                 .ToArray();
 
             var ApplicableBuyXGetYPromos = promoSections.Where(x => x.IsBuyXGetY).ToArray();
@@ -386,9 +385,9 @@ namespace sollevik.PricingLogic
             var promoTuples = GetPromoTuplesThatProvideDiscountsOrFreeGoodsAndAccumulateUnusedFreebies(cokePromoOrderLines, nbrPriceDecimals, promoPlan, deliveryDayOfWeek, false).ToArray();
 
             var taxUnitDiscounts = new PromoTuple[] { };
-            if (promoPlan == ePromoPlan.Standard)
+            if (promoPlan == ePromoPlan.Default)
             {
-                taxUnitDiscounts = GetPromoTuplesThatProvideDiscountsOrFreeGoodsAndAccumulateUnusedFreebies(OrderLines, nbrPriceDecimals, ePromoPlan.Standard, deliveryDayOfWeek, true).ToArray();
+                taxUnitDiscounts = GetPromoTuplesThatProvideDiscountsOrFreeGoodsAndAccumulateUnusedFreebies(OrderLines, nbrPriceDecimals, ePromoPlan.Default, deliveryDayOfWeek, true).ToArray();
             }
 
             // Buy-X-get-Y tuples come first on each line, ordered from the largest X down.
@@ -399,7 +398,7 @@ namespace sollevik.PricingLogic
             // their old promo data can be cleared.
             var applicableLines = OrderLines.Where(x => GetUnitDiscount(promoPlan, x) != 0 || x.Promo1Nid != 0 || buyXGetYPromos.Contains(x.Seq) || nonBuyXGetYPromos.Contains(x.Seq)).ToArray();
 
-            bool checkForPossibleLostPromos = LogDiscountLoss != null && promoPlan == ePromoPlan.Standard;
+            bool checkForPossibleLostPromos = LogDiscountLoss != null && promoPlan == ePromoPlan.Default;
             if (checkForPossibleLostPromos)
             {
                 // Lost promos are only logged when no shipped quantity has changed since the order
@@ -471,7 +470,7 @@ namespace sollevik.PricingLogic
                             x.SetPromoPlanData(promoPlan, promoTuple.PromoDiscount.UnitDisc, promoTuple.DiscountPromoSection.PromoSectionNid);
                         }
                         break;
-                    case ePromoPlan.Standard:
+                    case ePromoPlan.Default:
                     case ePromoPlan.ICPPromotion:
                     case ePromoPlan.ICTPromotion:
                         foreach (var x in applicableLines)
@@ -594,7 +593,7 @@ namespace sollevik.PricingLogic
         {
             switch (PromoPlan)
             {
-                case ePromoPlan.Standard:
+                case ePromoPlan.Default:
                     return orderLine.UnitDisc;
                 case ePromoPlan.CMAOnInvoice:
                     return orderLine.CMAOnAmt == null ? 0 : (decimal)orderLine.CMAOnAmt;
@@ -726,10 +725,10 @@ namespace sollevik.PricingLogic
             // ICP and ICT count as Standard. When there is more than one plan, Standard is moved
             // to the end so that the Coke amounts are in place before Standard discounts are
             // capped by them.
-            activePromoPlans = newActivePromoSections.Select(x => (x.PromoPlan == ePromoPlan.ICPPromotion || x.PromoPlan == ePromoPlan.ICTPromotion) ? ePromoPlan.Standard : x.PromoPlan).Distinct().OrderBy(x => x).ToArray();
+            activePromoPlans = newActivePromoSections.Select(x => (x.PromoPlan == ePromoPlan.ICPPromotion || x.PromoPlan == ePromoPlan.ICTPromotion) ? ePromoPlan.Default : x.PromoPlan).Distinct().OrderBy(x => x).ToArray();
             if (activePromoPlans.Length > 1)
             {
-                activePromoPlans = activePromoPlans.Where(x => x != ePromoPlan.Standard).Concat(activePromoPlans.Where(x => x == ePromoPlan.Standard)).ToArray();
+                activePromoPlans = activePromoPlans.Where(x => x != ePromoPlan.Default).Concat(activePromoPlans.Where(x => x == ePromoPlan.Default)).ToArray();
             }
 
 
@@ -783,21 +782,21 @@ namespace sollevik.PricingLogic
         {
             this.PromoDate = PromoDate ?? shipDate;
 
-            return GetDiscountPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Standard).Any()
-                || GetTriggerPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Standard).Any()
+            return GetDiscountPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Default).Any()
+                || GetTriggerPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Default).Any()
                 ;
         }
 
         public bool HasPossibleDiscount(int itemNid, ShortDate? PromoDate, ShortDate shipDate)
         {
             this.PromoDate = PromoDate ?? shipDate;
-            return GetDiscountPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Standard).Any();
+            return GetDiscountPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Default).Any();
         }
 
         public bool IsTriggerItem(int itemNid, ShortDate? PromoDate, ShortDate shipDate)
         {
             this.PromoDate = PromoDate ?? shipDate;
-            return GetTriggerPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Standard).Any();
+            return GetTriggerPromoSectionsForItem(itemNid).Where(x => x.PromoPlan == ePromoPlan.Default).Any();
         }
 
 

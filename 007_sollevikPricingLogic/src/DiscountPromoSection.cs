@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sollevik.Extensions;
 
 namespace sollevik.PricingLogic {
     public class DiscountPromoSection {
-        public bool IsStackedPromo { get { return v.PromoPlan == ePromoPlan.Stacked; } }
+        public bool IsStackedPromo { get { return v.PromoPlan == ePromoPlan.Stackable; } }
         public bool IsAdditionalFee { get { return v.PromoPlan == ePromoPlan.AdditionalFee; } }
         public int PromoCodeNid { get { return v.PromoCodeNid; } }
         public int PromoSectionNid { get { return v.PromoSectionNid; } }
@@ -124,20 +123,20 @@ namespace sollevik.PricingLogic {
                     }
                     qtyByItem[originalItemNid] = qty;
                 }
-            } else if (v.TriggerBasis != eTriggerBasis.CaseQtyX && KegSizesByItem != null) {
+            } else if (v.TriggerBasis != eTriggerBasis.SimpleSums && KegSizesByItem != null) {
                 var triggerCaseOrders = 
                     (from itemNid in TriggerQtys.ItemNids
                     where v.IsTriggerItemOrRelatedAltPack(itemNid)
                     select itemNid).ToDictionary(x => x, x => TriggerQtys.GetCaseQtyOrderedOrShipped(x));
                 double qtyMultiplier = 1;
-                if (v.TriggerBasis == eTriggerBasis.HalfKegQty) { qtyMultiplier = 0.5; }
-                else if (v.TriggerBasis == eTriggerBasis.OneThirdKegQty) { qtyMultiplier = 0.33333333333333333333333333333333; }
+                if (v.TriggerBasis == eTriggerBasis.QuarterBarrel) { qtyMultiplier = 0.5; }
+                else if (v.TriggerBasis == eTriggerBasis.SixthBarrel) { qtyMultiplier = 0.33333333333333333333333333333333; }
                 foreach (var grp in triggerCaseOrders.GroupBy(x => v.GetOriginalTriggerItemNid(x.Key))) {
                     // This throws if an original trigger item has no entry in KegSizesByItem.
                     eKegSize kegSize = KegSizesByItem[grp.Key];
                     double kegSizeFactor = 1;
-                    if (kegSize == eKegSize.HalfKeg) { kegSizeFactor = 0.5; }
-                    else if (kegSize == eKegSize.OneThirdKeg) { kegSizeFactor = 0.33333333333333333333333333333333; }
+                    if (kegSize == eKegSize.QuarterBarrel) { kegSizeFactor = 0.5; }
+                    else if (kegSize == eKegSize.SixthBarrel) { kegSizeFactor = 0.33333333333333333333333333333333; }
                     double kegsMultiplier = kegSizeFactor / qtyMultiplier;
                     qtyByItem[grp.Key] = kegsMultiplier * grp.Sum(x => x.Value);
                 }
@@ -146,7 +145,7 @@ namespace sollevik.PricingLogic {
                     from itemNid in TriggerQtys.ItemNids
                     where v.IsTriggerItemOrRelatedAltPack(itemNid)
                     select new { ItemNid = itemNid, CaseQty = TriggerQtys.GetQtyOrderedOrShipped(itemNid) };
-                qtyByItem = triggerCaseOrders.ToDictionary(x => x.ItemNid, x => x.CaseQty);
+                qtyByItem = triggerCaseOrders.ToDictionary(x => x.ItemNid, x => (double)x.CaseQty);
             }
             return qtyByItem;
         }

@@ -1,4 +1,3 @@
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic {
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PricingLogic;
 
 namespace sollevik.PricingLogic
 {
@@ -88,10 +87,10 @@ namespace sollevik.PricingLogic
 					if (this.SupercededBy == null)
 						return ePriceStatus.UseThisPrice;
 					switch (SupercededBy.FrontlinePriceType)	{
-						case eFrontlinePriceType.SpecialPrice: return ePriceStatus.SupercededBySpecialPrice;
-						case eFrontlinePriceType.CustomerBookPrice: return ePriceStatus.SupercededByCustomerBookPrice;
-						case eFrontlinePriceType.PriceRulePrice: return ePriceStatus.SupercededByPriceRulePrice;
-						case eFrontlinePriceType.WarehouseBookPrice: return ePriceStatus.SupercededByWarehouseBookPrice;
+						case eFrontlinePriceType.Special: return ePriceStatus.SupercededBySpecialPrice;
+						case eFrontlinePriceType.CustomerBook: return ePriceStatus.SupercededByCustomerBookPrice;
+						case eFrontlinePriceType.PriceRule: return ePriceStatus.SupercededByPriceRulePrice;
+						case eFrontlinePriceType.WarehouseBook: return ePriceStatus.SupercededByWarehouseBookPrice;
 						case eFrontlinePriceType.WholesalerPrice: return ePriceStatus.SupercededByWholesalerPrice;
 						// ItemDefaultPrice is never a superceding type here, so a best price built
 						// from item defaults throws if asked for through this path.
@@ -114,7 +113,7 @@ namespace sollevik.PricingLogic
 
 		private FrontlinePriceDetail(CachedItem itemInfo, ShortDate shipDate, ShortDate? fromDate, ShortDate? thruDate, decimal? itemDefaultPrice)
 		{
-			this.FrontlinePriceType = eFrontlinePriceType.ItemDefaultPrice;
+			this.FrontlinePriceType = eFrontlinePriceType.Default;
 			this.ItemInfo = itemInfo;
 			this.FromDate = fromDate ?? ShortDate.MinValue;
 			this.ThruDate = thruDate ?? ShortDate.MaxValue;
@@ -126,7 +125,7 @@ namespace sollevik.PricingLogic
 		}
 		private FrontlinePriceDetail(CachedItem itemInfo, ShortDate shipDate, SpecialPrice specialPrice)
 		{
-			this.FrontlinePriceType = eFrontlinePriceType.SpecialPrice;
+			this.FrontlinePriceType = eFrontlinePriceType.Special;
 			this.ItemInfo = itemInfo;
 			this.FromDate = specialPrice.StartDate;
 			this.ThruDate = specialPrice.ThruDate;
@@ -206,15 +205,15 @@ namespace sollevik.PricingLogic
 			}
 
 			if (customerPrices.CustomerPriceSheetLinks.Links.Any())
-				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.CustomerBookPrice, 
+				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.CustomerBook, 
 					customerPrices.CustomerPriceSheetLinks.Links, shipFromWhseNid, itemInfo, shipDate, deposits ) );
 
 			if (customerPrices.PriceRulePriceSheetLinks.Links.Any())
-				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.PriceRulePrice, 
+				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.PriceRule, 
 					customerPrices.PriceRulePriceSheetLinks.Links, shipFromWhseNid, itemInfo, shipDate, deposits ) );
 
 			if (customerPrices.WhsePriceSheetLinks.Links.Any())
-				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.WarehouseBookPrice, 
+				prices.AddRange(GetPriceSheetPrices(customerPrices, triggerQtys, eFrontlinePriceType.WarehouseBook, 
 					customerPrices.WhsePriceSheetLinks.Links, shipFromWhseNid, itemInfo, shipDate, deposits ) );
 
 			if (includeItemDefaultPrices)
@@ -268,7 +267,7 @@ namespace sollevik.PricingLogic
 					bestPrice = price;
 				else if (bestPrice.FrontlinePriceType != price.FrontlinePriceType)
 					break; // because each 'group' of prices is ordered by their frontline price type.
-				else if (bestPrice.FrontlinePriceType == eFrontlinePriceType.SpecialPrice || bestPrice.FrontlinePriceType == eFrontlinePriceType.ItemDefaultPrice) { // Effective date groups.
+				else if (bestPrice.FrontlinePriceType == eFrontlinePriceType.Special || bestPrice.FrontlinePriceType == eFrontlinePriceType.Default) { // Effective date groups.
 					// Among dated prices the latest start date wins, e.g. a price from March 1
 					// beats one from January 1 when both cover the ship date.
 					if (price.FromDate > bestPrice.FromDate)

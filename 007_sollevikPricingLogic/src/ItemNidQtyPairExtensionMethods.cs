@@ -50,9 +50,9 @@ namespace sollevik.PricingLogic
                             // later item.
                             var qty = 0;
                             if (item.AltPackIsFractionOfPrimaryPack)
-                                qty = (int) (item.AltPackCasecount*caseQty);
+                                qty = (int) (item.AltPackCasecount*(double)caseQty);
                             else
-                                qty = (int) (caseQty*1.0/item.AltPackCasecount);
+                                qty = (int) ((double)caseQty*1.0/item.AltPackCasecount);
                             if (qty > 0)
                             {
                                 // The pair is yielded before the check below runs, so a caller may

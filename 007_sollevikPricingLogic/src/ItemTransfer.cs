@@ -1999,7 +1999,7 @@ namespace sollevik.PricingLogic
         {
             // Sets the shared OrderCalculatorCache.ShipDate from ExpectedTransferDate, the same
             // step Recompute takes before pricing.
-            this.orderCalculatorCache.ShipDate = this.ExpectedTransferDate;
+            this.orderCalculatorCache.ShipDate = (ShortDate)this.ExpectedTransferDate;
         }
 
         public void Recompute()
@@ -2024,7 +2024,7 @@ namespace sollevik.PricingLogic
                 this.doRecomputeAtEndLoad = true;
                 return;
             }
-            this.orderCalculatorCache.ShipDate = this.ExpectedTransferDate;
+            this.orderCalculatorCache.ShipDate = (ShortDate)this.ExpectedTransferDate;
             if (lookupPrices)
                 this.ComputeCosts(this.orderCalculatorCache);
             this.AccumulateComputedFields();

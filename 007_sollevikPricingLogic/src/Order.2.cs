@@ -4,9 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.Xml.Linq;
-using CommonTypesCF;
-using sollevik.TaxCalcs;
-using sollevik.PricingLogic.BillingCodes;
 #if !CF
 using System.ComponentModel;
 #endif
@@ -818,12 +815,12 @@ namespace sollevik.PricingLogic
 			splitLine.QtyShippedWhenVoided = line.QtyShippedWhenVoided > 0 ? line.QtyDiscounted : 0;
 			splitLine.MergeSequenceTag = mergeSequenceTag;
 			splitLine.SetPromoData(line.Promo1Nid, line.QtyDiscounted, line.UnitDisc, line.RebateAmount, line.IsManualDiscount);
-			splitLine.SetPromoPlanData(ePromoPlan.CMAOn, line.CMAOnAmt ?? 0, line.CMAOnNid ?? 0);
-			splitLine.SetPromoPlanData(ePromoPlan.CMAOff, line.CMAOffAmt ?? 0, line.CMAOffNid ?? 0);
-			splitLine.SetPromoPlanData(ePromoPlan.CCFOn, line.CCFOnAmt ?? 0, line.CCFOnNid ?? 0);
-			splitLine.SetPromoPlanData(ePromoPlan.CCFOff, line.CCFOffAmt ?? 0, line.CCFOffNid ?? 0);
-			splitLine.SetPromoPlanData(ePromoPlan.CTMOn, line.CTMOnAmt ?? 0, line.CTMOnNid ?? 0);
-			splitLine.SetPromoPlanData(ePromoPlan.CTMOff, line.CTMOffAmt ?? 0, line.CTMOffNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CMAOnInvoice, line.CMAOnAmt ?? 0, line.CMAOnNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CMAOffInvoice, line.CMAOffAmt ?? 0, line.CMAOffNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CCFOnInvoice, line.CCFOnAmt ?? 0, line.CCFOnNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CCFOffInvoice, line.CCFOffAmt ?? 0, line.CCFOffNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CTMOnInvoice, line.CTMOnAmt ?? 0, line.CTMOnNid ?? 0);
+			splitLine.SetPromoPlanData(ePromoPlan.CTMOffInvoice, line.CTMOffAmt ?? 0, line.CTMOffNid ?? 0);
 			splitLine.AutoFreeGoodsLine = true;
 			splitLine.IsPreferredFreeGoodLine = line.IsPreferredFreeGoodLine;
 

@@ -83,7 +83,7 @@ namespace sollevik.PricingLogic
 
 		private ShortDate? ComputeDueDate()
 		{
-			ShortDate newDueDate = _databaseCache.GetDueDate( this.PaymentTermsNid, this.SalesHistoryDate );
+			ShortDate newDueDate = _databaseCache.GetDueDate( this.PaymentTermsNid, (ShortDate)this.SalesHistoryDate );
 
 			// A due date equal to the sales history date means the terms give no credit period, so
 			// it is stored as null and shown as "Invoice Date - No Tracking". For example, terms
@@ -180,58 +180,6 @@ namespace sollevik.PricingLogic
 		}
 		// ---------------------------------------------------------------
 
-		public class ReceivableInfo
-		{
-			public bool IsVoided;
-			public bool IsZeroInvoice;
-			public Money2 TotalCredited;
-			public Money2 TotalCreditRemaining;
-			public bool IsEft;
-			public bool IsCharge;
-			public int PaymentTermsNid;
-			public ShortDate? DueDate;
-			public Money2 TotalCharged;
-			public Money2 TotalReceivableRemaining;
-			public ShortDate? EarlyPayByDate;
-			public Money2 EarlyPayDiscountAmtPossible;
-			public decimal TermDiscountPct;
-			public ShortDate SalesHistoryDate;
-
-			public string Description
-			{
-				get
-				{
-					if ( IsVoided == true )
-					{
-						return "Voided";
-					}
-					else if ( IsZeroInvoice == true )
-					{
-						return "No Receivable (Zero Invoice)";
-					}
-					else if ( TotalCredited > 0 )
-					{
-						return "Credit";
-					}
-					else if ( IsEft == true )
-					{
-						return "EFT";
-					}
-					else
-					{
-						return "Receiv"
-							 + "\r\n" + "Terms: " + ( ( PaymentTermsNid == 0 ) ? ( "<None>" ) : ( _databaseCache.GetPaymentTermsRecName( PaymentTermsNid ) ) )
-							 + "\r\n" + "Due On: " + ( ( DueDate == null ) ? ( "Invoice Date - No Tracking" ) : ( DueDate.ToString() ) )
-							 + ( ( IsCharge == true ) ? ( "\r\n" + "Total Chrgd: " + TotalCharged.ToString() ) : ( "" ) )
-							 + ( ( TotalReceivableRemaining >= TotalCharged ) ? ( "" ) : ( "\r\n" + "Tot Remain: " ) + TotalReceivableRemaining.ToString() )
-							 + ( ( EarlyPayByDate == null ) ? ( "" ) : ( "\r\n" + "Disc." + TermDiscountPct.ToInvariantString() + "% by " + EarlyPayByDate.ToString() + ": " + EarlyPayDiscountAmtPossible.ToString() ) )
-							 + ( ( SalesHistoryDate.Year < 2002 ) ? ( "\r\n" + "* Cannot account for overdue commissions in sales history report; invoice is too old." ) : ( "" ) )
-							 ;
-					}
-				}
-			}
-		}
-		// ---------------------------------------------------------------
 
 		public ReceivableInfo GetReceivableInfo()
 		{
@@ -320,7 +268,7 @@ namespace sollevik.PricingLogic
 				// Prompt spelled out terms.
 				if ( f.TermDiscountDays > 0 )
 				{
-					earlyPayByDate = c.EarlyPayByDate;
+					earlyPayByDate = (ShortDate)c.EarlyPayByDate;
 					earlyPayDiscountAmtPossible = c.EarlyPayDiscountAmtPossible;
 				}
 
@@ -338,7 +286,7 @@ namespace sollevik.PricingLogic
 					EarlyPayByDate = earlyPayByDate,
 					EarlyPayDiscountAmtPossible = earlyPayDiscountAmtPossible,
 					TermDiscountPct = this.TermDiscountPct,
-					SalesHistoryDate = this.SalesHistoryDate,
+					SalesHistoryDate = (ShortDate)this.SalesHistoryDate,
 				};
 			}
 		}

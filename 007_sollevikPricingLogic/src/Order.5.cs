@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using sollevik.Basic.Util.Log;
 
 namespace sollevik.PricingLogic {
     /// <summary>
@@ -436,7 +435,7 @@ namespace sollevik.PricingLogic {
 
             // While the order is still being built, its lines and links may be incomplete, so
             // nothing is computed yet.
-            if(this.StateOfConstruction == eStateOfConstruction.PartiallyConstructed) return;
+            if(this.StateOfConstruction == eStateOfConstruction.Constructing) return;
 
             foreach(OrderLine orderLine in this.OrderLines) {
                 orderLine.ComputeUnitFreightAndDeliveryCharge();
@@ -506,8 +505,8 @@ namespace sollevik.PricingLogic {
             // These two database numbers switch on different handling below. The
             // one-charge-per-group suppression is skipped, and shipped product lines count toward
             // the state flat charge.
-            bool isMiverio = (_databaseCache.MiretoDatabaseNumber == "IL-1079-1096" ||
-                _databaseCache.MiretoDatabaseNumber == "IL-1068-1091");
+            bool isMiverio = (_databaseCache.RutherfordDatabaseNumber == "IL-1079-1096" ||
+                _databaseCache.RutherfordDatabaseNumber == "IL-1068-1091");
 
             int chargeOwnerOrderNumber;
             IEnumerable<TinyOrderLineWithPricingInfo> orderLinesToUse;

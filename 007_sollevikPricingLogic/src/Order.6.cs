@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using CommonTypesCF;
 
 namespace sollevik.PricingLogic
 {
@@ -1045,7 +1044,7 @@ namespace sollevik.PricingLogic
                 return;
             }
 
-            orderCalculatorCache.ShipDate = f.ShippedDate;
+            orderCalculatorCache.ShipDate = (ShortDate)f.ShippedDate;
             orderCalculatorCache.CusNid = f.ToCusNid;
 
             orderCalculatorCache.SalesTaxBegin();
@@ -1215,7 +1214,7 @@ namespace sollevik.PricingLogic
         public AuthorizedItemStatus[] GetSellStatuses(int proposedCusNid, IList<int> itemNids)
         {
             orderCalculatorCache.CusNid = proposedCusNid;
-            orderCalculatorCache.ShipDate = f.ShippedDate;
+            orderCalculatorCache.ShipDate = (ShortDate)f.ShippedDate;
             AuthorizedItemStatus[] result = new AuthorizedItemStatus[itemNids.Count];
             for (int i = 0; i < result.Length; i++)
             {
@@ -1226,7 +1225,7 @@ namespace sollevik.PricingLogic
 
         public AuthorizedItemStatus GetSellStatus(int itemNid)
         {
-            orderCalculatorCache.ShipDate = f.ShippedDate;
+            orderCalculatorCache.ShipDate = (ShortDate)f.ShippedDate;
             orderCalculatorCache.CusNid = f.ToCusNid;
             orderCalculatorCache.SlsEmpNid = f.SlsEmpNid;
             return orderCalculatorCache.GetSellStatus(itemNid);
@@ -1238,7 +1237,7 @@ namespace sollevik.PricingLogic
         /// </summary>
         public AuthorizedItemStatus GetSellStatusForCoopCustomer(int coopMemberCusNid, int itemNid, bool CheckLiquorLicenseAndPermitRestrictions)
         {
-            orderCalculatorCache.ShipDate = f.ShippedDate;
+            orderCalculatorCache.ShipDate = (ShortDate)f.ShippedDate;
             orderCalculatorCache.CusNid = coopMemberCusNid;
             orderCalculatorCache.SlsEmpNid = f.SlsEmpNid;
             AuthorizedItemStatus sellStatus = orderCalculatorCache.GetSellStatus(itemNid, CheckLiquorLicenseAndPermitRestrictions);
@@ -1248,7 +1247,7 @@ namespace sollevik.PricingLogic
 
         public AuthorizedItemStatus GetSellStatus(int itemNid, bool CheckLiquorLicenseAndPermitRestrictions)
         {
-            orderCalculatorCache.ShipDate = f.ShippedDate;
+            orderCalculatorCache.ShipDate = (ShortDate)f.ShippedDate;
             orderCalculatorCache.CusNid = f.ToCusNid;
             orderCalculatorCache.SlsEmpNid = f.SlsEmpNid;
             return orderCalculatorCache.GetSellStatus(itemNid, CheckLiquorLicenseAndPermitRestrictions);

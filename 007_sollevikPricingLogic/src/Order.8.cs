@@ -4,11 +4,7 @@ namespace sollevik.PricingLogic
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using eo.Shared;
-    using common.fp;
     using df = df<int, System.DateTime>;
-    using static Prelude;
-    using static QuantityTypeEnum;
 
     /// <summary>
     /// Contains all the information necessary to describe a single order, but stored in a compact format, without caching any lookup values. 

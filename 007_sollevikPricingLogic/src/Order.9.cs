@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Resources;
 
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic
 {

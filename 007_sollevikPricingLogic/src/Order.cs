@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.ComponentModel; 
-using CommonTypesCF;
 
 namespace sollevik.PricingLogic 
 {
@@ -358,9 +357,9 @@ namespace sollevik.PricingLogic
         private string _voidReason;
 
         private byte[] signatureBytes;
-        private Xamarin.SignatureVector[] signatureVectors;
+        private SignatureVector[] signatureVectors;
         private byte[] driverSignatureBytes;
-        private Xamarin.SignatureVector[] driverSignatureVectors;
+        private SignatureVector[] driverSignatureVectors;
 
         private IList<OrderPartition> _partitions;
         private DateTime cachedAutoBumpsDate = DateTime.MinValue;
@@ -701,7 +700,6 @@ namespace sollevik.PricingLogic
         #endregion
 
         #region Object Change Notification
-        public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
         #region Object Changed/Cache Management

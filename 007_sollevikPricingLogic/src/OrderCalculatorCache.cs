@@ -112,7 +112,7 @@ namespace sollevik.PricingLogic
 
             // ShipDate runs through its setter, which may lower
             // CustomerPrices.EarliestShipOrPromoDate to today.
-            ShipDate = DateTime.Today;
+            ShipDate = (ShortDate)DateTime.Today;
 
             frontlinePriceCalculator = new FrontlinePriceCalculator(CustomerPrices);
             discountCalculator = new DiscountCalculator(CustomerPrices, KegConversions);
@@ -712,7 +712,7 @@ namespace sollevik.PricingLogic
             if ((IsInState && _databaseCache.ApplyWholesalerInStateExciseTax) ||
                 (!IsInState && _databaseCache.ApplyWholesalerOutOfStateExciseTax))
             {
-                var item = CustomerPrices.GetExciseTaxRate(ItemNid, ShipDate);
+                var item = CustomerPrices.GetExciseTaxRate(ItemNid, (ShortDate)ShipDate);
                 price += item.StateTaxRate + item.CityTaxRate;
             }
             price += _databaseCache.PerCaseWholesalerMarkup* (decimal)GetAltPackConversion(ItemNid);

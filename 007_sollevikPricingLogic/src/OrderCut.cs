@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic {
 	/// <summary>
@@ -156,7 +155,7 @@ namespace sollevik.PricingLogic {
 					CaseQty excessCaseQty = excessCaseQtyHashTable[alt_pack_family_nid];
 					// Rounded up to whole units so a partial case of excess still cuts a full
 					// unit.
-					Int32 excessQty = item.GetIntegralQty( excessCaseQty, allowRoundUp: true );
+					Int32 excessQty = item.GetIntegralQty( excessCaseQty, roundAwayFromZero: true );
 
 
 					// Get whichever quantity is smaller: this item's portion of the excess quantity, or its full intesting quantity.

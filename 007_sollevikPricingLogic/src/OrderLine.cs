@@ -2553,14 +2553,14 @@ namespace sollevik.PricingLogic
                 {
                     // Without a plan, the match goes into the line promo. With a plan, only that
                     // plan slot is set.
-                    if (promoPlan == ePromoPlan.NotSet)
+                    if (promoPlan == ePromoPlan.Default)
                         SetPromoData(promo1Nid, QtyShipped, unitDisc, RebateAmount, false);
                     else
                         SetPromoPlanData(promoPlan, unitDisc, promo1Nid);
                 }
                 else
                 {
-                    if (promoPlan == ePromoPlan.NotSet)
+                    if (promoPlan == ePromoPlan.Default)
                         SetPromoData(0, QtyShipped, unitDisc, 0M, false);
                 }
 
@@ -2611,7 +2611,7 @@ namespace sollevik.PricingLogic
             // Return reasons always price on the shipped quantity, and the resulting price and
             // discount are locked as manual.
             BasePricesAndPromosOnQtyOrdered = false;
-            SetPriceAndDiscountForProductReturn(ePromoPlan.NotSet, unitPrice, unitDisc, true);
+            SetPriceAndDiscountForProductReturn(ePromoPlan.Default, unitPrice, unitDisc, true);
             f.IsManualPrice = true;
             f.IsManualDiscount = true;
             // A non-family pack with no deposit borrows the family pack's deposit, computed for
@@ -2636,7 +2636,7 @@ namespace sollevik.PricingLogic
             int promoNidFound;
             decimal rebateAmountFound;
             var decimals = Parent.OrderCalculatorCache.NumberOfDecimalsInLineItemPrices;
-            if (Parent.OrderCalculatorCache.FindPromoInfoForProductReturn(ePromoPlan.NotSet, ItemNid, unitPrice, unitDisc, decimals, out promoNidFound, out rebateAmountFound))
+            if (Parent.OrderCalculatorCache.FindPromoInfoForProductReturn(ePromoPlan.Default, ItemNid, unitPrice, unitDisc, decimals, out promoNidFound, out rebateAmountFound))
             {
                 // The promo is kept only when both the promo and the rebate match what the lookup
                 // found. Otherwise the discount is recorded as manual with the caller's rebate.
@@ -2654,7 +2654,7 @@ namespace sollevik.PricingLogic
             int promoNidFound;
             decimal rebateAmountFound;
             var decimals = Parent.OrderCalculatorCache.NumberOfDecimalsInLineItemPrices;
-            if (Parent.OrderCalculatorCache.FindPromoInfoForProductReturn(ePromoPlan.NotSet, ItemNid, unitPrice, unitDisc, decimals, out promoNidFound, out rebateAmountFound))
+            if (Parent.OrderCalculatorCache.FindPromoInfoForProductReturn(ePromoPlan.Default, ItemNid, unitPrice, unitDisc, decimals, out promoNidFound, out rebateAmountFound))
             {
                 if (rebateAmount == rebateAmountFound && promoNidFound == promoNid)
                     SetPromoData(promoNid, QtyShipped, unitDisc, rebateAmountFound, false);
@@ -2804,7 +2804,7 @@ namespace sollevik.PricingLogic
                 bool doCompute = false;
                 // Only the slot named by PromoPlan is written, and only when its Nid or amount
                 // differs. The else-if chain means one call sets one plan.
-                if (PromoPlan == ePromoPlan.CMAOn && (f.CMAOnNid != promo1Nid || f.CMAOnAmt != unitDisc))
+                if (PromoPlan == ePromoPlan.CMAOnInvoice && (f.CMAOnNid != promo1Nid || f.CMAOnAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CMAOnNid = promo1Nid;
@@ -2812,7 +2812,7 @@ namespace sollevik.PricingLogic
                     NotifyPropertyChanged("CMAOnNid");
                     NotifyPropertyChanged("CMAOnAmt");
                 }
-                else if (PromoPlan == ePromoPlan.CTMOn && (f.CTMOnNid != promo1Nid || f.CTMOnAmt != unitDisc))
+                else if (PromoPlan == ePromoPlan.CTMOnInvoice && (f.CTMOnNid != promo1Nid || f.CTMOnAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CTMOnNid = promo1Nid;
@@ -2820,7 +2820,7 @@ namespace sollevik.PricingLogic
                     NotifyPropertyChanged("CTMOnNid");
                     NotifyPropertyChanged("CTMOnAmt");
                 }
-                else if (PromoPlan == ePromoPlan.CCFOn && (f.CCFOnNid != promo1Nid || f.CCFOnAmt != unitDisc))
+                else if (PromoPlan == ePromoPlan.CCFOnInvoice && (f.CCFOnNid != promo1Nid || f.CCFOnAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CCFOnNid = promo1Nid;
@@ -2828,7 +2828,7 @@ namespace sollevik.PricingLogic
                     NotifyPropertyChanged("CCFOnNid");
                     NotifyPropertyChanged("CCFOnAmt");
                 }
-                else if (PromoPlan == ePromoPlan.CMAOff && (f.CMAOffNid != promo1Nid || f.CMAOffAmt != unitDisc))
+                else if (PromoPlan == ePromoPlan.CMAOffInvoice && (f.CMAOffNid != promo1Nid || f.CMAOffAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CMAOffNid = promo1Nid;
@@ -2836,7 +2836,7 @@ namespace sollevik.PricingLogic
                     NotifyPropertyChanged("CMAOffNid");
                     NotifyPropertyChanged("CMAOffAmt");
                 }
-                else if (PromoPlan == ePromoPlan.CTMOff && (f.CTMOffNid != promo1Nid || f.CTMOffAmt != unitDisc))
+                else if (PromoPlan == ePromoPlan.CTMOffInvoice && (f.CTMOffNid != promo1Nid || f.CTMOffAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CTMOffNid = promo1Nid;
@@ -2844,7 +2844,7 @@ namespace sollevik.PricingLogic
                     NotifyPropertyChanged("CTMOffNid");
                     NotifyPropertyChanged("CTMOffAmt");
                 }
-                else if (PromoPlan == ePromoPlan.CCFOff && (f.CCFOffNid != promo1Nid || f.CCFOffAmt != unitDisc))
+                else if (PromoPlan == ePromoPlan.CCFOffInvoice && (f.CCFOffNid != promo1Nid || f.CCFOffAmt != unitDisc))
                 {
                     doCompute = true;
                     f.CCFOffNid = promo1Nid;

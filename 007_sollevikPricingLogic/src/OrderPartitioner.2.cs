@@ -55,7 +55,7 @@ namespace sollevik.PricingLogic
                 {
                     IsOffScheduleDelivery = order.IsOffScheduleDelivery,
                     DriverNid = order.DrvEmpNid,
-                    DeliveryDate = order.ShippedDate
+                    DeliveryDate = (ShortDate)order.ShippedDate
                 };
             }
 
@@ -89,7 +89,7 @@ namespace sollevik.PricingLogic
                    && !item.IsGas;
         }
 
-        public static IList<OrderPartition> GetOrderPartitions(Order Order, DeliveryInfoForPartitioning[] DeliveryInfo, IEnumerable<OrderLine> RemovedLines, IEnumerable<PartitionLine> SuggestedLines, bool bCreatePartitionsForOrdersThatAreNotNew)
+        public static IList<OrderPartition> GetOrderPartitions(Order Order, DeliveryInfoForPartitioning[] DeliveryInfo, IEnumerable<OrderLine> RemovedLines, IEnumerable<PartitionLine> SuggestedLines, bool bCreatePartitionsForOrdersThatAreNotNew = false)
         {
             // Orders that are not new get no partitions unless asked, and a null result tells
             // callers to keep the order whole.

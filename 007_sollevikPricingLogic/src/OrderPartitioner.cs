@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using sollevik.Pricing.Provider;
-using sollevik.PricingLogic.Query;
-using ExtensionMethods;
-using sollevik.SqlProvider;
 using System.Xml.Schema;
 using CommonTypes;
 

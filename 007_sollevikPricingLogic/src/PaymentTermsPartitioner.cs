@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CommonTypesCF;
-using CommonTypesDT;
-using CommonTypesCF.Database;
 
 namespace sollevik.PricingLogic
 {

@@ -1,9 +1,6 @@
-using CommonTypesCF;
-using CommonTypesDT;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommonTypesCF.Database;
 
 namespace sollevik.PricingLogic
 {

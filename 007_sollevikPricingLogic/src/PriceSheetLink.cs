@@ -1,6 +1,5 @@
 using System;
 
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic
 {

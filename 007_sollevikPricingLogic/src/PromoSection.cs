@@ -401,7 +401,7 @@ namespace sollevik.PricingLogic
 					var earliestPromoledgerShipDate = (fromDate < earliestDate) ? earliestDate : fromDate;
 					var maxledgerShipDate = (endDate == null || endDate.Value > maxFutureDate) ? maxFutureDate : endDate.Value;
 
-					var rateType = IsActualPrice ? ePromoRateType.Actual : IsPercentOff ? ePromoRateType.PercentOff : ePromoRateType.DollarsOff;
+					var rateType = IsActualPrice ? ePromoRateType.ActualPrice : IsPercentOff ? ePromoRateType.PercentOff : ePromoRateType.CentsOff;
 
 					var itemPromoRate = new ItemPromoRate(PromoSectionNid, itemNid, earliestPromoledgerShipDate, maxledgerShipDate, promoRate, rateType, triggerItemsForRate, CaseMinimumOrQtyX);
 

@@ -187,7 +187,7 @@ namespace sollevik.PricingLogic
                 return;
             }
 
-            if (stateOfConstruction == eStateOfConstruction.UnderConstruction)
+            if (stateOfConstruction == eStateOfConstruction.Constructing)
             {
                 return;
             }
@@ -326,7 +326,7 @@ namespace sollevik.PricingLogic
 
                         foreach (var returnLine in returnLines)
                         {
-                            ReturnPriceCalculator.MaybeSetPriceAndDiscountForProductReturn(this, returnLine, forceLookup: true);
+                            ReturnPriceCalculator.MaybeSetPriceAndDiscountForProductReturn(this, returnLine, forcePrice: true);
                         }
 
                         // Adjust empties and dunnage
@@ -770,7 +770,6 @@ namespace sollevik.PricingLogic
 
         public bool IsAlreadyPicked { get { return c.IsAlreadyPicked; } }
 
-        public bool IsDelivered { get { return c.IsDelivered; } }
 
         public bool IsFromDistributor { get { return c.IsFromDistributor; } }
 
@@ -903,7 +902,7 @@ namespace sollevik.PricingLogic
         /// </summary>
         internal void AccumulateComputedFields()
         {
-            if (stateOfConstruction == eStateOfConstruction.UnderConstruction)
+            if (stateOfConstruction == eStateOfConstruction.Constructing)
             {
                 return;
             }

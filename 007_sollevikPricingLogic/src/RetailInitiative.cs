@@ -278,7 +278,7 @@ namespace sollevik.PricingLogic
         /// </summary>
         public class DocumentItem : RetailInitiativeItem
         {
-            public override eRetailInitiativeType Type { get { return eRetailInitiativeType.Document; } }
+            public override eRetailInitiativeType Type { get { return eRetailInitiativeType.DocumentLink; } }
             public string DocumentURL { get; set; }
 
             public DocumentItem() { }
@@ -302,7 +302,7 @@ namespace sollevik.PricingLogic
         /// </summary>
         public class IonItem : RetailInitiativeItem
         {
-            public override eRetailInitiativeType Type { get { return eRetailInitiativeType.ION; } }
+            public override eRetailInitiativeType Type { get { return eRetailInitiativeType.IonReport; } }
             public int IonLayoutNid { get; set; }
             public int DxFormatNid { get; set; }
 

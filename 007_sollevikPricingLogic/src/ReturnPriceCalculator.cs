@@ -108,12 +108,12 @@ namespace sollevik.PricingLogic
             OrderLine.SetUnitPrice(swapOutLine.UnitPrice, swapOutLine.UnitSplitCaseCharge, false, false);
             OrderLine.SetPromoData(swapOutLine.Promo1Nid, qtyToFix, swapOutLine.UnitDisc, swapOutLine.RebateAmount, false);
 
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_On, swapOutLine.CMAOnAmt ?? 0, swapOutLine.CMAOnNid ?? 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_On, swapOutLine.CTMOnAmt ?? 0, swapOutLine.CTMOnNid ?? 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_On, swapOutLine.CCFOnAmt ?? 0, swapOutLine.CCFOnNid ?? 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_Off, swapOutLine.CMAOffAmt ?? 0, swapOutLine.CMAOffNid ?? 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_Off, swapOutLine.CTMOffAmt ?? 0, swapOutLine.CTMOffNid ?? 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_Off, swapOutLine.CCFOffAmt ?? 0, swapOutLine.CCFOffNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOnInvoice, swapOutLine.CMAOnAmt ?? 0, swapOutLine.CMAOnNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOnInvoice, swapOutLine.CTMOnAmt ?? 0, swapOutLine.CTMOnNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOnInvoice, swapOutLine.CCFOnAmt ?? 0, swapOutLine.CCFOnNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOffInvoice, swapOutLine.CMAOffAmt ?? 0, swapOutLine.CMAOffNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOffInvoice, swapOutLine.CTMOffAmt ?? 0, swapOutLine.CTMOffNid ?? 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOffInvoice, swapOutLine.CCFOffAmt ?? 0, swapOutLine.CCFOffNid ?? 0);
 
 
             // When the whole return is covered by the swapped line's own discount, no extra
@@ -177,12 +177,12 @@ namespace sollevik.PricingLogic
             OrderLine.SetUnitPrice(price, 0, false, false);
             // The historical discount is applied to the full returned quantity.
             OrderLine.SetPromoData(ciLine.Promo1Nid ?? 0, OrderLine.QtyShipped, ciLine.UnitDisc, ciLine.RebateAmount ?? 0, false);
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_On, ciLine.CMAOnAmt ?? 0, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_On, ciLine.CTMOnAmt ?? 0, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_On, ciLine.CCFOnAmt ?? 0, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_Off, ciLine.CMAOffAmt ?? 0, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_Off, ciLine.CTMOffAmt ?? 0, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_Off, ciLine.CCFOffAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOnInvoice, ciLine.CMAOnAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOnInvoice, ciLine.CTMOnAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOnInvoice, ciLine.CCFOnAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOffInvoice, ciLine.CMAOffAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOffInvoice, ciLine.CTMOffAmt ?? 0, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOffInvoice, ciLine.CCFOffAmt ?? 0, 0);
 
             // if we have autodisc info for rethline, we need to make a change, we do it here, AddAutoFreeGoodsLines will call computediscounts
 
@@ -320,12 +320,12 @@ namespace sollevik.PricingLogic
 
                 OrderLine.SetUnitPrice(dummyOrderLine.UnitPrice, 0, false, false);
                 OrderLine.SetPromoData(dummyOrderLine.Promo1Nid, OrderLine.QtyShipped, dummyOrderLine.UnitDisc, dummyOrderLine.RebateAmount, false);
-                OrderLine.SetPromoPlanData(ePromoPlan.CMA_On, dummyOrderLine.CMAOnAmt ?? 0, 0);
-                OrderLine.SetPromoPlanData(ePromoPlan.CTM_On, dummyOrderLine.CTMOnAmt ?? 0, 0);
-                OrderLine.SetPromoPlanData(ePromoPlan.CCF_On, dummyOrderLine.CCFOnAmt ?? 0, 0);
-                OrderLine.SetPromoPlanData(ePromoPlan.CMA_Off, dummyOrderLine.CMAOffAmt ?? 0, 0);
-                OrderLine.SetPromoPlanData(ePromoPlan.CTM_Off, dummyOrderLine.CTMOffAmt ?? 0, 0);
-                OrderLine.SetPromoPlanData(ePromoPlan.CCF_Off, dummyOrderLine.CCFOffAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CMAOnInvoice, dummyOrderLine.CMAOnAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CTMOnInvoice, dummyOrderLine.CTMOnAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CCFOnInvoice, dummyOrderLine.CCFOnAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CMAOffInvoice, dummyOrderLine.CMAOffAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CTMOffInvoice, dummyOrderLine.CTMOffAmt ?? 0, 0);
+                OrderLine.SetPromoPlanData(ePromoPlan.CCFOffInvoice, dummyOrderLine.CCFOffAmt ?? 0, 0);
                 Order.AddAutoFreeGoodsLines(autoDiscs);
             }
             finally
@@ -410,12 +410,12 @@ namespace sollevik.PricingLogic
 
             OrderLine.SetUnitPrice((decimal)unitPrice, 0, false, false);
             OrderLine.SetPromoData(promoNid, OrderLine.QtyShipped, (decimal)unitDiscount, (decimal)rebate, false);
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_On, (decimal)cmaOn, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_On, (decimal)ctmOn, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_On, (decimal)ccfOn, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CMA_Off, (decimal)cmaOff, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CTM_Off, (decimal)ctmOff, 0);
-            OrderLine.SetPromoPlanData(ePromoPlan.CCF_Off, (decimal)ccfOff, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOnInvoice, (decimal)cmaOn, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOnInvoice, (decimal)ctmOn, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOnInvoice, (decimal)ccfOn, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CMAOffInvoice, (decimal)cmaOff, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CTMOffInvoice, (decimal)ctmOff, 0);
+            OrderLine.SetPromoPlanData(ePromoPlan.CCFOffInvoice, (decimal)ccfOff, 0);
         }
 
         static LastSellIns GetLastSellInPriceAndDiscount(Order Order, int itemNid)

@@ -1,5 +1,4 @@
 using System;
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic {
 

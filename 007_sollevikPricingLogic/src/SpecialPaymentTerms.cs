@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using sollevik.Common;
 
 namespace sollevik.PricingLogic
 {

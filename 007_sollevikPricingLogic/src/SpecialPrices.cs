@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUAROLIX.DomainModels.Common.CommonTypes;
 
 namespace sollevik.PricingLogic
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using sollevik.CommonTypes;
 
 namespace sollevik.PricingLogic
 {
