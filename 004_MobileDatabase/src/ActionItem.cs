@@ -1,7 +1,6 @@
 using System;
 using sollevik;
 using MobileDatabase;
-using PricingLogic;
 
 namespace MobileDatabase
 {

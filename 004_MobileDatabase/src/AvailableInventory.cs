@@ -384,19 +384,19 @@ namespace MobileDatabase
             }
 
             // Returns and returns by trucker never change sellable stock here.
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Return)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.HotShotTransferIn)
             {
                 return;
             }
 
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.ReturnByTrucker)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.HotShotTransferOut)
             {
                 return;
             }
 
             // A write-off lowers stock only when it comes from this truck, or from this warehouse
             // when not on a truck.
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Writeoff)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Writeoffs)
             {
                 if (isTruck)
                 {
@@ -529,8 +529,8 @@ namespace MobileDatabase
                                     // On returns the shipped quantity minus the ordered quantity
                                     // is what goes against the allocation, so the figure can be
                                     // negative.
-                                    if (orderBlob.OrderType == eOrderType.Return ||
-                                        orderBlob.OrderType == eOrderType.ReturnByTrucker)
+                                    if (orderBlob.OrderType == eOrderType.OrderRequest ||
+                                        orderBlob.OrderType == eOrderType.OrderRequest)
                                     {
                                         customerAllocationRecord.QtyPending += line.QtyShipped - line.QtyOrdered;
                                     }
@@ -543,8 +543,8 @@ namespace MobileDatabase
                                     // QtyPendingOnDeliveries, which GetUsedAndAvailable subtracts.
                                     if (!orderBlob.IsPresell)
                                     {
-                                        if (orderBlob.OrderType == eOrderType.Return ||
-                                            orderBlob.OrderType == eOrderType.ReturnByTrucker)
+                                        if (orderBlob.OrderType == eOrderType.OrderRequest ||
+                                            orderBlob.OrderType == eOrderType.OrderRequest)
                                         {
                                             customerAllocationRecord.QtyPendingOnDeliveries += line.QtyShipped -
                                                                                            line.QtyOrdered;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik;
+using MobileDatabase.Download;
 
 namespace MobileDatabase
 {
@@ -57,33 +58,33 @@ namespace MobileDatabase
                 var nsd = NoSellDaysBlob.GetNoSellDays( whse.NoSellDaysBlob );
                 // Only no-sell days after afterThisDate matter, since every schedule date found is
                 // later than that.
-                cusNoSellDays = nsd.Where( x => x > afterThisDate ).ToHashSet();
+                cusNoSellDays = sollevik.IEnumerableExtensions.ToHashSet( nsd.Where( x => x > afterThisDate ) );
             }
 
             // When asking for vending, real AWSVend events win; only if the customer has none do
             // delivery, alternate-driver and inspection events by full-service vending drivers
             // stand in.
-            var hasVendingEvent = cusEvents.Any(x => x.Task == sollevik.eTask.AWSVend);
+            var hasVendingEvent = cusEvents.Any(x => x.Task == sollevik.eTask.VendingDriver);
 
             foreach(var cusEvent in cusEvents)
             {
                 var isValidEvent = false;
                 if(isVendingEvent && hasVendingEvent != false)
                 {
-                    isValidEvent = cusEvent.Task == sollevik.eTask.AWSVend;
+                    isValidEvent = cusEvent.Task == sollevik.eTask.VendingDriver;
                 }
                 else if( isVendingEvent )
                 {
                     // Alternate drivers and inspections count here regardless of
                     // includeAlternateDrivers or considerOffTruckInDeliverySchedule.
-                    isValidEvent = ( cusEvent.Task == sollevik.eTask.Delivery || cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver || cusEvent.Task == sollevik.eTask.Inspection) && mobileCache.MobileDownload.Employee(cusEvent.EmpNid).DoesFullServiceVending;
+                    isValidEvent = ( cusEvent.Task == sollevik.eTask.DeliverPresoldOrder || cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver || cusEvent.Task == sollevik.eTask.OffTruck) && mobileCache.MobileDownload.Employee(cusEvent.EmpNid).DoesFullServiceVending;
                 }
                 else
                 {
                     isValidEvent = 
-                        cusEvent.Task == sollevik.eTask.Delivery || 
+                        cusEvent.Task == sollevik.eTask.DeliverPresoldOrder || 
                         ( includeAlternateDrivers && cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver ) ||
-                        ( considerOffTruckInDeliverySchedule && cusEvent.Task == sollevik.eTask.Inspection );
+                        ( considerOffTruckInDeliverySchedule && cusEvent.Task == sollevik.eTask.OffTruck );
                 }
 
                 if(isValidEvent)
@@ -175,7 +176,7 @@ namespace MobileDatabase
             var cusEvents2 = cusEvents.CustomerEvents;
             foreach( var evt in cusEvents2 )
             {
-                if( evt.Task == sollevik.eTask.Delivery || evt.Task == sollevik.eTask.Inspection )
+                if( evt.Task == sollevik.eTask.DeliverPresoldOrder || evt.Task == sollevik.eTask.OffTruck )
                 {
                     if( evt.EmpNid != 0 && evt.EmpNid == driverNid && evt.IsScheduled( dt ) )
                         return true;

@@ -40,7 +40,7 @@ namespace MobileDatabase
 		public static IEnumerable<Download.CusItemSale> GetCusItemSales(MobileCache mobileCache, int cusNid, ICollection<int> allItemNids, int activeOrderToIgnore)
 		{
 			//Includes both all orders downloaded from the server and all processed orders on the handheld
-			HashSet<int> processedOrderNumbers = new HashSet<int>();
+			System.Collections.Generic.HashSet<int> processedOrderNumbers = new System.Collections.Generic.HashSet<int>();
 			// Marking the active order as processed up front keeps it out of both sources.
 			if (activeOrderToIgnore > 0)
 				processedOrderNumbers.Add(activeOrderToIgnore);
@@ -113,7 +113,7 @@ namespace MobileDatabase
 				yield return sale;
 		}
 
-		private static IEnumerable<Download.CusItemSale> GetItemSalesForCustomer(MobileCache mobileCache, Download.Customer customer, ICollection<int> allItemNids, HashSet<int> processedOrderNumbers)
+		private static IEnumerable<Download.CusItemSale> GetItemSalesForCustomer(MobileCache mobileCache, Download.Customer customer, ICollection<int> allItemNids, System.Collections.Generic.HashSet<int> processedOrderNumbers)
 		{
 			IEnumerable<Download.CusItemSale> itemSalesForCustomer;
 			if (allItemNids != null && allItemNids.Any())

@@ -9,7 +9,7 @@ namespace MobileDatabase {
         public static void VoidDelivery(MobileCache mobileCache, Order invoice, string voidReason, int voidReasonNid, int voidedByNid, bool isSolroRio) {
             // Only a non-final, non-void order that is not on Eo-mobile takes this early exit. It
             // is removed from upload and logged, and none of the void fields below are set on it.
-            if (invoice.OrderType != eOrderType.FinalOrder && !isSolroRio && invoice.OrderType != eOrderType.VoidOrder) {
+            if (invoice.OrderType != eOrderType.DeliveryOfDownloadedOrder && !isSolroRio && invoice.OrderType != eOrderType.DownloadedOrderToBeDelivered) {
                 //                          If it's an offtruck, then for now we don't want to upload this voided off-truck to Eo.Server via Mobile.Server
                 //                            this is because we really don't know what we would do on the Eo.Server end - Nothing can be adjusted - allowing this would
                 //               potentially cause confusion on the customers 
@@ -45,7 +45,7 @@ namespace MobileDatabase {
             // together.
             invoice.SkipReason = voidReason;
             invoice.VoidReasonNid = voidReasonNid;
-            invoice.OrderType = eOrderType.VoidOrder;
+            invoice.OrderType = eOrderType.DownloadedOrderToBeDelivered;
 
             //
             //We need to recompute costs, so call Order.Recompute(), but we need to set QtyShipped to 0 in all the OrderLines.  However, this normally happens with database triggers
@@ -54,7 +54,7 @@ namespace MobileDatabase {
             if (isSolroRio) {
                 // On Eo-mobile, saving the order does the quantity and cost handling itself, so
                 // the lines are not zeroed here.
-                mobileCache.SaveOrderAndUpdateRetailPrices(invoice, fromOrderScreen: false);
+                mobileCache.SaveOrderAndUpdateRetailPrices(invoice, bHolding: false);
             }
             else {
                 // QtyShipped is copied into QtyShippedWhenVoided before it is zeroed, so that
@@ -97,12 +97,12 @@ namespace MobileDatabase {
             invoice.SkipReason = "";
             invoice.VoidReasonNid = 0;
             // Only a VoidOrder goes back to FinalOrder. Any other order type is left as it is.
-            if (invoice.OrderType == eOrderType.VoidOrder) {
-                invoice.OrderType = eOrderType.FinalOrder;
+            if (invoice.OrderType == eOrderType.DownloadedOrderToBeDelivered) {
+                invoice.OrderType = eOrderType.DeliveryOfDownloadedOrder;
             }
 
             if (isSolroRio) {
-                mobileCache.SaveOrderAndUpdateRetailPrices(invoice, fromOrderScreen: false);
+                mobileCache.SaveOrderAndUpdateRetailPrices(invoice, bHolding: false);
             }
             SessionLog.AddSessionLoggingForOrder(mobileCache, SessionLog.eSessionLoggingType.VoidOrder, invoice, invoice.ToCusNid);
         }
@@ -124,7 +124,7 @@ namespace MobileDatabase {
         public static int GetCustomersAlternateDriverNid(MobileCache mobileCache, int cusNid) {
             var customer = mobileCache.MobileDownload.Customer(cusNid);
             MobileDatabase.Download.CusEvents cusEvents = customer.GetEvents(mobileCache.MobileDownload);
-            MobileDatabase.Download.CusEvent alternateEvent = cusEvents.CustomerEvents.FirstOrDefault(x => x.Task == eTask.Alternate);
+            MobileDatabase.Download.CusEvent alternateEvent = cusEvents.CustomerEvents.FirstOrDefault(x => x.Task == eTask.AlternateDeliveryDriver);
 
             if (alternateEvent == null)
                 return 0;
@@ -148,9 +148,9 @@ namespace MobileDatabase {
                     MobileDatabase.Download.CusEvent preferredDeliveryEvent;
                     // A Floater event is preferred. Failing that, the first Vending or ExtraVend
                     // event whose employee does full-service vending is used.
-                    preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.Floater).FirstOrDefault();
+                    preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.AlternateDeliveryDriver).FirstOrDefault();
                     if (preferredDeliveryEvent == null)
-                        preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.Vending, eTask.ExtraVend).FirstOrDefault(x => mobileCache.MobileDownload.Employee(x.EmpNid).DoesFullServiceVending);
+                        preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.VendingDriver, eTask.VendingDriver).FirstOrDefault(x => mobileCache.MobileDownload.Employee(x.EmpNid).DoesFullServiceVending);
 
                     DateTime nextOffDayScheduleDeliveryDate;
                     // GetNextScheduleDateAfter returning DateTime.MaxValue is treated as having no
@@ -220,7 +220,7 @@ namespace MobileDatabase {
             else {
                 // The schedule starts today and is built with argument 1. Only the first date of
                 // each future delivery is used below.
-                CusFutureDeliverySchedule futureDeliverySchedule = new CusFutureDeliverySchedule(mobileCache, customer, DateTime.Today, 1, forVendTicket: isEnteringVendTicket, includeAlternateDrivers: includeAlternateDrivers);
+                CusFutureDeliverySchedule futureDeliverySchedule = new CusFutureDeliverySchedule(mobileCache, customer, DateTime.Today, 1, isVendingEvent: isEnteringVendTicket, includeAlternateDrivers: includeAlternateDrivers);
 
                 if (futureDeliverySchedule.HasFutureDeliveries) {
                     foreach (CusFutureDeliverySchedule.OneFutureDelivery oneFutureDelivery in futureDeliverySchedule.FutureDeliveries) {
@@ -261,7 +261,7 @@ namespace MobileDatabase {
             //
             sollevik.HashSet<int> returnedDrivers = new sollevik.HashSet<int>();
 
-            CusFutureDeliverySchedule futureDeliverySchedule = new CusFutureDeliverySchedule(mobileCache, customer, DateTime.Today, 1, forVendTicket: isEnteringVendTicket, includeAlternateDrivers: includeAlternateDrivers);
+            CusFutureDeliverySchedule futureDeliverySchedule = new CusFutureDeliverySchedule(mobileCache, customer, DateTime.Today, 1, isVendingEvent: isEnteringVendTicket, includeAlternateDrivers: includeAlternateDrivers);
 
             if (!isEnteringVendTicket) {
                 int alternateDriverNid = GetCustomersAlternateDriverNid(mobileCache, customer.RecNid);

@@ -346,7 +346,7 @@ namespace MobileDatabase
 
 		public bool HasEndOfDayStripTruck()
 		{
-			return MobileUpload.ItemTransfers.Any(x => x.TransferTicketType == ItemTransfer.eTransferTicketType.Strip);
+			return MobileUpload.ItemTransfers.Any(x => x.TransferTicketType == ItemTransfer.eTransferTicketType.StripTruck);
 		}
 
 		public bool HasEndOfDayTruckCount()

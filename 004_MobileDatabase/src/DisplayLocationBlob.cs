@@ -30,34 +30,34 @@ namespace MobileDatabase
         public static string ToBlob(this DisplayLocation displayLocation)
         {
             TokenBlob blob = new TokenBlob();
-            blob.AddInt((int)eTokens.DisplayLocationNid, displayLocation.DisplayLocationNid);
+            blob.AddInt((char)eTokens.DisplayLocationNid, displayLocation.DisplayLocationNid);
             if (displayLocation.DisplayLocationTypeNid > 0)
             {
-                blob.AddInt((int)eTokens.DisplayLocationTypeNid, displayLocation.DisplayLocationTypeNid);
+                blob.AddInt((char)eTokens.DisplayLocationTypeNid, displayLocation.DisplayLocationTypeNid);
             }
             if (displayLocation.CusNid > 0)
             {
-                blob.AddInt((int)eTokens.CusNid, displayLocation.CusNid);
+                blob.AddInt((char)eTokens.CusNid, displayLocation.CusNid);
             }
             if (displayLocation.Sequence > 0)
             {
-                blob.AddInt((int)eTokens.Sequence, displayLocation.Sequence);
+                blob.AddInt((char)eTokens.Sequence, displayLocation.Sequence);
             }
             if (displayLocation.FiveStarRating != null)
             {
-                blob.AddInt((int)eTokens.FiveStarRating, displayLocation.FiveStarRating.Value);
+                blob.AddInt((char)eTokens.FiveStarRating, displayLocation.FiveStarRating.Value);
             }
             if (displayLocation.Description != null)
             {
-                blob.AddString((int)eTokens.Description, displayLocation.Description);
+                blob.AddString((char)eTokens.Description, displayLocation.Description);
             }
             if (displayLocation.Note != null)
             {
-                blob.AddString((int)eTokens.Note, displayLocation.Note);
+                blob.AddString((char)eTokens.Note, displayLocation.Note);
             }
-            if (displayLocation.Status != eDisplayLocationStatus.Inactive)
+            if (displayLocation.Status != eDisplayLocationStatus.Unknown)
             {
-                blob.AddInt((int)eTokens.Status, (int)displayLocation.Status);
+                blob.AddInt((char)eTokens.Status, (int)displayLocation.Status);
             }
             return blob.ToString();
         }

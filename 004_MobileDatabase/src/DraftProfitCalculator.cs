@@ -86,7 +86,7 @@ namespace MobileDatabase
         public DraftProfitCalculator() { }
         public DraftProfitCalculator(string blob)
         {
-            List<Config.TokenEqualsValue> tevs = Config.TokenEqualsValue.FromBlob(blob);
+            IEnumerable<Config.TokenEqualsValue> tevs = Config.TokenEqualsValue.FromBlob(blob);
             foreach (Config.TokenEqualsValue tev in tevs)
             {
                 switch (tev[0])

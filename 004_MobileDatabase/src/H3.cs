@@ -4,7 +4,6 @@ using System.Net;
 using System.IO;
 using System.Text;
 using sollevik;
-using MobileDatabase.MobileSyncSystem;
 using System.Threading;
 using System.Security.Policy;
 

@@ -138,7 +138,7 @@ namespace MobileDatabase
 
 			if (handheldRecord.InMarketOrderTypeNid == null) return 0;	// no in-market orders, therefore no qty sold by these orders
 
-			IEnumerable<OrderBlob> ordersFromUpload = _cache.GetAllUploadedOrders()
+			IEnumerable<OrderBlob> ordersFromUpload = _cache.GetAllUploadedOrders(0)
 				.Where(o => !o.IsVoided && handheldRecord.IsInMarketOrderType(o.OrderTypeNid));
 
 			if (orderNumberToExclude != null)

@@ -100,7 +100,7 @@ namespace MobileDatabase
 			{
 				CusNid = retailerInfo.CusNid,
 				Description = eoLocale.GetText("Office List"),
-				PlacementType = eRetailPlacementType.Counter,
+				PlacementType = eRetailPlacementType.IsRegister,
 				AisleOrRegisterNumber = null,
 				RetailerListTypeNid = retailerListType.RecNid,
 				EraseWhenPostingToSQL = false,
@@ -108,7 +108,7 @@ namespace MobileDatabase
 				IsAlphabetical = true,
 				IsAutomatic = true,
 				ItemSelection = eRetailerListItemSelection.AllItems,
-				SectionBy = eRetailerListSectionBy.DoNotSectionItems
+				SectionBy = eRetailerListSectionBy.NoSections
 			};
 			// The new list has no items yet, so there is nothing to prune.
 			bool removeOtherItems = false;
@@ -171,7 +171,7 @@ namespace MobileDatabase
 		{
 			Customer customer = cache.MobileDownload.Customer(retailerList.CusNid);
 			ShortDate earliestDateForSalesHistory = cache.GetEarliestDateForSalesHistory(customer);
-			IEnumerable<CusItemSale> orderedBy = cache.GetCusItemSalesSortedByOrderedDateCanSellOnly(customer, earliestDateForSalesHistory, eOrderTypeOnMobileDevice.Order);
+			IEnumerable<CusItemSale> orderedBy = cache.GetCusItemSalesSortedByOrderedDateCanSellOnly(customer, earliestDateForSalesHistory, eOrderTypeOnMobileDevice.Presale);
 			// Only lines with a positive ordered or shipped quantity and a positive unit price
 			// count as recent purchases. Zero-priced lines are ignored.
 			IEnumerable<CusItemSale> wasSoldRecently = from cusItemSale in orderedBy
@@ -183,7 +183,7 @@ namespace MobileDatabase
 			cache.OrderCalculatorCache.CusNid = retailerList.CusNid;
 			IEnumerable<ItemRecord> itemRecords = from cusItemSale in wasSoldRecently
 			select cache.MobileDownload.ItemRecord(cusItemSale.ItemNid) into item
-			where item.IsCanSellItem(cache.OrderCalculatorCache, eOrderTypeOnMobileDevice.Order, false)
+			where item.IsCanSellItem(cache.OrderCalculatorCache, eOrderTypeOnMobileDevice.Presale, false)
 			select item;
 			// A null section admits items for any section of the list.
 			IEnumerable<ItemRecord> candidates = ListsAndLocationsService.GetCandidateItemsToAddToRetailerList(cache, retailerList, null, itemRecords);
@@ -300,7 +300,7 @@ namespace MobileDatabase
 		{
 			switch (sectionBy)
 			{
-			case eRetailerListSectionBy.All:
+			case eRetailerListSectionBy.Manual:
 				// All and DoNotSectionItems put every item in section 0, as do unknown values.
 				return (ItemRecord item) => 0;
 			case eRetailerListSectionBy.Brand:
@@ -311,7 +311,7 @@ namespace MobileDatabase
 				return (ItemRecord item) => item.PackageNid;
 			case eRetailerListSectionBy.Category:
 				return (ItemRecord item) => item.CategoryNid;
-			case eRetailerListSectionBy.DoNotSectionItems:
+			case eRetailerListSectionBy.NoSections:
 				return (ItemRecord item) => 0;
 			default:
 				return (ItemRecord item) => 0;
@@ -357,11 +357,11 @@ namespace MobileDatabase
 					continue;
 				}
 				AuthorizedItemStatus sellStatus = Order.GetSellStatus(cache.OrderCalculatorCache, item.ItemNid, true);
-				if (sellStatus != AuthorizedItemStatus.StatusOk)
+				if (sellStatus != AuthorizedItemStatus.OK)
 				{
 					continue;
 				}
-				bool employeeCanSell = cache.EmployeeCanSell(customer, item, eOrderTypeOnMobileDevice.Order);
+				bool employeeCanSell = cache.EmployeeCanSell(customer, item, eOrderTypeOnMobileDevice.Presale);
 				if (!employeeCanSell)
 				{
 					continue;
@@ -425,7 +425,7 @@ namespace MobileDatabase
 				// calculator cache is pointed at this customer first.
 				cache.OrderCalculatorCache.CusNid = retailerList.CusNid;
 				AuthorizedItemStatus sellStatus = Order.GetSellStatus(cache.OrderCalculatorCache, item.ItemNid, true);
-				if (sellStatus != AuthorizedItemStatus.StatusOk)
+				if (sellStatus != AuthorizedItemStatus.OK)
 				{
 					return false;
 				}
@@ -467,8 +467,8 @@ namespace MobileDatabase
 				return ListsAndLocationsService.ProductIsOkForSection(section, item.PackageNid);
 			case eRetailerListSectionBy.Category:
 				return ListsAndLocationsService.ProductIsOkForSection(section, item.CategoryNid);
-			case eRetailerListSectionBy.All:
-			case eRetailerListSectionBy.DoNotSectionItems:
+			case eRetailerListSectionBy.Manual:
+			case eRetailerListSectionBy.NoSections:
 				return true;
 			default:
 				// An unknown SectionBy value throws.

@@ -485,8 +485,8 @@ namespace MobileDatabase
 			public int CasesTodo { get; set; }
 			public int CasesDone { get; set; }
 
-			public sollevik.PctInt CasesPct { get { return new sollevik.PctInt(this.CasesDone, this.CasesTodo); } }
-			public sollevik.PctInt QtyPct { get { return new sollevik.PctInt(this.QtyDone, this.QtyTodo); } }
+			public sollevik.PctDecimal CasesPct { get { return new sollevik.PctDecimal(this.CasesDone, this.CasesTodo); } }
+			public sollevik.PctDecimal QtyPct { get { return new sollevik.PctDecimal(this.QtyDone, this.QtyTodo); } }
 		}
 
 		/// <summary>

@@ -46,6 +46,36 @@ namespace MobileDatabase
 
             return isValidValue;
         }
+
+        /// <summary>
+        /// The download sends some dates as whole seconds since 1 January 1970 (UTC); 0 or less
+        /// means no date and gives ShortDate.MinValue.
+        /// </summary>
+        public static sollevik.ShortDate ConvertDtSecsToShortDate(int dtSecs)
+        {
+            if (dtSecs <= 0)
+                return sollevik.ShortDate.MinValue;
+            return new sollevik.ShortDate(new System.DateTime(1970, 1, 1).AddSeconds(dtSecs));
+        }
+
+        /// <summary>
+        /// True when cusNid stands in text as a whole number, not as part of a longer one: 12 is
+        /// in "a12,b" but not in "a123".
+        /// </summary>
+        public static bool IsCustomerNidInString(string text, int cusNid)
+        {
+            if (string.IsNullOrEmpty(text))
+                return false;
+            string nid = cusNid.ToString(CultureInfo.InvariantCulture);
+            for (int ix = text.IndexOf(nid); ix >= 0; ix = text.IndexOf(nid, ix + 1))
+            {
+                bool digitBefore = ix > 0 && char.IsDigit(text[ix - 1]);
+                bool digitAfter = ix + nid.Length < text.Length && char.IsDigit(text[ix + nid.Length]);
+                if (!digitBefore && !digitAfter)
+                    return true;
+            }
+            return false;
+        }
     }
 
 }

@@ -183,7 +183,7 @@ namespace MobileDatabase
 			// Requests already answered in a prior upload are hidden, so each request is offered
 			// once per download.
 			var priorUploadedOrderRequestNids =
-				new HashSet<int>(priorMobileUploads.SelectMany(x =>
+				new System.Collections.Generic.HashSet<int>(priorMobileUploads.SelectMany(x =>
 					x.OrderRequestDeltas).Select(x => x.RequestNid));
 
 			return MobileDownload.AllOrderRequests.Where(
@@ -326,7 +326,7 @@ namespace MobileDatabase
 			foreach (int companyGroupNid in companyGroupNids)
 			{
 				foreach (CompanyGroupNote companyGroupNote in
-					MobileDownload.AllCompanyGroupNotes
+					MobileDownload.CompanyGroupNotes
 					.Where(x => x.CompanyGroupNid == companyGroupNid &&
 						(x.CusNid == 0 || x.CusNid == cusNid) &&
 						x.NoteType == noteType))
@@ -361,7 +361,7 @@ namespace MobileDatabase
 
 		public IEnumerable<CustomerNote> GetAllCustomerNotes(int cusNid)
 		{
-			HashSet<int> usedCustomerNoteNids = new HashSet<int>();
+			System.Collections.Generic.HashSet<int> usedCustomerNoteNids = new System.Collections.Generic.HashSet<int>();
 			// Uploaded notes follow the downloaded ones and later uploads follow earlier ones, so
 			// reversing puts the newest copy first; only the first copy of each RecNid is
 			// returned.
@@ -412,7 +412,7 @@ namespace MobileDatabase
 			currentOrder.PushOffDate = pushOffDate;
 			currentOrder.PushOffReason = pushOffNote;
 			currentOrder.SkipReason = pushOffNote;
-			currentOrder.OrderType = eOrderType.NotDelivery;
+			currentOrder.OrderType = eOrderType.DownloadedOrderToBeDelivered;
 
 			MobileUpload.AddOrReplaceOrder(
 				new OrderBlob(this, currentOrder, null));
@@ -433,7 +433,7 @@ namespace MobileDatabase
 			currentOrder.SkipReason = null;
 			// Un-pushing always restores the order type to Sold, whatever it was before the push
 			// off.
-			currentOrder.OrderType = eOrderType.Sold;
+			currentOrder.OrderType = eOrderType.DeliveryOfDownloadedOrder;
 
 			MobileUpload.AddOrReplaceOrder(
 				new OrderBlob(this, currentOrder, null));
@@ -473,7 +473,7 @@ namespace MobileDatabase
 		public IEnumerable<CusPaymentApply> GetPaymentApplies(
 			IEnumerable<int> toOrderNumbers)
 		{
-			HashSet<int> orderNumbers = new HashSet<int>(toOrderNumbers);
+			System.Collections.Generic.HashSet<int> orderNumbers = new System.Collections.Generic.HashSet<int>(toOrderNumbers);
 			return GetPaymentApplies().Where(x =>
 				x.ToOrderTicketNumber != null &&
 				orderNumbers.Contains(x.ToOrderTicketNumber.Value));
@@ -481,15 +481,14 @@ namespace MobileDatabase
 
 		public IEnumerable<CusPaymentApply> GetPaymentApplies(int cusPaymentNid)
 		{
-			// ToArray materializes all applies before filtering, so each call rebuilds every apply
-			// from the AR records.
+			// ToArray materializes all applies before filtering.
 			return GetPaymentApplies().ToArray().Where(x => x.FromCusPaymentNid == cusPaymentNid);
 		}
 
 		public IEnumerable<CusPaymentApply> GetPaymentApplies(
 			int toCusNid, IEnumerable<int> toOrderNumbers)
 		{
-			HashSet<int> orderNumbers = new HashSet<int>(toOrderNumbers);
+			System.Collections.Generic.HashSet<int> orderNumbers = new System.Collections.Generic.HashSet<int>(toOrderNumbers);
 
 			List<ArInfoRecord> cusArInfoRecords =
 				MobileDownload.Customer(toCusNid).ArInfoRecords;
@@ -506,23 +505,15 @@ namespace MobileDatabase
 				orderNumbers.Contains(x.ToOrderTicketNumber.Value)));
 		}
 
+		/// <summary>
+		/// The applies recorded in the uploads, oldest upload first (as MobileCache.14.cs's
+		/// compiled form of this method reads them).
+		/// </summary>
 		public IEnumerable<CusPaymentApply> GetPaymentApplies()
 		{
-			return MobileDownload.AllArInfoRecords.Select(arInfo =>
-				new CusPaymentApply()
-				{
-					FromCusPaymentNid = arInfo.CusPaymentNid,
-					ForRecNid = arInfo.RecNid,
-					ToCusChargeNid = arInfo.CusChargeNid ?? 0,
-					ToOrderTicketNumber = arInfo.OrderTicketNumber,
-					ToInvoiceNumber = arInfo.InvoiceNumber,
-					PaymentApply = arInfo.CusPayment,
-					CreditMemoApply = arInfo.CusCredit,
-					CreditMemoApplyDisc = arInfo.CusCredDisc,
-					PaymentApplyDisc = arInfo.CusPmtDisc,
-					CreditMemoApplyTax = arInfo.CorrectedTaxTotal,
-					PaymentApplyTax = 0,
-				});
+			foreach (MobileUpload upload in AllMobileUploads)
+				foreach (CusPaymentApply apply in upload.RecordedCusPaymentApplies)
+					yield return apply;
 		}
 
 		public IEnumerable<Order> GetUploadVendingPresells(
@@ -539,7 +530,7 @@ namespace MobileDatabase
 		public IEnumerable<OrderBlob> GetUploadVendingPresellBlobs(
 			int cusNid, int equipNid)
 		{
-			HashSet<int> orderNumbersAlreadyFound = new HashSet<int>();
+			System.Collections.Generic.HashSet<int> orderNumbersAlreadyFound = new System.Collections.Generic.HashSet<int>();
 			// Uploads are read newest first so the latest blob for each order number is the one
 			// returned; older copies are skipped.
 			foreach (MobileUpload upload in AllMobileUploads.Reverse())
@@ -556,15 +547,29 @@ namespace MobileDatabase
 			}
 		}
 
+		/// <summary>
+		/// The lines of the uploads' orders that the order gauntlet's auto-cut finds overcommitted,
+		/// with the quantity it would cut.
+		/// </summary>
 		public IEnumerable<OvercommittedQuantityInfo>
 			GetOvercommittedQuantities()
 		{
 			foreach (MobileUpload upload in AllMobileUploads)
 			{
-				foreach (OvercommittedQuantityInfo overcommittedQuantityInfo
-					in upload.OvercommittedQtyInfos)
+				foreach (OrderBlob orderBlob in upload.Orders)
 				{
-					yield return overcommittedQuantityInfo;
+					OrderCutMobile cut = new OrderGauntlet(this, orderBlob, null).GetAutoCutHelper();
+					if (cut == null) continue;
+					foreach (OrderCut.OrderLineWithCuts line in cut.OvercommittedLines())
+					{
+						yield return new OvercommittedQuantityInfo
+						{
+							ItemNid = line.OriginalLine.ItemNid,
+							OrderNumber = orderBlob.OrderNumber,
+							WhseNid = orderBlob.HostWhseNid,
+							QtyOvercommitted = line.OriginalLine.QtyOrdered - line.CutQtyOrdered
+						};
+					}
 				}
 			}
 		}

@@ -32,7 +32,7 @@ namespace MobileDatabase
 
 		public ShortDate GetEarliestDateForSalesHistory(Download.Customer customer)
 		{
-			return DateTime.Today.AddDays(-GetNumberOfSalesHistoryDays(customer));
+			return (ShortDate)DateTime.Today.AddDays(-GetNumberOfSalesHistoryDays(customer));
 		}
 
 		public IEnumerable<Download.CusItemSale> GetCusItemSalesSortedByOrderedDateCanSellOnly(Download.Customer customer, ShortDate earliestDate, eOrderTypeOnMobileDevice orderTypeOnMobileDevice)
@@ -71,7 +71,7 @@ namespace MobileDatabase
 
 			public ClockInRecord(MobileCache mobileCache, bool isClockIn)
 			{
-				MiretoDatabaseNumber = mobileCache.mobileDownload.HandheldRecord.MiretoDatabaseNumber;
+				MiretoDatabaseNumber = mobileCache.mobileDownload.HandheldRecord.RutherfordDatabaseNumber;
 				HandheldEmpNid = mobileCache.mobileDownload.HandheldRecord.HandheldEmpNid;
 				ClockInTime = DateTime.Now;
 				IsClockIn = isClockIn;

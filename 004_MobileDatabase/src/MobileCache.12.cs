@@ -6,7 +6,6 @@ namespace MobileDatabase
     using global::sollevik.PricingLogic; // Needed so the MobileCache class sees IDatabaseCache
     using System.Globalization;
     using System.IO;
-    using sollevik.PricingLogic.CodeRules;
     using global::sollevik;
 
     public partial class MobileCache : IDatabaseCache
@@ -99,16 +98,6 @@ namespace MobileDatabase
                         this.nNonServiceTicketsToUpload != 0;
                 }
             }
-        }
-
-        public class AllowedPaymentInfo
-        {
-            public bool AllowCheck { get; set; }
-            public bool AllowVoucher { get; set; }
-            public bool AllowCash { get; set; }
-            public bool AllowCoupon { get; set; }
-            public int PaymentNumber { get; set; }
-            public decimal? TotalRemainingToBePaid { get; set; }
         }
 
         public class VendMachineTicketStatus

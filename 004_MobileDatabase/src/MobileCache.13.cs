@@ -2,16 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik;
-using sollevik.Log;
 using sollevik.PricingLogic;
-using sollevik.PricingLogic.CommissionStatement;
-using sollevik.PricingLogic.Customers;
-using sollevik.PricingLogic.Marketing;
-using sollevik.PricingLogic.SalesPlanning;
-using sollevik.PricingLogic.Supplier;
-using sollevik.PricingLogic.Transfers;
-using sollevik.PricingLogic.UserAndConfigurableItems;
-using sollevik.PricingLogic.Vending;
 using sollevik.VendLib;
 using MobileDatabase.Download;
 
@@ -32,13 +23,13 @@ namespace MobileDatabase
         /// </summary>
         public IEnumerable<ItemTransfer> GetAndSubmitTransferUpdates()
         {
-            var ticketsFound = new HashSet<int>();
-            var ticketsViewed = new HashSet<int>();
+            var ticketsFound = new System.Collections.Generic.HashSet<int>();
+            var ticketsViewed = new System.Collections.Generic.HashSet<int>();
 
             // Only downloaded transfers still queued are considered. Any other status is left out,
             // and with none queued the method yields nothing.
             foreach( var itemTransferDownloaded in MobileDownload.GetItemTransfers( OrderCalculatorCache ) )
-                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.TransferQueued )
+                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.WaitingForConfirmation )
                     ticketsFound.Add( itemTransferDownloaded.TicketNumber );
 
             int numberOfTickets = ticketsFound.Count;
@@ -53,7 +44,7 @@ namespace MobileDatabase
                         ticketsViewed.Add( itemTransferUploaded.TicketNumber );
                         // Transfers in prior uploads with a queued ticket are reported as
                         // successful.
-                        itemTransferUploaded.HandheldTransferStatus = ItemTransfer.eTransferStatus.MobileTransferSuccessful;
+                        itemTransferUploaded.HandheldTransferStatus = ItemTransfer.eTransferStatus.Uploaded;
                         yield return itemTransferUploaded;
                     }
             }
@@ -66,19 +57,19 @@ namespace MobileDatabase
                 // A ticket in both a prior and the current upload is yielded twice. The current
                 // upload's copy comes later and is marked unsuccessful, so a caller applying
                 // results in order keeps this status.
-                itemTransferUploaded.HandheldTransferStatus = ItemTransfer.eTransferStatus.MobileTransferUnsuccessful;
+                itemTransferUploaded.HandheldTransferStatus = ItemTransfer.eTransferStatus.ReadyToUpload;
                 yield return itemTransferUploaded;
             }
 
             // The remaining were not found in currently cached route stops.  Must be in out of order route.
             foreach( var itemTransferDownloaded in MobileDownload.GetItemTransfers( OrderCalculatorCache ) )
-                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.TransferQueued
+                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.WaitingForConfirmation
                     && !ticketsViewed.Contains( itemTransferDownloaded.TicketNumber ) )
                 {
                     // A clone is yielded for tickets in neither upload, so setting the status does
                     // not alter the downloaded record.
                     var transfer = MobileDownload.GetItemTransferClone( OrderCalculatorCache, itemTransferDownloaded.TicketNumber );
-                    transfer.HandheldTransferStatus = ItemTransfer.eTransferStatus.MobileTransferQueued;
+                    transfer.HandheldTransferStatus = ItemTransfer.eTransferStatus.Unprocessed;
                     yield return transfer;
                 }
         }
@@ -164,76 +155,9 @@ namespace MobileDatabase
 
         #region QUANTS
                 
-        /// <summary>
-        /// Find closest NID that is able to satisfy at least the minimum restock amount
-        /// Used for server adjustments.
-        /// </summary>
-        public int FindSmallestAltPack( int itemNid )
-        {
-            var altPackRestockQtys = MobileDownload.GetAvailableAltPackRestockQuantities( OrderCalculatorCache, itemNid );
-            // -1 means no alternate pack is available.
-            if( altPackRestockQtys.Count < 1 )
-                return -1;
-
-            // The pack with the lowest restock quantity wins. If quantities tie, the stable LINQ
-            // ordering keeps the dictionary's enumeration order. For example, {12: 6, 15: 4}
-            // returns 15.
-            return ( from altPackRestockQty in altPackRestockQtys orderby altPackRestockQty.Value select altPackRestockQty.Key ).First();
-        }
-
         #endregion QUANTS
 
         #region VALIDATE
-        /// <summary>
-        /// Surely there is a better way than this book-keeping method,
-        /// but I don't know how to do it in LINQ!
-        /// </summary>
-        /// <param name="order">Will always be order session
-        /// because handheld cannot load/delete orders from database
-        /// like the back office can.
-        /// </param>
-        private IEnumerable<VendingParAndOrderLine> LinkSessionOrderLinesToVendingPars
-            ( Order order, int equipmentModelNid )
-        {
-            var mappedVendingPars = MobileDownload.WhereContentNotLoadedMap.VendingParNids ( equipmentModelNid );
-
-            // Sorting by nid makes the pairing positional: the lowest par nid goes with the first
-            // order line, the next with the second, and so on.
-            mappedVendingPars.Sort();
-
-            var orderLine = order.OrderLines.GetEnumerator();
-            var nextOrderLine = true;
-
-            foreach( var nid in mappedVendingPars )
-            {
-                // Each par advances the enumerator once. An order line with no items is skipped by
-                // one extra MoveNext, but only one, so two empty lines in a row leave an empty
-                // current line for the check below.
-                if( nextOrderLine )
-                    if( nextOrderLine = orderLine.MoveNext() )
-                        if( orderLine.Current != null )
-                            if( orderLine.Current.Items.Count < 1 )
-                                nextOrderLine = orderLine.MoveNext();
-
-                if( nextOrderLine )
-                    if( nextOrderLine = ( orderLine.Current != null ) && ( orderLine.Current.Items.Count > 0 ) )
-                    {
-                        // Only the first item of the line is paired. Any further items on the same
-                        // line are not reported.
-                        var itemNid = orderLine.Current.Items[0].ItemNid;
-                        var quantity = orderLine.Current.Items[0].PackagedQty;
-
-                        var record = MobileDownload.GetVendingParRecord( nid );
-
-                        yield return new VendingParAndOrderLine( record, orderLine.Current, itemNid, quantity );
-                    }
-                    else
-                        yield return new VendingParAndOrderLine( null, null, 0, 0 );
-                else
-                    yield return new VendingParAndOrderLine( null, null, 0, 0 );
-            }
-        }
-
         #endregion
     }
 }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using sollevik;
 using sollevik.PricingLogic;
-using sollevik.XLog;
 using Microsoft.VisualBasic;
 using System.Globalization;
-using sollevik.Data;
 
 
 namespace MobileDatabase

@@ -134,8 +134,8 @@ namespace MobileDatabase
                     // A group with no companies gives an empty array from the lookup, not null.
                     var y = this.MobileDownload.AllCompanies.Select(x => new { ReceivablesGroup = x.ReceivablesGroup, CompanyNid = x.RecNid }).ToLookup(x => x.ReceivablesGroup, x => x.CompanyNid);
                     _rgAllBlocked = this.MobileDownload.AllCompanies.Select(x => x.RecNid).ToArray();
-                    _rgGroup1Blocked = y[sollevik.eReceivablesGroup.Group_1].ToArray();
-                    _rgGroup2Blocked = y[sollevik.eReceivablesGroup.Group_2].ToArray();
+                    _rgGroup1Blocked = y[sollevik.eReceivablesGroup.ReceivablesGroup1].ToArray();
+                    _rgGroup2Blocked = y[sollevik.eReceivablesGroup.ReceivablesGroup2].ToArray();
                 }
             }
             else
@@ -212,30 +212,13 @@ namespace MobileDatabase
         }
 
         /// <summary>
-        /// Entries that do not parse as numbers are skipped silently. For example, "12, x,30"
-        /// yields 12 and 30, because int.TryParse accepts the leading space.
-        /// </summary>
-        private static IEnumerable<int> GetBlacklistedAltPackFamilyNids(string BlacklistedItems)
-        {
-            if (!string.IsNullOrWhiteSpace(BlacklistedItems))
-            {
-                foreach (string each_string in BlacklistedItems.Split(','))
-                {
-                    int each_int;
-                    if (int.TryParse(each_string, out each_int))
-                        yield return each_int;
-                }
-            }
-        }
-
-        /// <summary>
         /// Customers without the blacklist flag get an empty sequence, even if BlacklistedItems
         /// holds text.
         /// </summary>
         public IEnumerable<int> GetBlacklistedAltPackFamilyNids(int cusNid)
         {
             var cus = this.MobileDownload.Customer(cusNid);
-            if (!cus.IsBlackListFlagSet)
+            if (string.IsNullOrEmpty(cus.BlacklistedItems))
                 yield break;
 
             foreach (int i in MobileDatabase.MobileCache.GetBlacklistedAltPackFamilyNids(cus.BlacklistedItems))
@@ -416,18 +399,18 @@ namespace MobileDatabase
             // type is configured, since two nulls compare equal.
             if (orderBlob.OrderTypeNid == this.MobileDownload.HandheldRecord.DirectSwapOrderTypeNid && this.MobileDownload.HandheldRecord.DirectSwapOrderTypeNid != null)
                 return r.eOrderTypeOnMobileDevice.DirectSwap;
-            if (orderBlob.OrderType == r.eOrderType.Transfer)
+            if (orderBlob.OrderType == r.eOrderType.OrderRequest)
             {
                 if (orderBlob.IsHotShot)
-                    return r.eOrderTypeOnMobileDevice.InWhseTransfer;
+                    return r.eOrderTypeOnMobileDevice.HotShotOrderRequest;
                 else
-                    return r.eOrderTypeOnMobileDevice.TruckToTruck;
+                    return r.eOrderTypeOnMobileDevice.OrderRequest;
             }
-            if (orderBlob.OrderType == r.eOrderType.Presell)
-                return r.eOrderTypeOnMobileDevice.Presell;
-            if (orderBlob.OrderType == r.eOrderType.Will_Call)
-                return r.eOrderTypeOnMobileDevice.WillCall;
-            if (orderBlob.OrderType == r.eOrderType.Purchase_Order || orderBlob.OrderType == r.eOrderType.Mobile_Picked)
+            if (orderBlob.OrderType == r.eOrderType.FreshPresellOrder)
+                return r.eOrderTypeOnMobileDevice.Presale;
+            if (orderBlob.OrderType == r.eOrderType.FreshOfftruckOrder)
+                return r.eOrderTypeOnMobileDevice.Offtruck;
+            if (orderBlob.OrderType == r.eOrderType.OrderToPick || orderBlob.OrderType == r.eOrderType.OrderToPickAndDeliver)
                 return r.eOrderTypeOnMobileDevice.Delivery;
             // Any order type not handled above throws here, so a new eOrderType value needs a
             // branch in this method and in the overload below.
@@ -446,18 +429,18 @@ namespace MobileDatabase
                 return r.eOrderTypeOnMobileDevice.InMarket;
             if (order.OrderTypeNid == this.MobileDownload.HandheldRecord.DirectSwapOrderTypeNid && this.MobileDownload.HandheldRecord.DirectSwapOrderTypeNid != null)
                 return r.eOrderTypeOnMobileDevice.DirectSwap;
-            if (order.OrderType == r.eOrderType.Transfer)
+            if (order.OrderType == r.eOrderType.OrderRequest)
             {
                 if (order.IsHotShot)
-                    return r.eOrderTypeOnMobileDevice.InWhseTransfer;
+                    return r.eOrderTypeOnMobileDevice.HotShotOrderRequest;
                 else
-                    return r.eOrderTypeOnMobileDevice.TruckToTruck;
+                    return r.eOrderTypeOnMobileDevice.OrderRequest;
             }
-            if (order.OrderType == r.eOrderType.Presell)
-                return r.eOrderTypeOnMobileDevice.Presell;
-            if (order.OrderType == r.eOrderType.Will_Call)
-                return r.eOrderTypeOnMobileDevice.WillCall;
-            if (order.OrderType == r.eOrderType.Purchase_Order || order.OrderType == r.eOrderType.Mobile_Picked)
+            if (order.OrderType == r.eOrderType.FreshPresellOrder)
+                return r.eOrderTypeOnMobileDevice.Presale;
+            if (order.OrderType == r.eOrderType.FreshOfftruckOrder)
+                return r.eOrderTypeOnMobileDevice.Offtruck;
+            if (order.OrderType == r.eOrderType.OrderToPick || order.OrderType == r.eOrderType.OrderToPickAndDeliver)
                 return r.eOrderTypeOnMobileDevice.Delivery;
             throw new ArgumentException(String.Format("Order #{0} OrderType={1}", order.OrderNumber, order.OrderType));
         }
@@ -544,16 +527,16 @@ namespace MobileDatabase
             r.AuthorizedItemStatus ret = orderCalculatorCache.GetSellStatus(itemNid, CheckLiquorLicenseAndPermitRestrictions);
             // The pricing status is relaxed when a licence number is on file, and only the exact
             // text "Not on file" counts as missing.
-            if (ret == r.AuthorizedItemStatus.AUTHORIZED_BECAUSE_LIQUORLICENSE_NOT_AVAILABLE)  // "Not authorized because license not available"
+            if (ret == r.AuthorizedItemStatus.MissingLiquorLicense)  // "Not authorized because license not available"
                 if (UpdatableCustomerRecord.GetLiquorLicenseNumber(cusNid) != "Not on file")
-                    ret = r.AuthorizedItemStatus.Authorized;
+                    ret = r.AuthorizedItemStatus.OK;
 
             // The grace period applies only to customers flagged for it; otherwise it is zero
             // days.
             int gp = this.MobileDownload.Customer(cusNid).HasExpirationGracePeriod ? this.MobileDownload.HandheldRecord.LiquorLicenseExpirationGracePeriod : 0;
-            if (ret == r.AuthorizedItemStatus.NOT_AUTHORIZED_BECAUSE_COLOT_IN_EFFECT)  // "Not authorized because COLOT in effect"
+            if (ret == r.AuthorizedItemStatus.ExpiredLiquorLicense)  // "Not authorized because COLOT in effect"
                 if (UpdatableCustomerRecord.GetLiquorLicenseExpirationDate(cusNid).AddDays(gp) >= (DateTime) orderCalculatorCache.ShipDate) 
-                    ret = r.AuthorizedItemStatus.Authorized;
+                    ret = r.AuthorizedItemStatus.OK;
 
             return ret;
 
@@ -599,13 +582,17 @@ namespace MobileDatabase
 
         private static void SetUploadStatus(object sender, string FileName, eMobileUploadStatus UploadStatus, bool IsBackup)
         {
-            // The first two bytes of the file are overwritten in place with "@O", "@C" or "@F" in
-            // UTF-8; the rest of the file is left as is. FileMode.Open throws if the file is
-            // missing, and that failure goes to ExecWithRetryEvent.
+            // The first two bytes of the text (after the UTF-8 byte-order mark the upload is
+            // written with) are overwritten in place with "@O", "@C" or "@F" in UTF-8; the rest
+            // of the file is left as is. FileMode.Open throws if the file is missing, and that
+            // failure goes to ExecWithRetryEvent.
             ExecWithRetryEvent(sender, IsBackup, delegate()
             {
                 using (System.IO.FileStream fs = new System.IO.FileStream(FileName, System.IO.FileMode.Open))
                 {
+                    byte[] bom = new byte[3];
+                    if (fs.Read(bom, 0, 3) != 3 || bom[0] != 0xEF || bom[1] != 0xBB || bom[2] != 0xBF)
+                        fs.Position = 0;
                     string s;
                     switch (UploadStatus)
                     {
@@ -745,14 +732,23 @@ namespace MobileDatabase
             return contacts.ToArray();
         }
 
+        /// <summary>
+        /// One entry per contact of the customer, with the edits recorded on the handheld.
+        /// </summary>
         public IEnumerable<MobileContact> GetMobileContacts(int cusNid, MobileDatabase.Download.Employee currentEmployee)
         {
-            foreach (var cr in this.MobileDownload.Customer(cusNid).Contacts.Where(x => x.Visible))
+            foreach (var cr in GetUpdatableContactRecords(cusNid))
             {
-                MobileDatabase.Download.Employee emp = null;
-                if (cr.EmpNid != 0)
-                    emp = this.mobileDownload.Employee(cr.EmpNid);
-                yield return new MobileContact(cr, emp);
+                yield return new MobileContact
+                {
+                    Name = cr.ContactName,
+                    Role = cr.ContactTitle,
+                    AdditionalInfo = MobileContact.GetCustomerAdditionalInfo(cr),
+                    PrimaryPhoneNumber = cr.PhoneNumber,
+                    SecondaryPhoneNumber = cr.PhoneNumber2,
+                    EmailAddress = cr.Email,
+                    CustomerContactOrNull = cr
+                };
             }
         }
 

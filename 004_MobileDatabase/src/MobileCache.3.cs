@@ -7,12 +7,8 @@ using System.Text;
 using CommonTypes;
 using sollevik;
 using sollevik.PricingLogic;
-using LibVend;
 using MobileDatabase.Download;
 using MobileDatabase.Upload;
-using PricingLogic;
-using SyncSuiteClient;
-using VRS;
 
 namespace MobileDatabase {
     public partial class MobileCache : IDatabaseCache {
@@ -24,7 +20,7 @@ namespace MobileDatabase {
             int[] result;
             // An invalid UPC is retried through the string overload with its text form.
             if( !upc.IsValid ) result = GetBarcodeItemNidsOrDefault(upc.ToString(), searchSkinnyItems, allAvailableItemNids);
-            else result = mobileDownload.GetBarcodeItemNids(upc, searchSkinnyItems, allAvailableItemNids).Distinct().ToArray();
+            else result = mobileDownload.AllItemNidsForUpc(upc, searchSkinnyItems, allAvailableItemNids).Distinct().ToArray();
             // Callers get null rather than an empty array when nothing matches.
             return result.SafeLength() == 0 ? null : result;
         }
@@ -308,20 +304,6 @@ namespace MobileDatabase {
         }
 
         /// <summary>
-        /// Downloaded objectives are read from nid -2 upward until the lookup returns its "unknown
-        /// Objective" placeholder description. The nids must therefore be contiguous; a gap ends
-        /// the list early. Recorded objectives from all uploads follow.
-        /// </summary>
-        public IEnumerable<Objective> GetAllObjectives() {
-            for (var i = -2; true; ++i) {
-                var obj = mobileDownload.ObjectiveByNid(i);
-                if (obj.Description == "unknown Objective " + i) break;
-                yield return obj;
-            }
-            foreach (var obj in AllMobileUploads.SelectMany(x => x.RecordedObjectives)) yield return obj;
-        }
-
-        /// <summary>
         /// Temp numbers continue from the highest already used across all uploads, starting at 1,
         /// so numbers stay unique across the day's uploads.
         /// </summary>
@@ -362,7 +344,7 @@ namespace MobileDatabase {
 
             // Sets a global: the price scale is four decimals only when line prices use 4, and two
             // otherwise.
-            if( setMoneyXDecimals ) MoneyX.Decimals = NumberOfDecimalsInLineItemPrices == 4 ? MoneyX.eDecimals.Four : MoneyX.eDecimals.Two;
+            if( setMoneyXDecimals ) MoneyX.Decimals = NumberOfDecimalsInLineItemPrices == 4 ? MoneyX.eDecimals.four : MoneyX.eDecimals.two;
             MobileDevice.InitializeSyncData(mobileDownload);
 
             _loggedInEmpNid = this.MobileDownload.HandheldRecord.HandheldEmpNid;

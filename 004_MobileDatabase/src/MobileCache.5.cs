@@ -53,7 +53,7 @@ using MobileDatabase.Download;
                 return numScheduledEvents;
             }
 
-            public static IEnumerable<CusEvent> GetCustomerScheduledEvents(MobileCache mobileCache, int cusNid, eTask[] tasks)
+            public static IEnumerable<CusEvent> GetCustomerScheduledEvents(MobileCache mobileCache, int cusNid, params eTask[] tasks)
             {
                 // The task filter runs after ordering, so the filtered result keeps the schedule
                 // order.
@@ -272,7 +272,7 @@ using MobileDatabase.Download;
 				    customer.IsOffPremise,
 				    customer.UseSecondaryContainerDeposits,
 				    customer.EligibleForAutoCOD,
-				    customer.LiquorLicenseExpirationDate,
+				    (ShortDate)customer.LiquorLicenseExpirationDate,
 				    customer.HasExpirationGracePeriod,
 				    customer.CountyNid,
 				    customer.HoldCodeNid,
@@ -686,24 +686,6 @@ using MobileDatabase.Download;
 				list.Add (PromoSectionNid);
 				return GetPromoItems (list);
 			}
-
-            public IEnumerable<PromoItem> GetPromoItems (List<int> promoSectionNids)
-            {
-				foreach (int promoSectionNid in promoSectionNids) {
-					var mobilePromoSectionRecord = mobileDownload.PromoSectionRecord (promoSectionNid);
-					// Items are produced in the order of the item records, not the order of the
-					// section's nid list. Only items that exist in the download are returned.
-					foreach (int itemNid in mobileDownload.AllItemRecords.Select (x => x.RecNid)) {
-						if (mobilePromoSectionRecord.ItemNids.Contains (itemNid)) {
-							yield return new PromoItem ()
-							{
-								PromoSectionNid = promoSectionNid,
-								ItemNid = itemNid,
-							};
-						}
-					}
-				}
-            }
 
 			public List<int> GetPromoSectionNids (int pricingParentNid, ShortDate earliestShipDate)
 			{

@@ -165,16 +165,6 @@ namespace MobileDatabase {
 			return data;
 		}
 
-		/// <summary>
-		/// This is an iterator, so the schedule lookup runs when the result is enumerated, not when
-		/// the method is called, and runs again on each enumeration.
-		/// </summary>
-		public IEnumerable<CachedTaxScheduleDetail> GetTaxScheduleDetails(int taxScheduleNid) {
-			foreach (var rec in this.MobileDownload.GetTaxScheduleDetails(taxScheduleNid)) {
-				yield return new CachedTaxScheduleDetail(rec.TaxClassNid, rec.Rate, rec.IsPerCase, rec.EffectiveDate);
-			}
-		}
-
 		public bool IsOhioTaxPluginInstalled {
 			get { return this.MobileDownload.HandheldRecord.IsOhioTaxPluginInstalled; }
 		}

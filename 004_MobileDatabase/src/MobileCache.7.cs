@@ -737,7 +737,7 @@ namespace MobileDatabase
 
             // The Mobile Payments that have been given to this customer
             var payments = GetAllMobilePayments().Where(x => x.CusNid == CusNid);
-            var paymentsTotal = payments.Sum(x => x.PayAmt);
+            var paymentsTotal = payments.Sum(x => x.PaymentAmount);
 
             var pendingAdjustment = pendingOrderCreditBalance - downloadedCharges;
             // Prior balance = AR balance + (pending credit balance - downloaded charges) + charges

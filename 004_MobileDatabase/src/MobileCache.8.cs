@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik;
-using sollevik.DateTimeValidation;
 using sollevik.PricingLogic;
-using sollevik.UpdateFromClient;
 using sollevik.VendLib;
 using MobileDatabase.Download;
 using MobileDatabase.Upload;
@@ -370,13 +368,13 @@ namespace MobileDatabase
                 case eRetailerListSectionBy.Country:
                     return mobileDownload.Country(RetailerListSection.SectionRecNid).RecName;
 
-                case eRetailerListSectionBy.ManualSection:
+                case eRetailerListSectionBy.Manual:
                     return RetailerListSection.ManualSectionName;
 
                 case eRetailerListSectionBy.Package:
                     return mobileDownload.Package(RetailerListSection.SectionRecNid).RecName;
 
-                case eRetailerListSectionBy.PackageCategory:
+                case eRetailerListSectionBy.Category:
                     return mobileDownload.Category(RetailerListSection.SectionRecNid).RecName;
 
                 default:
@@ -395,7 +393,7 @@ namespace MobileDatabase
             {
             // A type nid of 0 is treated as a manual order list, with no lookup.
             if (RetailerListTypeNid == 0)
-                return eRetailerListCategory.ManualOrder;
+                return eRetailerListCategory.IsList;
 
             return MobileDownload.RetailerListType(RetailerListTypeNid).RetailerListCategory;
             }
@@ -433,7 +431,7 @@ namespace MobileDatabase
                 .SelectMany(upload => upload.CustomerRetailPlanograms)
                 .Concat(MobileDownload.AllCustomerRetailPlanograms);
 
-            var witnessedRetailPlanogramNids = new HashSet<int>();
+            var witnessedRetailPlanogramNids = new System.Collections.Generic.HashSet<int>();
 
             // Entries come newest upload first and the download last, so the first entry seen for
             // each planogram nid wins and older copies of the same planogram are dropped.
@@ -469,7 +467,7 @@ namespace MobileDatabase
                 .SelectMany(upload => upload.DisplayLocations)
                 .Concat(MobileDownload.AllDisplayLocations);
 
-            var witnessedDisplayLocationNids = new HashSet<int>();
+            var witnessedDisplayLocationNids = new System.Collections.Generic.HashSet<int>();
 
             // The newest copy of each display location wins: the HashSet keeps only the first
             // occurrence of a nid while walking uploads newest first, then the download.
@@ -592,6 +590,13 @@ namespace MobileDatabase
             }
 
 
+        /// <summary>
+        /// Pairs the order with the vend product set of its warehouse (as MobileCache.14.cs's
+        /// compiled form of this method does): an empty order gets one new zero line per family
+        /// of the set (the family itself when the model fills in cases, else its smallest pack);
+        /// an order with lines is paired with the set by position, and only when the counts
+        /// match. Product sets carry no pars, so each par reads 0 units.
+        /// </summary>
         public IEnumerable<VendingParAndOrderLine> PopulateOrderAndGetParsFromVendProductSet(Order order, int equipmentModelNid)
             {
             if (IsVendingPluginInstalled == false)
@@ -599,22 +604,28 @@ namespace MobileDatabase
                 yield break;
                 }
 
-            var vendPSNArray = MobileDownload.VendProductSetNidsForEquipmentModel(equipmentModelNid);
+            bool fillInCases = MobileDownload.EquipmentModel(equipmentModelNid).VendFillsAreInCases;
+            int productSetNid = GetVendProductSetNid(order.HostWhseNid);
+            var entries = GetProductSetAltPackFamilyNidSet(productSetNid, false)
+                .Select(x => new { ItemNid = fillInCases ? x : FindSmallestAltPack(x), Par = 0 }).ToArray();
 
-            // At most 19 product sets are read (indexes 0 to 18), and fewer when the array is
-            // shorter. A zero entry is skipped, so unused slots produce no pars.
-            for (int i = 0; (i <= 18) && (vendPSNArray.Length > i); i++)
+            if (!order.OrderLines.Any())
                 {
-                int vendProductSetNid = vendPSNArray[i];
-
-                if (vendProductSetNid != 0)
+                foreach (var entry in entries)
                     {
-                    foreach (VendingParAndOrderLine parProdAndOrderLine in
-                        order.createVendingPars(MobileDownload.VendProductSet(vendProductSetNid), 1))
-                        {
-                        yield return parProdAndOrderLine;
-                        }
+                    var line = order.AddOrderLine(fillInCases ? MobileDownload.ItemRecord(entry.ItemNid).AltPackFamilyNid : entry.ItemNid, 0, 0);
+                    yield return new VendingParAndOrderLine { Line = line, Par = string.Format("{0} units", entry.Par) };
                     }
+                yield break;
+                }
+
+            if (order.OrderLines.Count != entries.Length)
+                {
+                yield break;
+                }
+            for (int i = 0; i < order.OrderLines.Count; i++)
+                {
+                yield return new VendingParAndOrderLine { Line = order.OrderLines[i], Par = string.Format("{0} units", entries[i].Par) };
                 }
             }
 

@@ -5,11 +5,7 @@ using System.Linq;
 using sollevik;
 using sollevik.PricingLogic;
 using MobileDatabase.Download;
-using sollevik.CommonTypes;
-using sollevik.CommonHelpers;
 using CommonTypes;
-using PricingLogic.PricingEngine.MnM;
-using PricingLogic.PricingEngine.ContractPricing;
 using sollevik.VendLib;
 
 namespace MobileDatabase
@@ -166,7 +162,7 @@ namespace MobileDatabase
                 x != null &&
                 x.IsDeliveryAdjustmentReasonFlag &&
                 x.RecNid != mobileDownload.HandheldRecord.OTLDeliveryAdjustmentNid &&
-                x.RecNid != mobileDownload.HandheldRecord.RenrariaDeliveryAdjustmentReasonNid &&
+                x.RecNid != mobileDownload.HandheldRecord.SofteonDeliveryAdjustmentReasonNid &&
                 !x.NotForUseOnMobileDevices);
         }
 
@@ -196,7 +192,7 @@ namespace MobileDatabase
             return mobileDownload.AllItemWriteoffReasons.Where(x =>
                 x != null &&
                 x.RecNid != mobileDownload.HandheldRecord.OTLDeliveryAdjustmentNid &&
-                x.RecNid != mobileDownload.HandheldRecord.RenrariaDeliveryAdjustmentReasonNid &&
+                x.RecNid != mobileDownload.HandheldRecord.SofteonDeliveryAdjustmentReasonNid &&
                 !x.NotForUseOnMobileDevices &&
                 x.IsValidReturnReasonForItemAndCustomer(this, altPackFamilyNid, cusNid))
                 .OrderBy(x => x.RecName);
@@ -208,7 +204,7 @@ namespace MobileDatabase
             if (reason == null) return false;
             if (!reason.IsReturnReasonFlag) return false;
             if (reason.RecNid == mobileDownload.HandheldRecord.OTLDeliveryAdjustmentNid) return false;
-            if (reason.RecNid == mobileDownload.HandheldRecord.RenrariaDeliveryAdjustmentReasonNid) return false;
+            if (reason.RecNid == mobileDownload.HandheldRecord.SofteonDeliveryAdjustmentReasonNid) return false;
             if (reason.NotForUseOnMobileDevices) return false;
 
             return true;
@@ -225,7 +221,7 @@ namespace MobileDatabase
                 !x.IsDeliveryAdjustmentReasonFlag &&
                 !x.IsReturnReasonFlag &&
                 x.RecNid != mobileDownload.HandheldRecord.OTLDeliveryAdjustmentNid &&
-                x.RecNid != mobileDownload.HandheldRecord.RenrariaDeliveryAdjustmentReasonNid &&
+                x.RecNid != mobileDownload.HandheldRecord.SofteonDeliveryAdjustmentReasonNid &&
                 !x.NotForUseOnMobileDevices);
         }
 
@@ -340,25 +336,35 @@ namespace MobileDatabase
 
         }
 
+        /// <summary>
+        /// The rows of the named download table (as MobileCache.14.cs's compiled form of this
+        /// method lists them): only the selected nids, or every row when SelectedNids is null;
+        /// items only as the heads of their alt pack families. Unknown table names give nothing.
+        /// </summary>
         public IEnumerable<RecNidAndRecName> GetUxSurveyRecordChoices(string TableName, RecNidSet SelectedNids)
         {
-            // The table name check sits inside the query, so any table other than "Brands" yields
-            // an empty sequence. The query is lazy, so SelectedNids is read when the result is
-            // enumerated. A brand counts as selected if either its own nid or its AltPackFamilyNid
-            // is in the set.
-            return from x in mobileDownload.AllBrandRecords
-                   where TableName == "Brands"
-                   where x.FamilyBrandFlag
-                   orderby x.RecName
-                   let selected = SelectedNids.Contains(x.RecNid) || SelectedNids.Contains(x.AltPackFamilyNid)
-                   select new RecNidAndRecName
-                   {
-                       RecNid = x.RecNid,
-                       RecName = x.RecName,
-                       RecLabel = x.RecName,
-                       IsSelected = selected,
-                       IsCheck = true
-                   };
+            IEnumerable<PlusOptionRecord> records;
+            switch (TableName)
+            {
+                case "Brands": records = mobileDownload.AllBrands; break;
+                case "Packages": records = mobileDownload.AllPackages; break;
+                case "Items": records = mobileDownload.AllItemRecords.Where(x => x.RecNid == x.AltPackFamilyNid); break;
+                case "Employees": records = mobileDownload.AllEmployees; break;
+                case "Categories": records = mobileDownload.AllCategories; break;
+                case "Manufacturers": records = mobileDownload.AllManufacturers; break;
+                case "EquipmentTypes": records = mobileDownload.AllEquipmentTypes; break;
+                case "EquipmentModels": records = mobileDownload.AllEquipmentModels; break;
+                case "Equipment": records = mobileDownload.AllEquipment; break;
+                case "Chains": records = mobileDownload.AllFamilyMajorAccounts; break;
+                case "SalesChannels": records = mobileDownload.AllSalesChannels; break;
+                case "GeographicAreas": records = mobileDownload.AllGeographicAreas; break;
+                default: yield break;
+            }
+            foreach (var x in records)
+            {
+                if (ReferenceEquals(SelectedNids, null) || SelectedNids.Contains(x.RecNid))
+                    yield return new RecNidAndRecName(x.RecNid, x.RecName);
+            }
         }
 
         public string GetUxSurveyRecordName(string TableName, int RecNid)

@@ -34,7 +34,7 @@ namespace MobileDatabase
                 string itemNidCsv = rr.FetchField(new StringBuilder());
                 if (!string.IsNullOrEmpty(itemNidCsv))
                     ItemNids = new RecNidSet(itemNidCsv
-                        .Split(Constants.COMMA)
+                        .Split(',')
                         .Select(x => int.Parse(x, CultureInfo.InvariantCulture))
                         .Where(x => x > 0));
                 else

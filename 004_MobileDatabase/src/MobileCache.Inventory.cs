@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using sollevik;
-using sollevik.Data;
 using MobileDatabase.Download;
 using MobileDatabase.Upload;
 

@@ -248,7 +248,7 @@ namespace MobileDatabase
             {
                 filterItemNids = itemNids.SelectMany((x) => GetAltPackNids(x)).ToArray();
             }
-            var records = new CustomerItemHistory(this, cusNid, filterItemNids, activeOrderNumber);
+            var records = new CustomerItemHistory(this, cusNid, filterItemNids, activeOrderNumber, null);
             return records;
         }
 

@@ -34,7 +34,7 @@ namespace MobileDatabase {
             MobileEventSummary.SetLoggedInEmpNid(_loggedInEmpNid);
         }
 
-        public String MiretoDatabaseNumber { get { return mobileDownload.HandheldRecord.MiretoDatabaseNumber; } }
+        public String RutherfordDatabaseNumber { get { return mobileDownload.HandheldRecord.RutherfordDatabaseNumber; } }
 
         public static event EventHandler<MobileCacheErrorEventArgs> ErrorHandler;
 
@@ -102,7 +102,7 @@ namespace MobileDatabase {
         public UploadabilityInfo UploadabilityInfo {
             get {
                 if ( _uploadabilityInfo == null) {
-                    _uploadabilityInfo = new UploadabilityInfo( this, App == eoTouchApp.Merchandising, App == eoTouchApp.Scratchpad );
+                    _uploadabilityInfo = new UploadabilityInfo( this, App == eoTouchApp.Merchandiser, App == eoTouchApp.None );
                 }
                 return _uploadabilityInfo;
             }
@@ -115,7 +115,7 @@ namespace MobileDatabase {
         public void AddOrReplaceRetailerLists( params sollevik.RetailerList[] retailLists ) {
             // Each list is converted to its cache form before being stored, and the parameter is
             // reused to hold the converted array.
-            retailLists = ( retailLists.Select( list => list.AsCacheRetailerList() ).ToArray() );
+            retailLists = ( retailLists.Select( list => Disambiguate( list ) ).ToArray() );
             MobileUpload.AddOrReplaceRetailerLists( retailLists );
         }
 
@@ -133,7 +133,7 @@ namespace MobileDatabase {
             // Only the most recent record counts, and only when it belongs to this database number
             // and handheld employee; a record left by another employee gives false.
             return record != null && 
-                record.MiretoDatabaseNumber == mobileDownload.HandheldRecord.MiretoDatabaseNumber &&
+                record.MiretoDatabaseNumber == mobileDownload.HandheldRecord.RutherfordDatabaseNumber &&
                 record.HandheldEmpNid == mobileDownload.HandheldRecord.HandheldEmpNid &&
                 record.IsClockIn;
         }
@@ -145,7 +145,7 @@ namespace MobileDatabase {
         public bool IsClockedOut() {
             var record = ClockInRecord.GetLastClockInRecord();
             return record != null &&
-                record.MiretoDatabaseNumber == mobileDownload.HandheldRecord.MiretoDatabaseNumber &&
+                record.MiretoDatabaseNumber == mobileDownload.HandheldRecord.RutherfordDatabaseNumber &&
                 record.HandheldEmpNid == mobileDownload.HandheldRecord.HandheldEmpNid &&
                 !record.IsClockIn;
         }

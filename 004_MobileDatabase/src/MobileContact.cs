@@ -57,25 +57,25 @@ namespace MobileDatabase
         {
             switch (assignment.Task)
             {
-                case eTask.Sales: // Sales Rep.
+                case eTask.Presell: // Sales Rep.
                     string salesText = eoLocale.GetText("Sales rep") + GetSalesProductClassesText(cache, customer, employee);
                     return salesText;
                 case eTask.InsideSales: // Inside
                     string inSalesText = eoLocale.GetText("Inside sales rep") + GetSalesProductClassesText(cache, customer, employee);
                     return inSalesText;
-                case eTask.OffTruckSales: // Off-Truck
+                case eTask.OffTruck: // Off-Truck
                     string offTruckText = eoLocale.GetText("Off-truck sales") + GetSalesProductClassesText(cache, customer, employee);
                     return offTruckText;
-                case eTask.Driver: // Driver
+                case eTask.DeliverPresoldOrder: // Driver
                     string driverText = eoLocale.GetText("Delivery driver") + GetDriverProductClassesText(cache, customer, employee);
                     return driverText;
-                case eTask.AltDriver: // Alt.
+                case eTask.AlternateDeliveryDriver: // Alt.
                     string altDriverText = eoLocale.GetText("Alternate driver") + GetDriverProductClassesText(cache, customer, employee);
                     return altDriverText;
                 case eTask.Merchandiser: // Merchandiser
                     string merchandiserText = eoLocale.GetText("Merchandiser");
                     return merchandiserText;
-                case eTask.Vend: // Vend Driver
+                case eTask.VendingDriver: // Vend Driver
                     string vendDriverText = eoLocale.GetText("Vend driver") + GetDriverProductClassesText(cache, customer, employee);
                     return vendDriverText;
                 default:

@@ -132,7 +132,7 @@ namespace MobileDatabase
                 minimumPrice =
                     RetailPriceHelper.GetOhioMinimumRetailPrice(
                         _mobileCache.MobileDownload.HandheldRecord.IsOhioTaxPluginInstalled,
-                        _mobileCache.MobileDownload.HandheldRecord.CuyahogaSpecialHandling,
+                        _mobileCache.MobileDownload.HandheldRecord.DradavanSpecialHandling,
                         item, _mobileCache.MobileDownload.Customer(CusNid).SinTaxSpecialHandling,
                         brand.BrandBeverageType, netPrice, splitCaseCharge);
             }
@@ -311,18 +311,18 @@ namespace MobileDatabase.Download
         public bool IsEFT
         {
             get {
-                return ((PaymentProcessing == ePaymentProcessing.EnhancedACHSTP) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CTP) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_PPD) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_IAT) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CTP_IAT) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_Plus) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_Plus_IAT) ||
-                        (PaymentProcessing == ePaymentProcessing.NachaACH_PPD_Plus) ||
-                        (PaymentProcessing == ePaymentProcessing.EnhancedACHHSD) ||
-                        (PaymentProcessing == ePaymentProcessing.Legacy_ACHSTP_HSD)); 
+                return ((PaymentProcessing == ePaymentProcessing.Fintech) ||
+                        (PaymentProcessing == ePaymentProcessing.Nacha) ||
+                        (PaymentProcessing == ePaymentProcessing.UffSend) ||
+                        (PaymentProcessing == ePaymentProcessing.UffReceive) ||
+                        (PaymentProcessing == ePaymentProcessing.Uff) ||
+                        (PaymentProcessing == ePaymentProcessing.X12Send) ||
+                        (PaymentProcessing == ePaymentProcessing.X12Receive) ||
+                        (PaymentProcessing == ePaymentProcessing.X12) ||
+                        (PaymentProcessing == ePaymentProcessing.CokeFintech) ||
+                        (PaymentProcessing == ePaymentProcessing.iControl) ||
+                        (PaymentProcessing == ePaymentProcessing.AB_BofA) ||
+                        (PaymentProcessing == ePaymentProcessing.AB)); 
             }
         }
         public bool IsCharge { get; private set; }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
-using System.Web.Services.Protocols;
 using MobileDatabase.Download;
 using sollevik;
 
@@ -86,8 +85,6 @@ namespace MobileDatabase
 
 		// HandheldPresellerMaySellBeer and Wine
 		// These dev controls can limit a preseller's ability to see beer or wine in the presell product set
-		bool? _lazyHandheldPresellerMaySellBeer;
-		bool? _lazyHandheldPresellerMaySellWine;
 		/// <summary>
 		/// Each flag is computed once from the preseller-limited items and then cached. If the
 		/// product set has no beer items, this is false.
@@ -207,7 +204,6 @@ namespace MobileDatabase
 
 		public HandheldRecord[] AllHandheldRecords { get; private set; }
 
-		int[] _lazyMinionEmpNids;
 		/// <summary>
 		/// Caches the result for the life of this object. The cache is never cleared here, so later
 		/// changes to customers or events are not seen.
@@ -229,7 +225,7 @@ namespace MobileDatabase
 				// Fetch-task customer events. An employee in ReportsToEmpNids who appears in
 				// neither is dropped.
 				var customerSlsEmpNids  = AllCustomers.Select(x => x.SlsEmpNid).Where(x => x > 0).Distinct().ToArray();
-				var eventOwnerEmpNids   =  AllCustomers.SelectMany(x => x.GetEvents(this).CustomerEvents).Where(x => x.Task == eTask.Fetch).Select(x => x.EmpNid).Distinct().ToArray();
+				var eventOwnerEmpNids   =  AllCustomers.SelectMany(x => x.GetEvents(this).CustomerEvents).Where(x => x.Task == eTask.Presell).Select(x => x.EmpNid).Distinct().ToArray();
 
 				// The filter runs against ReportsToEmpNids, so the result can only shrink the
 				// allowed list and never add to it. For example, if ReportsTo is {5,7,9} and the

@@ -1,6 +1,4 @@
 using System.Linq;
-using Pricing;
-using VendLib;
 namespace MobileDatabase {
 	public partial class MobileDownload {
 		/// <summary>
@@ -10,13 +8,6 @@ namespace MobileDatabase {
 		        Plant(string RecKey) {
 			return FindRecord(AllPlants, RecKey);
 		}
-
-		/// <summary>
-		/// Every record array has a private setter, so only this class can replace it; callers can
-		/// still change elements of the array they get back.
-		/// </summary>
-		public MobileDatabase.Download.Plant[]
-		        AllPlants { get; private set; }
 
 		/// <summary>
 		/// Every numeric lookup passes a type-specific zero record to FindRecord as its first

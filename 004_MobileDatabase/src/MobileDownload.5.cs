@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik;
-using PricingLogic;
 
 namespace MobileDatabase
 {
@@ -284,7 +283,7 @@ namespace MobileDatabase
         /// <param name="searchSkinnyItems">True to include ItemNids from SkinnyItems.</param>
         internal IEnumerable<int> GetBarcodeItemNids(sollevik.UPC upc, bool searchSkinnyItems)
         {
-            return GetBarcodeItemNids(upc, searchSkinnyItems, null);
+            return AllItemNidsForUpc(upc, searchSkinnyItems, null);
         }
 
         internal int[] GetBarcodeItemNids(string Barcode, bool searchSkinnyItems)

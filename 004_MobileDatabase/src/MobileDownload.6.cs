@@ -1072,7 +1072,7 @@ namespace MobileDatabase
                     // scanned. If a record fails before its own key fields are read, they can
                     // still show the previous record's values.
                     var msg = string.Format("Could not load record #{0} in table: {1}\r\nRecNid = {2}\r\nRecKey= {3}\r\nRecName = {4}\r\nError = {5}",
-                        numberOfCallsToBumpToNextLine + 1, t.TableName, Download.PlusOptionRecord.lastScannedRecNid, Download.PlusOptionRecord.lastScannedRecKey, Download.PlusOptionRecord.lastScannedRecName, ex.Message);
+                        numberOfCallsToBumpToNextLine + 1, t.TableName, PlusOptionRecord.lastScannedRecNid, PlusOptionRecord.lastScannedRecKey, PlusOptionRecord.lastScannedRecName, ex.Message);
                     // The original exception is kept as InnerException, so the stack trace
                     // survives behind the friendlier message.
                     throw new System.ApplicationException(msg, ex);

@@ -1,60 +1,16 @@
 using sollevik;
 using sollevik.PricingLogic;
 using MobileDatabase.Download;
+using RetailInitiative = MobileDatabase.Download.RetailInitiative;
+using UxField = MobileDatabase.Download.UxField;
 using System.Collections.Generic;
 using System.Linq;
 using System;
 using CommonTypes;
-using PricingLogic;
 
 namespace MobileDatabase {
     #region MobileDownload
     public partial class MobileDownload {
-        FieldScanner scanner;
-        string taxRatesBlob;
-        TaxRates _lazyTaxRates;
-        string taxScheduleDetailsBlob;
-        TaxScheduleDetails _lazyTaxScheduleDetails;
-        string cusAllocationsBlob;
-        CusAllocations _lazyCusAllocations;
-
-        MyTable<Employee> Employees;
-        MyTable<PromoSectionRecord> PromoSectionRecords;
-        MyTable<Brand> Brands;
-        MyTable<Package> Packages;
-        MyTable<PaymentTerms> PaymentTermss;
-        MyTable<PromoCode> PromoCodes;
-        MyTable<Category> Categorys;
-        MyTable<FamilyMajorAccount> FamilyMajorAccounts;
-        MyTable<SalesChannel> SalesChannels;
-        MyTable<HoldCode> HoldCodes;
-        MyTable<Territory> Territorys;
-        MyTable<Truck> Trucks;
-        MyTable<Warehouse> Warehouses;
-        MyTable<SkinnyItem> SkinnyItems;
-        MyTable<SkinnyCustomer> SkinnyCustomers;
-        MyTable<TDLinxNeighborhood> TDLinxNeighborhoods;
-        MyTable<TDLinxFoodType> TDLinxFoodTypes;
-        MyTable<TDLinxSubChannel> TDLinxSubChannels;
-        MyTable<TDLinxTradeChannel> TDLinxTradeChannels;
-        MyTable<ServiceZone> ServiceZones;
-        MyTable<SalesBalancingRule> SalesBalancingRules;
-        MyTable<WebLinkAudience> WebLinkAudiences;
-        MyTable<WebLink> WebLinks;
-        MyTable<RetailPlanogram> RetailPlanograms;
-
-        /// <summary>Mobile teams are to using this of the skinny variety. Can go away after year end 2010.</summary>
-        public IEnumerable<SkinnyItem> AllSkinnyItems { get { return SkinnyItems.Where(i=>!i.IsUntypicalItem); } }
-        /// <summary>Product team is using SkinnyItems. Should be going away after year end 2010.</summary>
-        public IEnumerable<ItemRecord> AllItemRecords { get { return SkinnyItems.Where(i => !i.IsUntypicalItem); } }
-        /// <summary>
-        /// Single() throws unless the download holds exactly one handheld record, so every member
-        /// that reads HandheldRecord (the client flags, the warehouse list) fails on an empty or
-        /// duplicated table.
-        /// </summary>
-        public HandheldRecord HandheldRecord { get { return AllHandheldRecords.Single(); } }
-        TradingPartnerSupplements[] AllTradingPartnerSupplements { get; set; }
-        public sollevik.ReportLayout[] AllReportLayouts { get; set; }
 
         /// <summary>
         /// Gives every downloaded table a usable value after parsing, so callers can enumerate

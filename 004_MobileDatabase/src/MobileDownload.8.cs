@@ -1,18 +1,10 @@
 using System;
 using System.IO.Compression;
 using sollevik;
-using eMobile;
-using OdbcHandheld;
 using System.Collections.Generic;
-using VendLib;
-using VendLibCF;
-using Coke.RENSATRA.PricingLogic;
 using System.Linq;
-using Coke.RENSATRA.PricingLogic.Models;
 using MobileDatabase.Download;
-using CommonTypes.JpWine;
-using MobileUx;
-using MobileDatabase.Download.VA;
+using UxField = MobileDatabase.Download.UxField;
 using System.CodeDom;
 
 namespace MobileDatabase
@@ -355,7 +347,7 @@ namespace MobileDatabase
         {
             if (this.AllCustomerProductTargetingRules != null)
             {
-                sollevik.ShortDate today = DateTime.Today;
+                sollevik.ShortDate today = (sollevik.ShortDate)DateTime.Today;
                 foreach (var rule in this.AllCustomerProductTargetingRules)
                 {
                     // Both date bounds are inclusive and either may be missing. A rule with no
@@ -438,32 +430,6 @@ namespace MobileDatabase
                     }
 
                 }
-            }
-        }
-
-        /// <summary>
-        /// Returns the nids of items carrying this UPC. The result is lazy, so the item tables are
-        /// read when it is enumerated.
-        /// </summary>
-        public IEnumerable<int> SearchForItemNids(sollevik.UPC upc, bool searchSkinnyItems, int[] allAvailableItemNids = null)
-        {
-            if (searchSkinnyItems)
-            {
-                // Skinny items are compared against their single Upc, and the same ItemNid can
-                // appear more than once.
-                var possibleItems = this.AllSkinnyItems.Where(skImem => skImem.Upc.Value == upc);
-                return possibleItems.Select(skItem => skItem.ItemNid);
-            }
-            else
-            {
-                // Without a candidate list every loaded item is searched. SingleOrDefault throws
-                // if one UPC group holds the same code twice.
-                if (allAvailableItemNids == null)
-                    return this.ItemRecordsByRecNid.Where(x => x.Upcs.Any(
-                        e => e.Where(y => upc.Equals(y.Value)).SingleOrDefault() != null)).Select(x => x.RecNid);
-                else
-                    return allAvailableItemNids.Select(x => this.ItemRecordsByRecNid[x]).Where(x => x.Upcs.Any(
-                        e => e.Where(y => upc.Equals(y.Value)).SingleOrDefault() != null)).Select(x => x.RecNid);
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MobileDatabase.Download;
 using CommonTypes;
-using PricingLogic;
 using sollevik;
 
 namespace MobileDatabase
@@ -23,7 +22,7 @@ namespace MobileDatabase
                 if (allAvailableItemNids == null) 
                     allSkinnyItems = AllSkinnyItems;
                 else
-                    allSkinnyItems = allAvailableItemNids.Select(i => ItemSkinnyByItemNid(i)).ToArray();
+                    allSkinnyItems = allAvailableItemNids.Select(i => SkinnyItem(i)).ToArray();
                 foreach (Download.SkinnyItem item in allSkinnyItems)
                 {
                     // Skinny items are matched only on retail and case UPC; the extra Barcodes
@@ -64,7 +63,7 @@ namespace MobileDatabase
                     {
                         yield return item.RecNid;
                     }
-                    else if (item.Barcodes != null && item.Barcodes.Any(bc => upc.Equals((long)bc)))
+                    else if (item.Barcodes != null && item.Barcodes.Any(bc => upc.Equals(new UPC(bc))))
                     {
                         yield return item.RecNid;
                     }

@@ -11,7 +11,7 @@ namespace MobileDatabase
     using MobileDatabase.Download;
 
     using sollevik;
-    using PricingLogic;
+    using sollevik.PricingLogic;
 
     /// <summary>
     ///     This object hold the database that is sent to the handheld.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using CommonTypes.MobileEvents;
+using static CommonTypes.MobileEvents;
 
 namespace MobileDatabase
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommonTypes;
-using CommonTypes.MobileEvents;
+using static CommonTypes.MobileEvents;
 
 namespace MobileDatabase
 {
@@ -292,7 +292,7 @@ namespace MobileDatabase
 		public int? GetCusNidBeingMerchandisedCurrently()
 		{
 			var mobileService = GetLastMerchandisingEvent();
-			if (mobileService != null && mobileService.ServiceType == eServiceType.MerchStart)
+			if (mobileService != null && mobileService.ServiceType == eServiceType.StartedMerchandising)
 			{
 				return mobileService.CusNid;
 			}
@@ -308,12 +308,12 @@ namespace MobileDatabase
 		{
 			switch (mobileEvent.ServiceType)
 			{
-				case eServiceType.MerchStart:
+				case eServiceType.StartedMerchandising:
 					_startedMerchandising = (MobileService)mobileEvent;
 					_finishedMerchandising = null;
 					_merchandisingEvents.Add(_startedMerchandising);
 					break;
-				case eServiceType.MerchStop:
+				case eServiceType.FinishedMerchandising:
 					if (_startedMerchandising != null)
 					{
 						_finishedMerchandising = (MobileService)mobileEvent;
@@ -321,11 +321,11 @@ namespace MobileDatabase
 						_merchandisingEvents.Add(_finishedMerchandising);
 					}
 					break;
-				case eServiceType.Pause:
+				case eServiceType.PausedWork:
 					_pausedWork = mobileEvent;
 					_resumedWork = null;
 					break;
-				case eServiceType.Resume:
+				case eServiceType.ResumedWork:
 					if (_pausedWork != null)
 					{
 						_resumedWork = mobileEvent;
@@ -343,21 +343,21 @@ namespace MobileDatabase
 						_timeRanges.Add(new TimeRange(_clockIn, _clockOut, eTimeRangeType.ClockedIn));
 					}
 					break;
-				case eServiceType.GPSLocation:
+				case eServiceType.MobileLocation:
 					{
 						var gpsEvent = (MobileLocation)mobileEvent;
 						RecomputeDistance(gpsEvent.Latitude, gpsEvent.Longitude);
 					}
 					break;
-				case eServiceType.StartDriving:
+				case eServiceType.StartedDriving:
 					_isDriving = true;
 					break;
-				case eServiceType.StopDriving:
+				case eServiceType.StoppedDriving:
 					_isDriving = false;
 					break;
-				case eServiceType.EmpPausedRoute:
+				case eServiceType.MobileMessage:
 					break;
-				case eServiceType.AtStop:
+				case eServiceType.FinishedDeliveryStop:
 					break;
 				default:
 					break;
@@ -402,48 +402,48 @@ namespace MobileDatabase
 		{
 			// Each new event is stamped with the current time and with the employee id in effect
 			// when it is created.
-			AddMobileEvent(MobileEvent.GetMobileLocation(DateTime.Now, _loggedInEmpNid, latitude, longitude));
+			AddMobileEvent(new MobileLocation(DateTime.Now, _loggedInEmpNid, latitude, longitude));
 		}
 
 		public void StartDriving()
 		{
-			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.StartDriving));
+			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.StartedDriving));
 		}
 		public void StopDriving()
 		{
-			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.StopDriving));
+			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.StoppedDriving));
 		}
 		public void ClockInNow(int odometerReading)
 		{
-			AddMobileEvent(MobileEvent.GetOdometerReadingEvent(DateTime.Now, _loggedInEmpNid, eServiceType.ClockIn, odometerReading));
+			AddMobileEvent(new MobileOdometer(DateTime.Now, _loggedInEmpNid, eServiceType.ClockIn, odometerReading));
 		}
 		public void ClockOutNow(int odometerReading)
 		{
-			AddMobileEvent(MobileEvent.GetOdometerReadingEvent(DateTime.Now, _loggedInEmpNid, eServiceType.ClockOut, odometerReading));
+			AddMobileEvent(new MobileOdometer(DateTime.Now, _loggedInEmpNid, eServiceType.ClockOut, odometerReading));
 		}
 		public void ResumeWork()
 		{
-			AddMobileEvent(MobileEvent.GetMobileWorkEvent(DateTime.Now, _loggedInEmpNid, eServiceType.Resume));
+			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.ResumedWork));
 		}
 		public void PauseWork()
 		{
-			AddMobileEvent(MobileEvent.GetMobileWorkEvent(DateTime.Now, _loggedInEmpNid, eServiceType.Pause));
+			AddMobileEvent(new MobileEvent(DateTime.Now, _loggedInEmpNid, eServiceType.PausedWork));
 		}
 		public void FinishedDeliveryStop(int cusNid)
 		{
-			AddMobileEvent(MobileEvent.GetServiceEventForCustomer(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.Delivery));
+			AddMobileEvent(new MobileService(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.FinishedDeliveryStop));
 		}
 		public void StartMerchandising(int cusNid)
 		{
-			AddMobileEvent(MobileEvent.GetServiceEventForCustomer(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.MerchStart));
+			AddMobileEvent(new MobileService(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.StartedMerchandising));
 		}
 		public void FinishMerchandising(int cusNid)
 		{
-			AddMobileEvent(MobileEvent.GetServiceEventForCustomer(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.MerchStop));
+			AddMobileEvent(new MobileService(DateTime.Now, _loggedInEmpNid, cusNid, eServiceType.FinishedMerchandising));
 		}
 		public void AddMessage(string message)
 		{
-			AddMobileEvent(MobileEvent.GetMobileMessage(DateTime.Now, _loggedInEmpNid, message));
+			AddMobileEvent(new CommonTypes.MobileEvents.MobileMessage(DateTime.Now, _loggedInEmpNid, message));
 		}
 	}
 }

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System;
 using sollevik;
 using sollevik.PricingLogic;
-using sollevik.Storage;
 using sollevik.VendLib;
-using sollevik.CommonControls;
-using sollevik.Forms;
-using sollevik.PricingLogic.Pricing;
 
 namespace MobileDatabase
 {

@@ -930,7 +930,7 @@ namespace MobileDatabase
           else
           {
             var delta = new RequestDelta(Value);
-            if (delta.Status == eOrderRequestStatus.Cancelled)
+            if (delta.Status == eOrderRequestStatus.DeletedByUser)
             {
               RemoveMobileOrderRequestDeltaCore(delta.RequestLineNid);
             }

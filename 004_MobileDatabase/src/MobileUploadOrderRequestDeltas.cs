@@ -15,7 +15,7 @@ namespace MobileDatabase
     /// </summary>
     public void AddOrReplaceMobileOrderRequestDelta(RequestDelta requestDelta)
     {
-      if (requestDelta.Status == eOrderRequestStatus.Cancelled)
+      if (requestDelta.Status == eOrderRequestStatus.DeletedByUser)
       {
         RemoveMobileOrderRequestDeltaCore(requestDelta.RequestLineNid);
         AppendAndBackupRequestDeltaRemoval(requestDelta);

@@ -49,7 +49,8 @@ namespace MobileDatabase
                                           rec.QtyApproved,
                                           DateTime.Now, 
                                           PickupDate.Value, 
-                                          PlacementDate ?? DateTime.MinValue );
+                                          PlacementDate ?? DateTime.MinValue,
+                                          null );
         AddPOSPlacementPickup(pr);
       }        
     }

@@ -67,6 +67,10 @@ namespace MobileDatabase
     {
       AddSessionLogEntry(CusNid, ticketNumber, description, statusIndicator, issued, due, null, NewSessionLogEntry.eEntryType.Entry);
     }
+    public void AddSessionLogEntry(int? CusNid, int? ticketNumber, string description)
+    {
+      AddSessionLogEntry(CusNid, ticketNumber, description, null, null, null);
+    }
     public void AddSessionLogStartEvent(int? CusNid, int EmpNid, string EventDescription)
     {
       AddSessionLogEntry(CusNid, null, EventDescription, null, null, null, EmpNid, NewSessionLogEntry.eEntryType.BeginEvent);

@@ -13,7 +13,7 @@ namespace MobileDatabase
     public bool HasStripTruck
     {
       // True if any transfer is a strip-truck change.
-      get { return ItemTransfers.Any(t => t.TransferTicketType == sollevik.PricingLogic.ItemTransfer.eTransferTicketType.StripTrkChng); }    
+      get { return ItemTransfers.Any(t => t.TransferTicketType == sollevik.PricingLogic.ItemTransfer.eTransferTicketType.StripTruck); }    
     }
     public bool HasTruckCount
     {

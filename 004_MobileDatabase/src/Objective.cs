@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using sollevik;
-using sollevik.PricingLogic.RetailInitiative;
+using static sollevik.PricingLogic.RetailInitiative;
 using MobileDatabase.Upload;
 
 namespace MobileDatabase {
@@ -69,6 +69,13 @@ namespace MobileDatabase {
     /// LineItemNid is null for an objective not yet known to the server; the base key and name then
     /// come from ToString of a null value.
     /// </summary>
+    /// <summary>
+    /// An objective known only by the keys a removal line of an upload carries.
+    /// </summary>
+    public Objective(int? LineItemNid, int EnteredByEmpNid, DateTime EntryTime)
+      : this(LineItemNid, EnteredByEmpNid, EntryTime, null, ShortDate.MinValue, null, null, null, 0, null, null, 0, 0, null, null, null) {
+    }
+
     public Objective(int? LineItemNid, int EnteredByEmpNid, DateTime EntryTime, ShortDate? StartDate, ShortDate DueByDate, DateTime? DoneTime, bool? DoneSuccess, string DoneComment, int CusNid, int? SupNid, int? ObjectiveTypeNid, int HostWhseNid, int EmpNid, string Description, string SupplierRecName, string EnteredByRecName) : base(LineItemNid.ToString(), LineItemNid.ToString()) {
       if (LineItemNid.HasValue) RecNid = LineItemNid.Value;
       this.EnteredByEmpNid = EnteredByEmpNid;

@@ -807,8 +807,8 @@ namespace MobileDatabase
 
             foreach (var order in _normalOrders)
             {
-                if (order.OrderType == sollevik.PricingLogic.eOrderType.Su ||
-                    order.OrderType == sollevik.PricingLogic.eOrderType.XSu)
+                if (order.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered ||
+                    order.OrderType == sollevik.PricingLogic.eOrderType.FreshOfftruckOrder)
                 {
                     order.DeliveredDate = DateTime.Now;
                     if (order.IsOffTruck)
@@ -821,8 +821,8 @@ namespace MobileDatabase
                     order.DrvEmpNid = currentEmployeeRecNid;
                     order.DeliveredByNid = currentEmployeeRecNid;
                     order.DeliveredByHandheld = true;
-                    if (order.OrderType == sollevik.PricingLogic.eOrderType.Su)
-                        order.OrderType = sollevik.PricingLogic.eOrderType.Op;
+                    if (order.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered)
+                        order.OrderType = sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder;
                 }
 
                 // An auto-partitioned off-truck order drops lines that shipped nothing before
@@ -831,7 +831,7 @@ namespace MobileDatabase
                 {
                     order.BeginLoad();
                     order.OrderedDate = order.ShippedDate = order.DeliveredDate;
-                    order.OrderType = sollevik.PricingLogic.eOrderType.XSu;
+                    order.OrderType = sollevik.PricingLogic.eOrderType.FreshOfftruckOrder;
                     var _toRemove = new List<sollevik.PricingLogic.OrderLine>();
                     bool _needRemoves = false;
                     foreach (sollevik.PricingLogic.OrderLine _ol in order.OrderLines.Where(line => line.QtyShipped == 0))
@@ -905,21 +905,21 @@ namespace MobileDatabase
             {
                 if (sollevik.SignatureVector.IsValidSignatureVectorArray(checkerSignature))
                 {
-                    mobileCache.MobileUpload.AddOrReplaceTruckInventorySignature(new MobileDatabase.Upload.TruckInventorySignature(sollevik.eTruckInventorySignatureType.Other, supervisorEmpNid.Value, DateTime.Now, checkerSignature));
+                    mobileCache.MobileUpload.AddOrReplaceTruckInventorySignature(new MobileDatabase.Upload.TruckInventorySignature(sollevik.eTruckInventorySignatureType.CheckerCheckout, supervisorEmpNid.Value, DateTime.Now, checkerSignature));
                 }
                 else
                 {
-                    mobileCache.MobileUpload.RemoveTruckInventorySignature(sollevik.eTruckInventorySignatureType.Other);
+                    mobileCache.MobileUpload.RemoveTruckInventorySignature(sollevik.eTruckInventorySignatureType.CheckerCheckout);
                 }
             }
 
             if (sollevik.SignatureVector.IsValidSignatureVectorArray(driverSignature))
             {
-                mobileCache.MobileUpload.AddOrReplaceTruckInventorySignature(new MobileDatabase.Upload.TruckInventorySignature(sollevik.eTruckInventorySignatureType.Driver, currentlyLoggedInEmpNid, DateTime.Now, driverSignature));
+                mobileCache.MobileUpload.AddOrReplaceTruckInventorySignature(new MobileDatabase.Upload.TruckInventorySignature(sollevik.eTruckInventorySignatureType.DriverCheckout, currentlyLoggedInEmpNid, DateTime.Now, driverSignature));
             }
             else
             {
-                mobileCache.MobileUpload.RemoveTruckInventorySignature(sollevik.eTruckInventorySignatureType.Driver);
+                mobileCache.MobileUpload.RemoveTruckInventorySignature(sollevik.eTruckInventorySignatureType.DriverCheckout);
             }
 
             if (thereAreDiscrepancies)
@@ -966,8 +966,8 @@ namespace MobileDatabase
                     transferOut.ConfirmedDate = now;
                     transferOut.ExpectedTransferDate = now;
                     transferOut.FromEmpNid = currentlyLoggedInEmpNid;
-                    transferOut.Status = sollevik.PricingLogic.ItemTransfer.eStatus.Confirmed;
-                    transferOut.TransferTicketType = sollevik.PricingLogic.ItemTransfer.eTransferTicketType.DriverToOffice;
+                    transferOut.Status = sollevik.PricingLogic.ItemTransfer.eStatus.Finished;
+                    transferOut.TransferTicketType = sollevik.PricingLogic.ItemTransfer.eTransferTicketType.Cuts;
                     transferOut.FromTrkNid = mobileCache.MobileDownload.HandheldRecord.TrkNid;
                     transferOut.ToWhseNid = mobileCache.MobileDownload.Truck(transferOut.FromTrkNid).ReturnWhseNid;
 
@@ -1035,8 +1035,8 @@ namespace MobileDatabase
                     transferIn.ConfirmedDate = now;
                     transferIn.ExpectedTransferDate = now;
                     transferIn.ToEmpNid = currentlyLoggedInEmpNid;
-                    transferIn.Status = sollevik.PricingLogic.ItemTransfer.eStatus.Confirmed;
-                    transferIn.TransferTicketType = sollevik.PricingLogic.ItemTransfer.eTransferTicketType.OfficeToDriver;
+                    transferIn.Status = sollevik.PricingLogic.ItemTransfer.eStatus.Finished;
+                    transferIn.TransferTicketType = sollevik.PricingLogic.ItemTransfer.eTransferTicketType.Adds;
                     transferIn.FromWhseNid = mobileCache.MobileDownload.HandheldRecord.RouteWhseNid;
                     transferIn.ToTrkNid = mobileCache.MobileDownload.HandheldRecord.TrkNid;
 
@@ -1487,7 +1487,7 @@ namespace MobileDatabase
             // Items whose sell status is not Fresh can only be picked up. That is reported before
             // the partition check.
             var _sellStatus = currentOrder.OrderCalculatorCache.GetSellStatus(itemNid);
-            if (_sellStatus != sollevik.PricingLogic.AuthorizedItemStatus.Fresh)
+            if (_sellStatus != sollevik.PricingLogic.AuthorizedItemStatus.OK)
             {
                 return string.Format("Sorry, {0} can only be picked up, not sold:\r\n{1}", mobileCache.GetItemRecName(itemNid), sollevik.PricingLogic.OrderCalculatorCache.GetSellStatusMessage(_sellStatus));
             }

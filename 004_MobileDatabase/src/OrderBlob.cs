@@ -191,8 +191,8 @@ namespace MobileDatabase
                 var iteminfo = new ItemInfo {
                     RetailPrice = line.RetailPrice,
                     BuildTo = line.BuildTo,
-                    Count = line.Count,
-                    RouteBookBuildTo = line.RouteBookBuildTo,
+                    Count = (Decimal2)line.Count,
+                    RouteBookBuildTo = (Decimal2)line.RouteBookBuildTo,
                 };
                 // Keyed by item, so when an item appears on several lines the last line's retail
                 // price, build-to and count win; Lines still keeps every line.
@@ -208,19 +208,19 @@ namespace MobileDatabase
                     QtyCloseDateShipped = line.QtyCloseDateShipped ?? 0,
                     QtyDiscounted = line.QtyDiscounted,
                     HasInventoryImpact = line.HasInventoryImpact,
-                    UnitPrice = line.UnitPrice,
-                    UnitDisc = line.UnitDisc,
-                    UnitDeposit = line.UnitDeposit,
+                    UnitPrice = (Money4)line.UnitPrice,
+                    UnitDisc = (Money4)line.UnitDisc,
+                    UnitDeposit = (Money4)line.UnitDeposit,
                     PickAndShipDateCodes = line.PickAndShipDateCodes,
                     DateCode = line.DateCode,
-                    CMAOnAmt = line.CMAOnAmt ?? 0,
-                    CTMOnAmt = line.CTMOnAmt ?? 0,
-                    CCFOnAmt = line.CCFOnAmt ?? 0,
+                    CMAOnAmt = (Money4)(line.CMAOnAmt ?? 0),
+                    CTMOnAmt = (Money4)(line.CTMOnAmt ?? 0),
+                    CCFOnAmt = (Money4)(line.CCFOnAmt ?? 0),
                     AutoFreeGoodsLine = line.AutoFreeGoodsLine,
                     Seq = line.Seq,
-                    CMAOffAmt = line.CMAOffAmt ?? 0,
-                    CTMOffAmt = line.CTMOffAmt ?? 0,
-                    CCFOffAmt = line.CCFOffAmt ?? 0,
+                    CMAOffAmt = (Money4)(line.CMAOffAmt ?? 0),
+                    CTMOffAmt = (Money4)(line.CTMOffAmt ?? 0),
+                    CCFOffAmt = (Money4)(line.CCFOffAmt ?? 0),
                     Promo1Nid = line.Promo1Nid,
                     ItemWriteoffNid = line.ItemWriteoffNid,
                 });
@@ -289,15 +289,15 @@ namespace MobileDatabase
 			XReturnedOtherDollars = order.XReturnedOtherDollars;
 			XReturnedTotalDollars = order.XReturnedTotalDollars;
 
-            ShippedDate = order.ShippedDate;
-            EarlyPayByDate = order.EarlyPayByDate;
+            ShippedDate = (ShortDate)order.ShippedDate;
+            EarlyPayByDate = (ShortDate)order.EarlyPayByDate;
             IsHotShot = order.IsHotShot;
-            OrderedDate = order.OrderedDate;
+            OrderedDate = (ShortDate)order.OrderedDate;
             PromoDate = order.PromoDate;
             // Push-off reason is copied only with a real push-off date, so PushOffReason stays
             // null whenever PushOffDate is null.
             if (order.PushOffDate != DateTime.MinValue) {
-                PushOffDate = order.PushOffDate;
+                PushOffDate = (ShortDate)order.PushOffDate;
                 PushOffReason = order.PushOffReason;
             }
             if (order.DeliveredDate != DateTime.MinValue) {
@@ -565,7 +565,7 @@ namespace MobileDatabase
             // empty list, never null.
             if (!IsPresell)
                 return new OrderMinimum[0];
-            if (IsVoided || Lines.Count == 0 || IsHotShot || OrderType == eOrderType.Return)
+            if (IsVoided || Lines.Count == 0 || IsHotShot || OrderType == eOrderType.OrderRequest)
                 return new OrderMinimum[0];
             if (!Lines.Any(x => x.ItemNid > 0 && x.QtyShipped > 0 && !x.IsDiscountOnlyLine)) {
                 // i have to keep support for len 0 because there was an early design that put 0 len blobs into legacy text files. Eg, no order lines since it was just a csr billing customer and not selling anything.

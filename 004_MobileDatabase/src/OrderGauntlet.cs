@@ -188,7 +188,7 @@ namespace MobileDatabase
       );
       availableInventory.TicketQtys = new ItemQtys(orderObj, false); 
       
-      OrderCutMobile cutObj = new OrderCutMobile(_cache, orderObj, OrderCut.CutMode.Presell, false, availableInventory, orderObj.ToCusNid);
+      OrderCutMobile cutObj = new OrderCutMobile(_cache, orderObj, OrderCut.CutMode.CutQtyOrderedAndShipped, false, availableInventory, orderObj.ToCusNid);
       
       bool hasSomethingToCut = cutObj.HasSomethingToCut();
       

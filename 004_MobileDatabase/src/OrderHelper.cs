@@ -121,7 +121,7 @@ namespace MobileDatabase
             {
                 // A new service is built per order because the rules depend on that order's
                 // number, sales history date, customer and salesperson.
-                var sbrService = new SalesBalancingRulesService(mobileCache, order.OrderNumber, order.SalesHistoryDate, order.ToCusNid, order.SlsEmpNid);
+                var sbrService = new SalesBalancingRulesService(mobileCache, order.OrderNumber, (ShortDate)order.SalesHistoryDate, order.ToCusNid, order.SlsEmpNid);
                 var error = sbrService.GetFirstSalesBalancingRuleErrorOrNull(mobileCache, order);
                 if (error != null) 
                 {
@@ -324,7 +324,7 @@ namespace MobileDatabase
                 return null;
             }
             var orderType = mobileCache.GetOrderTypeOnMobileDevice(order);
-            bool IsSale = (orderType == eOrderTypeOnMobileDevice.Sale);
+            bool IsSale = (orderType == eOrderTypeOnMobileDevice.Offtruck);
             int ToCusNid = order.ToCusNid;
             int HostWhseNid = order.HostWhseNid;
             var QtyAvailable = availableInventory.GetQtyAvailableForSaleConsideringAllocations(HostWhseNid, item, IsSale, ToCusNid);
@@ -706,7 +706,7 @@ namespace MobileDatabase
                         var creditsWithNoPriceOrDiscount = Order.OrderLines.Where(x => x.ItemNid == ItemNid && x.QtyOrdered < 0);
                         foreach (var credit in creditsWithNoPriceOrDiscount)
                         {
-                            credit.SetPriceAndDiscountForProductReturn(ePromoPlan.NormalRegularDelivery, product.UnitPrice, product.UnitDisc, true);
+                            credit.SetPriceAndDiscountForProductReturn(ePromoPlan.Default, product.UnitPrice, product.UnitDisc, true);
                         }
                     }
                 }
@@ -719,7 +719,7 @@ namespace MobileDatabase
                     var pickupsWithNoPriceOrDiscount = Order.OrderLines.Where(x => x.ItemNid == ItemNid && x.QtyOrdered < 0);
                     foreach (var pickup in pickupsWithNoPriceOrDiscount)
                     {
-                        pickup.SetPriceAndDiscountForProductReturn(ePromoPlan.NormalRegularDelivery, product.UnitPrice, product.UnitDisc, true);
+                        pickup.SetPriceAndDiscountForProductReturn(ePromoPlan.Default, product.UnitPrice, product.UnitDisc, true);
                     }
                 }
             }
@@ -765,7 +765,7 @@ namespace MobileDatabase
             o.OrderedDate = DateTime.Now;
             // The ship date is the earliest next vend delivery date after now. With no vend
             // delivery events, it falls back to tomorrow.
-            var nextDeliveryDate = mobileCache.MobileDownload.Customer(CusNid).GetEvents(mobileCache.MobileDownload).CustomerEvents.Where(x => x.Task == eTask.VendDelivery).Select(x => x.GetNextScheduleDateAfter(DateTime.Now)).OrderBy(x => x).FirstOrDefault();
+            var nextDeliveryDate = mobileCache.MobileDownload.Customer(CusNid).GetEvents(mobileCache.MobileDownload).CustomerEvents.Where(x => x.Task == eTask.VendingDriver).Select(x => x.GetNextScheduleDateAfter(DateTime.Now)).OrderBy(x => x).FirstOrDefault();
             o.ShippedDate = nextDeliveryDate == default(DateTime) ? DateTime.Today.AddDays(1) : nextDeliveryDate;
             o.IsVendingReplenishment = true;
             o.IsPresell = true;
@@ -773,11 +773,11 @@ namespace MobileDatabase
             o.SlsEmpNid = LoggedInEmpNid;
             o.EnteredDate = DateTime.Now;
             o.EnteredByNid = LoggedInEmpNid;
-            o.OrderType = eOrderType.Sale;            
+            o.OrderType = eOrderType.FreshPresellOrder;            
             // The calculator cache needs the customer, ship date and salesperson before payment
             // terms are looked up and the constructor is ended.
             o.OrderCalculatorCache.CusNid = o.ToCusNid;
-            o.OrderCalculatorCache.ShipDate = o.ShippedDate;
+            o.OrderCalculatorCache.ShipDate = (ShortDate)o.ShippedDate;
             o.OrderCalculatorCache.SlsEmpNid = o.SlsEmpNid;
             o.LookupPaymentTerms();
             o.EndConstructor(true);

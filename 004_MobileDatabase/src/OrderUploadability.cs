@@ -123,7 +123,7 @@ namespace MobileDatabase {
       }
 
       // Rule failures are checked last, and only one issue is reported per order.
-      OrderGauntlet og = new OrderGauntlet(mobileCache, orderBlob);
+      OrderGauntlet og = new OrderGauntlet(mobileCache, orderBlob, null);
       var orderError = og.Run();
       switch (orderError) {
         case OrderGauntlet.eIssue.Ok:

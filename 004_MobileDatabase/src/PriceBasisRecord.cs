@@ -1,11 +1,6 @@
 using System;
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
 using MobileDatabase.Download;
-using CompactFramework;
-using ConsoleApplication;
 
 namespace MobileDatabase
 	{

@@ -36,7 +36,7 @@ namespace MobileDatabase {
     /// Any status other than Hold yields null, meaning the purchase is ready.
     /// </summary>
     private static string GetWorkInProcessReason(Purchase purchase) {
-      if (purchase.HandheldPurchaseStatus == Purchase.ePurchaseStatus.Hold)
+      if (purchase.HandheldPurchaseStatus == Purchase.ePurchaseStatus.OnHold)
         return eoLocale.GetText("you have put a hold on the purchase");
 
       return null;

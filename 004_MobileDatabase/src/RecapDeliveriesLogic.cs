@@ -19,12 +19,12 @@ namespace MobileDatabase
             // Add in all the prior mobile uploads
             foreach (MobileUpload upload in mobileCache.PriorMobileUploads)
                 foreach (OrderBlob orderBlob in upload.Orders)
-                    if (orderBlob.OrderType == eOrderType.Normal)
+                    if (orderBlob.OrderType == eOrderType.DeliveryOfDownloadedOrder)
                         numberOfDeliveries++;
 
             // Add all the pending uploads.  If we don't count, for normal deliveries, we miscount when the user creates a new one from custom search!!!
             foreach (OrderBlob orderBlob in mobileCache.MobileUpload.Orders)
-                if (orderBlob.OrderType == eOrderType.Normal || orderBlob.OrderType == eOrderType.PickUp)
+                if (orderBlob.OrderType == eOrderType.DeliveryOfDownloadedOrder || orderBlob.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                     if (orderBlob.HeldStatus == false)
                         numberOfDeliveries++;
 

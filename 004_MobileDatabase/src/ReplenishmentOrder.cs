@@ -60,7 +60,7 @@ namespace MobileDatabase
 			// dictionary.
 			var quantitiesPieces = pieces[6].Split(';').Where(text => text.Length > 0);
 			var keyValuePairCompatiblePieces = from text in quantitiesPieces select text.Split(':');
-			var keyValuePairCompatible = from text in keyValuePairCompatiblePieces select new ItemQtyPair<int, int>(int.Parse(text[0]), int.Parse(text[1]));
+			var keyValuePairCompatible = from text in keyValuePairCompatiblePieces select new sollevik.PricingLogic.ItemNidQtyPair(int.Parse(text[0]), int.Parse(text[1]));
 			// Repeated item numbers are summed. For example, "5:2;5:3" becomes 5 → 5.
 			var lookupToMergeDuplicates = keyValuePairCompatible.ToLookup(x => x.ItemNid, x => x.Qty);
 

@@ -53,7 +53,7 @@ namespace MobileDatabase
         public Request(String blob)
         {
             Lines = new List<RequestLine>();
-            RequestType = eOrderRequestType.Normal; 
+            RequestType = eOrderRequestType.Standard; 
 
             Int32 itemNid = 0;
             Int32 qty = 0;

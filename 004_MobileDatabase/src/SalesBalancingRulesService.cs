@@ -201,14 +201,14 @@ namespace MobileDatabase
 				order.OrderLines.Select(
 					x => new ItemSale { ItemNid = x.ItemNid, QtyShipped = x.QtyShipped, HasInventoryImpact = x.HasInventoryImpact } );
 			bool isHistory = false;
-			AccumulateOrderCore( mobileCache, isHistory, order.OrderNumber, order.OrderType, order.SalesHistoryDate, order.HeldStatus,
+			AccumulateOrderCore( mobileCache, isHistory, order.OrderNumber, order.OrderType, (ShortDate)order.SalesHistoryDate, order.HeldStatus,
 				order.ToCusNid, order.SlsEmpNid, lines );
 		}
 
 		private void AccumulateOrderBlob( MobileCache mobileCache, OrderBlob order, bool isHistory )
 		{
 			var lines = order.Lines.Select( x => new ItemSale { ItemNid = x.ItemNid, QtyShipped = x.QtyShipped, HasInventoryImpact = x.HasInventoryImpact } );
-			AccumulateOrderCore( mobileCache, isHistory, order.OrderNumber, order.OrderType, order.SalesHistoryDate, order.HeldStatus, order.ToCusNid, order.SlsEmpNid, lines );
+			AccumulateOrderCore( mobileCache, isHistory, order.OrderNumber, order.OrderType, (ShortDate)order.SalesHistoryDate, order.HeldStatus, order.ToCusNid, order.SlsEmpNid, lines );
 		}
 
 		private void AccumulateOrderCore( MobileCache mobileCache, bool isHistory, int orderNumber, PricingLogic.eOrderType orderType,
@@ -220,8 +220,8 @@ namespace MobileDatabase
 			{
 				return;
 			}
-			if ( orderType != PricingLogic.eOrderType.Sale &&
-				 orderType != PricingLogic.eOrderType.ConsignedRead )
+			if ( orderType != PricingLogic.eOrderType.FreshPresellOrder &&
+				 orderType != PricingLogic.eOrderType.FreshOfftruckOrder )
 			{
 				return;
 			}

@@ -62,7 +62,7 @@ namespace MobileDatabase
             {
                 // Only sales-rep and merchandiser sales events assigned to the route employee
                 // count as visits.
-                if (ce.Task == eTask.SR || ce.Task == eTask.SR_Merchandiser) // sales event
+                if (ce.Task == eTask.Presell || ce.Task == eTask.Merchandiser) // sales event
                 {
                     if (ce.EmpNid == routeEmpNid)
                     {

@@ -167,7 +167,7 @@ namespace MobileDatabase
 				SetLoggedInTrkAndWhseNids(handheldRecord.TrkNid, mobileCache.GetTruckWhseNid(handheldRecord.TrkNid));
 				LoggedInServiceZoneNid = 0;
 				// Only the MSSer app looks up the zone; other apps keep zone 0.
-				if (mobileCache.App == eoTouchApp.MSSer) // for performance only do this where needed
+				if (mobileCache.App == eoTouchApp.Service) // for performance only do this where needed
 				{
 					ServiceZone serviceZone = mobileCache.MobileDownload.AllServiceZones.FirstOrDefault(x => x.ServiceTechEmpNid == LoggedInEmpNid);
 					if (serviceZone == null)

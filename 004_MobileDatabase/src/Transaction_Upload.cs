@@ -1,4 +1,3 @@
-using eoLibCF;
 using ralteVan;
 using sollevik;
 using sollevik.PricingLogic;
@@ -257,7 +256,7 @@ namespace MobileDatabase
             }
 
             // Inventory reassignments never block the upload, whatever their status is.
-            if (transfer.TransferTicketType == ItemTransfer.eTransferTicketType.InventoryReassignment)
+            if (transfer.TransferTicketType == ItemTransfer.eTransferTicketType.Repacks)
             {
                 return null;
             }

@@ -118,7 +118,7 @@ namespace MobileDatabase
             foreach (VendTicketLine vtl in vendTicket.Lines)
             {
                 // Only offer fill lines move stock; every other line type is ignored.
-                if (vtl.LineType != eVendTicketLineType.OfferFill)
+                if (vtl.LineType != eVendTicketLineType.Fill)
                     continue;
 
                 int qtyFilled = ((VendFill)vtl).QtyFilled;
@@ -153,13 +153,13 @@ namespace MobileDatabase
                 return;
 
             // Move and receive tickets never change this report's levels.
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.MoveInventory)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.PlaceToPlaceTransfer)
                 return;
 
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.ReceiveInventory)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Adds)
                 return;
 
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.WriteoffInventory)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Writeoffs)
             {
                 // Write-offs count only when they leave this truck.
                 if (itemTransfer.FromTrkNid != trkNid)
@@ -230,8 +230,8 @@ namespace MobileDatabase
 
                 // Only truck transfers and check-in truck transfers reduce stock as Cut; other
                 // shipment types are skipped line by line.
-                if (itemTransfer.TransferTicketType != ItemTransfer.eTransferTicketType.TruckTransfer
-                    && itemTransfer.TransferTicketType != ItemTransfer.eTransferTicketType.CheckinTruckTransfer)
+                if (itemTransfer.TransferTicketType != ItemTransfer.eTransferTicketType.Cuts
+                    && itemTransfer.TransferTicketType != ItemTransfer.eTransferTicketType.HotShotTransferOut)
                     continue;
 
                 if (!_mobileCache.HasInventoryImpact(((TicketLine)line).ItemNid))
@@ -345,7 +345,7 @@ namespace MobileDatabase
         {
             // The item's alt pack conversion goes into the CaseQty, so quantities of different
             // packs in one family add consistently.
-            int altPackConversion = _orderCalculatorCache.GetAltPackConversion(itemNid);
+            AltPackConversion altPackConversion = _orderCalculatorCache.GetAltPackConversion(itemNid);
             return new CaseQty(qty, altPackConversion);
         }
 

@@ -608,7 +608,7 @@ namespace MobileDatabase
 				var truck = download.Truck(hr.TrkNid);
 				var truckMissingPreorder
 					=	truck.TruckUsesPreorders
-					&& !_mobileCache.AllMobileUploads.Any(x => x.ItemTransfers.Any(y => y.IsNewTicket && y.TransferTicketType == ItemTransfer.eTransferTicketType.PreorderTicket));
+					&& !_mobileCache.AllMobileUploads.Any(x => x.ItemTransfers.Any(y => y.IsNewTicket && y.TransferTicketType == ItemTransfer.eTransferTicketType.PreorderedLoad));
 				
 				if (truckMissingPreorder)
 				{
@@ -637,9 +637,9 @@ namespace MobileDatabase
 		{
 			foreach (var itemTransfer in _mobileCache.AllMobileUploads.SelectMany(x => x.ItemTransfers))
 			{
-				if (	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.LoadTicket
-					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.RecapTicket
-					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.BackhaulTicket)
+				if (	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Load
+					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.SummaryTransfer
+					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.SummaryTransferFromOTL)
 				{
 					return true;
 				}
@@ -667,7 +667,7 @@ namespace MobileDatabase
 					}
 				}
 
-				if (orderBlob.OrderType == eOrderType.Standard
+				if (orderBlob.OrderType == eOrderType.FreshPresellOrder
 					|| orderBlob.IsDelivered
 					|| orderBlob.IsVoided
 					|| !String.IsNullOrEmpty(orderBlob.PushOffReason))

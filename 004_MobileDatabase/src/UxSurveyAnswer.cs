@@ -71,32 +71,32 @@ namespace MobileDatabase {
         public object Value {
             get {
                 switch (UxFieldType) {
-                    case eUxFieldType.cBoolean:
+                    case eUxFieldType.IsYesNo:
                         return BitValue;
-                    case eUxFieldType.cInteger:
+                    case eUxFieldType.IsInteger:
                         return IntValue;
-                    case eUxFieldType.cText:
+                    case eUxFieldType.IsText:
                         return TextValue;
-                    case eUxFieldType.cDate:
-                    case eUxFieldType.cTime:
+                    case eUxFieldType.IsDate:
+                    case eUxFieldType.IsTime:
                         return DateTimeValue;
-                    case eUxFieldType.cDecimal:
-                    case eUxFieldType.cCurrency:
-                    case eUxFieldType.cDecimalOrBlank:
+                    case eUxFieldType.IsDecimal:
+                    case eUxFieldType.IsMoney:
+                    case eUxFieldType.IsPercent:
                         return DecimalValue;
-                    case eUxFieldType.cLookupRecord:
+                    case eUxFieldType.IsRecord:
                         return RecNidValue;
-                    case eUxFieldType.cImageData:
+                    case eUxFieldType.IsImage:
                         return ImageValue;
                     // Returns the saved choice text rather than a score, matching what the
                     // constructor stores for this type.
-                    case eUxFieldType.cOptionChoiceNotScored:
+                    case eUxFieldType.IsChoice:
                         return TextValue;
-                    case eUxFieldType.cDateTime:
+                    case eUxFieldType.IsDateTime:
                         return DateTimeValue;
-                    case eUxFieldType.cPlainText:
+                    case eUxFieldType.IsMultiPartUxField:
                         return null;
-                    case eUxFieldType.cSignature:
+                    case eUxFieldType.IsSignature:
                         return SignatureValue;
                     default:
                         throw new Exception();
@@ -137,43 +137,43 @@ namespace MobileDatabase {
 
             // Unlisted types fall through silently here, while the Value getter throws for them.
             switch (this.UxFieldType) {
-                case eUxFieldType.cBoolean:
+                case eUxFieldType.IsYesNo:
                     BitValue = (bool)Answer;
                     break;
-                case eUxFieldType.cInteger:
+                case eUxFieldType.IsInteger:
                     IntValue = (int)Answer;
                     break;
-                case eUxFieldType.cText:
+                case eUxFieldType.IsText:
                     TextValue = (string)Answer;
                     break;
-                case eUxFieldType.cTime:
+                case eUxFieldType.IsTime:
                     DateTimeValue = (DateTime)Answer;
                     break;
-                case eUxFieldType.cDate:
+                case eUxFieldType.IsDate:
                     DateTimeValue = (DateTime)Answer;
                     break;
-                case eUxFieldType.cDecimal:
-                case eUxFieldType.cCurrency:
+                case eUxFieldType.IsDecimal:
+                case eUxFieldType.IsMoney:
                     DecimalValue = (decimal)Answer;
                     break;
-                case eUxFieldType.cLookupRecord:
+                case eUxFieldType.IsRecord:
                     RecNidValue = (int)Answer;
                     break;
-                case eUxFieldType.cImageData:
+                case eUxFieldType.IsImage:
                     ImageValue = ImageData;
                     break;
-                case eUxFieldType.cDecimalOrBlank:
+                case eUxFieldType.IsPercent:
                     DecimalValue = (decimal)Answer;
                     break;
-                case eUxFieldType.cOptionChoiceNotScored:
+                case eUxFieldType.IsChoice:
                     TextValue = ChoiceText;  // This UxFieldNid is for the scored part of the option choice question.  That having been answered we now save the non-scored answer so that when we come back into this question, the user can see what they answered.
                     break;
-                case eUxFieldType.cDateTime:
+                case eUxFieldType.IsDateTime:
                     DateTimeValue = (DateTime)Answer;
                     break;
-                case eUxFieldType.cPlainText:
+                case eUxFieldType.IsMultiPartUxField:
                     break;
-                case eUxFieldType.cSignature:
+                case eUxFieldType.IsSignature:
                     SignatureValue = (SignatureVector[])Answer;
                     break;
             }

@@ -359,7 +359,7 @@ namespace MobileDatabase
         {
             // Survey holds are enforced only in the Oasis, Sales and RetailSales apps. Any other
             // app never withholds orders for surveys.
-            if (_cache.App != eoTouchApp.Oasis && _cache.App != eoTouchApp.Sales && _cache.App != eoTouchApp.RetailSales) {
+            if (_cache.App != eoTouchApp.Delivery && _cache.App != eoTouchApp.PreSell && _cache.App != eoTouchApp.Merchandiser) {
                 return false;
             }
 
@@ -392,7 +392,7 @@ namespace MobileDatabase
         /// </summary>
         public bool MustCompleteTapSurveys(Customer customer, Employee employee)
         {
-            if (_cache.App != eoTouchApp.Oasis && _cache.App != eoTouchApp.Sales) {
+            if (_cache.App != eoTouchApp.Delivery && _cache.App != eoTouchApp.PreSell) {
                 return false;
             }
             if (!HandheldRecord.RequireTapSurveyForOnPremiseBeerCustomers) {
@@ -668,7 +668,7 @@ namespace MobileDatabase
                 }
                 var order = _cache.GetMobileOrder(blob);
                 if (order.SetAutoHoldDueToMissingSurvey(withhold)) {
-                    _cache.MobileUpload.AddOrReplaceOrder(new OrderBlob(_cache, order));
+                    _cache.MobileUpload.AddOrReplaceOrder(new OrderBlob(_cache, order, null));
                     uploadNeedsToBeSaved = true;
                 }
             }

@@ -20,8 +20,8 @@ namespace MobileDatabase
 
             List<CusEvent> events = mobileCache.MobileDownload.Customer(cusNid).GetEvents(mobileCache.MobileDownload).CustomerEvents;
 
-            this.CustomerHasVendingEvents = events.Any(x => x.Task == sollevik.eTask.Vending && x.EmpNid == loggedInEmpNid);
-            this.CustomerHasNonVendingEvents = events.Any(x => x.Task != sollevik.eTask.Vending && x.EmpNid == loggedInEmpNid);
+            this.CustomerHasVendingEvents = events.Any(x => x.Task == sollevik.eTask.VendingDriver && x.EmpNid == loggedInEmpNid);
+            this.CustomerHasNonVendingEvents = events.Any(x => x.Task != sollevik.eTask.VendingDriver && x.EmpNid == loggedInEmpNid);
 
             // Order entry is hidden only for full-service vending employees whose events for this
             // customer are all vending.

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using sollevik;
 using sollevik.PricingLogic;
-using sollevik.Utility;
 using sollevik.VendLib;
 using MobileDatabase.Download;
-using MobileDatabase.Extensions;
 using MobileDatabase.Upload;
 
 namespace MobileDatabase
@@ -83,7 +81,7 @@ namespace MobileDatabase
 			// A machine counts as scheduled if it is scheduled today for this employee. It also
 			// counts if the upload has a handheld-entered ticket for it, or an order to it with
 			// any nonzero line.
-			var equipNidsScheduledForTodayOrThatHaveEntriesAlready = todoEntries.SelectMany(x => x.VendMachinesScheduledTodayForMe).ToHashSet();
+			var equipNidsScheduledForTodayOrThatHaveEntriesAlready = sollevik.IEnumerableExtensions.ToHashSet(todoEntries.SelectMany(x => x.VendMachinesScheduledTodayForMe));
 
 			foreach (VendTicket vendTicket in cache.MobileUpload.VendTickets.Where(x => x.HasDataEnteredByHandheld()))
 			{
@@ -95,7 +93,7 @@ namespace MobileDatabase
 				equipNidsScheduledForTodayOrThatHaveEntriesAlready.Add(order.ToEquipNid);
 			}
 
-			var customersScheduledForToday = todoEntries.Select(x => x.Customer.RecNid).ToHashSet();
+			var customersScheduledForToday = sollevik.IEnumerableExtensions.ToHashSet(todoEntries.Select(x => x.Customer.RecNid));
 
 			int[] vendMachinesAtCustomer = cache.UpdatableCustomerRecord.GetStopEquipNids(cusNid).ToArray();
 			// This total is taken before filtering; HasUnscheduledVendingMachines compares it with
@@ -114,7 +112,7 @@ namespace MobileDatabase
 
 			// Machines already included at this stop are kept out of the distance lists, so none
 			// appears twice.
-			var equipNidsToIgnore = this._includedVendMachines.Select(x => x.EquipNid).ToHashSet();
+			var equipNidsToIgnore = sollevik.IEnumerableExtensions.ToHashSet(this._includedVendMachines.Select(x => x.EquipNid));
 			foreach (Customer otherCustomer in cache.MobileDownload.AllCustomers)
 			{
 				if (!showAllMachines
@@ -179,13 +177,13 @@ namespace MobileDatabase
 					// Otherwise it prepares a new presell order. Employees without vend presell
 					// get a null order.
 					OrderBlob existingVendPresellOrderBlob = cache.MobileUpload.Orders.FirstOrDefault(x =>
-						x.OrderType == eOrderType.Sales
+						x.OrderType == eOrderType.FreshPresellOrder
 						&& x.ToCusNid == cusNid
 						&& x.ToEquipNid == equipNid
 						&& !x.IsVoided);
 					if (existingVendPresellOrderBlob == null)
 					{
-						newVendPresellOrder = OrderCreator.PrepareNewVendPresellOrderForEoTouch(cache, empNid, cusNid, equipNid);
+						newVendPresellOrder = OrderHelper.GetVendPresellOrder(cache, empNid, cusNid, equipNid);
 					}
 					else
 					{
@@ -397,7 +395,7 @@ namespace MobileDatabase
 		public static void SaveVendTicket(MobileCache mobileCache, int empNid, int cusNid, VendTicket vendTicket, Order replenishmentOrder)
 		{
 			// The status is set before the ticket is stored, so the stored ticket is Unsent.
-			vendTicket.HandheldVendTicketStatus = VendTicket.eVendTicketStatus.Unsent;
+			vendTicket.HandheldVendTicketStatus = VendTicket.eVendTicketStatus.ReadyToUpload;
 
 			MobileUpload mobileUpload = mobileCache.MobileUpload;
 			mobileUpload.AddOrReplaceVendTicket(vendTicket);
@@ -412,7 +410,7 @@ namespace MobileDatabase
 				replenishmentOrder.ReplenishmentVendTicketNumber = vendTicket.TicketNumber;
 				replenishmentOrder.VoidedDate = DateTime.Now;
 
-				mobileUpload.AddOrReplaceOrder(new OrderBlob(mobileCache, replenishmentOrder));
+				mobileUpload.AddOrReplaceOrder(new OrderBlob(mobileCache, replenishmentOrder, null));
 				mobileUpload.AddSessionLogEntry(cusNid, vendTicket.TicketNumber, string.Format("Voided vending replenishment order {0}", replenishmentOrder.OrderNumber));
 
 				// Et tu Brute? Better make sure we didn't deliver this machine multiple times on the same day. If
@@ -430,7 +428,7 @@ namespace MobileDatabase
 					otherReplenishmentOrder.ReplenishmentVendTicketNumber = vendTicket.TicketNumber;
 					otherReplenishmentOrder.VoidedDate = DateTime.Now;
 
-					mobileUpload.AddOrReplaceOrder(new OrderBlob(mobileCache, otherReplenishmentOrder));
+					mobileUpload.AddOrReplaceOrder(new OrderBlob(mobileCache, otherReplenishmentOrder, null));
 					mobileUpload.AddSessionLogEntry(cusNid, vendTicket.TicketNumber, string.Format("Voided vending replenishment order {0} (fulfulled more recent replenishment request (order #{1}))", otherReplenishmentOrder.OrderNumber, replenishmentOrder.OrderNumber));
 				}
 			}

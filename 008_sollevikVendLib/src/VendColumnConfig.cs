@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using _CommonLib;
-using sollevik.UI;
-using PricingLogic;
-using sollevik.CommonTypes;
 
 
 namespace sollevik.VendLib

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using sollevik.PricingLogic;
-using DexResults;
+using static sollevik.VendLib.DexResults;
 
 namespace sollevik.VendLib
 {
@@ -1031,7 +1031,7 @@ namespace sollevik.VendLib
         {
             _vendTicket.ChangeFundAmount = null;
             foreach (var itemController in ItemControllers)
-                itemController.UndoCloseoutItem(keepItemLeftOnPremises: true);
+                itemController.UndoCloseoutItem(isUndoingMachineCloseout: true);
 
             ResetAllMeters(eVendTicketMeterStatus.None);
         }

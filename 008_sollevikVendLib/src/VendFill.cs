@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using sollevik.CachedRecords;
 using sollevik.PricingLogic;
-using sollevik.Tools;
 
 namespace sollevik.VendLib
 {

@@ -1,6 +1,3 @@
-using _CommonLib;
-using sollevik.CommonTypes;
-using sollevik.UI;
 
 
 namespace sollevik.VendLib

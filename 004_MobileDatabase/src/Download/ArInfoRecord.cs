@@ -1,8 +1,5 @@
 using System;
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
 
 namespace MobileDatabase.Download
 	{
@@ -132,7 +129,7 @@ namespace MobileDatabase.Download
 			// date also uses now.
 			var deliveredDate = order.DeliveredDate ?? DateTime.Now;
 			var dateForDueDateCalculation = order.IsDelivered ? deliveredDate : DateTime.Now;
-			this.DueByDate = (DateTime)databaseCache.GetDueDate(order.PaymentTermsNid, dateForDueDateCalculation);
+			this.DueByDate = (DateTime)databaseCache.GetDueDate(order.PaymentTermsNid, (sollevik.ShortDate)dateForDueDateCalculation);
 			this.FullDescription = "Order " + order.OrderNumber;
 			this.ReceivablesNote = "";
 			this.CompanyNid = order.CompanyNid;
@@ -154,7 +151,7 @@ namespace MobileDatabase.Download
 			this.RecvDate = order.SalesHistoryDate;
 			this.BillToNid = order.ToCusNid;
 			var dateForDueDateCalculation = order.IsDelivered ? order.DeliveredDate : DateTime.Now;
-			this.DueByDate = (DateTime)order.DatabaseCache.GetDueDate(order.PaymentTermsNid, dateForDueDateCalculation);
+			this.DueByDate = (DateTime)order.DatabaseCache.GetDueDate(order.PaymentTermsNid, (sollevik.ShortDate)dateForDueDateCalculation);
 			this.FullDescription = "Order " + order.OrderNumber;
 			this.ReceivablesNote = "";
 			this.CompanyNid = order.CompanyNid;

@@ -4,10 +4,7 @@ using System;
 
 #region Disambiguations
 
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
 
 #endregion
 

@@ -22,7 +22,7 @@ namespace MobileDatabase.Download
             var tableNameAndBlob = rr.FetchNullableString();
             // The table name is read but not used here.
             var groupTableName = sollevik.RecNidSet.GetRecNidSetTableNameFromBlob(tableNameAndBlob);
-            CompanyNidsInGroup = sollevik.RecNidSet.GetRecNidSetItemsFromBlob(tableNameAndBlob, allCompanyNids).ToHashSet();
+            CompanyNidsInGroup = sollevik.IEnumerableExtensions.ToHashSet(sollevik.RecNidSet.GetRecNidSetItemsFromBlob(tableNameAndBlob, allCompanyNids));
         }
     }
 }

@@ -1,6 +1,5 @@
 using sollevik;
 using sollevik.VendLib;
-using sollevik.PricingEngine;
 
 namespace MobileDatabase.Download
 {

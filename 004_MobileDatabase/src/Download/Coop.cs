@@ -1,6 +1,4 @@
 using sollevik;
-using sollevik.RFC;
-using Logging;
 using MobileDatabase;
 using System;
 using System.Collections.Generic;

@@ -70,7 +70,7 @@ namespace MobileDatabase.Download
             this.empNid = empNid;
             this.equipNid = equipNid;
 
-            if (task == sollevik.eTask.Deliver || task == sollevik.eTask.DeliverAl)
+            if (task == sollevik.eTask.DeliverPresoldOrder || task == sollevik.eTask.AlternateDeliveryDriver)
             {
                 deliveryProductClassBit1 = customer.ProductClassBit1;
                 deliveryProductClassBit2 = customer.ProductClassBit2;

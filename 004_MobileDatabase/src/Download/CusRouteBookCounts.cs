@@ -3,10 +3,7 @@ using System.Collections.Generic;
 
 #region Disambiguations
 
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
 
 #endregion
 
@@ -76,7 +73,7 @@ namespace MobileDatabase.Download
 			int OrderNumber12 = 0;
 
 			// Dates default to today for slots that carry no 'd' tag.
-			sollevik.ShortDate Date1 = DateTime.Now.Date;
+			sollevik.ShortDate Date1 = (sollevik.ShortDate)DateTime.Now.Date;
 			sollevik.ShortDate Date2 = Date1;
 			sollevik.ShortDate Date3 = Date1;
 			sollevik.ShortDate Date4 = Date1;
@@ -166,7 +163,7 @@ namespace MobileDatabase.Download
 							string v = encodeValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
 							if (v.Length != 6)
 								v = "0" + v;
-							sollevik.ShortDate picked = DateTime.ParseExact(v, "MMddyy", null);
+							sollevik.ShortDate picked = (sollevik.ShortDate)DateTime.ParseExact(v, "MMddyy", null);
 							switch (encodeState)
 								{
 								case 0: Date1 = picked; break;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using sollevik;
-using Barcodes;
 using sollevik.PricingLogic;
 using CommonTypes;
 

@@ -108,13 +108,13 @@ namespace MobileDatabase.Download
         public string ToBlob()
         {
             var b = new TokenBlob();
-            b.AddInt((int)eToken.RecNid, this.RecNid);
-            b.AddInt((int)eToken.Cusnid, this.CusNid);
-            b.AddDateTime((int)eToken.EntryTime, this.EntryTime);
-            b.AddInt((int)eToken.EntryEmpNid, this.EntryEmpNid);
-            b.AddBool((int)eToken.IsCollectionsNote, this.IsCollectionsNote);
-            b.AddBool((int)eToken.IsServiceCallNote, this.IsServiceCallNote);
-            b.AddString((int)eToken.Note, this.Note);
+            b.AddInt((char)eToken.RecNid, this.RecNid);
+            b.AddInt((char)eToken.Cusnid, this.CusNid);
+            b.AddDateTime((char)eToken.EntryTime, this.EntryTime);
+            b.AddInt((char)eToken.EntryEmpNid, this.EntryEmpNid);
+            b.AddBool((char)eToken.IsCollectionsNote, this.IsCollectionsNote);
+            b.AddBool((char)eToken.IsServiceCallNote, this.IsServiceCallNote);
+            b.AddString((char)eToken.Note, this.Note);
             return b.ToString();
         }
 

@@ -1,4 +1,3 @@
-using sollevik.GeneralUtilities;
 
 namespace MobileDatabase.Download
     {

@@ -325,21 +325,21 @@ namespace MobileDatabase.Download
 
             switch (orderTypeOnMobileDevice)
             {
-                case eOrderTypeOnMobileDevice.PreSell:
-                case eOrderTypeOnMobileDevice.Our_PreSell:
-                case eOrderTypeOnMobileDevice.Our_Direct:
+                case eOrderTypeOnMobileDevice.Presale:
+                case eOrderTypeOnMobileDevice.OrderRequest:
+                case eOrderTypeOnMobileDevice.HotShotOrderRequest:
                     if (!BillingCodeIsWhilePreselling)
                         return false;
                     break;
 
                 case eOrderTypeOnMobileDevice.Delivery:
-                case eOrderTypeOnMobileDevice.Our_Delivery:
-                case eOrderTypeOnMobileDevice.Our_ImmediateDelivery:
+                case eOrderTypeOnMobileDevice.DirectSwap:
+                case eOrderTypeOnMobileDevice.Offtruck:
                     if (!BillingCodeIsWhileDelivering)
                         return false;
                     break;
 
-                case eOrderTypeOnMobileDevice.Our_Survey:
+                case eOrderTypeOnMobileDevice.InMarket:
                     return false;
             }
 
@@ -929,9 +929,9 @@ namespace MobileDatabase.Download
             if (IsBillingCode)
             {
                 if (!IsBillingCodeUsableOnThisOrder(orderTypeOnMobileDevice, isPickupOrCredit))
-                    return sollevik.PricingLogic.AuthorizedItemStatus.InelligibleBillingCodeActivityForOrderType;
+                    return sollevik.PricingLogic.AuthorizedItemStatus.NoCanSell;
                 else
-                    return sollevik.PricingLogic.AuthorizedItemStatus.CanSell;
+                    return sollevik.PricingLogic.AuthorizedItemStatus.OK;
             }
             else if (isPickupOrCredit)
             {
@@ -942,12 +942,12 @@ namespace MobileDatabase.Download
                 // For a credit or pickup, an issuable item returns CanSell when territory status
                 // is anything other than CanSell; otherwise the territory status, which is
                 // CanSell, is returned, so CanIssue alone decides the result.
-                bool canBuyItem = CanIssue && sellStatusFromSalesTerritoryRestrictions != sollevik.PricingLogic.AuthorizedItemStatus.CanSell;
+                bool canBuyItem = CanIssue && sellStatusFromSalesTerritoryRestrictions != sollevik.PricingLogic.AuthorizedItemStatus.OK;
 
                 if (!CanIssue)
-                    return sollevik.PricingLogic.AuthorizedItemStatus.ItemRestrictedByItemAvailabilityRecord;
+                    return sollevik.PricingLogic.AuthorizedItemStatus.NoCanIssue;
                 else if (canBuyItem)
-                    return sollevik.PricingLogic.AuthorizedItemStatus.CanSell;
+                    return sollevik.PricingLogic.AuthorizedItemStatus.OK;
                 else
                     return sellStatusFromSalesTerritoryRestrictions;
             }
@@ -959,7 +959,7 @@ namespace MobileDatabase.Download
 
         public bool IsCanSellItem(OrderCalculatorCache orderCalculatorCache, eOrderTypeOnMobileDevice orderTypeOnMobileDevice, bool isPickupOrCredit)
         {
-            return GetAuthorizedItemStatus(orderCalculatorCache, orderTypeOnMobileDevice, isPickupOrCredit) == sollevik.PricingLogic.AuthorizedItemStatus.CanSell;
+            return GetAuthorizedItemStatus(orderCalculatorCache, orderTypeOnMobileDevice, isPickupOrCredit) == sollevik.PricingLogic.AuthorizedItemStatus.OK;
         }
 
         public bool IsNormalSellableItem

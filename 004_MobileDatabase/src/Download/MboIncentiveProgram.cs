@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using sollevik;
 using sollevik.VendLib;
-using sollevik.PricingEngine;
 using MobileDatabase;
 using MobileDatabase.Download;
 using vm = sollevik.VendLib;

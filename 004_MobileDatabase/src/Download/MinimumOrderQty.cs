@@ -1,6 +1,5 @@
 using System;
 using sollevik;
-using sollevik.Capi;
 
 namespace MobileDatabase.Download
 {
@@ -29,7 +28,7 @@ namespace MobileDatabase.Download
             ProductSetNid = rr.FetchInt();
             MinQty = rr.FetchInt();
             CustomerSetNid = rr.FetchInt();
-            EffectiveDate = rr.FetchDate();
+            EffectiveDate = (ShortDate)rr.FetchDate();
 
             // An entry that will not parse, including the single empty entry from an empty field,
             // is stored as 0 rather than failing the record.

@@ -1,5 +1,4 @@
 using sollevik;
-using sollevik.DSR;
 using MobileDatabase.Upload;
 using System;
 using System.Globalization;

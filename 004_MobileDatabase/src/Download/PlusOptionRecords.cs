@@ -1,14 +1,7 @@
 using System;
 
 using MobileDatabase.Download;
-using CompactFramework;
-using ConsoleApplication;
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
-using PPC;
-using Buffer = CompactFramework.Buffer;
 
 namespace MobileDatabase.Download
 	{

@@ -1,8 +1,6 @@
 using System.CodeDom;
-using sollevik.Data;
 using sollevik.PricingLogic;
 using sollevik;
-using LinqToSqlGen;
 
 namespace MobileDatabase.Download
 {

@@ -56,10 +56,10 @@ namespace MobileDatabase.Download
             // unfiltered, shown by returning null.
             switch (orderTypeOnMobileDevice)
             {
-                case eOrderTypeOnMobileDevice.Store_Presell:
-                case eOrderTypeOnMobileDevice.Shipper:
-                case eOrderTypeOnMobileDevice.Busdriver:
-                case eOrderTypeOnMobileDevice.Audit:
+                case eOrderTypeOnMobileDevice.Presale:
+                case eOrderTypeOnMobileDevice.OrderRequest:
+                case eOrderTypeOnMobileDevice.HotShotOrderRequest:
+                case eOrderTypeOnMobileDevice.InMarket:
                     break;
 
                 default:
@@ -141,15 +141,15 @@ namespace MobileDatabase.Download
             bool isPresell;
             switch (orderTypeOnMobileDevice)
             {
-                case eOrderTypeOnMobileDevice.Store_Presell:
-                case eOrderTypeOnMobileDevice.Busdriver:
+                case eOrderTypeOnMobileDevice.Presale:
+                case eOrderTypeOnMobileDevice.HotShotOrderRequest:
                     isPresell = true;
                     break;
 
                 default:
                     // Shipper uses the presell settings, and every other type not listed above
                     // uses the deplete or audit settings.
-                    isPresell = orderTypeOnMobileDevice == eOrderTypeOnMobileDevice.Shipper;
+                    isPresell = orderTypeOnMobileDevice == eOrderTypeOnMobileDevice.OrderRequest;
                     break;
             }
 
@@ -174,7 +174,7 @@ namespace MobileDatabase.Download
             if (hasPassword)
             {
                 //are we ok to not have to check password
-                var passwordType = isPresell ? ePasswordType.PresellNonReturnables : ePasswordType.DepleteOrAuditNonReturnables;
+                var passwordType = isPresell ? ePasswordType.NonReturnablesPresellOverride : ePasswordType.NonReturnablesOverride;
 
                 var hasPasswordAlready = EmployeePasswordManager.IsAlreadyAuthenticated(passwordType, mobileCache, SharedCache.LoggedInEmpNid);
 

@@ -193,16 +193,16 @@ namespace MobileDatabase.Download
                     case 'i':
                         iPromoItemQuantity = sum;
                         var promoItem = new PromoItem(
-                            PromoSection: promoSectionRecord.RecNid,
-                            PromoItemQuantity: iPromoItemQuantity,
-                            MinimumPrice: gMinimumPrice,
-                            AvgPricePerHundred: gAvgPph,
-                            MaxSavings: gMaxSavings,
-                            PromoItemNetPrice: iPromoItemNetPrice,
-                            IsAccountedCase: gIsAccountedCases,
-                            MaxDiscountPercent: gMaxDiscountPercent,
-                            FromDate: gFromDate,
-                            ThruDate: gThruDate
+                            promoSectionNid: promoSectionRecord.RecNid,
+                            itemNid: iPromoItemQuantity,
+                            promoPrice: gMinimumPrice,
+                            unitRebate: gAvgPph,
+                            amountOff: gMaxSavings,
+                            TriggerGroup: iPromoItemNetPrice,
+                            isExplicitTriggerItem: gIsAccountedCases,
+                            percentOff: gMaxDiscountPercent,
+                            fromDateOverride: gFromDate,
+                            thruDateOverride: gThruDate
                         );
                         yield return promoItem;
                         continue;

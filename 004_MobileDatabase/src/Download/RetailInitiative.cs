@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
-using sollevik.PricingLogic.RetailInitiative;
+using static sollevik.PricingLogic.RetailInitiative;
 
 namespace MobileDatabase.Download
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using sollevik;
-using sollevik.RFC;
-using Logging;
 using MobileDatabase;
 using System;
 

@@ -51,9 +51,9 @@ namespace MobileDatabase.Download
                     tb.AddInt((char)eTokens.ItemNid, item.ItemNid);
                     // Par is optional; a missing par token leaves Par null when decoding.
                     if (item.Par != null) tb.AddDecimal2((char)eTokens.Par, (decimal)item.Par);
-                    tb.AddString((char)eTokens.ItemTerminator);
+                    tb.AddString((char)eTokens.ItemTerminator, "");
                 }
-                tb.AddString((char)eTokens.LocationTerminator);
+                tb.AddString((char)eTokens.LocationTerminator, "");
             }
 
             var retVal = tb.ToString();

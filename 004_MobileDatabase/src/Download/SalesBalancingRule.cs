@@ -72,15 +72,15 @@ namespace MobileDatabase.Download
             var thruDate = date;
             switch (RulePeriod)
             {
-                case eSalesBalancingRulePeriod.Week:
+                case eSalesBalancingRulePeriod.PerWeek:
                     fromDate = date.GetMondayOfThisWeek();
                     thruDate = fromDate.AddDays(6);
                     break;
-                case eSalesBalancingRulePeriod.Month:
+                case eSalesBalancingRulePeriod.PerMonth:
                     fromDate = new DateTime(date.Year, date.Month, 1);
                     thruDate = date.GetLastDayOfMonth();
                     break;
-                case eSalesBalancingRulePeriod.DateRange:
+                case eSalesBalancingRulePeriod.EntirePeriod:
                     fromDate = FromDate;
                     thruDate = ThruDate;
                     break;
@@ -99,13 +99,13 @@ namespace MobileDatabase.Download
         {
             switch (RulePeriod)
             {
-                case eSalesBalancingRulePeriod.Date:
+                case eSalesBalancingRulePeriod.PerDay:
                     return date.ToString("d");
-                case eSalesBalancingRulePeriod.Week:
+                case eSalesBalancingRulePeriod.PerWeek:
                     return string.Format("the week of {0:d}", date.GetMondayOfThisWeek());
-                case eSalesBalancingRulePeriod.Month:
+                case eSalesBalancingRulePeriod.PerMonth:
                     return string.Format("{0:MMMM}", date);
-                case eSalesBalancingRulePeriod.DateRange:
+                case eSalesBalancingRulePeriod.EntirePeriod:
                     return string.Format("the rule period between {0:d} and {1:d}", FromDate, ThruDate);
                 default:
                     throw new Exception("Unknown rule period");

@@ -1,4 +1,3 @@
-using sollevik.DSR;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,14 +2,7 @@ using System;
 
 #region Disambiguations
 
-using Decimal = sollevik.Decimal;
 using Decimal2 = sollevik.Decimal2;
-using Decimal3 = sollevik.Decimal3;
-using Decimal4 = sollevik.Decimal4;
-using CompactFramework;
-using Buffer = CompactFramework.Buffer;
-using ConsoleApplication;
-using PPC;
 
 #endregion
 

@@ -180,19 +180,19 @@ namespace MobileDatabase.Download
                         || (!custEvent.IsScheduled(_date)))
                     continue;
 
-                if (custEvent.Task == eTask.DoPresellIfAssigned)
+                if (custEvent.Task == eTask.Presell)
                 {
                     td.DoPresell = true;
                 }
-                else if (custEvent.Task == eTask.MerchandiserRequired)
+                else if (custEvent.Task == eTask.Merchandiser)
                 {
                     td.DoMerchandiser = true;
                 }
-                else if (custEvent.Task == eTask.MakeOffTruck)
+                else if (custEvent.Task == eTask.OffTruck)
                 {
                     td.DoOffTruck = true;
                 }
-                else if (custEvent.Task == eTask.DoDeliveryIfScheduled)
+                else if (custEvent.Task == eTask.DeliverPresoldOrder)
                 {
                     td.IsScheduledToDoDelivery = true;
                 }

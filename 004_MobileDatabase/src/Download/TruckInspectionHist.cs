@@ -43,7 +43,7 @@ namespace MobileDatabase.Download
 		/// Throws after the parameterless constructor, because the defect set is then null. The
 		/// same applies to DefectCount and HasDefect.
 		/// </summary>
-		public bool HasNoDefects { get { return !this.DefectTiItemNids.Any(); } }
+		public bool HasNoDefects { get { return this.DefectTiItemNids.Count == 0; } }
 
 		private decimal tempReading;
 		public decimal TemperatureReading { get { return this.tempReading; } }

@@ -170,7 +170,7 @@ namespace MobileDatabase.Download
         /// <returns></returns>
         public IEnumerable<string> GetChoices()
         {
-            if (this.UxFieldType == eUxFieldType.ChoiceField)
+            if (this.UxFieldType == eUxFieldType.IsChoice)
             {
                 if (string.IsNullOrEmpty(this.Choice1) == false) yield return this.Choice1;
                 if (string.IsNullOrEmpty(this.Choice2) == false) yield return this.Choice2;

@@ -64,33 +64,33 @@ namespace MobileDatabase.Download
             {
                 switch (UxFieldType)
                 {
-                    case eUxFieldType._bit:
+                    case eUxFieldType.IsYesNo:
                         return BitValue;
-                    case eUxFieldType._int:
+                    case eUxFieldType.IsInteger:
                         return IntValue;
-                    case eUxFieldType._string:
+                    case eUxFieldType.IsText:
                         return TextValue;
-                    case eUxFieldType._date:
+                    case eUxFieldType.IsDate:
                         return DateTimeValue;
-                    case eUxFieldType._time:
+                    case eUxFieldType.IsTime:
                         return DateTimeValue;
-                    case eUxFieldType._decimal:
+                    case eUxFieldType.IsDecimal:
                         return DecimalValue;
-                    case eUxFieldType._money:
+                    case eUxFieldType.IsMoney:
                         return DecimalValue;
-                    case eUxFieldType._recnid:
+                    case eUxFieldType.IsRecord:
                         return RecNidValue;
-                    case eUxFieldType._image:
+                    case eUxFieldType.IsImage:
                         return ImageValue;
-                    case eUxFieldType._percent:
+                    case eUxFieldType.IsPercent:
                         return DecimalValue;
-                    case eUxFieldType._memo:
+                    case eUxFieldType.IsChoice:
                         return TextValue;
-                    case eUxFieldType._datetime:
+                    case eUxFieldType.IsDateTime:
                         return DateTimeValue;
-                    case eUxFieldType._graph:
+                    case eUxFieldType.IsMultiPartUxField:
                         return null;
-                    case eUxFieldType._vehicleVin:
+                    case eUxFieldType.IsSignature:
                         return null;
                     default:
                         // Field types not listed throw, so a new eUxFieldType needs a case here.

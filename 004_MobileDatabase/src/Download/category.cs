@@ -1,4 +1,3 @@
-using MobileDatabase.Queries;
 using MobileDatabase.Download;
 
 namespace MobileDatabase.Download

@@ -7,6 +7,10 @@ namespace MobileDatabase.Download
     /// </summary>
     public enum ePasswordType
     {
+        /// <summary>
+        /// No password: nothing to enter or remember.
+        /// </summary>
+        None = -1,
         Access = 0,
         BillingCodePrice = 1,
         Deposit = 2,

@@ -1,6 +1,5 @@
 using System;
 using sollevik;
-using sollevik.Database2;
 using MobileDatabase.Download;
 using MobileDatabase.Upload;
 

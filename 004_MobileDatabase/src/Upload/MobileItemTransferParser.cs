@@ -174,7 +174,7 @@ namespace MobileDatabase.Upload
                     // comes later replaces it again.
                     case eToken.LegacyStripTruckFlag:
                         if (field.BoolValue)
-                            retVal.TransferTicketType = ItemTransfer.eTransferTicketType.Strip;
+                            retVal.TransferTicketType = ItemTransfer.eTransferTicketType.StripTruck;
                         break;
 
                     case eToken.WaybilledByDateTime: retVal.WaybilledDate = field.DateTimeValue; break;
@@ -369,7 +369,7 @@ namespace MobileDatabase.Upload
 
                     tokenBlob.AddRecNid((char)eToken.ItemNid, itemTransferLine.ItemNid);
                 }
-                else if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Strip)
+                else if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.StripTruck)
                 {
                     // Strip lines carry only the shipped quantity, date code and autoputaway.
                     tokenBlob.AddInt((char)eToken.QtyShipped, itemTransferLine.QtyShipped);

@@ -1123,7 +1123,7 @@ namespace MobileDatabase.Upload
 						order.OrderType = (eOrderType)f.IntValue;
 						// IsNewOrder is derived from the type. The OrderType token sets both, so a
 						// blob without it leaves IsNewOrder at its constructor value.
-						order.IsNewOrder = (order.OrderType == eOrderType.Delivery || order.OrderType == eOrderType.Presell);
+						order.IsNewOrder = (order.OrderType == eOrderType.FreshOfftruckOrder || order.OrderType == eOrderType.FreshPresellOrder);
 						break;
 					#endregion
 					#region case eToken.IsFromDistributor: Unhappy to Order
@@ -1920,7 +1920,7 @@ namespace MobileDatabase.Upload
 						// Sales orders and will-calls fall back to the header's salesperson and
 						// ordered date when the line carries no parent values. Other types keep
 						// null.
-						if (order.OrderType == eOrderType.SalesOrder || order.OrderType == eOrderType.Will_Call)
+						if (order.OrderType == eOrderType.FreshPresellOrder || order.OrderType == eOrderType.DeliveryOfDownloadedOrder)
 						{
 							line.ParentSlsEmpNid = parentSlsEmpNid ?? order.SlsEmpNid;
 							line.ParentOrderedDate = parentOrderedDate ?? order.OrderedDate;
@@ -1952,7 +1952,7 @@ namespace MobileDatabase.Upload
 
 						// Presell lines for items that are not authorized for sale are zeroed.
 						// Vending replenishment is exempt.
-						if (order.OrderType == eOrderType.Presell && !order.IsVendingReplenishment && qtyOrdered > 0 && order.GetSellStatus(itemNid) != AuthorizedItemStatus.Authorized)
+						if (order.OrderType == eOrderType.FreshPresellOrder && !order.IsVendingReplenishment && qtyOrdered > 0 && order.GetSellStatus(itemNid) != AuthorizedItemStatus.OK)
 						{
 							line.QtyOrderedAndShipped = 0;
 						}
@@ -2200,11 +2200,11 @@ namespace MobileDatabase.Upload
 			{
 				// Presell orders get the current time as their entry time, because the blob's
 				// EntryTime token is not read.
-				case eOrderType.Presell:
+				case eOrderType.FreshPresellOrder:
 					order.IsPresell = true;
 					order.EntryTime = DateTime.Now;
 					break;
-				case eOrderType.Will_Call:
+				case eOrderType.DeliveryOfDownloadedOrder:
 					// A will-call counts as delivered by the handheld only when it is neither
 					// voided nor pushed off.
 					if(!order.IsVoided && (order.PushOffDate == DateTime.MinValue))
@@ -2213,7 +2213,7 @@ namespace MobileDatabase.Upload
 						order.DeliveredByNid = order.DrvEmpNid;
 					}
 					break;
-				case eOrderType.Delivery:
+				case eOrderType.FreshOfftruckOrder:
 					order.DeliveredByHandheld = true;
 					order.DeliveredByNid = order.DrvEmpNid;
 					order.IsOffTruck = true;

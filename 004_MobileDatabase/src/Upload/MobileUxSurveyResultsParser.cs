@@ -40,7 +40,7 @@ namespace MobileDatabase.Upload
             // answer that omits a token inherits the previous answer's value for it.
             int MultiPart_index = -1;
             int Repeater_index = -1;
-            eUxFieldType UxFieldType = eUxFieldType.Integer;
+            eUxFieldType UxFieldType = eUxFieldType.IsInteger;
             int LineIndex = 0;
             // -9999 stands for "no score token seen yet" on the first answer.
             int score = -9999;
@@ -189,21 +189,21 @@ namespace MobileDatabase.Upload
                         // the UxSurveyAnswer defaults.
                         switch (UxFieldType)
                         {
-                            case eUxFieldType.Bit: uxSurveyAnswer.BitValue = bitValue; break;
-                            case eUxFieldType.Integer: uxSurveyAnswer.IntValue = intValue; break;
-                            case eUxFieldType.Text40Char: uxSurveyAnswer.TextValue = textValue; break;
-                            case eUxFieldType.DateOnly: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
-                            case eUxFieldType.DateTime: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
-                            case eUxFieldType.DecimalValue: uxSurveyAnswer.DecimalValue = decimal4Value; break;
-                            case eUxFieldType.Decimal4Value: uxSurveyAnswer.DecimalValue = decimal4Value; break;
-                            case eUxFieldType.Record: uxSurveyAnswer.RecNidValue = recNidValue; uxSurveyAnswer.RecordName = recordName; break;
-                            case eUxFieldType.Image: uxSurveyAnswer.ImageValue = imageValue; break;
-                            case eUxFieldType.Decimal2Value: uxSurveyAnswer.DecimalValue = decimal2Value; break;
-                            case eUxFieldType.TextMultiline: uxSurveyAnswer.TextValue = textValue; break;
+                            case eUxFieldType.IsYesNo: uxSurveyAnswer.BitValue = bitValue; break;
+                            case eUxFieldType.IsInteger: uxSurveyAnswer.IntValue = intValue; break;
+                            case eUxFieldType.IsText: uxSurveyAnswer.TextValue = textValue; break;
+                            case eUxFieldType.IsDate: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
+                            case eUxFieldType.IsDateTime: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
+                            case eUxFieldType.IsDecimal: uxSurveyAnswer.DecimalValue = decimal4Value; break;
+                            case eUxFieldType.IsPercent: uxSurveyAnswer.DecimalValue = decimal4Value; break;
+                            case eUxFieldType.IsRecord: uxSurveyAnswer.RecNidValue = recNidValue; uxSurveyAnswer.RecordName = recordName; break;
+                            case eUxFieldType.IsImage: uxSurveyAnswer.ImageValue = imageValue; break;
+                            case eUxFieldType.IsMoney: uxSurveyAnswer.DecimalValue = decimal2Value; break;
+                            case eUxFieldType.IsChoice: uxSurveyAnswer.TextValue = textValue; break;
                             // Label-only fields carry a DateTime value, matching how ToBlob writes
                             // them.
-                            case eUxFieldType.TextLabelOnly: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
-                            case eUxFieldType.Signature: uxSurveyAnswer.SignatureValue = signatureValue; break;
+                            case eUxFieldType.IsTime: uxSurveyAnswer.DateTimeValue = DateTimeValue; break;
+                            case eUxFieldType.IsSignature: uxSurveyAnswer.SignatureValue = signatureValue; break;
                         }
                         list.Add(uxSurveyAnswer);
                         break;
@@ -275,22 +275,22 @@ namespace MobileDatabase.Upload
                 }
                 switch (answer.UxFieldType)
                 {
-                    case eUxFieldType.Bit: tb.AddBool((char)eToken.BitValue, answer.BitValue); break;
-                    case eUxFieldType.Integer: tb.AddInt((char)eToken.IntValue, answer.IntValue); break;
-                    case eUxFieldType.Text40Char: tb.AddString((char)eToken.TextValue, answer.TextValue); break;
-                    case eUxFieldType.DateOnly: tb.AddDateOnly((char)eToken.DateTimeValue, answer.DateTimeValue); break;
-                    case eUxFieldType.DateTime: tb.AddDateTime((char)eToken.DateTimeValue, answer.DateTimeValue); break;
+                    case eUxFieldType.IsYesNo: tb.AddBool((char)eToken.BitValue, answer.BitValue); break;
+                    case eUxFieldType.IsInteger: tb.AddInt((char)eToken.IntValue, answer.IntValue); break;
+                    case eUxFieldType.IsText: tb.AddString((char)eToken.TextValue, answer.TextValue); break;
+                    case eUxFieldType.IsDate: tb.AddDateOnly((char)eToken.DateTimeValue, answer.DateTimeValue); break;
+                    case eUxFieldType.IsDateTime: tb.AddDateTime((char)eToken.DateTimeValue, answer.DateTimeValue); break;
                     // DecimalValue and Decimal4Value share the same 4-place encoding and token.
-                    case eUxFieldType.DecimalValue: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
-                    case eUxFieldType.Decimal4Value: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
-                    case eUxFieldType.Record: tb.AddInt((char)eToken.RecNidValue, answer.RecNidValue); tb.AddString((char)eToken.RecordName, answer.RecordName); break;
+                    case eUxFieldType.IsDecimal: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
+                    case eUxFieldType.IsPercent: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
+                    case eUxFieldType.IsRecord: tb.AddInt((char)eToken.RecNidValue, answer.RecNidValue); tb.AddString((char)eToken.RecordName, answer.RecordName); break;
                     // A null image writes no token, so on read the answer gets whatever image the
                     // previous answer carried, or null if there was none.
-                    case eUxFieldType.Image: if (answer.ImageValue != null) tb.AddString((char)eToken.ImageValue, GetImageBytesAsString(answer.ImageValue)); break;
-                    case eUxFieldType.Decimal2Value: tb.AddDecimal2((char)eToken.DecimalValue, answer.DecimalValue); break;
-                    case eUxFieldType.TextMultiline: tb.AddString((char)eToken.TextValue, answer.TextValue); break;
-                    case eUxFieldType.TextLabelOnly: tb.AddDateTime((char)eToken.DateTimeValue, answer.DateTimeValue); break;
-                    case eUxFieldType.Signature: tb.AddString((char)eToken.SignatureValue, SignatureVector.Serialize(answer.SignatureValue)); break;
+                    case eUxFieldType.IsImage: if (answer.ImageValue != null) tb.AddString((char)eToken.ImageValue, GetImageBytesAsString(answer.ImageValue)); break;
+                    case eUxFieldType.IsMoney: tb.AddDecimal2((char)eToken.DecimalValue, answer.DecimalValue); break;
+                    case eUxFieldType.IsChoice: tb.AddString((char)eToken.TextValue, answer.TextValue); break;
+                    case eUxFieldType.IsTime: tb.AddDateTime((char)eToken.DateTimeValue, answer.DateTimeValue); break;
+                    case eUxFieldType.IsSignature: tb.AddString((char)eToken.SignatureValue, SignatureVector.Serialize(answer.SignatureValue)); break;
                 }
                 tb.AddInt((char)eToken.LineIndex, answer.LineIndex);
                 // Must stay the final token of each answer. See FromBlob.

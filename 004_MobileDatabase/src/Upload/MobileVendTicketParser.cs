@@ -300,7 +300,6 @@ namespace MobileDatabase.Upload
                                                                         legacyOldVendPrice));
                                         break;
                                     case eVendTicketLineType.Fill:
-                                    case eVendTicketLineType.FillDEX:
                                         newLines.Add(new VendFill(legacyIsQtyVendedBasedOnFills, vendTicketNumber, legacyColumnSequence, legacyColumnID, legacyItemNid,
                                                                   legacyQtyFilled,
                                                                   legacyQtyOverfilled,
@@ -321,11 +320,11 @@ namespace MobileDatabase.Upload
                                     case eVendTicketLineType.RemoveItemFromColumn:
                                         newLines.Add(new VendRemoveItemFromColumn(vendTicketNumber, legacyColumnSequence, legacyColumnID, legacyItemNid));
                                         break;
-                                    case eVendTicketLineType.Return:
+                                    case eVendTicketLineType.SaleAdjustment:
                                         // A Return line consumes its sequence number but adds no
                                         // line to the result.
                                         break;
-                                    case eVendTicketLineType.Legacy:
+                                    case eVendTicketLineType.LegacySale:
                                         // The device may upload Legacy line types but never create
                                         // them.
                                         throw new ApplicationException("New legacy tickets cannot be created on mobile devices");
@@ -691,7 +690,6 @@ namespace MobileDatabase.Upload
                             }
                             break;
                         case eVendTicketLineType.Fill:
-                        case eVendTicketLineType.FillDEX:
                             {
                                 var asFill = (VendFill)curLine;
                                 if (legacyItemNid != asFill.ItemNid)

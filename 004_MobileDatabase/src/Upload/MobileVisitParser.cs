@@ -1,6 +1,4 @@
-using VendLib;
 using CommonTypes;
-using PricingLogic;
 
 namespace MobileDatabase.Upload
 {

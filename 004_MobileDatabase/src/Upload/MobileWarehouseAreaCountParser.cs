@@ -1,6 +1,5 @@
 using System;
 using CommonTypes;
-using VendLib;
 
 namespace MobileDatabase.Upload
 {

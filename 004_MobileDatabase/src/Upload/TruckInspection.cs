@@ -55,7 +55,7 @@ namespace MobileDatabase.Upload
         public bool BeginningOfDayInspection { get; set; }
         public bool EndOfDayInspection { get; set; }
 
-        public HashSet<int> DefectTiItemNids { get; private set; }
+        public System.Collections.Generic.HashSet<int> DefectTiItemNids { get; private set; }
         public int DefectCount        { get { return DefectTiItemNids.Count; } }
 
         // For use while doing a TI
@@ -66,7 +66,7 @@ namespace MobileDatabase.Upload
         /// Replaces the set with a new copy, so later changes to the passed sequence do not affect
         /// this inspection; a null sequence throws.
         /// </summary>
-        public void AssignDefectTiItemNids(IEnumerable<int> defectTiItemNids) { DefectTiItemNids = new HashSet<int>(defectTiItemNids); }
+        public void AssignDefectTiItemNids(IEnumerable<int> defectTiItemNids) { DefectTiItemNids = new System.Collections.Generic.HashSet<int>(defectTiItemNids); }
         public byte[] SignatureBytes  { get; set; }
         public SignatureVector[] SignatureVectors { get; set; }
 
@@ -101,7 +101,7 @@ namespace MobileDatabase.Upload
         {
             // The set must exist before the token loop, because the Items token adds to it and
             // HasNoDefects and DefectCount read it even when the blob holds no Items token.
-            DefectTiItemNids = new HashSet<int>();
+            DefectTiItemNids = new System.Collections.Generic.HashSet<int>();
             foreach (TokenBlob.Field field in TokenBlob.Tokens(blob))
             {
                 eToken token = (eToken)field.Token;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Drawing;
 using MobileDatabase;
 using MobileDatabase.Download;
+using UxField = MobileDatabase.Download.UxField;
 using System.IO;
 using System.Drawing.Imaging;
 using sollevik;
@@ -471,46 +472,46 @@ namespace ralteVan.UxSurveys
         {
             switch (uxFieldType)
             {
-                case eUxFieldType.VariousTypes:
+                case eUxFieldType.IsYesNo:
                     return QuestionType.YesNoQuestion;
 
-                case eUxFieldType.Integer:
+                case eUxFieldType.IsInteger:
                     return QuestionType.IntegerQuestion;
 
-                case eUxFieldType.String:
+                case eUxFieldType.IsText:
                     return QuestionType.TextQuestion;
 
-                case eUxFieldType.Date:
+                case eUxFieldType.IsDate:
                     return QuestionType.DateQuestion;
 
-                case eUxFieldType.Time:
+                case eUxFieldType.IsTime:
                     return QuestionType.TimeQuestion;
 
-                case eUxFieldType.Decimal:
+                case eUxFieldType.IsDecimal:
                     return QuestionType.DecimalQuestion;
 
-                case eUxFieldType.Money:
+                case eUxFieldType.IsMoney:
                     return QuestionType.MoneyQuestion;
 
-                case eUxFieldType.Record:
+                case eUxFieldType.IsRecord:
                     return QuestionType.RecordQuestion;
 
-                case eUxFieldType.Image:
+                case eUxFieldType.IsImage:
                     return QuestionType.ImageQuestion;
 
-                case eUxFieldType.Percent:
+                case eUxFieldType.IsPercent:
                     return QuestionType.PercentQuestion;
 
-                case eUxFieldType.Choice:
+                case eUxFieldType.IsChoice:
                     return QuestionType.ChoiceQuestion;
 
-                case eUxFieldType.DateTime:
+                case eUxFieldType.IsDateTime:
                     return QuestionType.DateTimeQuestion;
 
-                case eUxFieldType.MultiPart:
+                case eUxFieldType.IsMultiPartUxField:
                     return QuestionType.MultiPartQuestion;
 
-                case eUxFieldType.Signature:
+                case eUxFieldType.IsSignature:
                     return QuestionType.SignatureQuestion;
             }
             return QuestionType.None;
@@ -733,23 +734,23 @@ namespace ralteVan.UxSurveys
 
             switch (answer.UxFieldType)
             {
-                case eUxFieldType.VariousTypes:
+                case eUxFieldType.IsYesNo:
                     return answer.BitValue;
-                case eUxFieldType.Integer:
+                case eUxFieldType.IsInteger:
                     return answer.IntValue;
-                case eUxFieldType.String:
+                case eUxFieldType.IsText:
                     return answer.TextValue;
-                case eUxFieldType.Date:
+                case eUxFieldType.IsDate:
                     return answer.DateTimeValue;
-                case eUxFieldType.Time:
+                case eUxFieldType.IsTime:
                     return answer.DateTimeValue;
-                case eUxFieldType.Decimal:
+                case eUxFieldType.IsDecimal:
                     return answer.DecimalValue;
-                case eUxFieldType.Money:
+                case eUxFieldType.IsMoney:
                     return answer.DecimalValue;
-                case eUxFieldType.Record:
+                case eUxFieldType.IsRecord:
                     return answer.RecNidValue;
-                case eUxFieldType.Image:
+                case eUxFieldType.IsImage:
                     Bitmap bitmap;
                     if (answer.ImageValue == null)
                         return null;
@@ -766,20 +767,20 @@ namespace ralteVan.UxSurveys
                         bitmap = null;
                     }
                     return bitmap;
-                case eUxFieldType.Percent:
+                case eUxFieldType.IsPercent:
                     return answer.DecimalValue;
-                case eUxFieldType.Choice:
+                case eUxFieldType.IsChoice:
                     // Maps saved choice text back to its index. Text that no longer matches any
                     // choice gives null, which is displayed as SKIPPED.
                     for (var i = 0; i < question.SurveyQuestionChoices.Count; i++)
                         if (question.SurveyQuestionChoices[i] == answer.TextValue)
                             return i;
                     return null;
-                case eUxFieldType.DateTime:
+                case eUxFieldType.IsDateTime:
                     return answer.DateTimeValue;
-                case eUxFieldType.MultiPart:
+                case eUxFieldType.IsMultiPartUxField:
                     return null;
-                case eUxFieldType.Signature:
+                case eUxFieldType.IsSignature:
                     return answer.SignatureValue;
             }
             return null;
@@ -854,7 +855,7 @@ namespace ralteVan.UxSurveys
 
                 surveyQuestion.MultiPartInstances = new List<MultiPartInstance>();
 
-                if (uxField.UxFieldType == eUxFieldType.MultiPart)
+                if (uxField.UxFieldType == eUxFieldType.IsMultiPartUxField)
                 {
                     surveyQuestion.NonRepeaterPluralName = uxField.PluralName;
                     surveyQuestion.NonRepeaterSingularName = uxField.SingularName;
@@ -873,7 +874,7 @@ namespace ralteVan.UxSurveys
                         component.SurveyQuestionType = GetQuestionType(componentMobileUxField.UxFieldType);
                         component.HasImage = false;
                         component.SurveyQuestionChoices = componentMobileUxField.GetChoices().ToList();
-                        if (componentMobileUxField.UxFieldType == eUxFieldType.Record)
+                        if (componentMobileUxField.UxFieldType == eUxFieldType.IsRecord)
                             component.RecordQuestionTableName = componentMobileUxField.RecordName;
                         surveyQuestion.NonRepeaters.Add(component);
                     }
@@ -897,7 +898,7 @@ namespace ralteVan.UxSurveys
                             component.MaxScore = surveyQuestion.MaxScore;
                             component.Score = -9999;
                             component.SurveyQuestionChoices = componentMobileUxField.GetChoices().ToList();
-                            if (componentMobileUxField.UxFieldType == eUxFieldType.Record)
+                            if (componentMobileUxField.UxFieldType == eUxFieldType.IsRecord)
                                 component.RecordQuestionTableName = componentMobileUxField.RecordName;
                             surveyQuestion.Repeaters.Add(component);
                         }
@@ -906,7 +907,7 @@ namespace ralteVan.UxSurveys
 
                 // The record table name is needed later to turn a saved record nid back into a
                 // name for display.
-                if (uxField.UxFieldType == eUxFieldType.Record)
+                if (uxField.UxFieldType == eUxFieldType.IsRecord)
                     surveyQuestion.RecordQuestionTableName = uxField.RecordName;
 
                 SurveyQuestions.Add(surveyQuestion);
