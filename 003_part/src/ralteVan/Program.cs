@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using MobileDatabase;
 
 namespace ralteVan
 {
@@ -55,7 +56,22 @@ namespace ralteVan
         /// <summary>
         /// Each command and the job it runs; the parts' partial files add theirs.
         /// </summary>
-        static readonly Dictionary<string, Action<Session, List<string>>> Commands = new Dictionary<string, Action<Session, List<string>>>();
+        static readonly Dictionary<string, Action<Session, List<string>>> Commands = GetCommands();
+
+        static Dictionary<string, Action<Session, List<string>>> GetCommands()
+        {
+            var commands = new Dictionary<string, Action<Session, List<string>>>();
+            AddSessionCommands(commands);
+            AddSellingCommands(commands);
+            AddVendingCommands(commands);
+            AddPrintingCommands(commands);
+            return commands;
+        }
+
+        static partial void AddSessionCommands(Dictionary<string, Action<Session, List<string>>> commands);
+        static partial void AddSellingCommands(Dictionary<string, Action<Session, List<string>>> commands);
+        static partial void AddVendingCommands(Dictionary<string, Action<Session, List<string>>> commands);
+        static partial void AddPrintingCommands(Dictionary<string, Action<Session, List<string>>> commands);
 
         /// <summary>
         /// Words split on blanks; a word in double quotes may hold blanks.
@@ -84,18 +100,59 @@ namespace ralteVan
         }
 
         /// <summary>
-        /// What one run of the program holds: its folders and where the jobs print.
+        /// What one run of the program holds: its folders, its settings, the database when there is
+        /// one, and where the jobs print.
         /// </summary>
         public partial class Session
         {
             public readonly string DataFolder;
+            public readonly string BackupFolder;
             public readonly TextWriter Out;
+            public Config Config;
+            public MobileFolders Folders { get { return MobileFolders.Singleton; } }
+            public MobileCache Cache { get { return MobileCache.Singleton; } }
 
+            /// <summary>
+            /// Sets the folders (the Backup folder beside the data folder), loads config.txt and, when
+            /// there is a download.dat, the MobileCache.
+            /// </summary>
             public Session(string dataFolder, TextWriter output)
             {
-                DataFolder = dataFolder;
+                DataFolder = Path.GetFullPath(dataFolder);
+                BackupFolder = Path.Combine(Path.GetDirectoryName(DataFolder), "Backup");
                 Out = output;
-                Directory.CreateDirectory(dataFolder);
+                Directory.CreateDirectory(DataFolder);
+                Directory.CreateDirectory(BackupFolder);
+                MobileCache.SetFolders(DataFolder, BackupFolder);
+                Config = Config.LoadFromFile(DataFolder, Folders.ConfigFileName, Folders.MobileDownloadFileName, false);
+                // LoadFromFile sets the folders again, with the backup folder the settings name.
+                MobileCache.SetFolders(DataFolder, BackupFolder);
+                MobileCache.SetSingleton(null);
+                if (MobileCache.HasMobileDownloadFile(Folders))
+                    ReloadCache();
+            }
+
+            /// <summary>
+            /// Loads the MobileCache from the data folder and makes it the singleton.
+            /// </summary>
+            public void ReloadCache()
+            {
+                MobileCache.SetSingleton(MobileCache.LoadFromDisk(Folders));
+            }
+
+            /// <summary>
+            /// The loaded database; a job that needs one fails without it.
+            /// </summary>
+            public MobileCache RequireCache()
+            {
+                if (Cache == null)
+                    throw new InvalidOperationException("no database: sync first");
+                return Cache;
+            }
+
+            public void SaveConfig()
+            {
+                Config.SaveToFile(Config, Folders.ConfigFileName, false, Folders.ConfigTempFileName);
             }
         }
     }
