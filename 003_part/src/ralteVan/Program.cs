@@ -64,6 +64,7 @@ namespace ralteVan
             AddSessionCommands(commands);
             AddSellingCommands(commands);
             AddVendingCommands(commands);
+            AddDexCommands(commands);
             AddPrintingCommands(commands);
             return commands;
         }
@@ -71,6 +72,7 @@ namespace ralteVan
         static partial void AddSessionCommands(Dictionary<string, Action<Session, List<string>>> commands);
         static partial void AddSellingCommands(Dictionary<string, Action<Session, List<string>>> commands);
         static partial void AddVendingCommands(Dictionary<string, Action<Session, List<string>>> commands);
+        static partial void AddDexCommands(Dictionary<string, Action<Session, List<string>>> commands);
         static partial void AddPrintingCommands(Dictionary<string, Action<Session, List<string>>> commands);
 
         /// <summary>
