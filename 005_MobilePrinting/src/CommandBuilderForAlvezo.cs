@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PrintReport;
+using static MobilePrinting.PrintReport;
 using System.Linq;
 using sollevik;
 

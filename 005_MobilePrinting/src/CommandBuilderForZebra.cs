@@ -82,7 +82,7 @@ namespace MobilePrinting
             String barcodeType;
             if (code == PrintReport.PrintBarcode.CodeType.Code128)
                 barcodeType = ZPL.BarcodeCode128;
-            else if (code == PrintReport.PrintBarcode.CodeType.EAN13)
+            else if (code == PrintReport.PrintBarcode.CodeType.Upc)
             {
                 // Length picks the symbology: 13 digits as EAN-13, 10 to 12 as UPC-A, 7 or 8 as
                 // UPC-E. Any other length falls back to Code 128.

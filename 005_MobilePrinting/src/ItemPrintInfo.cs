@@ -1,5 +1,4 @@
 using MobileDatabase;
-using MobileDatabase.Entities;
 
 namespace MobilePrinting 
 {

@@ -39,6 +39,7 @@ namespace MobilePrinting
         StopSequence = 28,
         ARStatement = 29,
         VendFillsRecap = 30,
+        VendCustomerInvoice = 31,
     }
     
     /// <summary>

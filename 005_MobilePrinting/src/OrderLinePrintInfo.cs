@@ -1,6 +1,5 @@
 using System;
 
-using MobileDatabase.TableObjects;
 
 namespace MobilePrinting
 {

@@ -8,7 +8,6 @@ using FieldSoftware.PrinterCE_NetCF;
 using MobileDatabase;
 using System.Drawing;
 using System.Windows.Forms;
-using PricingLogic;
 
 namespace MobilePrinting
 {

@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CommonTypes;
+using sollevik;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using Printer;
 using Zebra;
 using MobileDatabase.Download;
 
@@ -29,6 +29,16 @@ namespace MobilePrinting {
 		//HHTSCI-2077: Review and Print dialogs now use the same PrintInfo object, but have to know if this is a review invoice.
 		public bool IsReviewInvoice { get; set; }
 		public bool IsPreDelivery { get; set; }
+		// Set by the host: print a discount line under each discounted item (not on review invoices).
+		public bool ItemizeDiscountsFlag { get; set; }
+		// Set by the host: the print definition file (without ".prn") of the vend service ticket logo.
+		public string VendServiceTransactionLogoDef { get; set; }
+
+		public TruckMaterials TruckMaterials {
+			get {
+				return new TruckMaterials(this);
+			}
+		}
 
 		public abstract string GetEquipmentPlacement(int equipNid);
 
@@ -144,7 +154,7 @@ namespace MobilePrinting {
 
 		public string MiretoDatabaseNumber {
 			get {
-				return this.databaseCache.MiretoDatabaseNumber;
+				return this.databaseCache.RutherfordDatabaseNumber;
 			}
 		}
 
@@ -412,8 +422,17 @@ namespace MobilePrinting {
 				: this.GetHandheldInvoiceFormat(
 					cusNid.Value,
 					companyNid
-				) == eHandheldInvoiceFormat.LastManTropicalHandheldFormat
+				) == eHandheldInvoiceFormat.LMT
 			;
+		}
+
+		public bool GetIsELVIFEN(Nullable<int> cusNid, int companyNid) {
+			// The customers printed in one of the Evvofen invoice formats; as in GetIsLMT, a report
+			// with no customer is not one of them.
+			if (cusNid == null)
+				return false;
+			eHandheldInvoiceFormat format = this.GetHandheldInvoiceFormat(cusNid.Value, companyNid);
+			return format == eHandheldInvoiceFormat.Evvofen || format == eHandheldInvoiceFormat.EvvofenFormatNoBottle || format == eHandheldInvoiceFormat.EvvofenFormatUsat;
 		}
 
 		public IEnumerable<TradingPartnerCategoryInfo> GetTradingPartnerVendorCategoryInfos(Order o) {

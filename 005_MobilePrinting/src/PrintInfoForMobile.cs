@@ -109,7 +109,7 @@ namespace MobilePrinting
 
         public override bool CuyahogaSpecialHandling
         {
-            get { return _mobileCache.MobileDownload.HandheldRecord.CuyahogaSpecialHandling; }
+            get { return _mobileCache.MobileDownload.HandheldRecord.DradavanSpecialHandling; }
         }
 
         public override bool MustGroupScansheetsByPackage(int companyNid)

@@ -6,7 +6,6 @@ using System.Drawing.Drawing2D;
 using System.Collections.Generic;
 using System.Linq;
 
-using PricingLogic;
 
 using MobileDatabase;
 using System.Data;
@@ -66,6 +65,47 @@ namespace MobilePrinting
         public Section CreateSectionButDontAddIt(params string[] columnDefs)
         {
             return new Section(columnDefs);
+        }
+
+        private string _subTitleText;
+
+        /// <summary>
+        /// The line under the title; setting it prints it, centred.
+        /// </summary>
+        public string SubTitleText
+        {
+            get { return _subTitleText; }
+            set
+            {
+                _subTitleText = value;
+                AddSection("C40").Add(value);
+            }
+        }
+
+        /// <summary>
+        /// Adds the text as a line of the last section, or of a new one when there is none.
+        /// </summary>
+        public void CurrentAppendingLine(string text)
+        {
+            (MySections.Count == 0 ? AddSection("L1") : MySections[MySections.Count - 1].Lines).Add(text);
+        }
+
+        /// <summary>
+        /// Adds the lines of a print definition file as a section, as the file constructor does; a file that is not
+        /// there adds nothing.
+        /// </summary>
+        public void LoadXml(string filePath)
+        {
+            if (!File.Exists(filePath))
+                return;
+            PrintReport.SectionLines l = AddSection("L1");
+            using (TextReader t = new StreamReader(filePath))
+            {
+                foreach (var line in t.ReadLines())
+                {
+                    l.Add(line);
+                }
+            }
         }
 
         public interface IPrintLayout 
@@ -139,7 +179,7 @@ namespace MobilePrinting
         public class PrintBarcode : IPrintLayout
         {
             public enum CodeType {
-                Upc, Code128
+                Upc, Code128, Code39
             }
 
             public enum PhatTextSide
@@ -612,12 +652,12 @@ namespace MobilePrinting
             /// trailing fields are padded with empty text so that every row holds exactly
             /// NumberOfColumns lines. Passing more fields than columns throws.
             /// </summary>
-            public void Add(params string[] field)
+            public SectionLines Add(params string[] field)
             {
                 if (field == null || field.Length == 0)
                 {
                     _currentRow++;
-                    return;
+                    return this;
                 }
                 if (field.Length > this.NumberOfColumns)
                 {
@@ -637,6 +677,15 @@ namespace MobilePrinting
                     }
                 }
                 _currentRow++;
+                return this;
+            }
+
+            /// <summary>
+            /// Leaves a blank line, as Add with no fields does.
+            /// </summary>
+            public SectionLines Blank()
+            {
+                return Add();
             }
 
             /// <summary>

@@ -8,7 +8,7 @@ namespace MobilePrinting
 {
     internal static class SerialPortExtensions // extension methods need to be in a static class in .NET 2.0
     {
-        internal static SerialPort OpenPort(string portName, int baudRate)
+        internal static SerialPort OpenPort(this string portName, int baudRate)
         {
             SerialPort port = null;
             try

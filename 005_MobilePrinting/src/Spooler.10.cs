@@ -5,9 +5,6 @@ namespace MobilePrinting {
     using MobileDatabase;
     using sollevik;
     using sollevik.PricingLogic;
-    using sollevik.PricingLogic.MysteriousStuff;
-    using sollevik.PricingLogic.OrderTypes;
-    using sollevik.VendLib.Utility;
 
     public static partial class Spooler {
 
@@ -95,10 +92,10 @@ namespace MobilePrinting {
                                 case ePaymentType.Coupon:
                                     paymentLine = (string.IsNullOrEmpty(p.CouponNumber) ? "Coupon" : "Coupon #" + p.CouponNumber) + "  " + p.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.MCC:
+                                case ePaymentType.CreditCard:
                                     paymentLine = "Credit card  " + p.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.Credit:
+                                case ePaymentType.CreditInvoice:
                                     paymentLine = "Credit invoice #" + p.CheckNumber + "  " + p.PaymentAmount.ToString("C");
                                     break;
                                 default:
@@ -126,7 +123,7 @@ namespace MobilePrinting {
                     } else {
                         // When there are no recorded payments on an EFT order, the whole invoice
                         // total is shown as paid (negated) and Due is printed as zero.
-                        if(_printInfo.GetPaymentTermsRecord(_order.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.Mc2Credit) {
+                        if(_printInfo.GetPaymentTermsRecord(_order.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile) {
                             s.Add("", "CC payment", String.Format("{0,11:#####0.00}", _order.TotalChargedOrCredited * (-1)));
                         } else {
                             s.Add("", "EFT payment", String.Format("{0,11:#####0.00}", _order.TotalChargedOrCredited * (-1)));
@@ -215,7 +212,7 @@ namespace MobilePrinting {
 
                     // Discrepancies are collected only for shorted or voided out-of-stock orders,
                     // and printed only if the setting allows and at least one list is non-empty.
-                    if(_order.OrderType == eOrderType.OutOfStock_OrderShorted || _order.OrderType == eOrderType.OutOfStock_OrderVoided) {
+                    if(_order.OrderType == eOrderType.DeliveryOfDownloadedOrder || _order.OrderType == eOrderType.DownloadedOrderToBeDelivered) {
                         List<Discrepency> Delivery_DiscrepenciesBasedOnQuantity;
                         List<Discrepency> Delivery_DiscrepenciesBasedOnWeight;
 
@@ -408,6 +405,17 @@ namespace MobilePrinting {
                     }
                 }
 
+                /// <summary>
+                /// The text of the note lines (lines with no item) that follow this line in its order.
+                /// </summary>
+                private static string GetNotes(OrderLine orderLine) {
+                    var lines = orderLine.Parent.OrderLines;
+                    var notes = new List<string>();
+                    for(int i = lines.IndexOf(orderLine) + 1; i < lines.Count && lines[i].ItemNid == 0; i++)
+                        notes.Add(lines[i].ItemRecName);
+                    return string.Join(" ", notes.ToArray());
+                }
+
                 private IEnumerable<InvoiceLineItem> MakeInvoiceLines() {
 
                     if(!_orderLines.Any())
@@ -420,13 +428,13 @@ namespace MobilePrinting {
 
                     foreach(var orderLine in _orderLines) {
                         yield return InvoiceLineItem.MakeDetailLine(orderLine, _printInfo);
-                        if(!string.IsNullOrEmpty(orderLine.Notes)) {
-                            yield return InvoiceLineItem.MakeNoteLine(orderLine.Notes);
+                        if(!string.IsNullOrEmpty(GetNotes(orderLine))) {
+                            yield return InvoiceLineItem.MakeNoteLine(GetNotes(orderLine));
                         }
 
                         // Barcode lines are controlled per customer, looked up by the order line's
                         // parent record.
-                        if(_printInfo.PrintBarcodesOnHHInvoicesFlag(orderLine.ParentRecNid)) {
+                        if(_printInfo.PrintBarcodesOnHHInvoicesFlag(orderLine.Parent.ToCusNid)) {
                             yield return InvoiceLineItem.MakeUpcAndDepositLine(orderLine, _printInfo);
                         }
 
@@ -457,7 +465,7 @@ namespace MobilePrinting {
 
                             var labelToUse =
                                 _sectionAffinity == OrderLinePrintInfo.Affinity.FreeGood ? "Sub-total | Free" :
-                                _sectionAffinity == OrderLinePrintInfo.Affinity.Returned ? "Sub-total | Returned" :
+                                _sectionAffinity == OrderLinePrintInfo.Affinity.Pickup ? "Sub-total | Returned" :
                                 _subTotalHeading;
 
                             yield return InvoiceLineItem.MakeSectionTotalsLine(labelToUse,
@@ -476,7 +484,7 @@ namespace MobilePrinting {
 					switch(_sectionAffinity) {
 						case OrderLinePrintInfo.Affinity.Delivery:
 							return (x => ((x.CMAOnAmt ?? 0m) * x.QtyShipped) + ((x.CTMOnAmt ?? 0m) * x.QtyShipped) + ((x.CCFOnAmt ?? 0m) * x.QtyShipped));
-						case OrderLinePrintInfo.Affinity.Returned:
+						case OrderLinePrintInfo.Affinity.Pickup:
 							return null;
 						default:
 							return (x => ((x.CMAOnAmt ?? 0m) * x.QtyShipped) + ((x.CTMOnAmt ?? 0m) * x.QtyShipped) + ((x.CCFOnAmt ?? 0m) * x.QtyShipped));

@@ -3,7 +3,6 @@ using System.Linq;
 using MobileDatabase;
 using CommonTypes;
 using System.Reflection;
-using VendLib;
 
 namespace MobilePrinting
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Zebra;
-using Zebra.Printer;
 
 using sollevik.PricingLogic;
 using MobileDatabase;
@@ -345,7 +344,7 @@ namespace MobilePrinting
                                 case ePaymentType.Cash:
                                     receipt = (string.IsNullOrEmpty(item.ReceiptNumber) ? "Cash" : "Cash receipt #" + item.ReceiptNumber) + "  " + item.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.PayByEft:
+                                case ePaymentType.EFT:
                                     receipt = (string.IsNullOrEmpty(item.ReceiptNumber) ? "EFT" : "EFT receipt #" + item.ReceiptNumber) + "  " + item.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Coupon:
@@ -354,7 +353,7 @@ namespace MobilePrinting
                                 case ePaymentType.CreditCard:
                                     receipt = "Credit card  " + item.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.CreditInvoiceRequest:
+                                case ePaymentType.CreditInvoice:
                                     // Credit invoice requests reuse CheckNumber as the invoice
                                     // reference.
                                     receipt = "Credit invoice #" + item.CheckNumber + "  " + item.PaymentAmount.ToString("C");
@@ -387,7 +386,7 @@ namespace MobilePrinting
                     {
                         // Without the Coke plugin, a zero-payment EFT order is shown as paid in
                         // full, by card or EFT per the payment terms, leaving zero due.
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CC)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                             w.Add(string.Empty, "CC Payment", string.Format("{0,11:#####0.00}", (-o.TotalChargedOrCredited)));   
                         else
                             w.Add(string.Empty, "EFT Payment", string.Format("{0,11:#####0.00}", (-o.TotalChargedOrCredited)));
@@ -472,7 +471,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for presale and credit orders. They print only
                 // when the customer setting enables them and at least one exists.
-                if (o.OrderType == eOrderType.PreSale || o.OrderType == eOrderType.Credit)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> deliveryDiscrepencies;
                     List<Discrepency> returnDiscrepencies;

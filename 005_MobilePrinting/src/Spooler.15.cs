@@ -2,16 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using sollevik.FieldAttributes;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using sollevik.Utility;
-using Employee = MobileDatabase.Employee;
-using Message = MobileDatabase.Message;
-using DBUtility = MobileDatabase.DBUtility;
-using LocationSetup = MobileDatabase.LocationSetup;
-using SalesLocation = MobileDatabase.SalesLocation;
-using CompanySetup = MobileDatabase.CompanySetup;
 
 namespace MobilePrinting
 {
@@ -297,7 +289,7 @@ namespace MobilePrinting
 
 				// Discrepancies are only collected for Invoice and QRO orders, and they print only
 				// when there are some and the setting allows it.
-				if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.QRO)
+				if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
 				{
 					List<Discrepency> deliveryD, pickupD;
 					CollectDeliveryAndReturnDiscrepencies(o, out deliveryD, out pickupD);

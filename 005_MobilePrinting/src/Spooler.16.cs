@@ -5,13 +5,10 @@ using System.Collections;
 using System.Drawing.Text;
 using System.Windows.Forms;
 
-using PrinterCE;
 using MobileDatabase;
 using sollevik.PricingLogic;
 using CommonTypes;
 
-using PrintFile = Zebra.Printer.PrintFile;
-using FileManagement = Zebra.Printer.FileManagement;
 
 namespace MobilePrinting
 {
@@ -161,7 +158,7 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CredCardProcessing)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             footerLines.Add(string.Empty, "CC Payment", string.Format("{0,10:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -255,7 +252,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for invoices and credit memos. They print only
                 // when the print setting allows it and at least one list is non-empty.
-                if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.CreditMemo)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Spooler.Discrepency> delDiscrepency;
                     List<Spooler.Discrepency> retDiscrepency;

@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VendLib;
-using VendLib.CPS;
 using System.Windows.Forms;
 using MobileDatabase;
-using CommonTypesCF;
 using sollevik.PricingLogic;
-using VendLib.TrueServe.VersionOne;
-using Resources.VendLibResources;
-using Resources.MobileResources;
 
 namespace MobilePrinting
 {
@@ -264,7 +258,7 @@ namespace MobilePrinting
                         // paid, leaving 0 due.
                         var paymentTerms = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
 
-                        if (paymentTerms.PaymentProcessing == ePaymentProcessing.CreditCard)
+                        if (paymentTerms.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             section.Add("", "CC Payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -358,7 +352,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for customer and vendor credit orders. They
                 // print only when there are some and the print flag is set.
-                if (o.OrderType == eOrderType.CustomerCredit || o.OrderType == eOrderType.VendorCredit)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> discrepenciesQty, discrepenciesPost;
                     CollectDeliveryAndReturnDiscrepencies(o, out discrepenciesQty, out discrepenciesPost);

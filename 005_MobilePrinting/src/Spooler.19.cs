@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using MobileDatabase;
-using ALOHA_INSTORE_API;
-using EOSCommon;
 using System.Security.Cryptography;
 using sollevik.PricingLogic;
 

@@ -42,15 +42,15 @@ namespace MobilePrinting
         // the time it was entered.
         rLines.Add(String.Format("Load requested for receipt on {0:MM/dd/yy}", t.ExpectedTransferDate), String.Empty);
 
-        if (PrintPreference == TruckPreorderPrintPreference.Category)
+        if (PrintPreference == TruckPreorderPrintPreference.PrintSortedByCategory)
         {
           var catger = new ItemCategorizer();
           catger.AccumulateCategories(pi, t);
-          WriteItemTransferBodyByCategory.WriteCategorized(mobileCache, pi, rReport, catger, "Total Requested", operation, showUnits: true);
+          WriteItemTransferBodyByCategory.WriteCategorized(mobileCache, pi, rReport, catger, "Total Requested", operation, stripZeroQtyLines: true);
         }
         else
         {
-          WriteItemTransferBodyByCategory.WriteFlat(mobileCache, pi, rReport, t, "Total Requested", operation, showUnits: true);
+          WriteItemTransferBodyByCategory.WriteFlat(mobileCache, pi, rReport, t, "Total Requested", operation, stripZeroQtyLines: true);
         }
 
         // A centered rule for the signature, followed by blank lines for paper feed.

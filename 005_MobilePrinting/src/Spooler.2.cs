@@ -63,7 +63,7 @@ namespace MobilePrinting
             // Splits the invoice tax across lines in proportion to each line's share of the
             // calculated total, to four decimals. The result keeps the same order as taxObjs and
             // OrderLines.
-            var prorated = PricingLogic.Prorater.Prorate(invoiceTax, taxCalcAmts, 4);
+            var prorated = Prorater.Prorate(invoiceTax, taxCalcAmts, 4);
 
             for (int x = 0; x < taxObjs.Length; x++)
             {
@@ -84,7 +84,7 @@ namespace MobilePrinting
                 // Second level of the split: this line's share of the invoice tax is divided among
                 // its seven tax kinds, weighted by their magnitudes. The array order below must
                 // match the read-back order.
-                var linetaxescorrected = PricingLogic.Prorater.Prorate(invoiceLineTax, linetaxes, 4);
+                var linetaxescorrected = Prorater.Prorate(invoiceLineTax, linetaxes, 4);
 
                 // Writes back into the same objects stored in taxdic, so the returned dictionary
                 // holds the corrected amounts.
@@ -194,7 +194,7 @@ namespace MobilePrinting
             }
         }
 
-        public static void SpoolInvoiceHeaderLines(PrintInfo pi, PrintReport report, int companyNid, int? cusNid)
+        public static void SpoolInvoiceHeaderLines(PrintInfo pi, PrintReport report, int companyNid, int? cusNid = null)
         {
             SpoolThermalInvoiceLogo(pi, report, companyNid);
 

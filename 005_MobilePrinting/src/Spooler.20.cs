@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Collections.Generic;
-using sollevik.NetCF;
-using Utils = sollevik.NetCF.Utils;
 using sollevik;
 using sollevik.VendLib;
 using sollevik.PricingLogic;
@@ -10,7 +8,6 @@ using EmbeddedObjects;
 using Intermec.Printer;
 using Intermec.DataCollection;
 #endif
-using Printer = sollevik.NetCF.Printer;
 
 
 namespace MobilePrinting
@@ -296,7 +293,7 @@ namespace MobilePrinting
                                 case MobileDatabase.ePaymentType.CreditCard:
                                     pmtType = "Credit card  " + p1.PaymentAmount.ToString("C");
                                     break;
-                                case MobileDatabase.ePaymentType.Invoice:
+                                case MobileDatabase.ePaymentType.CreditInvoice:
                                     pmtType = "Credit invoice #" + p1.CheckNumber + "  " + p1.PaymentAmount.ToString("C");
                                     break;
                                 default:
@@ -322,7 +319,7 @@ namespace MobilePrinting
                     else
                     {
                         ePaymentProcessing ppf = pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing;  // paymentProcessingFlag;
-                        if (ppf == ePaymentProcessing.CCPayment)
+                        if (ppf == ePaymentProcessing.CreditCardOnFile)
                             sl.Add(string.Empty, "CC payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         else
                             sl.Add(string.Empty, "EFT payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
@@ -393,7 +390,7 @@ namespace MobilePrinting
                 if (pi.GetCusIDORFlag(o.ToCusNid))
                     PrintIDOR(pi, o, report);
 
-                if (o.OrderType == eOrderType.Delivered || o.OrderType == eOrderType.Returned)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> lstDiscrepencies;
                     List<Discrepency> lstTeamTrac;
@@ -409,11 +406,6 @@ namespace MobilePrinting
 
                 SpoolInvoiceFooterAds(pi, report);
             }
-        }
-
-        private partial class ThermalCashBagRecap
-        {
-            private const string ReportName = "Vending cash bag recap";
         }
     }
 }

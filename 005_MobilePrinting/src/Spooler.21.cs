@@ -3,9 +3,7 @@ using System.Linq;
 using MobileDatabase;
 using MobileDatabase.Download;
 using sollevik.PricingLogic;
-using solleVikApp = sollevik.VendLib.solleVikApp;
 using sollevik.VendLib;
-using PreProcessorSwitchesAndFlags;
 
 
 namespace MobilePrinting
@@ -40,7 +38,7 @@ namespace MobilePrinting
 				//Add report header
 				headerLines.Add("UNDELIVERED RECAP FOR " + pi.CurrentEmployeeRecName.ToUpper().Trim() + ", HANDHELD " + mobileCache.MobileDownload.HandheldRecord.RecKey, currentDay);
 				headerLines.Add(string.Empty, currentTime);
-				headerLines.Add(PrintReport.EightyProportionalUnders);
+				headerLines.Add(EightyProportionalUnders);
 
 				decimal totalAmountCharged = 0;
 				int numOrdersToDeliver = 0;
@@ -125,8 +123,8 @@ namespace MobilePrinting
 
 							// Scanned orders are always listed. Processed orders are listed only
 							// if they were pushed off, voided or not yet delivered.
-							if ((eOrderLocation == MobileDatabase.eOrderLocation.Scanned)
-								|| ((eOrderLocation == MobileDatabase.eOrderLocation.Processed) &&
+							if ((eOrderLocation == MobileDatabase.eOrderLocation.ReadyToUpload)
+								|| ((eOrderLocation == MobileDatabase.eOrderLocation.DownloadedDelivery) &&
 									((order.PushOffDate != DateTime.MinValue) || order.IsVoided || !order.IsDelivered))) //Order is unscanned, or haulaway/push/void
 							{
 								// Any nonzero equipment nid marks a vend order, which prints as a
@@ -279,7 +277,7 @@ namespace MobilePrinting
 								{
 									//No messages to print.
 									PrintReport.SectionLines temp1 = printReport.AddSection("L1");
-									temp1.Add(PrintReport.EightyProportionalUnders);
+									temp1.Add(EightyProportionalUnders);
 								}
 								else
 								{
@@ -311,7 +309,7 @@ namespace MobilePrinting
 									}
 
 									PrintReport.SectionLines temp2 = printReport.AddSection("L1");
-									temp2.Add(PrintReport.EightyProportionalUnders);
+									temp2.Add(EightyProportionalUnders);
 								}
 							}
 						}
@@ -334,7 +332,7 @@ namespace MobilePrinting
 						temp0.Add("*** Summary does not include voids or push-offs ***");
 					}
 					
-					temp0.Add(PrintReport.EightyProportionalUnders);
+					temp0.Add(EightyProportionalUnders);
 				}
 				return new PrintRequest(pi, printReport, ReportName);
 			}
@@ -360,7 +358,7 @@ namespace MobilePrinting
 				{
 					PrintReport.SectionLines temp1 = printReport.AddSection("L1");
 					temp1.Add(string.Format("Vending cash bag recap for {0}", DateTime.Now.ToString("MM/dd/yyy")));
-					temp1.Add(PrintReport.EightyProportionalUnders);
+					temp1.Add(EightyProportionalUnders);
 				}
 
 				PrintReport.SectionLines headerLines = printReport.AddSection("L1");
@@ -389,7 +387,7 @@ namespace MobilePrinting
 				if (customerGroups.Count() >= 1)
 				{
 					PrintReport.SectionLines summaryLines = printReport.AddSection("R80");
-					summaryLines.Add(PrintReport.EightyProportionalUnders);
+					summaryLines.Add(EightyProportionalUnders);
 					// Every ticket with a bag number counts as one bag, so the same number
 					// repeated on two tickets counts twice.
 					summaryLines.Add("Total bags: " + tickets.Where(x => !string.IsNullOrEmpty(x.BagNumber)).Count());

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using CommonTypes.Business.Entities;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using VendLib;
-using VendLib.BusinessObjects;
 
 namespace MobilePrinting
 {

@@ -3,9 +3,6 @@ using sollevik.VendLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Static;
-using Common.PrintReport;
-using Common.Printing;
 
 namespace MobilePrinting
 {
@@ -70,7 +67,7 @@ namespace MobilePrinting
                     // filled with two different write-off reasons prints as two quantity lines,
                     // each followed by its own reason.
                     var vendFillGroups = ticketGroup.SelectMany(x => x.Lines)
-                        .Where(x => x.LineType == eVendTicketLineType.eFill)
+                        .Where(x => x.LineType == eVendTicketLineType.Fill)
                         .Cast<VendFill>()
                         .GroupBy(x => new { x.ItemNid, x.ItemWriteoffNid })
                         .ToArray();
@@ -159,7 +156,7 @@ namespace MobilePrinting
                     // variants of the same item are summed into a single line across every ticket.
                     var itemGroups = tickets
                         .SelectMany(x => x.Lines)
-                        .Where(x => x.LineType == eVendTicketLineType.eFill)
+                        .Where(x => x.LineType == eVendTicketLineType.Fill)
                         .Cast<VendFill>()
                         .GroupBy(x => x.ItemNid)
                         .ToArray();
@@ -198,12 +195,12 @@ namespace MobilePrinting
                 return new PrintRequest(pi, report);
             }
 
-            private void AddCompanyHeader(PrintInfo pi, PrintReport report, VendTicket Ticket)
+            internal void AddCompanyHeader(PrintInfo pi, PrintReport report, VendTicket Ticket)
             {
                 Spooler.SpoolInvoiceHeaderLines(pi, report, Ticket.CompanyNid);
             }
 
-            private void AddCustomerHeader(PrintInfo pi, PrintReport report, VendTicket Ticket)
+            internal void AddCustomerHeader(PrintInfo pi, PrintReport report, VendTicket Ticket)
             {
                 PrintReport.SectionLines headerSection = report.AddSection("L1", "R80");
                 headerSection.Add();
@@ -229,7 +226,7 @@ namespace MobilePrinting
                 headerSection.Add(a2, "Route: " + pi.GetTruckRecName(Ticket.TrkNid));
             }
 
-            private void AddDetailLines(PrintInfo pi, PrintReport report, VendTicket Ticket)
+            internal void AddDetailLines(PrintInfo pi, PrintReport report, VendTicket Ticket)
             {
                 PrintReport.SectionLines detailSection =
                     report.AddSection("L1", "L10", "L30", "R55", "L57", "L64", "R80");
@@ -306,7 +303,7 @@ namespace MobilePrinting
                 }
             }
 
-            private void AddTotals(PrintInfo pi, PrintReport report, VendTicket Ticket)
+            internal void AddTotals(PrintInfo pi, PrintReport report, VendTicket Ticket)
             {
                 PrintReport.SectionLines detailSection = report.AddSection(
                     "L1", "L10", "L30", "R55", "L57", "R80");
@@ -344,7 +341,7 @@ namespace MobilePrinting
                 detailSection.Add(string.Empty, string.Empty, string.Empty, string.Empty, "Grand Total", totalCaseQty.ToString());
             }
 
-            private void AddVendMachineDetails(PrintInfo pi, PrintReport report, VendTicket Ticket)
+            internal void AddVendMachineDetails(PrintInfo pi, PrintReport report, VendTicket Ticket)
             {
                 PrintReport.SectionLines machineSection = report.AddSection("L1", "L15");
                 machineSection.Add(EightyProportionalUnders);

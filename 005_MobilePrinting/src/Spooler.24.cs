@@ -4,10 +4,6 @@ using System.Linq;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Windows.Forms;
-using _PipePrint;
-using CommonTypesCF;
-using sollevik = CommonTypesCF;
-using VendLibCF;
 
 namespace MobilePrinting
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using sollevik.PricingLogic;
 using MobileDatabase;
 using Zebra;
-using Zebra.Dev;
 
 namespace MobilePrinting
 {

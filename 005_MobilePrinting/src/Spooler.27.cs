@@ -1,15 +1,8 @@
-using Launch;
 using System.Linq;
 using CommonTypes;
-using VendLib.Integrations;
 using System.Collections.Generic;
 using sollevik.PricingLogic;
-using VendLib.BusinessLayer;
-using VendLib;
 using MobileDatabase;
-using ReceiptLib;
-using CommonTypes.WWVending;
-using PrintEngine;
 
 namespace MobilePrinting
 {

@@ -5,13 +5,8 @@ using sollevik.PricingLogic;
 using MobileDatabase;
 using CommonTypes;
 using Diag = System.Diagnostics.Debug;
-using MobiLib;
-using Zebra.ZGraphics.Drawing;
-using Zebra.ZGraphics;
-using ZFonts = Zebra.ZGraphics.Drawing.GraphicsFonts;
 using SystemDrawing = System.Drawing;
 using MobileDatabase.Download;
-using sollevik.Xml;
 using System.Windows.Forms;
 
 namespace MobilePrinting
@@ -420,7 +415,7 @@ namespace MobilePrinting
                                 case ePaymentType.CreditCard:
                                     payment = String.Concat("Credit card  ", mp.PaymentAmount.ToString("C"));
                                     break;
-                                case ePaymentType.CustomerCredit:
+                                case ePaymentType.CreditInvoice:
                                     payment = String.Concat("Credit invoice #", mp.CheckNumber, "  ", mp.PaymentAmount.ToString("C"));
                                     break;
                                 default:
@@ -453,7 +448,7 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.VisaAmex)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCardOnFile)
                             bottom.Add("", "CC Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         else
                             bottom.Add("", "EFT Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
@@ -532,7 +527,7 @@ namespace MobilePrinting
                 {
                     // Discrepancies are collected only for delivery and return orders. They print
                     // only when some exist and the setting allows it.
-                    if (o.OrderType == eOrderType.Delivery || o.OrderType == eOrderType.Return)
+                    if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                     {
                         List<Discrepency> deliveryDiscrepancyLines, returnDiscrepancyLines;
                         CollectDeliveryAndReturnDiscrepencies(o, out deliveryDiscrepancyLines, out returnDiscrepancyLines);
@@ -784,10 +779,10 @@ namespace MobilePrinting
                     // use the shipped quantity.
                     switch (t.TransferTicketType)
                     {
-                        case ItemTransfer.eTransferTicketType.SkuWriteoff:
+                        case ItemTransfer.eTransferTicketType.Writeoffs:
                             qty = l.QtyWriteoff;
                             break;
-                        case ItemTransfer.eTransferTicketType.SkuRepack:
+                        case ItemTransfer.eTransferTicketType.Repacks:
                             qty = l.QtyRepacked;
                             break;
                         default:

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik.PricingLogic;
-using sollevik.PricingLogic.TenderManagement;
 using MobileDatabase;
-using ProjectExtensions;
-using UtilLib;
-using VendLib;
 namespace MobilePrinting
 {
     public static partial class Spooler

@@ -259,7 +259,7 @@ namespace MobilePrinting
 			{
 				foreach (MobilePayment pmt in u.RecordedPayments)
 				{
-					if (pmt.PaymentAmount != 0 && pmt.PaymentType != ePaymentType.CreditMemo && pmt.PaymentOrderNumber != 0)
+					if (pmt.PaymentAmount != 0 && pmt.PaymentType != ePaymentType.CreditInvoice && pmt.PaymentOrderNumber != 0)
 					{
 						if (!PaymentsByOrderNumber.ContainsKey(pmt.PaymentOrderNumber)) { PaymentsByOrderNumber.Add(pmt.PaymentOrderNumber, new decimal(0)); }
 						PaymentsByOrderNumber[pmt.PaymentOrderNumber] = PaymentsByOrderNumber[pmt.PaymentOrderNumber] + pmt.PaymentAmount;
@@ -280,12 +280,12 @@ namespace MobilePrinting
 			// Sorting by LastSalesDate before grouping puts orders with the same number next to
 			// each other, oldest first. Every order is still visited, so each repeat fetches the
 			// same blob and adds it again.
-			foreach (var order in allorders.OrderBy(o => o.LastSalesDate).GroupBy(o => o.OrderNumber).SelectMany(o=>o) )
+			foreach (var order in allorders.OrderBy(o => o.SalesHistoryDate).GroupBy(o => o.OrderNumber).SelectMany(o=>o) )
 			{
 				eOrderLocation location;
 				OrderBlob order_blob = mobileCache.GetMobileOrderBlob(order.OrderNumber, out location);
 				// Orders whose blob cannot be found are left out of the organized lists.
-				if (location != eOrderLocation.NotFound)
+				if (location != eOrderLocation.NoOrder)
 				{
 					Dictionary<eOrderType, List<OrderBlob>> ordersByLocation;
 					if (!OrganizedOrders.TryGetValue(location, out ordersByLocation))

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using sollevik.PricingLogic;
-using PribeRel.MobileDatabase;
 
 
 namespace MobilePrinting

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MobileDatabase;
 using sollevik.PricingLogic;
 using sollevik;
-using VendLib;
 using System.Drawing.Imaging;
 
 namespace MobilePrinting
@@ -188,7 +187,7 @@ namespace MobilePrinting
                                 case ePaymentType.Check:
                                     payMessage = (string.IsNullOrEmpty(mp.CheckNumber) ? "Check" : "Check #" + mp.CheckNumber) + "  " + mp.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.CreditVoucher:
+                                case ePaymentType.Voucher:
                                     payMessage = (string.IsNullOrEmpty(mp.VoucherNumber) ? "Voucher" : "Voucher #" + mp.VoucherNumber) + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Cash:
@@ -197,13 +196,13 @@ namespace MobilePrinting
                                 case ePaymentType.EFT:
                                     payMessage = (string.IsNullOrEmpty(mp.ReceiptNumber) ? "EFT" : "EFT receipt #" + mp.ReceiptNumber) + "  " + mp.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.ManufacturerCoupon:
+                                case ePaymentType.Coupon:
                                     payMessage = (string.IsNullOrEmpty(mp.CouponNumber) ? "Coupon" : "Coupon #" + mp.CouponNumber) + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.CreditCard:
                                     payMessage = "Credit card  " + mp.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.PreviousBalanceDiscount:
+                                case ePaymentType.CreditInvoice:
                                     // For this payment type the credit invoice number comes from
                                     // CheckNumber.
                                     payMessage = "Credit invoice #" + mp.CheckNumber + "  " + mp.PaymentAmount.ToString("C");
@@ -233,7 +232,7 @@ namespace MobilePrinting
                         // An EFT order without payment records is treated as paid in full, by card
                         // or EFT depending on the payment terms, so the amount due always prints
                         // as zero.
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CREDIT_CARD)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             fw.Add(string.Empty, "CC Payment", string.Format("{0,10:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -309,7 +308,7 @@ namespace MobilePrinting
                     {
                         // Discrepancies are checked only for item deliveries and miscellaneous
                         // returns, and print only when the setting is on.
-                        if (o.OrderType == eOrderType.ITEM_DELIVERY || o.OrderType == eOrderType.MISC_RETURN)
+                        if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                         {
                             List<Discrepency> missingList, overList;
                             CollectDeliveryAndReturnDiscrepencies(o, out missingList, out overList);

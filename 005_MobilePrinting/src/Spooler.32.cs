@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using sollevik.MobileDatabase;
 using System.Linq;
 using sollevik.PricingLogic;
-using sollevik.CommonTypes;
 using System.Drawing.Imaging;
 #if SQLITE
 using BOOL = System.Int32;
@@ -270,7 +268,7 @@ namespace MobilePrinting
                             // Sum all other product lines as CASES
                             if (line.HasInventoryImpact)
                             {
-                                caseQty += pi.GetCaseQty(line.ItemNid, line.QtyShipped);
+                                caseQty += (decimal)pi.GetCaseQty(line.ItemNid, line.QtyShipped);
                             }
                             xCasesNetUnitPrice += line.QtyShipped * line.UnitPriceLessDiscPlusDeposit;
                         }

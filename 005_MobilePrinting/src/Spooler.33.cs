@@ -3,7 +3,6 @@ using System.Linq;
 
 using sollevik;
 using sollevik.PricingLogic;
-using sollevik.PricingLogic.TriggerQtys;
 
 using MobileDatabase.Download;
 

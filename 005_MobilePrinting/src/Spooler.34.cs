@@ -1,9 +1,6 @@
 using sollevik;
 
 using MobileDatabase;
-using MobileDatabase.TruckLevels;
-using MobileEntities;
-using LdsEntities;
 
 namespace MobilePrinting
 {

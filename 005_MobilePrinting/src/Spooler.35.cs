@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using sollevik.PricingLogic;
-using sollevik.MobileDatabase;
-using sollevik.CommonTypes;
-using VendLibrary;
 
 namespace MobilePrinting
 {

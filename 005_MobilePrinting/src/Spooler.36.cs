@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik.PricingLogic;
-using sollevik.CommonTypes;
-using sollevik.Database;
 using System.Diagnostics.Contracts;
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using sollevik.PricingLogic;
 using System.Windows.Forms;
 using Zebra;
 using CommonTypes;
-using VendLibrary;
 using MobileDatabase;
 
 namespace MobilePrinting
@@ -406,7 +405,7 @@ namespace MobilePrinting
                     string str8 = Math.Abs(line.QtyShipped).ToString();
                     // The discount uses two currency decimals when MoneyX is configured for
                     // DotZero, and four otherwise.
-                    string str9 = string.Format("=> {1} discounted @ {0} off", (object)line.UnitDisc.ToString(MoneyX.Decimals == MoneyX.eDecimals.DotZero ? "c2" : "c4"), (object)str8);
+                    string str9 = string.Format("=> {1} discounted @ {0} off", (object)line.UnitDisc.ToString(MoneyX.Decimals == MoneyX.eDecimals.two ? "c2" : "c4"), (object)str8);
                     // For returns the stored extended value is negated before printing. The code
                     // relies on XUnitPriceLessDiscPlusDeposit being positive for returns, so the
                     // credit prints with a minus sign.
@@ -555,7 +554,7 @@ namespace MobilePrinting
                                     string str12 = num1.ToString("C");
                                     str6 = str10 + str11 + str12;
                                     break;
-                                case ePaymentType.CashReceipt:
+                                case ePaymentType.Cash:
                                     string str13 = string.IsNullOrEmpty(mobilePayment.ReceiptNumber) ? "Cash" : "Cash receipt #" + mobilePayment.ReceiptNumber;
                                     string str14 = "  ";
                                     decimal num2 = mobilePayment.PaymentAmount;
@@ -632,7 +631,7 @@ namespace MobilePrinting
                     {
                         // With no payment records, CC or EFT is assumed to cover the full invoice,
                         // so the amount due prints as zero.
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.eCreditCardInPersonMobile)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                             sectionLines1.Add(new string[3]
                             {
                 string.Empty,
@@ -735,7 +734,7 @@ namespace MobilePrinting
                 }
                 if (pi.GetCusIDORFlag(o.ToCusNid))
                     Spooler.PrintIDOR(pi, o, report);
-                if (o.OrderType == eOrderType.Delivery || o.OrderType == eOrderType.Return)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Spooler.Discrepency> delDisc;
                     List<Spooler.Discrepency> retDisc;

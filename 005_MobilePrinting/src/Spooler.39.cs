@@ -4,7 +4,6 @@ using System.Linq;
 
 using MobileDatabase;
 using sollevik.PricingLogic;
-using sollevik.CommonTypes;
 
 namespace MobilePrinting
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using sollevik;
 using sollevik.PricingLogic;
 
 using MobileDatabase;
@@ -55,7 +56,7 @@ namespace MobilePrinting
           var orderLocation = kvpByLocation.Key;
 
           // Every location other than UploadedOrders is labelled as waiting to be uploaded.
-          String orderLocationHeader = (orderLocation == eOrderLocation.UploadedOrders) ? "UPLOADED ORDERS" : "WAITING TO BE UPLOADED";
+          String orderLocationHeader = (orderLocation == eOrderLocation.UploadedAlready) ? "UPLOADED ORDERS" : "WAITING TO BE UPLOADED";
 
           rDataLines.Add();
           rDataLines.Add(EightyProportionalUnders, String.Empty, String.Empty, orderLocationHeader);
@@ -73,10 +74,10 @@ namespace MobilePrinting
             String orderTypeHeader;
             switch (orderType)
             {
-              case eOrderType.PresoldSale: orderTypeHeader = @"Pre-Sold Sales"; break;
-              case eOrderType.Offtruck: orderTypeHeader = @"Off-Truck Sales"; break;
-              case eOrderType.ToBeDelivered: orderTypeHeader = @"To Be Delivered"; break;
-              case eOrderType.Delivered: orderTypeHeader = @"Delivered Sales"; break;
+              case eOrderType.FreshPresellOrder: orderTypeHeader = @"Pre-Sold Sales"; break;
+              case eOrderType.FreshOfftruckOrder: orderTypeHeader = @"Off-Truck Sales"; break;
+              case eOrderType.DownloadedOrderToBeDelivered: orderTypeHeader = @"To Be Delivered"; break;
+              case eOrderType.DeliveryOfDownloadedOrder: orderTypeHeader = @"Delivered Sales"; break;
               // An unknown order type still prints, but with a blank heading.
               default: orderTypeHeader = String.Empty; break;
             }
@@ -99,7 +100,7 @@ namespace MobilePrinting
               // reflect that. Delivered orders keep their stored figures.
               if (mobileCache.MobileDownload.HandheldRecord.UseDeliverStopForMultiInvoiceCustomers)
               {
-                OneStopTriggers.SetOneStopOrders(mobileCache, orders);
+                TriggerQtys.OneStopTriggers.SetOneStopOrders(mobileCache, orders);
 
                 foreach (var rOrder in orders)
                 {
@@ -140,12 +141,12 @@ namespace MobilePrinting
 
                 switch (order.OrderType)
                 {
-                  case eOrderType.PresoldSale:
-                  case eOrderType.ToBeDelivered:
+                  case eOrderType.FreshPresellOrder:
+                  case eOrderType.DownloadedOrderToBeDelivered:
                     deliveryStatus = string.Format("For delivery on {0:MM/dd/yy}", order.ShippedDate);
                     break;
-                  case eOrderType.Offtruck:
-                  case eOrderType.Delivered:
+                  case eOrderType.FreshOfftruckOrder:
+                  case eOrderType.DeliveryOfDownloadedOrder:
                     // DateTime.MinValue marks an unset date. A push-off takes priority over the
                     // delivered date, and the shipped date is used when neither is set.
                     if (order.PushOffDate != DateTime.MinValue)

@@ -474,7 +474,7 @@ namespace MobilePrinting
 				case eHandheldInvoiceFormat.OCSDefaultFormat:
 					new ThermalInvoiceDefaultFormat2().Generate(r, pi, o, p);
 					break;
-				case eHandheldInvoiceFormat.Stone:
+				case eHandheldInvoiceFormat.StoneBrewing:
 					new ThermalInvoiceStone().Generate(r, pi, o, p);
 					break;
 				case eHandheldInvoiceFormat.JBZalriroFormat:
@@ -505,13 +505,13 @@ namespace MobilePrinting
 				case eHandheldInvoiceFormat.LabelledWash2LineNoWFCR:
 					new ThermalInvoiceTwoLineDiscountUPC().Generate(r, pi, o, p);
 					break;
-				case eHandheldInvoiceFormat.AJZalriroALTALIXFormat:
+				case eHandheldInvoiceFormat.ALTALIX:
 					new ThermalInvoiceZalriroALTALIX().Generate(r, pi, o, p);
 					break;
-				case eHandheldInvoiceFormat.PeerlessFormat:
+				case eHandheldInvoiceFormat.Peerless:
 					new ThermalInvoicePeerlessFormat().Generate(r, pi, o, p);
 					break;
-				case eHandheldInvoiceFormat.OhioFormat:
+				case eHandheldInvoiceFormat.Ohio:
 					ThermalInvoiceOhioFormat.Generate(r, pi, o, p);
 					break;
 				case eHandheldInvoiceFormat.WashNetNoItem2Line:
@@ -547,7 +547,7 @@ namespace MobilePrinting
 				case eHandheldInvoiceFormat.PackNetOptionUpcOptionItemNumNoBtl:
 					new ThermalInvoicePackNetOptionUpcOptionItemNum().Generate(r, pi, o, p, true);
 					break;
-				case eHandheldInvoiceFormat.EvvofenFormat:
+				case eHandheldInvoiceFormat.Evvofen:
 					new ThermalInvoiceEvvofenFormat().Generate(r, pi, o, p, false, false);
 					break;
 				case eHandheldInvoiceFormat.EvvofenFormatNoBottle:
@@ -675,20 +675,20 @@ namespace MobilePrinting
 		public static PrintRequest SpoolInventoryPreorder(
 			MobileCache cache,
 			PrintInfo pi,
-			Download.Truck truck,
+			MobileDatabase.Download.Truck truck,
 			ItemTransfer t,
 			bool PrintSortedByCategories)
 		{
 			var preference = PrintSortedByCategories
-			                 	? Common.TruckPreorderPrintPreference.SortedByItem
-			                 	: Common.TruckPreorderPrintPreference.SortedByZone;
+			                 	? MobilePrinting.Common.TruckPreorderPrintPreference.PrintSortedByCategory
+			                 	: MobilePrinting.Common.TruckPreorderPrintPreference.PrintAsIs;
 
 			return new ThermalTruckPreorder().Generate(
 				cache,
 				pi,
 				t,
 				(int)truck.RecNid,
-				eMobileInventoryOperation.AcquireAndRestock,
+				eMobileInventoryOperation.Preorder,
 				preference);
 		}
 
@@ -728,11 +728,11 @@ namespace MobilePrinting
 			TruckMaterials currentMaterials = pi.TruckMaterials;
 			foreach (VendTicket curTicket in tickets)
 			{
-				if (curTicket.IsService) continue;
+				if (!curTicket.GetVendFills().Any()) continue;
 
 					PrintReport report = new PrintReport(PrintReportType.VendCustomerInvoice);
 					report.LoadXml(pi.VendServiceTransactionLogoDef + ".prn");
-					report.SubTitleText = Common.GetFormattedDateTime(curTicket.ExpirationDateTime);
+					report.SubTitleText = Common.GetFormattedDateTime(curTicket.TimeOfService);
 					report.CurrentAppendingLine(Common.GetFormattedWidthDataWithExtender("CUSTOMER TICKET COPY", 40));
 
 					Common.AppendVendTicketGeneralInformation(report, pi, curTicket);
@@ -755,10 +755,10 @@ namespace MobilePrinting
 
 		public static PrintRequest SpoolReceipt(MobileCache mobileCache, PrintInfo pi, ItemTransfer t, eMobileInventoryOperation operation, bool PrintSortedByCategories)
 		{
-			Common.TruckPreorderPrintPreference preference =
+			MobilePrinting.Common.TruckPreorderPrintPreference preference =
 				PrintSortedByCategories
-				? Common.TruckPreorderPrintPreference.SortedByItem
-				: Common.TruckPreorderPrintPreference.SortedByZone;
+				? MobilePrinting.Common.TruckPreorderPrintPreference.PrintSortedByCategory
+				: MobilePrinting.Common.TruckPreorderPrintPreference.PrintAsIs;
 
 			return new ThermalItemTransfer().Generate(mobileCache, pi, t, operation, System.DateTime.Now, preference);
 		}
@@ -793,10 +793,10 @@ namespace MobilePrinting
 				{
 					switch (payment.PaymentType)
 					{
-						case ePaymentType.CashPayment:
+						case ePaymentType.Cash:
 							totalCash += payment.PaymentAmount;
 							break;
-						case ePaymentType.CheckPayment:
+						case ePaymentType.Check:
 							totalCheck += payment.PaymentAmount;
 							break;
 						// Every payment type other than cash or check is totalled as credit card.

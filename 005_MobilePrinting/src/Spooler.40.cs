@@ -4,7 +4,7 @@ using System.Linq;
 using sollevik;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using MobileDatabase.Config;
+using static MobileDatabase.Config;
 
 namespace MobilePrinting
 {
@@ -21,16 +21,16 @@ namespace MobilePrinting
                 switch (re.Filter)
                 {
                     case 0:
-                        filter = TruckLevels.eFilter.Transferred;
+                        filter = TruckLevels.eFilter.AllWithLevels;
                         break;
                     case 1:
-                        filter = TruckLevels.eFilter.Returned;
+                        filter = TruckLevels.eFilter.AllWithOS;
                         break;
                     case 2:
-                        filter = TruckLevels.eFilter.Overage;
+                        filter = TruckLevels.eFilter.AllWithExpectedLevels;
                         break;
                     default:
-                        filter = TruckLevels.eFilter.NotReturned;
+                        filter = TruckLevels.eFilter.AllWithLevels;
                         break;
                 }
 
@@ -41,19 +41,19 @@ namespace MobilePrinting
                 switch (re.Sort)
                 {
                     case 0:
-                        sort = TruckLevels.eSort.Status;
+                        sort = TruckLevels.eSort.ItemRecName;
                         break;
                     case 1:
                         sort = TruckLevels.eSort.Category;
                         break;
                     case 2:
-                        sort = TruckLevels.eSort.ItemCode;
+                        sort = TruckLevels.eSort.Expected;
                         break;
                     case 3:
-                        sort = TruckLevels.eSort.ItemName;
+                        sort = TruckLevels.eSort.PackName;
                         break;
                     default:
-                        sort = TruckLevels.eSort.Standard;
+                        sort = TruckLevels.eSort.None;
                         break;
                 }
 
@@ -63,8 +63,8 @@ namespace MobilePrinting
                 // The Standard sort is not passed through: it falls back to the category report
                 // with the Returned filter and Category sort, so whatever Filter value the entry
                 // carries is ignored on this path.
-                if (sort == TruckLevels.eSort.Standard) // we would use standard, but that is not supported
-                    return SpoolInventoryOverShortByCategory(trkNid, pi, truckLevels, TruckLevels.eFilter.Returned,
+                if (sort == TruckLevels.eSort.None) // we would use standard, but that is not supported
+                    return SpoolInventoryOverShortByCategory(trkNid, pi, truckLevels, TruckLevels.eFilter.AllWithOS,
                                                   TruckLevels.eSort.Category, useSingleLineFormat);
                 else
                     return SpoolInventoryOverShortAsDisplayed(trkNid, pi, truckLevels, filter, sort, useSingleLineFormat);
@@ -90,7 +90,7 @@ namespace MobilePrinting
                 var tl = new TruckLevels(mobileCache, mobileCache.OrderCalculatorCache);
                 // Levels are requested already sorted by category, so each category's list keeps
                 // the order in which GetLevels returned its items.
-                TruckLevels.Level[] levels = tl.GetLevels(TruckLevels.eFilter.Overage, TruckLevels.eSort.Category);
+                TruckLevels.Level[] levels = tl.GetLevels(TruckLevels.eFilter.AllWithExpectedLevels, TruckLevels.eSort.Category);
 
                 foreach (TruckLevels.Level l in levels)
                 { 
@@ -98,7 +98,7 @@ namespace MobilePrinting
                     // no category to file under.
                     if (l.ItemNid == 0) continue;
 
-                    ItemRecord item = mobileCache.MobileDownload.ItemRecord(l.ItemNid);
+                    MobileDatabase.Download.ItemRecord item = mobileCache.MobileDownload.ItemRecord(l.ItemNid);
 
                     // The first level seen for a category creates that category's list; later
                     // levels for the same category are appended to it.

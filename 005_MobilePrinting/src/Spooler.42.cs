@@ -1,7 +1,6 @@
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 
-using PricingLogic;
 
 using MobileDatabase;
 using System.Data.Common;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using sollevik;
 using sollevik.PricingLogic;
 
 using MobileDatabase;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using sollevik;
 using sollevik.PricingLogic;
-using sollevik.PricingLogic.PricingCalculators;
 using MobileDatabase;
 using MobileDatabase.Download;
 using MobileDatabase.Upload;
@@ -196,7 +195,7 @@ namespace MobilePrinting
             // invoice format. An empty order list also gives true.
             bool allStandardFormats = stopOrdersToPrint
                 .Select(order => pi.GetHandheldInvoiceFormat(currentCustomer.RecNid, order.CompanyNid))
-                .All(format => format != eHandheldInvoiceFormat.NetByClass && format != eHandheldInvoiceFormat.FlattenedByDay);
+                .All(format => format != eHandheldInvoiceFormat.OneLine_Net_ByProductClass && format != eHandheldInvoiceFormat.FlattenedByDay);
             var printElement = ThermalOneStopRecap.Generate(mobileCache, currentCustomer, stopOrdersToPrint, existingArInfoRecords, recordedPayments, allStandardFormats, allApplies, isReview);
             return printElement;
         }

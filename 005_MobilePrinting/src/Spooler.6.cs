@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using sollevik.VendLib;
-using sollevik.VendLib.Peripherals.Printer;
 
 using sollevik.PricingLogic;
 using MobileDatabase;
@@ -574,10 +573,10 @@ namespace MobilePrinting
                         }
                         else
                         {
-                            PaymentTermsBuildRecord terms = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
+                            MobileDatabase.Download.PaymentTerms terms = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
                             // With no payments on an EFT order, the payment terms decide whether
                             // the full total is labelled as a card or EFT payment.
-                            if (terms.PaymentProcessing == ePaymentProcessing.CreditCard)
+                            if (terms.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                             {
                                 footerSection.Add(string.Empty, "CC Payment", string.Format("{0,10:#####0.00}", -o.TotalChargedOrCredited));
                             }
@@ -647,7 +646,7 @@ namespace MobilePrinting
                     }
                     // Discrepancies print only for invoice and non-sales orders, and only when the
                     // setting is on and at least one discrepancy exists.
-                    if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.NonSales) // PBI#16265 only print for invoices
+                    if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered) // PBI#16265 only print for invoices
                     {
                         List<Discrepency> delivery_discrepencies, return_discrepencies;
                         Spooler.CollectDeliveryAndReturnDiscrepencies(o, out delivery_discrepencies, out return_discrepencies);

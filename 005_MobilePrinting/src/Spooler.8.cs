@@ -5,7 +5,6 @@ using System.Collections;
 using sollevik.PricingLogic;
 using MobileDatabase;
 using Zebra;
-using VendLib;
 using CommonTypes;
 
 namespace MobilePrinting
@@ -136,7 +135,7 @@ namespace MobilePrinting
                     {
                         // The caption depends on the terms record's processing type; any
                         // processing other than credit card prints as EFT.
-                        string paymentCaption = pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCard
+                        string paymentCaption = pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile
                             ? "CC Payment"
                             : "EFT Payment";
                         sl.Add(new string[] { string.Empty, paymentCaption, string.Format(AmountFormat, -o.TotalChargedOrCredited) });
@@ -200,7 +199,7 @@ namespace MobilePrinting
                     PrintIDOR(pi, o, report);
                 }
 
-                if (o.OrderType == eOrderType.Delivery || o.OrderType == eOrderType.DeliveryCredit)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> deliveryDiscrepencies;
                     List<Discrepency> returnDiscrepencies;
@@ -243,7 +242,7 @@ namespace MobilePrinting
                         return (string.IsNullOrEmpty(payment.VoucherNumber) ? "Voucher" : "Voucher #" + payment.VoucherNumber) + "  " + amount;
                     case ePaymentType.Cash:
                         return (string.IsNullOrEmpty(payment.ReceiptNumber) ? "Cash" : "Cash receipt #" + payment.ReceiptNumber) + "  " + amount;
-                    case ePaymentType.Eft:
+                    case ePaymentType.EFT:
                         return (string.IsNullOrEmpty(payment.ReceiptNumber) ? "EFT" : "EFT receipt #" + payment.ReceiptNumber) + "  " + amount;
                     case ePaymentType.Coupon:
                         return (string.IsNullOrEmpty(payment.CouponNumber) ? "Coupon" : "Coupon #" + payment.CouponNumber) + "  " + amount;

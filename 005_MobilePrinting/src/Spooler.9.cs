@@ -145,7 +145,7 @@ namespace MobilePrinting
                                 paymentDetails.Add("Coupon Number:", p.CouponNumber);
                             }
                             break;
-                        case ePaymentType.Credit:
+                        case ePaymentType.CreditCard:
                             paymentDetails.Add("Credit Payment", string.Empty);
                             break;
                         case ePaymentType.Voucher:
@@ -398,7 +398,7 @@ namespace MobilePrinting
                 #region check delivery/return discrepencies
                 // Discrepancies are collected only for delivery and return orders, and printed
                 // only when the setting allows and at least one exists.
-                if (o.OrderType == eOrderType.Delivery || o.OrderType == eOrderType.Return)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Spooler.Discrepency> RealDeliveryDiscrepencies;
                     List<Spooler.Discrepency> RealReturnDiscrepancies;

@@ -3,10 +3,8 @@ using System.Linq;
 using sollevik.PricingLogic;
 using sollevik.VendLib;
 using MobileDatabase;
-using MobileDatabase.Config;
+using static MobileDatabase.Config;
 using MobileDatabase.Download;
-using Shared20.MobilePrinting;
-using sollevik.PricingLogic.OrderCalculator.Classes;
 
 namespace MobilePrinting
 {
@@ -59,16 +57,16 @@ namespace MobilePrinting
                     case "truck levels":
                         // The truck levels and over/short reports require the truck inventory
                         // password before they print.
-                        return new PrintRequestGenerator(pi => PrintLevels(pi: pi, re: reportEntry, useSingleLineFormat: false, mobileCache: mobileCache), loggedInEmpNid, ePasswordType.TruckInventory);
+                        return new PrintRequestGenerator(pi => PrintLevels(pi: pi, re: reportEntry, useSingleLineFormat: false, mobileCache: mobileCache), loggedInEmpNid, ePasswordType.OverShort);
 
                     case "truck levels 1-line":
-                        return new PrintRequestGenerator(pi => PrintLevels(pi: pi, re: reportEntry, useSingleLineFormat: true, mobileCache: mobileCache), loggedInEmpNid, ePasswordType.TruckInventory);
+                        return new PrintRequestGenerator(pi => PrintLevels(pi: pi, re: reportEntry, useSingleLineFormat: true, mobileCache: mobileCache), loggedInEmpNid, ePasswordType.OverShort);
 
                     case "o/s report":
-                        return new PrintRequestGenerator(pi => PrintOverShortReport(pi, reportEntry, false, mobileCache), loggedInEmpNid, ePasswordType.TruckInventory);
+                        return new PrintRequestGenerator(pi => PrintOverShortReport(pi, reportEntry, false, mobileCache), loggedInEmpNid, ePasswordType.OverShort);
 
                     case "o/s report 1-line":
-                        return new PrintRequestGenerator(pi => PrintOverShortReport(pi, reportEntry, true, mobileCache), loggedInEmpNid, ePasswordType.TruckInventory);
+                        return new PrintRequestGenerator(pi => PrintOverShortReport(pi, reportEntry, true, mobileCache), loggedInEmpNid, ePasswordType.OverShort);
 
                     case "returns and adjustments":
                         return new PrintRequestGenerator(delegate(PrintInfo pi)
@@ -157,7 +155,7 @@ namespace MobilePrinting
                 bool haveTransfer = false;
                 foreach (var itemTransfer in mobileCache.MobileUpload.ItemTransfers)
                 {
-                    if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.StripTransfer)
+                    if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.StripTruck)
                     {
                         haveTransfer = true;
                         currentTransfer = itemTransfer;
@@ -175,7 +173,7 @@ namespace MobilePrinting
                         mobileCache,
                         pi,
                         currentTransfer,
-                        eMobileInventoryOperation.StripTransfer,
+                        eMobileInventoryOperation.Strip,
                         re.Sort != -1),
                     loggedInEmpNid,
                     null);
@@ -189,15 +187,15 @@ namespace MobilePrinting
             {
                 // Filter 0 means below the stock-up level, 1 means no filter and 2 means above it.
                 // Any other value uses the default.
-                var filter = re.Filter == 0 ? TruckLevels.eFilter.BelowStockUpLevel : (re.Filter == 1 ? TruckLevels.eFilter.NoFilter : (re.Filter == 2 ? TruckLevels.eFilter.AboveStockUpLevel : TruckLevels.eFilter.Default));
+                var filter = re.Filter == 0 ? TruckLevels.eFilter.AllWithLevels : (re.Filter == 1 ? TruckLevels.eFilter.AllWithOS : (re.Filter == 2 ? TruckLevels.eFilter.AllWithExpectedLevels : TruckLevels.eFilter.AllWithLevels));
                 // Sort 0 to 3 means category, name, item nid and item number. Any other value uses
                 // the default.
-                var sort = re.Sort == 0 ? TruckLevels.eSort.Category : (re.Sort == 1 ? TruckLevels.eSort.BeverageName : (re.Sort == 2 ? TruckLevels.eSort.ItemNid : (re.Sort == 3 ? TruckLevels.eSort.ItemNumber : TruckLevels.eSort.Default)));
+                var sort = re.Sort == 0 ? TruckLevels.eSort.Category : (re.Sort == 1 ? TruckLevels.eSort.ItemRecName : (re.Sort == 2 ? TruckLevels.eSort.Expected : (re.Sort == 3 ? TruckLevels.eSort.PackName : TruckLevels.eSort.None)));
                 var trkNid = mobileCache.MobileDownload.HandheldRecord.TrkNid;
                 var tL = new TruckLevels(mobileCache, mobileCache.OrderCalculatorCache);
                 // The default sort prints grouped by category, and any explicit sort prints in the
                 // order displayed.
-                if (sort == TruckLevels.eSort.Default)
+                if (sort == TruckLevels.eSort.None)
                 {
                     return SpoolInventoryLevelsByCategory(trkNid, pi, tL, filter, sort, useSingleLineFormat);
                 }

@@ -9,7 +9,7 @@ namespace MobilePrinting
 {
     public static partial class Spooler
     {
-        class InvoiceSpoolerStoneFormat
+        partial class InvoiceSpoolerStoneFormat
         {
             /// <summary>
             /// Totals for one invoice in this format, kept as separate counts, prices, deposits and

@@ -82,15 +82,15 @@ namespace MobilePrinting
                 {
                     switch (operation)
                     {
-                        case MobileDatabase.eMobileInventoryOperation.CutIn:
+                        case MobileDatabase.eMobileInventoryOperation.Cut:
                             subhead.Add(string.Format("Cut From {0} {1} ({2}) To {3} {4} ({5})", fromString, fromRecord.RecKey, fromRecord.RecName, toString, toRecord.RecKey, toRecord.RecName));
                             break;
 
-                        case MobileDatabase.eMobileInventoryOperation.Add:
+                        case MobileDatabase.eMobileInventoryOperation.Reload:
                             subhead.Add(string.Format("Add To {0} {1} ({2}) From {3} {4} ({5})", toString, toRecord.RecKey, toRecord.RecName, fromString, fromRecord.RecKey, fromRecord.RecName));
                             break;
 
-                        case MobileDatabase.eMobileInventoryOperation.StripIn:
+                        case MobileDatabase.eMobileInventoryOperation.Strip:
                             subhead.Add(string.Format("Strip From {0} {1} ({2}) To {3} {4} ({5})", fromString, fromRecord.RecKey, fromRecord.RecName, toString, toRecord.RecKey, toRecord.RecName));
                             
                             // Only strip transfers get the extra dashed line, and only when the
@@ -102,7 +102,7 @@ namespace MobilePrinting
 
                             break;
 
-                        case MobileDatabase.eMobileInventoryOperation.Writeoff:
+                        case MobileDatabase.eMobileInventoryOperation.WriteOff:
                             subhead.Add(string.Format("Write-Off From {0} ({1})", fromRecord.RecKey, fromRecord.RecName));
                             subhead.Add(string.Format("Because: {0}", ((MobileDatabase.PlusOptionRecord)mobileCache.MobileDownload.ItemWriteoffReason(t.ItemWriteoffNid)).RecName));
                             break;
@@ -114,16 +114,16 @@ namespace MobilePrinting
 
                 // ByCategory groups the items under category headings. Any other preference prints
                 // a flat list. Both bodies are totalled under "TOTAL".
-                if (PrintPreference == Common.TruckPreorderPrintPreference.ByCategory)
+                if (PrintPreference == MobilePrinting.Common.TruckPreorderPrintPreference.PrintSortedByCategory)
                 {
                     var itemCat = new ItemCategorizer();
 
                     itemCat.AccumulateCategories(pi, t);
-                    Common.WriteItemTransferBodyByCategory.WriteCategorized(mobileCache, pi, report, itemCat, "TOTAL", operation, false);
+                    MobilePrinting.Common.WriteItemTransferBodyByCategory.WriteCategorized(mobileCache, pi, report, itemCat, "TOTAL", operation, false);
                 }
                 else
                 {
-                    Common.WriteItemTransferBodyByCategory.WriteFlat(mobileCache, pi, report, t, "TOTAL", operation, false);
+                    MobilePrinting.Common.WriteItemTransferBodyByCategory.WriteFlat(mobileCache, pi, report, t, "TOTAL", operation, false);
                 }
 
                

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using Member = MobilePrinting.PrintInfo.Member;
 using System.Linq;
 
 namespace MobilePrinting

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using sollevik.PricingLogic;
 using MobileDatabase;
-using Member = MobilePrinting.PrintInfo.Member;
 
 namespace MobilePrinting
 {
@@ -271,25 +270,25 @@ namespace MobilePrinting
                                 var result = "";
                                 switch (payment.PaymentType)
                                 {
-                                    case ePaymentType.Cheque:
+                                    case ePaymentType.Check:
                                         result = (String.IsNullOrEmpty(payment.CheckNumber) ? "Check" : "Check #" + payment.CheckNumber) + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
-                                    case ePaymentType.CREDIT_VOUCHER:
+                                    case ePaymentType.Voucher:
                                         result = (String.IsNullOrEmpty(payment.VoucherNumber) ? "Voucher" : "Voucher #" + payment.VoucherNumber) + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
-                                    case ePaymentType.CASH_RECEIPT:
+                                    case ePaymentType.Cash:
                                         result = (String.IsNullOrEmpty(payment.ReceiptNumber) ? "Cash" : "Cash receipt #" + payment.ReceiptNumber) + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
-                                    case ePaymentType.EFT_RECEIPT:
+                                    case ePaymentType.EFT:
                                         result = (String.IsNullOrEmpty(payment.ReceiptNumber) ? "EFT" : "EFT receipt #" + payment.ReceiptNumber) + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
-                                    case ePaymentType.COUPON:
+                                    case ePaymentType.Coupon:
                                         result = (String.IsNullOrEmpty(payment.CouponNumber) ? "Coupon" : "Coupon #" + payment.CouponNumber) + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
                                     case ePaymentType.CreditCard:
                                         result = "Credit card" + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
-                                    case ePaymentType.CREDIT_INVOICE:
+                                    case ePaymentType.CreditInvoice:
                                         // Credit invoices take their number from CheckNumber.
                                         result = "Credit invoice #" + payment.CheckNumber + "  " + ((decimal)payment.PaymentAmount).ToString("C");
                                         break;
@@ -323,7 +322,7 @@ namespace MobilePrinting
                     else
                     {
                         // Credit card or EFT
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCard)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             // The payment label depends on the order's payment-terms processing
                             // type. Both labels show the full charged amount as paid.
@@ -398,8 +397,8 @@ namespace MobilePrinting
 
                 // Discrepancies apply only to return orders, and print only when some exist and
                 // the print flag is on.
-                if (o.OrderType == eOrderType.OrderReturn
-                 || o.OrderType == eOrderType.StampedOrderReturn)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder
+                 || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> deliveryLines;
                     List<Discrepency> returnLines;

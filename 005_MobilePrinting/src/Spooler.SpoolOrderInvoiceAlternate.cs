@@ -6,7 +6,6 @@ namespace MobilePrinting
 
 	using CommonTypes;
 
-	using sollevik.DataEntry;
 	using sollevik.PricingLogic;
 	using sollevik.VendLib;
 	using MobileDatabase;

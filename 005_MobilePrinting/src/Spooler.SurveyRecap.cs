@@ -53,13 +53,13 @@ namespace MobilePrinting
                     // surveys print with no marker.
                     var status = "";
 
-                    if (mobileUpload.UploadStatus == MobileDatabase.eMobileUploadStatus.Uploaded)
+                    if (mobileUpload.UploadStatus == MobileDatabase.eMobileUploadStatus.Finalized)
                     {
                         status = "(uploaded)";
                     }
                     else
                     {
-                        if (mobileUpload.UploadStatus == MobileDatabase.eMobileUploadStatus.UploadPending)
+                        if (mobileUpload.UploadStatus == MobileDatabase.eMobileUploadStatus.Closed)
                         {
                             status = "(upload pending)";
                         }

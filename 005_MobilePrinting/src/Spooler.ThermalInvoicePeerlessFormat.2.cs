@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sollevik.PricingLogic;
-using sollevik.PricingLogic.Receivables;
 using MobileDatabase;
 
 namespace MobilePrinting
@@ -128,7 +127,7 @@ namespace MobilePrinting
                                 case MobileDatabase.ePaymentType.CreditCard:
                                     pt = "Credit card  " + pay.PaymentAmount.ToString("C");
                                     break;
-                                case MobileDatabase.ePaymentType.Invoice:
+                                case MobileDatabase.ePaymentType.CreditInvoice:
                                     // For a credit invoice the invoice number is read from
                                     // CheckNumber.
                                     pt = "Credit invoice #" + pay.CheckNumber + "  " + pay.PaymentAmount.ToString("C");
@@ -164,7 +163,7 @@ namespace MobilePrinting
                         // An EFT order with no recorded payments is treated as paid in full, so
                         // the whole total is shown as paid and Due is always 0.
                         if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing
-                            == ePaymentProcessing.PaymentProcessing) 
+                            == ePaymentProcessing.CreditCardOnFile) 
                         {
                             s.Add(String.Empty, "CC Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -235,7 +234,7 @@ namespace MobilePrinting
                 }
                 // Discrepancies are only gathered for return and adjustment orders, and they print
                 // only when the setting is on and at least one exists.
-                if (o.OrderType == eOrderType.Return || o.OrderType == eOrderType.Adjustment)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> returnDiscrepancies;
                     List<Discrepency> otherDiscrepancies;
@@ -344,7 +343,7 @@ namespace MobilePrinting
                 var firstWord = fullDescription.Split(' ').FirstOrDefault();
                 if (firstWord == null)
                 {
-                    return MobileDatabase.ePaymentType.Invoice;
+                    return MobileDatabase.ePaymentType.CreditInvoice;
                 }
 
                 // Only the first word is compared, ignoring case. Any other word means Invoice.
@@ -364,7 +363,7 @@ namespace MobilePrinting
                         return MobileDatabase.ePaymentType.Voucher;
                 }
 
-                return MobileDatabase.ePaymentType.Invoice;
+                return MobileDatabase.ePaymentType.CreditInvoice;
             }
 
             private static readonly System.Text.RegularExpressions.Regex ReceiptNumberRegex = new System.Text.RegularExpressions.Regex(@"cash (.*)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);

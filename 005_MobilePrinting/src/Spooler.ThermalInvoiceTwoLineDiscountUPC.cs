@@ -131,7 +131,7 @@ namespace MobilePrinting
 										printStr = "Cash" + (string.IsNullOrEmpty(payment.ReceiptNumber) ? "" : " receipt #" + payment.ReceiptNumber)
 											+ "  " + payment.PaymentAmount.ToString("C");
 										break;
-									case MobileDatabase.ePaymentType.Eft:
+									case MobileDatabase.ePaymentType.EFT:
 										printStr = "EFT" + (string.IsNullOrEmpty(payment.ReceiptNumber) ? "" : " receipt #" + payment.ReceiptNumber)
 											+ "  " + payment.PaymentAmount.ToString("C");
 										break;
@@ -177,7 +177,7 @@ namespace MobilePrinting
 						else
 						{
 							var payproc = pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing;
-							var pmtType = payproc == ePaymentProcessing.CcPaid ? "CC Payment" : "EFT Payment";
+							var pmtType = payproc == ePaymentProcessing.CreditCardOnFile ? "CC Payment" : "EFT Payment";
 							// With no recorded payments, an EFT or card-paid order is shown as
 							// fully settled by its invoice total, so Due is always zero.
 							section.Add(string.Empty, pmtType, string.Format("{0,10:#####0.00}", -o.TotalChargedOrCredited));
@@ -251,7 +251,7 @@ namespace MobilePrinting
 
 				// Discrepancies are only checked for pending deliveries and installs, and print
 				// only when enabled and at least one list is non-empty.
-				if ((o.OrderType == eOrderType.PendingDelivery || o.OrderType == eOrderType.PendingInstall))
+				if ((o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered))
 				{
 					List<Discrepency> returnQtyDiscrepencies;
 					List<Discrepency> deliveryQtyDiscrepencies;

@@ -315,12 +315,12 @@ namespace MobilePrinting
                             switch (pymt.PaymentType)
                             {
                                 case MobileDatabase.ePaymentType.Check: payment = (string.IsNullOrEmpty(pymt.CheckNumber) ? "Check" : "Check #" + pymt.CheckNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.CreditMemo: payment = (string.IsNullOrEmpty(pymt.VoucherNumber) ? "Voucher" : "Voucher #" + pymt.VoucherNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.DepCollection: payment = (string.IsNullOrEmpty(pymt.ReceiptNumber) ? "Cash" : "Cash receipt #" + pymt.ReceiptNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.ElectFundsXfer: payment = (string.IsNullOrEmpty(pymt.ReceiptNumber) ? "EFT" : "EFT receipt #" + pymt.ReceiptNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.ElectronicCoupon: payment = (string.IsNullOrEmpty(pymt.CouponNumber) ? "Coupon" : "Coupon #" + pymt.CouponNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.EscrowCredit: payment = "Credit card  " + pymt.PaymentAmount.ToString("C"); break;
-                                case MobileDatabase.ePaymentType.StoreCreditInvoice: payment = "Credit invoice #" + pymt.CheckNumber + "  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.Voucher: payment = (string.IsNullOrEmpty(pymt.VoucherNumber) ? "Voucher" : "Voucher #" + pymt.VoucherNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.Cash: payment = (string.IsNullOrEmpty(pymt.ReceiptNumber) ? "Cash" : "Cash receipt #" + pymt.ReceiptNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.EFT: payment = (string.IsNullOrEmpty(pymt.ReceiptNumber) ? "EFT" : "EFT receipt #" + pymt.ReceiptNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.Coupon: payment = (string.IsNullOrEmpty(pymt.CouponNumber) ? "Coupon" : "Coupon #" + pymt.CouponNumber) + "  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.CreditCard: payment = "Credit card  " + pymt.PaymentAmount.ToString("C"); break;
+                                case MobileDatabase.ePaymentType.CreditInvoice: payment = "Credit invoice #" + pymt.CheckNumber + "  " + pymt.PaymentAmount.ToString("C"); break;
                                 default: payment = "Unknown payment type  " + pymt.PaymentAmount.ToString("C"); break;
                             }
 
@@ -345,7 +345,7 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCard)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCardOnFile)
                         {
                             w.Add(string.Empty, "CC Payment", string.Format(dollarAmtFormat, -o.TotalChargedOrCredited));
                         }
@@ -462,8 +462,8 @@ Beverage's option.";
 
                 // Discrepancies are only collected for delivery order types, and then printed only
                 // when the setting allows it.
-                if (o.OrderType == sollevik.PricingLogic.eOrderType.Delivery ||
-                    o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryMakeShort)
+                if (o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder ||
+                    o.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> missed, changed;
 

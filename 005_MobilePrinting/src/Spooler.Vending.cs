@@ -8,7 +8,6 @@ namespace MobilePrinting
 	using sollevik.PricingLogic;
 	using sollevik.VendLib;
 
-	using MobilePrinting.Drawing;
 
 	/// <summary>
 	/// The printing Spooler.

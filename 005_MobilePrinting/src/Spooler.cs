@@ -9,7 +9,6 @@ using MobileDatabase;
 using MobileDatabase.Download;
 
 using CommonTypes;
-using CommonTypes.Extensions;
 
 namespace MobilePrinting
 {
@@ -609,7 +608,7 @@ namespace MobilePrinting
                 var qty = System.Math.Abs(line.QtyShipped).ToString();
 
                 return "=> " + qty + " discounted @ " +
-                        (line.UnitDisc.ToString((sollevik.MoneyX.Decimals == sollevik.MoneyX.eDecimals._2) ? "c2" : "c4")) +
+                        (line.UnitDisc.ToString((sollevik.MoneyX.Decimals == sollevik.MoneyX.eDecimals.two) ? "c2" : "c4")) +
                         " off";
             }
 

@@ -5,12 +5,10 @@ using Vector = System.Collections.Generic.List<int>;
 
 
 
-using BS = Zebra.Printer.MultiPartitionsHandler;
 using sollevik;
 using sollevik.PricingLogic;
 using MobileDatabase;
 using CommonTypes;
-using MC = VendLib.Lib;
 
 namespace MobilePrinting
 {
@@ -449,7 +447,7 @@ namespace MobilePrinting
                                 case MobileDatabase.ePaymentType.Coupon:
                                     paymentText = (String.IsNullOrEmpty(payment.CouponNumber) ? "Coupon" : "Coupon #" + payment.CouponNumber) + "  " + payment.PaymentAmount.ToString("C");
                                     break;
-                                case MobileDatabase.ePaymentType.Transfer:
+                                case MobileDatabase.ePaymentType.CreditCard:
                                     paymentText = "Credit card  " + payment.PaymentAmount.ToString("C");
                                     break;
                                 case MobileDatabase.ePaymentType.CreditInvoice:
@@ -495,7 +493,7 @@ namespace MobilePrinting
                         // When there are no payment records, an EFT order is shown as paid in
                         // full. The payment is the negated invoice total and the amount due is
                         // fixed at zero.
-                        s.Add(new[] { string.Empty, paymentProcessing == sollevik.PricingLogic.ePaymentProcessing.ePayProc_CashCard ? "CC payment" : "EFT payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited) });
+                        s.Add(new[] { string.Empty, paymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCardOnFile ? "CC payment" : "EFT payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited) });
                         decimal remaining = 0.0m;
                         s.Add(new[] { string.Empty, "Due", string.Format("{0,11:#####0.00}", remaining) });
                     }
@@ -578,7 +576,7 @@ namespace MobilePrinting
                 }
 
                 // optional block for delivery and return discrepancies
-                if (o.OrderType == eOrderType.Delivered || o.OrderType == eOrderType.Credit)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> delDiscrepencies;
                     List<Discrepency> retDiscrepencies;

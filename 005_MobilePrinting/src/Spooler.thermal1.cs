@@ -5,7 +5,6 @@ using System.Linq;
 using MobileDatabase;
 using sollevik;
 using sollevik.PricingLogic;
-using Microsoft.WindowsCE.Forms;
 
 namespace MobilePrinting
 {
@@ -373,7 +372,7 @@ namespace MobilePrinting
                                 case ePaymentType.Check:
                                     temp = (string.IsNullOrEmpty(payment.CheckNumber) ? "Check" : "Check #" + payment.CheckNumber) + "  " + payment.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.HandheldVoucher:
+                                case ePaymentType.Voucher:
                                     temp = (string.IsNullOrEmpty(payment.VoucherNumber) ? "Voucher" : "Voucher #" + payment.VoucherNumber) + "  " + payment.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Cash:
@@ -388,7 +387,7 @@ namespace MobilePrinting
                                 case ePaymentType.CreditCard:
                                     temp = "Credit card  " + payment.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.Credit:
+                                case ePaymentType.CreditInvoice:
                                     temp = "Credit invoice #" + payment.CheckNumber + "  " + payment.PaymentAmount.ToString("C");
                                     break;
                                 default:
@@ -419,9 +418,9 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        PaymentTermsRecord termsRecord = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
+                        MobileDatabase.Download.PaymentTerms termsRecord = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
 
-                        if (termsRecord.PaymentProcessing == ePaymentProcessing.ChargeCard)
+                        if (termsRecord.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             w.Add("", "CC Payment", string.Format("{0,10:#####0.00}", -(o.TotalChargedOrCredited)));
                         }
@@ -487,7 +486,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for delivery and handheld review orders. They
                 // are printed only if the setting is on and at least one list is non-empty.
-                if (o.OrderType == sollevik.PricingLogic.eOrderType.Delivery || o.OrderType == sollevik.PricingLogic.eOrderType.HandheldReview)
+                if (o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder || o.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> deliveryDiscrep;
                     List<Discrepency> returnDiscrep;
@@ -561,11 +560,11 @@ namespace MobilePrinting
                 {
                     // Uploads in any other status show an empty status field.
                     string uploadInfo = "";
-                    if (upload.UploadStatus == eMobileUploadStatus.Uploaded)
+                    if (upload.UploadStatus == eMobileUploadStatus.Finalized)
                     {
                         uploadInfo = "(uploaded)";
                     }
-                    else if (upload.UploadStatus == eMobileUploadStatus.Pending)
+                    else if (upload.UploadStatus == eMobileUploadStatus.Closed)
                     {
                         uploadInfo = "(upload pending)";
                     }

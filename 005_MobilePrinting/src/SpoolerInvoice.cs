@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using SubSonic.Utilities;
 using sollevik;
 using sollevik.PricingLogic;
 
 using MobileDatabase;
-using MobileDatabase.Properties;
 using MobileDatabase.Download;
-using MobileEntities;
-using LdsEntities;
 
 namespace MobilePrinting
 {

@@ -72,9 +72,9 @@ namespace MobilePrinting
            var vOrdHdr = mobileCache.GetMobileOrder(o.OrderNumber , out vOrderLocation);
            // An order prints if it is still on the handheld, or if it is a delivery that was
            // pushed off or voided.
-           bool drawLine = (vOrderLocation == (eOrderLocation.Mobile) ||
-                                      (vOrderLocation == (eOrderLocation.Delivery) && vOrdHdr.PushOffDate != DateTime.MinValue)) ||
-                                     (vOrderLocation == (eOrderLocation.Delivery) && vOrdHdr.IsVoided);
+           bool drawLine = (vOrderLocation == (eOrderLocation.ReadyToUpload) ||
+                                      (vOrderLocation == (eOrderLocation.DownloadedDelivery) && vOrdHdr.PushOffDate != DateTime.MinValue)) ||
+                                     (vOrderLocation == (eOrderLocation.DownloadedDelivery) && vOrdHdr.IsVoided);
 
            if (drawLine)
             {

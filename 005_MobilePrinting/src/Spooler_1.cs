@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Zebra.PrinterLabelTemplate;
-using PrinterCECF;
-using sollevik.MobileDatabase;
 using sollevik.PricingLogic;
-using sollevik.SpoolerFileParser;
-using sollevik.SupportingClasses;
 
 namespace MobilePrinting
 {

@@ -152,7 +152,7 @@ namespace MobilePrinting
                         // card or by EFT depending on the payment terms, so the amount due is
                         // fixed at zero.
                         var pt = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
-                        if (pt.PaymentProcessing == ePaymentProcessing.CreditCard)
+                        if (pt.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                           detailsSection.Add(string.Empty, "CC Payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -243,7 +243,7 @@ namespace MobilePrinting
 
                 // Discrepancies are only collected for SWAP and Stop orders, and they print only
                 // when the setting allows.
-                if (o.OrderType == eOrderType.SWAP || o.OrderType == eOrderType.Stop)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> dropDiscrepancies, pickupDiscrepancies;
                     CollectDeliveryAndReturnDiscrepencies(o, out dropDiscrepancies, out pickupDiscrepancies);

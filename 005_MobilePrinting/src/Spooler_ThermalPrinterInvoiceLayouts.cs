@@ -474,11 +474,11 @@ namespace MobilePrinting
                             var payment1 = "";
                             switch (mp.PaymentType)
                             {
-                                case ePaymentType.Receivable:
+                                case ePaymentType.Check:
                                     var chk1 = string.IsNullOrEmpty(mp.CheckNumber) ? "Check" : ("Check #" + mp.CheckNumber);
                                     payment1 = chk1 + "  " + mp.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.GiftCard:
+                                case ePaymentType.Voucher:
                                     var gcs1 = string.IsNullOrEmpty(mp.VoucherNumber) ? "Voucher" : ("Voucher #" + mp.VoucherNumber);
                                     payment1 = gcs1 + "  " + mp.PaymentAmount.ToString("C");
                                     break;
@@ -490,7 +490,7 @@ namespace MobilePrinting
                                     var eft1 = string.IsNullOrEmpty(mp.ReceiptNumber) ? "EFT" : ("EFT receipt #" + mp.ReceiptNumber);
                                     payment1 = eft1 + "  " + mp.PaymentAmount.ToString("C");
                                     break;
-                                case ePaymentType.StoreCoupon:
+                                case ePaymentType.Coupon:
                                     var st1 = string.IsNullOrEmpty(mp.CouponNumber) ? "Coupon" : ("Coupon #" + mp.CouponNumber);
                                     payment1 = st1 + "  " + mp.PaymentAmount.ToString("C");
                                     break;
@@ -539,7 +539,7 @@ namespace MobilePrinting
                     else if (o.IsEft)
                     {
                         var rec = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
-                        if (rec.PaymentProcessing == ePaymentProcessing.CreditCard)
+                        if (rec.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
                         {
                             var paymentAmountString = string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited);
                             section.Add(string.Empty, "CC Payment", paymentAmountString);
@@ -615,7 +615,7 @@ namespace MobilePrinting
 
                 // Discrepancies apply only to these two order types. They print only when at least
                 // one exists and the setting is on.
-                if (o.OrderType == eOrderType.ApToDeliver || o.OrderType == eOrderType.ToDeliverAndDeduct)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
                 {
                     List<Discrepency> deliveryDisc, returnDisc;
                     Spooler.CollectDeliveryAndReturnDiscrepencies(o, out deliveryDisc, out returnDisc);

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using sollevik.Printer.ZSeries;
 using MobileDatabase;
 using CommonTypes;
 using System.Windows.Forms;
 using sollevik.PricingLogic;
-using PricingLogic;
 
 namespace MobilePrinting
 {

@@ -124,7 +124,7 @@ namespace MobilePrinting
 						// paymentTerms is only null when PaymentTermsNid is 0 or the lookup finds
 						// nothing, so an EFT order must carry terms that resolve here or this line
 						// throws.
-						if (paymentTerms.PaymentProcessing == ePaymentProcessing.CreditCard)
+						if (paymentTerms.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
 							paymentOrDelivery.ReportSection = eReportSection.CreditCardPayment;
 						else
 							paymentOrDelivery.ReportSection = eReportSection.EFTPayment;
@@ -172,7 +172,7 @@ namespace MobilePrinting
 					{
 						var paymentOrDelivery = new PaymentOrDelivery
 						{
-							Timestamp = payment.Timestamp,
+							Timestamp = payment.EntryTime,
 							OrderNumber = null,
 							CusNid = payment.CusNid,
 							CusRecKey = mobileCache.GetCusRecKey(payment.CusNid),

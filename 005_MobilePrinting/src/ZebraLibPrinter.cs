@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using PrintReport;
+using static MobilePrinting.PrintReport;
 
 using Zebra;
 using Zebra.Communication;
@@ -191,8 +191,8 @@ namespace MobilePrinting {
 									decimal finalX = (decimal)backCurrentX + baseX;
 									if(!string.IsNullOrEmpty(str)) {
 
-										var crb = new CpclTextItem(CpclTextOrientation.Normal, back.Name, back.Size, finalX, CurrentY, str);
-										(pout as CpclCommonCommands).Add(crb);
+										var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, back.Name, back.Size, finalX, CurrentY, str);
+										pout.Add(crb);
 									}
 								}
 								RowsGoneBack.Clear();
@@ -230,8 +230,8 @@ namespace MobilePrinting {
 								if(line.Size > 5) {
 									(pout as CpclCommonCommands).SetMag(3, 0);
 								}
-								var crb = new CpclTextItem(CpclTextOrientation.Normal, line.Name, line.Size, finalXB, CurrentYB, s);
-								(pout as CpclCommonCommands).Add(crb);
+								var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, line.Name, line.Size, finalXB, CurrentYB, s);
+								pout.Add(crb);
 								(pout as CpclCommonCommands).SetMag(0, 0);
 							}
 							// Only text that was drawn moves the overlap edge; held-back text
@@ -252,8 +252,8 @@ namespace MobilePrinting {
 							decimal finalX = (decimal)backCurrentX + baseX;
 							if(!string.IsNullOrEmpty(str)) {
 
-								var crb = new CpclTextItem(CpclTextOrientation.Normal, back.Name, back.Size, finalX, CurrentY, str);
-								(pout as CpclCommonCommands).Add(crb);
+								var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, back.Name, back.Size, finalX, CurrentY, str);
+								pout.Add(crb);
 							}
 						}
 						RowsGoneBack.Clear();
@@ -279,7 +279,7 @@ namespace MobilePrinting {
 						endX -= startColumn / 2;
 
 						var cig = new CpclDrawingItem(CpclDrawingType.Box, startX, startY, endX, endY, 3);
-						(pout as CpclCommonCommands).Add(cig);
+						pout.Add(cig);
 						var textToRender = string.IsNullOrEmpty(box.TextFillContent) ? string.Empty : box.TextFillContent.Trim();
 						// The box width and height names are swapped: the first holds the vertical
 						// span and the second the horizontal, and the text is centred with them.
@@ -293,8 +293,8 @@ namespace MobilePrinting {
 
 						textstartY += startY;
 
-						var crb = new CpclTextItem(CpclTextOrientation.Normal, "4", 0, textStartX, textstartY, textToRender);
-						(pout as CpclCommonCommands).Add(crb);
+						var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, "4", 0, textStartX, textstartY, textToRender);
+						pout.Add(crb);
 					}
 					maxY = maxY > (maxRow * LINE_SPACING + LINE_SPACING) ? maxY : ((maxRow * LINE_SPACING) + LINE_SPACING);
 					maxRow = 0;
@@ -314,34 +314,34 @@ namespace MobilePrinting {
 
 							switch(bar.Code) {
 							case PrintBarcode.CodeType.Code128: {
-									pout.AddBarcodeItem(CpclBarcodeItem.Symbology.Code128, CpclBarcodeOrientation.Normal,
+									pout.AddBarcodeItem(CpclBarcodeItem.Symbology.C128, CpclBarcodeOrientation._0_Degrees,
 													   3, 0, 150, 50, bar.StartRow, bar.CodeText);
 									break;
 								}
 							case PrintBarcode.CodeType.Upc: {
 									string upc = bar.CodeText;
-									CpclBarcodeItem.Symbology what = CpclBarcodeItem.Symbology.UpcA;
+									CpclBarcodeItem.Symbology what = CpclBarcodeItem.Symbology.UPCA;
 
 									// Length decides the symbology: 13 digits is EAN-13 and 8 or 7
 									// is EAN-8; only UPC-A and EAN-13 are added to the page.
 									if(upc.Length == 13) {
-										what = CpclBarcodeItem.Symbology.Ean13;
+										what = CpclBarcodeItem.Symbology.EAN13;
 										// The result is unused; a first character that is not a
 										// digit makes int.Parse throw and stops the print.
 										int.Parse(upc.Substring(0, 1));
 									}
 									else if(upc.Length == 8) {
-										what = CpclBarcodeItem.Symbology.Ean8;
+										what = CpclBarcodeItem.Symbology.EAN8;
 									}
 									else if(upc.Length == 7) {
-										what = CpclBarcodeItem.Symbology.Ean8;
+										what = CpclBarcodeItem.Symbology.EAN8;
 									}
-									if(what != CpclBarcodeItem.Symbology.Ean8) {
-										var barc = new CpclBarcodeItem(CpclBarcodeOrientation.Normal, what,
+									if(what != CpclBarcodeItem.Symbology.EAN8) {
+										var barc = new CpclBarcodeItem(CpclBarcodeOrientation._0_Degrees, what,
 																	  1/*thickness*/, 1/*ratio*/,
 																	  height, startX, startY, upc);
 
-										(pout as CpclCommonCommands).Add(barc);
+										pout.Add(barc);
 									}
 									break;
 								}
@@ -352,8 +352,8 @@ namespace MobilePrinting {
 								// Text beside a barcode is right-aligned to logical column 45,
 								// using 20 dots per character.
 								decimal textStartX = 45 * startColumn + baseX - textStartXWidth;
-								var crb = new CpclTextItem(CpclTextOrientation.Normal, "4", 0, textStartX, textStartY, bar.PhatTextBesideCode);
-								(pout as CpclCommonCommands).Add(crb);
+								var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, "4", 0, textStartX, textStartY, bar.PhatTextBesideCode);
+								pout.Add(crb);
 							}
 							maxRow = bar.EndRow;
 						}

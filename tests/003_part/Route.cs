@@ -13,7 +13,7 @@ namespace ralteVan.Tests
 
         static string FindRoot()
         {
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.GetDirectoryName(typeof(Route).Assembly.Location);
             while (!File.Exists(Path.Combine(dir, "ralteVan.sln")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             return dir;

@@ -38,7 +38,7 @@ namespace MobilePrinting.Common
             List<PricingLogic.ItemTransferLine> putawayToBreakageLines = t.Lines.Where(x => x.AutoPutaway == eAutoPutaway.PutawayToBreakage).ToList();
             List<PricingLogic.ItemTransferLine> putawayToCloseToCodeLines = t.Lines.Where(x => x.AutoPutaway == eAutoPutaway.PutawayToCloseToCode).ToList();
 
-            if (operation == MobileDatabase.eMobileInventoryOperation.StripTruck)
+            if (operation == MobileDatabase.eMobileInventoryOperation.Strip)
             {
                 AddPutawayHeader(report, "Put away to default");
 
@@ -81,7 +81,7 @@ namespace MobilePrinting.Common
                 qty = 0;
                 switch (transferTicketType)
                 {
-                    case PricingLogic.ItemTransfer.eTransferTicketType.Writeoff:
+                    case PricingLogic.ItemTransfer.eTransferTicketType.Writeoffs:
                         qty = l.QtyWriteoff;
                         break;
                     case PricingLogic.ItemTransfer.eTransferTicketType.StripTruck:
@@ -108,7 +108,7 @@ namespace MobilePrinting.Common
 
                 // Locations print only when unloading a truck and the handheld record has
                 // PrintLocationOnStripTruck set. An empty or null location prints no row.
-                if (operation == MobileDatabase.eMobileInventoryOperation.StripTruck && mobileCache.MobileDownload.HandheldRecord.PrintLocationOnStripTruck)
+                if (operation == MobileDatabase.eMobileInventoryOperation.Strip && mobileCache.MobileDownload.HandheldRecord.PrintLocationOnStripTruck)
                 {
                     if (!string.IsNullOrEmpty(location))
                     {
@@ -138,7 +138,7 @@ namespace MobilePrinting.Common
             // Need to split the printing in two: put away and not put away.
             // See WriteCategorizedPutawayGroup for implementation.
 
-            bool isStripTruck = operation == MobileDatabase.eMobileInventoryOperation.StripTruck;
+            bool isStripTruck = operation == MobileDatabase.eMobileInventoryOperation.Strip;
 
             if (isStripTruck)
             {
@@ -224,7 +224,7 @@ namespace MobilePrinting.Common
 
                 section.Add(new[] { l.Qty.ToString(), l.PackName, l.RecKey, string.Empty, l.RecName });
 
-                if (operation == MobileDatabase.eMobileInventoryOperation.StripTruck && mobileCache.MobileDownload.HandheldRecord.PrintLocationOnStripTruck)
+                if (operation == MobileDatabase.eMobileInventoryOperation.Strip && mobileCache.MobileDownload.HandheldRecord.PrintLocationOnStripTruck)
                 {
                     if (!string.IsNullOrEmpty(location))
                     {

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using MobileDatabase;
+using MobilePrinting;
+using sollevik;
+using sollevik.PricingLogic;
+using Xunit;
+
+namespace ralteVan.Tests
+{
+    /// <summary>
+    /// The printing jobs on the sample route: an invoice spooled and rendered as ZPL, merged requests with the
+    /// signatures printed after each report, and the choice of printer back end by the configured printer type.
+    /// </summary>
+    [Collection("MoneyX.Decimals")] // loading the route sets MoneyX.Decimals
+    public class PrintingTests : IDisposable
+    {
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "ralteVan005_" + Guid.NewGuid().ToString("N"));
+        readonly MobileCache _cache;
+
+        public PrintingTests()
+        {
+            Directory.CreateDirectory(_folder);
+            File.Copy(Path.Combine(Route.SampleFolder, "download.dat"), Path.Combine(_folder, "download.dat"));
+            _cache = MobileCache.LoadFromDisk(new MobileFolders(_folder));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// Print information for driver John Smith (7), with a printer port that does not exist.
+        /// </summary>
+        PrintInfo MakePrintInfo(ePrinterType printerType)
+        {
+            Config config = Config.LoadBlankConfig();
+            config.PrinterType = printerType;
+            config.PrinterCommPort = Path.Combine(_folder, "ttyNone");
+            config.CommPortSpeed = 9600;
+            return new PrintInfoForMobile(_cache, config, _cache.MobileDownload.Employee(7), new PlatformData());
+        }
+
+        /// <summary>
+        /// An off-truck order for Corner Market (101) of the given item and quantity pairs, priced from the route.
+        /// </summary>
+        Order MakeOrder(params int[] itemsAndQtys)
+        {
+            Order order = OrderCreator.PrepareNewOrder(_cache, _cache.MobileDownload.Customer(101), 0, 7, false, true, true);
+            for (int i = 0; i < itemsAndQtys.Length; i += 2)
+                order.AddOrderLine(itemsAndQtys[i], itemsAndQtys[i + 1], itemsAndQtys[i + 1]);
+            return order;
+        }
+
+        [Fact]
+        public void InvoiceIsRenderedAsZplWithItsLinesAndTotal()
+        {
+            Order order = MakeOrder(1001, 2, 1004, 3);
+            PrintRequest request = Spooler.SpoolInvoice(MakePrintInfo(ePrinterType.ZEBRA_IMZ), order, new List<MobilePayment>(), false);
+
+            string zpl = string.Concat(new CommandBuilderForZebra(request).Render());
+
+            Assert.Same(order, request.Order);
+            Assert.Equal(Regex.Matches(zpl, @"\^XA").Count, Regex.Matches(zpl, @"\^XZ").Count);
+            Assert.Contains("^FDCola 12oz can 24pk^FS", zpl);
+            Assert.Contains("^FDCOLA24^FS", zpl);
+            Assert.Contains("^FDSpring Water 16.9oz 24pk^FS", zpl);
+            Assert.Contains("^FDWATER24^FS", zpl);
+            Assert.NotEqual(0m, order.InvoiceTotal);
+            Assert.Matches(@"\^FDInvoice Total\^FS\^ADN,18,10\^FO\d+,\d+\^FD *" + Regex.Escape(order.InvoiceTotal.ToString("0.00")) + @"\^FS", zpl);
+        }
+
+        [Fact]
+        public void MergedRequestPrintsEachReportWithItsOwnSignatureAndNoneOnReviewInvoices()
+        {
+            PrintInfo pi = MakePrintInfo(ePrinterType.ZEBRA_IMZ);
+            var signature = new[] { new SignatureVector(10, 10, 200, 60), new SignatureVector(200, 60, 300, 20) };
+            Order signed = MakeOrder(1001, 1);
+            signed.SignatureVectors = signature;
+            PrintRequest final = Spooler.SpoolInvoice(pi, signed, new List<MobilePayment>(), false);
+            Order reviewed = MakeOrder(1004, 2);
+            reviewed.SignatureVectors = signature;
+            PrintRequest review = Spooler.SpoolInvoice(pi, reviewed, new List<MobilePayment>(), true);
+
+            PrintRequest merged = PrintRequest.Merge(new[] { final, review }, pi);
+            merged.MakeAutomaticSections(24);
+            List<PrintReport.Section> sections = merged.AllSections.ToList();
+
+            Assert.Equal(PrintReportType.MergedPrintReports, merged.Report.PrintReportType);
+            int finalCount = final.Report.MySections.Count;
+            Assert.Equal(final.Report.MySections, sections.Take(finalCount));
+            Assert.Equal(review.Report.MySections, sections.Skip(finalCount + 1));
+            PrintReport.PrintIcon image = sections[finalCount].Lines.Icons.Single();
+            Assert.Equal("AUTOGRAF", image.Filename);
+            Assert.Equal(ZebraRW420.LabelWidth / 8, image.Stride);
+            Assert.Equal(image.Stride * image.Height, image.RawBytesToPrint.Length);
+            Assert.Equal((image.Height + 23) / 24, image.EndRow);
+            Assert.Contains(image.RawBytesToPrint, b => b != 0);
+            Assert.Contains(image.RawBytesToPrint, b => b == 0);
+        }
+
+        /// <summary>
+        /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
+        /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,
+        /// or PrCEPrinter's printer model, which knows none of the types Config sends to PrinterCE.
+        /// </summary>
+        [Theory]
+        [InlineData(ePrinterType.ZEBRA_IMZ, "serial port")]
+        [InlineData(ePrinterType.OHARA_KP610, "serial port")]
+        [InlineData(ePrinterType.Brother, "serial port")]
+        [InlineData(ePrinterType.Zebra_Rw_220, "Could not communicate to the printer for its status")]
+        [InlineData(ePrinterType.ZEBRA_PRINTERCE, "ZEBRA_PRINTERCE is not a known PrinterCE printer type")]
+        public void PrintGoesToTheBackEndOfThePrinterType(ePrinterType printerType, string failure)
+        {
+            PrintRequest request = Spooler.SpoolInvoice(MakePrintInfo(printerType), MakeOrder(1001, 1), new List<MobilePayment>(), false);
+
+            string message;
+            try
+            {
+                PrintResult result = request.Print();
+                Assert.False(result.Result);
+                var e = Assert.Throws<MessageException>(() => result.ThrowIfPrintingFailed());
+                message = e.InnerException is IOException ? "serial port" : e.Message;
+            }
+            catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
+            {
+                message = e.Message;
+            }
+            Assert.Equal(failure, message);
+        }
+    }
+}
