@@ -5,7 +5,6 @@ using sollevik.PricingLogic;
 using sollevik;
 using MobileCache = MobileDatabase.MobileCache;
 using MobileDownload = MobileDatabase.MobileDownload;
-using MobileOrder = MobileDatabase.MobileOrder;
 
 namespace DEXLib
 {

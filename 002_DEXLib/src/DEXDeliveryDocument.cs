@@ -168,7 +168,7 @@ namespace DEXLib
                 {
                     // Rounds to 2 places when MoneyX.Decimals is e0, otherwise 4. Example: 12.00 a
                     // case over 24 packs gives 0.50 a pack.
-                    int Decimals = MoneyX.Decimals == MoneyX.eDecimals.e0 ? 2 : 4;
+                    int Decimals = MoneyX.Decimals == MoneyX.eDecimals.two ? 2 : 4;
                     // Divides by PacksPerCase with no zero check, so a zero value throws here.
                     ret.UnitPrice = Numbers.Round(ret.UnitPrice / ret.PacksPerCase, Decimals);
                     ret.UnitDiscount = Numbers.Round(ret.UnitDiscount / ret.PacksPerCase, Decimals);

@@ -455,7 +455,7 @@ namespace DEXLib
                                 var packValue = g.First().DEXPackName == "EA" && DEXCommInfo.ConvertCasesToPacksForEADex && DEXCommInfo.GetIsPrimaryPack(line.ItemNid) ? DEXCommInfo.GetPacksPerCase(line.ItemNid) : 1;
                                 // Prices are rounded to the same number of decimals as the money
                                 // setting: 2 or 4.
-                                var decimalsConstant = sollevik.MoneyX.Decimals == sollevik.MoneyX.eDecimals.TWO ? 2 : 4;
+                                var decimalsConstant = sollevik.MoneyX.Decimals == sollevik.MoneyX.eDecimals.two ? 2 : 4;
 
                                 var oldPrice = line.UnitPrice;
 

@@ -278,7 +278,7 @@ namespace DEXLib
             // look-back inside plain data.
             if (nDataBytes >= 3 && chr == '*' && TraceBuffer.getLastByte(2) == 'P' && TraceBuffer.getLastByte(1) == 'A')
             {
-                switch (TraceBuffer.getLastByte(0))
+                switch ((char)TraceBuffer.getLastByte(0))
                 {
                     case '1':
                         TraceBuffer.eraseLastBytes(3);

@@ -173,7 +173,7 @@ namespace DEXLib
             var newline = new OrderLine (Order.DatabaseCache);
             newline.QtyOrderedAndShipped = change.NewQty;
             newline.ItemNid = change.ItemNid;
-            newline.SetUnitPrice (change.NewPrice);
+            newline.SetUnitPrice (change.NewPrice, 0, false, true);
             newline.ForceUnitDisc (change.NewDiscount);
             newline.UnitFreight = change.NewFreight;
             newline.UnitDeposit = change.NewDeposit;
@@ -193,7 +193,7 @@ namespace DEXLib
             break;
           case DEXAdjustmentType.PriceChange:
             line = Order.OrderLines [change.OrderlineIndex];
-            line.SetUnitPrice (change.NewPrice);
+            line.SetUnitPrice (change.NewPrice, 0, false, true);
             break;
           case DEXAdjustmentType.DiscountChange:
             line = Order.OrderLines [change.OrderlineIndex];

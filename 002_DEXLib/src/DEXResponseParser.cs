@@ -151,7 +151,7 @@ namespace DEXLib
             }
         }
 
-        public static IEnumerable<DEXOrderChange> GetOrderChanges(DEXResponse[] Responses, Order[] Orders, DEXSequenceMap[] Map, HashSet<int> SentOrderNumbers, DexLog DexLog, IDEXCommInfo dexCommInfo, IDatabaseCache databaseCache)
+        public static IEnumerable<DEXOrderChange> GetOrderChanges(DEXResponse[] Responses, Order[] Orders, DEXSequenceMap[] Map, sollevik.HashSet<int> SentOrderNumbers, DexLog DexLog, IDEXCommInfo dexCommInfo, IDatabaseCache databaseCache)
         {
             return GetOrderChanges(Responses, Orders, Map, SentOrderNumbers, dexCommInfo.ConvertCasesToPacksForEADex,
                 dexCommInfo.RefuseDEXPriceChanges, dexCommInfo.RollAdditionalFeesIntoPrice, msg => { DexLog.traceNote(msg); },
@@ -160,7 +160,7 @@ namespace DEXLib
                 itemNid => dexCommInfo.GetPacksPerCase(itemNid));
         }
 
-        public static IEnumerable<DEXOrderChange> GetOrderChanges(DEXResponse[] Responses, Order[] Orders, DEXSequenceMap[] Map, HashSet<int> SentOrderNumbers, 
+        public static IEnumerable<DEXOrderChange> GetOrderChanges(DEXResponse[] Responses, Order[] Orders, DEXSequenceMap[] Map, sollevik.HashSet<int> SentOrderNumbers, 
             bool convertCasesToPacksForEADex, bool refuseDEXPriceChanges, bool rollupFeesIntoPrices, Action<String> logTrace,
             Func<int, string> getDexPackName, Func<int, bool> getIsPrimaryPack, Func<int, int> getPacksPerCase)
         {

@@ -98,7 +98,7 @@ namespace DEXLib
 
 		private void WriteBytes(params byte[] chrs)
 		{
-			port.WriteBytes(chrs, chr => DexLog.traceByte(chr, traceSending: true));
+			port.WriteBytes(chrs, chr => DexLog.traceByte(chr, isSending: true));
 		}
 
 		private void dex_putc(byte chr)
@@ -116,7 +116,7 @@ namespace DEXLib
 			RS232Error cc = port.ReadByte(out chr, n_millisecs);
 			if (cc == RS232Error.DEX_SUCCEEDED)
 			{
-				DexLog.traceByte(chr, traceSending: false);
+				DexLog.traceByte(chr, isSending: false);
 			}
 			else
 			{

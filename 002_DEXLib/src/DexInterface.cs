@@ -125,7 +125,7 @@ namespace DEXLib
         private void AddSessionLogEntry(string Description)
         {
             if (DID.MobileCache != null && DID.MobileCache.MobileUpload != null)
-                DID.MobileCache.MobileUpload.AddSessionLogEntry(null, null, Description);
+                DID.MobileCache.MobileUpload.AddSessionLogEntry(Description);
         }
         /// <summary>
         /// Logs and traces before rethrowing, so the caller still sees the failure. "throw ex"
@@ -237,7 +237,7 @@ namespace DEXLib
                 var retVal = ddc.dex_initiate_transmit(Doc.RawDocument);
                 if (retVal == RS232Error.CANCELLED)
                     throw new DEXCancellationException();
-                if (retVal != RS232Error.OK)
+                if (retVal != RS232Error.DEX_SUCCEEDED)
                     throw new DEXException(string.Format("DEX failure {0}", retVal), retVal);
                 else
                     DexLog.traceNote("DEX data sent OK");
@@ -275,7 +275,7 @@ namespace DEXLib
                 RS232Error retVal = ddc.dex_initiate_receive(BufferAccumulator);
                 if (retVal == RS232Error.CANCELLED)
                     throw new DEXCancellationException();
-                if (retVal != RS232Error.OK)
+                if (retVal != RS232Error.DEX_SUCCEEDED)
                     throw new DEXException(string.Format("DEX failure {0}", retVal), retVal);
                 else
                     DexLog.traceNote("DEX data received OK");
@@ -327,7 +327,7 @@ namespace DEXLib
                 RS232Error retVal = ddc.dex_initiate_receive(BufferAccumulator);
                 if (retVal == RS232Error.CANCELLED)
                     throw new DEXCancellationException();
-                if (retVal != RS232Error.OK)
+                if (retVal != RS232Error.DEX_SUCCEEDED)
                     throw new DEXException(string.Format("DEX failure {0}", retVal), retVal);
                 else
                     DexLog.traceNote("DEX data received OK");
@@ -383,9 +383,9 @@ namespace DEXLib
                 DEXDeliveryDocument[] Docs = DEXDeliveryDocumentSerializer.CreateDEXDocumentsFromOrders(DID.DEXCommInfo, DID.Orders, DID.DeliveryOrderNumbers, DID.ReturnsOrderNumbers,
                     TransmissionControlNumber, DID.SigKey).ToArray();
 
-                string ResponseString = DEXDeliveryDocumentSerializer.BuildResponseString(DEXCommID, DID.DEXCommInfo, Docs, UnsentChanges, TransmissedBeforeIncrementTransmissionControlNumber: this.TransmissionControlNumber++,
+                string ResponseString = DEXDeliveryDocumentSerializer.BuildResponseString(DEXCommID, DID.DEXCommInfo, Docs, UnsentChanges, TransmissionControlNumber: this.TransmissionControlNumber++,
                     SendTotalsInFinalAck: DID.SendTotalsInFinalAck, SigKey: DID.SigKey,
-                    AdjustmentCount: AdjustmentCount, RejectReasons: RCANumbers);
+                    adjustmentNumber: AdjustmentCount, integrityCheckValuesByOrder: RCANumbers);
                 // The next Receive matches only orders that still have unsent changes.
                 DID.SentOrderNumbers = new sollevik.HashSet<int>(UnsentChanges.Select(x => x.SollevikOrderNumber));
                 DexLog.traceNote("DEX data to send:\r\n" + ResponseString + "\r\n");
@@ -393,7 +393,7 @@ namespace DEXLib
                 var retVal = ddc.dex_initiate_transmit(ResponseString);
                 if (retVal == RS232Error.CANCELLED)
                     throw new DEXCancellationException();
-                if (retVal != RS232Error.OK)
+                if (retVal != RS232Error.DEX_SUCCEEDED)
                     throw new DEXException(string.Format("DEX failure {0}", retVal), retVal);
                 else
                     DexLog.traceNote("Sent response!");

@@ -12,6 +12,10 @@ namespace DEXLib
         RS232_TIMEOUT = -101,
         RS232_GOT_AN_ENQ = -107,
         RS232_ERROR = -200,  
+        /// <summary>
+        /// A read failing with this code or a lower one ends the exchange instead of being retried.
+        /// </summary>
+        PORT_ERROR_CRITICAL = RS232_ERROR,
         CANCELLED = -201,
         RS232_PORT_NOT_FOUND = -203,
         RS232_PORT_IN_USE = -204,
