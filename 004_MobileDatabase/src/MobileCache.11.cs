@@ -359,7 +359,7 @@ namespace MobileDatabase
 
 			internal static IEnumerable<MobileSellableInventory> LoadFromService(MobileCache mobileCache, string sellableInventoryBlob)
 			{
-				return GetMobileSellableInventoriesFromWebServiceBlob(mobileCache, sellableInventoryBlob);
+				return GetAndSaveMobileSellableInventoriesFromWebServiceBlob(mobileCache, sellableInventoryBlob);
 			}
 			#endregion Second Overload
 

@@ -29,6 +29,7 @@ namespace MobileDatabase
             o.EnteredDate = DateTime.Now;
             o.EnteredByNid = empNid;
             o.OrderType = isPresell ? eOrderType.FreshPresellOrder : eOrderType.FreshOfftruckOrder;
+            o.IsTaxable = customer.IsTaxable;
             o.OrderCalculatorCache.CusNid = o.ToCusNid;
             o.OrderCalculatorCache.ShipDate = (sollevik.ShortDate)o.ShippedDate;
             o.OrderCalculatorCache.SlsEmpNid = o.SlsEmpNid;

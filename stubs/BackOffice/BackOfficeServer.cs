@@ -23,7 +23,8 @@
 //     1005 ORANGE2L 11.50 078000003154, 1006 TEA12 14.25 012000161155; deposit 1.20 a case on 1001 and 1002;
 //     sales tax 7.25% (tax area 1); promotion 1 COLADEAL on 1001 and 1002 for all three customers.
 //   schedule: 101, 102, 103 every day, 102, 101, 103 on Mondays; to-do events for employee 7; AR and item history.
-//   vending machine 501 VM-501 at 103: columns 1-4 holding items 1001-1004, planogram 1 PLAN-A.
+//   vending machine 501 VM-501 at 103: columns 1-4 holding items 1001-1004 (par 20, 20, 16, 24; price 1.50, 1.50,
+//     2.00, 1.25; levels 12, 9, 10, 15), a cash meter at 452.50 and a unit meter at 3120 vends @ 1.50, planogram 1 PLAN-A.
 //   UX survey 1 Cooler check (customers 101, 102); truck inspection items 1-3 in 2 categories.
 using System;
 using System.Collections.Generic;

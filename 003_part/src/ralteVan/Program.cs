@@ -130,6 +130,7 @@ namespace ralteVan
                 // LoadFromFile sets the folders again, with the backup folder the settings name.
                 MobileCache.SetFolders(DataFolder, BackupFolder);
                 MobileCache.SetSingleton(null);
+                SharedCache.ResetCachedDataAfterNewMobileDownload(null);
                 if (MobileCache.HasMobileDownloadFile(Folders))
                     ReloadCache();
             }
@@ -140,6 +141,9 @@ namespace ralteVan
             public void ReloadCache()
             {
                 MobileCache.SetSingleton(MobileCache.LoadFromDisk(Folders));
+                // What the program does after a new download: the logged-in employee, truck and
+                // warehouse go back to the handheld's own.
+                SharedCache.ResetCachedDataAfterNewMobileDownload(Cache);
             }
 
             /// <summary>
