@@ -21,7 +21,9 @@
 //   items (STD price, UPC): 1001 COLA24 Cola 12oz can 24pk 15.99 049000000443 (also 049000050103), 1002 DCOLA24
 //     Diet Cola 15.99 049000000450, 1003 LEMLIME20 24.00 049000012781, 1004 WATER24 6.99 012000001291,
 //     1005 ORANGE2L 11.50 078000003154, 1006 TEA12 14.25 012000161155; deposit 1.20 a case on 1001 and 1002;
-//     sales tax 7.25% (tax area 1); promotion 1 COLADEAL on 1001 and 1002 for all three customers.
+//     sales tax 7.25% (tax area 1; 1006 has no tax class, so is not taxed); promotions for all three customers:
+//     1 COLADEAL 1.00 off on 1001 and 1002, 2 ORANGEDEAL 0.50 off on 1005 from 5 cases on.
+//   101 is split into invoices by payment terms: product set 1 TEA (1006) on COD; 102 may not buy 1005 (blacklisted).
 //   schedule: 101, 102, 103 every day, 102, 101, 103 on Mondays; to-do events for employee 7; AR and item history.
 //   vending machine 501 VM-501 at 103: columns 1-4 holding items 1001-1004 (par 20, 20, 16, 24; price 1.50, 1.50,
 //     2.00, 1.25; levels 12, 9, 10, 15), a cash meter at 452.50 and a unit meter at 3120 vends @ 1.50, planogram 1 PLAN-A.
