@@ -8,6 +8,12 @@ namespace sollevik
         public int RecNid { get; private set; }
         public string RecName { get; private set; }
 
+        // Set for a choice list (IDatabaseCache.GetUxSurveyRecordChoices): the text shown, whether
+        // the record is chosen, and whether it is offered as a check box.
+        public string RecLabel { get; set; }
+        public bool IsSelected { get; set; }
+        public bool IsCheck { get; set; }
+
         public RecNidAndRecName(int RecNid, string RecName)
         {
             this.RecNid = RecNid;

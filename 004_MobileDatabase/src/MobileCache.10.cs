@@ -505,6 +505,27 @@ namespace MobileDatabase
 				orderNumbers.Contains(x.ToOrderTicketNumber.Value)));
 		}
 
+#if ORIGINAL_UNBUILT // reads applies from AR records with apply fields that neither ArInfoRecord nor CusPaymentApply has; the built copy follows (MobileCache.14.cs's compiled form)
+		public IEnumerable<CusPaymentApply> GetPaymentApplies()
+		{
+			return MobileDownload.AllArInfoRecords.Select(arInfo =>
+				new CusPaymentApply()
+				{
+					FromCusPaymentNid = arInfo.CusPaymentNid,
+					ForRecNid = arInfo.RecNid,
+					ToCusChargeNid = arInfo.CusChargeNid ?? 0,
+					ToOrderTicketNumber = arInfo.OrderTicketNumber,
+					ToInvoiceNumber = arInfo.InvoiceNumber,
+					PaymentApply = arInfo.CusPayment,
+					CreditMemoApply = arInfo.CusCredit,
+					CreditMemoApplyDisc = arInfo.CusCredDisc,
+					PaymentApplyDisc = arInfo.CusPmtDisc,
+					CreditMemoApplyTax = arInfo.CorrectedTaxTotal,
+					PaymentApplyTax = 0,
+				});
+		}
+#endif
+
 		/// <summary>
 		/// The applies recorded in the uploads, oldest upload first (as MobileCache.14.cs's
 		/// compiled form of this method reads them).
@@ -547,29 +568,15 @@ namespace MobileDatabase
 			}
 		}
 
-		/// <summary>
-		/// The lines of the uploads' orders that the order gauntlet's auto-cut finds overcommitted,
-		/// with the quantity it would cut.
-		/// </summary>
 		public IEnumerable<OvercommittedQuantityInfo>
 			GetOvercommittedQuantities()
 		{
 			foreach (MobileUpload upload in AllMobileUploads)
 			{
-				foreach (OrderBlob orderBlob in upload.Orders)
+				foreach (OvercommittedQuantityInfo overcommittedQuantityInfo
+					in upload.OvercommittedQtyInfos)
 				{
-					OrderCutMobile cut = new OrderGauntlet(this, orderBlob, null).GetAutoCutHelper();
-					if (cut == null) continue;
-					foreach (OrderCut.OrderLineWithCuts line in cut.OvercommittedLines())
-					{
-						yield return new OvercommittedQuantityInfo
-						{
-							ItemNid = line.OriginalLine.ItemNid,
-							OrderNumber = orderBlob.OrderNumber,
-							WhseNid = orderBlob.HostWhseNid,
-							QtyOvercommitted = line.OriginalLine.QtyOrdered - line.CutQtyOrdered
-						};
-					}
+					yield return overcommittedQuantityInfo;
 				}
 			}
 		}

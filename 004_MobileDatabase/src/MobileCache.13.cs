@@ -158,6 +158,58 @@ namespace MobileDatabase
         #endregion QUANTS
 
         #region VALIDATE
+#if ORIGINAL_UNBUILT // needs the download's vending par records (WhereContentNotLoadedMap, GetVendingParRecord) and order lines with item lists, which exist nowhere
+        /// <summary>
+        /// Surely there is a better way than this book-keeping method,
+        /// but I don't know how to do it in LINQ!
+        /// </summary>
+        /// <param name="order">Will always be order session
+        /// because handheld cannot load/delete orders from database
+        /// like the back office can.
+        /// </param>
+        private IEnumerable<VendingParAndOrderLine> LinkSessionOrderLinesToVendingPars
+            ( Order order, int equipmentModelNid )
+        {
+            var mappedVendingPars = MobileDownload.WhereContentNotLoadedMap.VendingParNids ( equipmentModelNid );
+
+            // Sorting by nid makes the pairing positional: the lowest par nid goes with the first
+            // order line, the next with the second, and so on.
+            mappedVendingPars.Sort();
+
+            var orderLine = order.OrderLines.GetEnumerator();
+            var nextOrderLine = true;
+
+            foreach( var nid in mappedVendingPars )
+            {
+                // Each par advances the enumerator once. An order line with no items is skipped by
+                // one extra MoveNext, but only one, so two empty lines in a row leave an empty
+                // current line for the check below.
+                if( nextOrderLine )
+                    if( nextOrderLine = orderLine.MoveNext() )
+                        if( orderLine.Current != null )
+                            if( orderLine.Current.Items.Count < 1 )
+                                nextOrderLine = orderLine.MoveNext();
+
+                if( nextOrderLine )
+                    if( nextOrderLine = ( orderLine.Current != null ) && ( orderLine.Current.Items.Count > 0 ) )
+                    {
+                        // Only the first item of the line is paired. Any further items on the same
+                        // line are not reported.
+                        var itemNid = orderLine.Current.Items[0].ItemNid;
+                        var quantity = orderLine.Current.Items[0].PackagedQty;
+
+                        var record = MobileDownload.GetVendingParRecord( nid );
+
+                        yield return new VendingParAndOrderLine( record, orderLine.Current, itemNid, quantity );
+                    }
+                    else
+                        yield return new VendingParAndOrderLine( null, null, 0, 0 );
+                else
+                    yield return new VendingParAndOrderLine( null, null, 0, 0 );
+            }
+        }
+
+#endif
         #endregion
     }
 }

@@ -218,7 +218,7 @@ namespace MobileDatabase
         public IEnumerable<int> GetBlacklistedAltPackFamilyNids(int cusNid)
         {
             var cus = this.MobileDownload.Customer(cusNid);
-            if (string.IsNullOrEmpty(cus.BlacklistedItems))
+            if (!cus.IsBlackListFlagSet)
                 yield break;
 
             foreach (int i in MobileDatabase.MobileCache.GetBlacklistedAltPackFamilyNids(cus.BlacklistedItems))
@@ -732,23 +732,14 @@ namespace MobileDatabase
             return contacts.ToArray();
         }
 
-        /// <summary>
-        /// One entry per contact of the customer, with the edits recorded on the handheld.
-        /// </summary>
         public IEnumerable<MobileContact> GetMobileContacts(int cusNid, MobileDatabase.Download.Employee currentEmployee)
         {
-            foreach (var cr in GetUpdatableContactRecords(cusNid))
+            foreach (var cr in this.MobileDownload.Customer(cusNid).Contacts.Where(x => x.Visible))
             {
-                yield return new MobileContact
-                {
-                    Name = cr.ContactName,
-                    Role = cr.ContactTitle,
-                    AdditionalInfo = MobileContact.GetCustomerAdditionalInfo(cr),
-                    PrimaryPhoneNumber = cr.PhoneNumber,
-                    SecondaryPhoneNumber = cr.PhoneNumber2,
-                    EmailAddress = cr.Email,
-                    CustomerContactOrNull = cr
-                };
+                MobileDatabase.Download.Employee emp = null;
+                if (cr.EmpNid != 0)
+                    emp = this.mobileDownload.Employee(cr.EmpNid);
+                yield return new MobileContact(cr, emp);
             }
         }
 

@@ -376,25 +376,58 @@ namespace MobileDatabase
             return MobileDownload.GetItemTransfers(OrderCalculatorCache).FirstOrDefault(t => t.TicketNumber == transferTicketNumber);
         }
 
-        /// <summary>
-        /// Transfers from a truck that are not finished. (The download carries no delivery
-        /// packets, alternate order numbers or per-order transfer numbers, so transfers delivered
-        /// by hand cannot be told apart here.)
-        /// </summary>
+#if ORIGINAL_UNBUILT // needs the download's delivery packets and the orders' alternate order and transfer numbers, which exist nowhere
         public IEnumerable<ItemTransfer> GetItemTransfersWaitingToBeReceived()
         {
             var allTransfers = GetAllDownloadedAndUploadedTransfers();
+            // Holds transfer tickets tied to deliveries whose alternate order number shows up in a
+            // type-2 delivery-packet blob.
+            var deliveredTransferNumbers = new sollevik.HashSet<int>();
+
+            // Compute which transfers have been delivered (even though status may
+            // not say it - because of manual deliveries)
+            int[] altTicketNumbers = mobileDownload.HandheldRecord.DeliveryPackets
+                .Select(t => t.Blobs.FirstOrDefault(b => b.BlobType == 2))
+                .Where(b => b != null)
+                .Select(b => MobileOrderParserHelpers.AttributeValue(b.Blob, "OrderNumber"))
+                .Where(s => !String.IsNullOrEmpty(s))
+                .Select(Int32.Parse)
+                .ToArray();
+
+            // Matching is by AlternateOrderNumber against OrderNumber values parsed from the
+            // blobs. Int32.Parse throws on any non-numeric value there.
+            foreach (var delivery in DownloadedDeliveries.Where(x => altTicketNumbers.Contains(x.AlternateOrderNumber)))
+            {
+                foreach (int transferTicket in delivery.TransferNumbers)
+                {
+                    deliveredTransferNumbers.Add(transferTicket);
+                }
+            }
+
+            // Uploaded orders count as delivering their transfers too; cusNid 0 means every
+            // customer.
+            foreach (var delivery in GetAllUploadedOrders(0).Where(x => altTicketNumbers.Contains(x.AlternateOrderNumber)))
+            {
+                foreach (int transferTicket in delivery.TransferNumbers)
+                {
+                    deliveredTransferNumbers.Add(transferTicket);
+                }
+            }
 
             // Return all transfers that aren't "complete" or can't be received
             foreach (var tr in allTransfers)
             {
-                if (tr.Status != ItemTransfer.eStatus.Finished &&
-                    tr.FromTrkNid != 0)
+                // Waiting means not Complete, coming from the truck, and not listed on any matched
+                // delivery.
+                if (tr.ItemTransferStatus != eItemTransferStatus.Complete &&
+                    tr.IsFromTruck &&
+                    !deliveredTransferNumbers.Contains(tr.TicketNumber))
                 {
                     yield return tr;
                 }
             }
         }
+#endif
 
         public OrderBlob[] GetAllDownloadedAndUploadedOrders()
         {

@@ -590,6 +590,34 @@ namespace MobileDatabase
             }
 
 
+#if ORIGINAL_UNBUILT // needs vend product sets per equipment model and Order.createVendingPars, which exist nowhere; the built copy follows (MobileCache.14.cs's compiled form)
+        public IEnumerable<VendingParAndOrderLine> PopulateOrderAndGetParsFromVendProductSet(Order order, int equipmentModelNid)
+            {
+            if (IsVendingPluginInstalled == false)
+                {
+                yield break;
+                }
+
+            var vendPSNArray = MobileDownload.VendProductSetNidsForEquipmentModel(equipmentModelNid);
+
+            // At most 19 product sets are read (indexes 0 to 18), and fewer when the array is
+            // shorter. A zero entry is skipped, so unused slots produce no pars.
+            for (int i = 0; (i <= 18) && (vendPSNArray.Length > i); i++)
+                {
+                int vendProductSetNid = vendPSNArray[i];
+
+                if (vendProductSetNid != 0)
+                    {
+                    foreach (VendingParAndOrderLine parProdAndOrderLine in
+                        order.createVendingPars(MobileDownload.VendProductSet(vendProductSetNid), 1))
+                        {
+                        yield return parProdAndOrderLine;
+                        }
+                    }
+                }
+            }
+#endif
+
         /// <summary>
         /// Pairs the order with the vend product set of its warehouse (as MobileCache.14.cs's
         /// compiled form of this method does): an empty order gets one new zero line per family

@@ -336,35 +336,23 @@ namespace MobileDatabase
 
         }
 
-        /// <summary>
-        /// The rows of the named download table (as MobileCache.14.cs's compiled form of this
-        /// method lists them): only the selected nids, or every row when SelectedNids is null;
-        /// items only as the heads of their alt pack families. Unknown table names give nothing.
-        /// </summary>
         public IEnumerable<RecNidAndRecName> GetUxSurveyRecordChoices(string TableName, RecNidSet SelectedNids)
         {
-            IEnumerable<PlusOptionRecord> records;
-            switch (TableName)
-            {
-                case "Brands": records = mobileDownload.AllBrands; break;
-                case "Packages": records = mobileDownload.AllPackages; break;
-                case "Items": records = mobileDownload.AllItemRecords.Where(x => x.RecNid == x.AltPackFamilyNid); break;
-                case "Employees": records = mobileDownload.AllEmployees; break;
-                case "Categories": records = mobileDownload.AllCategories; break;
-                case "Manufacturers": records = mobileDownload.AllManufacturers; break;
-                case "EquipmentTypes": records = mobileDownload.AllEquipmentTypes; break;
-                case "EquipmentModels": records = mobileDownload.AllEquipmentModels; break;
-                case "Equipment": records = mobileDownload.AllEquipment; break;
-                case "Chains": records = mobileDownload.AllFamilyMajorAccounts; break;
-                case "SalesChannels": records = mobileDownload.AllSalesChannels; break;
-                case "GeographicAreas": records = mobileDownload.AllGeographicAreas; break;
-                default: yield break;
-            }
-            foreach (var x in records)
-            {
-                if (ReferenceEquals(SelectedNids, null) || SelectedNids.Contains(x.RecNid))
-                    yield return new RecNidAndRecName(x.RecNid, x.RecName);
-            }
+            // The table name check sits inside the query, so any table other than "Brands" yields
+            // an empty sequence. The query is lazy, so SelectedNids is read when the result is
+            // enumerated. A brand counts as selected if either its own nid or its AltPackFamilyNid
+            // is in the set.
+            return from x in mobileDownload.AllBrands
+                   where TableName == "Brands"
+                   where x.FamilyBrandFlag
+                   orderby x.RecName
+                   let selected = SelectedNids.Contains(x.RecNid) || SelectedNids.Contains(x.BrandFamilyNid)
+                   select new RecNidAndRecName(x.RecNid, x.RecName)
+                   {
+                       RecLabel = x.RecName,
+                       IsSelected = selected,
+                       IsCheck = true
+                   };
         }
 
         public string GetUxSurveyRecordName(string TableName, int RecNid)

@@ -19,6 +19,19 @@ namespace MobileDatabase
         public Employee EmployeeContactOrNull { get; set; }
 
         /// <summary>
+        /// A downloaded contact of a customer, with the employee the contact is (null when none).
+        /// </summary>
+        public MobileContact(ContactRecord contact, Employee employee)
+        {
+            Name = contact.ContactName;
+            Role = contact.ContactTitle;
+            PrimaryPhoneNumber = contact.PhoneNumber;
+            SecondaryPhoneNumber = contact.PhoneNumber2;
+            EmailAddress = contact.Email;
+            EmployeeContactOrNull = employee;
+        }
+
+        /// <summary>
         /// Builds a comma-separated summary of the contact's flags in a fixed order, followed by
         /// the note; with no flags and no note the result is an empty string.
         /// </summary>

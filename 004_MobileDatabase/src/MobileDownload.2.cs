@@ -258,6 +258,22 @@ namespace MobileDatabase
             this.autoBumpRulesByCusNid[0] = new List<AutoBumpRule>();
         }
 
+#if ORIGINAL_UNBUILT // national product-targeting rules (by customer and item number, numeric dates) and a customer number type are in no download or file
+        public IEnumerable<CustomerProductTargetingRule> GetProductTargetingRulesForToday(int cusNid)
+        {
+            // Today is turned into a yyyyMMdd number so it compares directly with the rules'
+            // numeric start and end dates, both inclusive.
+            int todayNumeric = int.Parse(DateTime.Today.ToString("yyyyMMdd"), CultureInfo.InvariantCulture);
+            return
+                from r in this.NationalProductTargetingRules
+                where r.StartDate <= todayNumeric
+                where todayNumeric <= r.EndDate
+                where r.CustomerNumber == 0 || r.CustomerNumber == this.Customer(cusNid).CustomerNumber.IntValue
+                orderby r.ItemNumber, r.StartDate
+                select r;
+        }
+#endif
+
         public int GetSellableInventory(int whseNid, int itemNid)
         {
             int? unstagedInventory = null;
@@ -517,6 +533,62 @@ namespace MobileDatabase
         }
 
         public TruckInspectionHist DownloadedMostRecentTruckInsp { get; private set; }
+
+        /// <summary>
+        /// Results are produced lazily; the employee list is walked again on each enumeration.
+        /// </summary>
+        public IEnumerable<Employee> GetEmployeesWhoCanLogin(bool ShowAllWarehouses)
+        {
+            // Warehouses are ordered once before the loop so each employee is checked against the
+            // same display order.
+            var wheresSortedByDisplayOrder = (from w in Warehouses orderby w.DisplayOrder select w).ToArray();
+
+            foreach (var e in this.AllEmployees)
+            {
+                // Inactive employees are excluded before any other rule, including call-centre and
+                // cross-dock staff.
+                if (e.IsInactive)
+                {
+                    continue;
+                }
+                // Call-centre staff and today's cross-dock drivers are listed even at the
+                // no-access level because these checks come first.
+                if (e.IsCallCenter)
+                {
+                    yield return e;
+                    continue;
+                }
+                if (e.IsCrossDockDriverToday)
+                {
+                    yield return e;
+                    continue;
+                }
+                if (e.Level == EmployeeLevel.Noaccess)
+                {
+                    continue;
+                }
+
+                if (ShowAllWarehouses)
+                {
+                    // With all warehouses shown, an employee is listed once if any of their login
+                    // warehouses matches a known warehouse option.
+                    foreach (var w in wheresSortedByDisplayOrder)
+                    {
+                        if (e.LoginInformation.Warehouses.Any(x => x == w.Wropt))
+                        {
+                            yield return e;
+                            break;
+                        }
+                    }
+                }
+                else
+                {
+                    // Otherwise only employees whose home warehouse is today's are listed.
+                    if (e.IsHomeWhseToday)
+                        yield return e;
+                }
+            }
+        }
 
         #region File loading
 

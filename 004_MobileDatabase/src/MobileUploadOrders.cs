@@ -20,6 +20,32 @@ namespace MobileDatabase
     public int NbrOrderLines { get { return Orders.SelectMany(x => x.Lines).Count(); } }
 
     /// <summary>
+    /// The lines of this upload's orders that the order gauntlet's auto-cut finds overcommitted,
+    /// with the quantity it would cut; worked out anew on each enumeration.
+    /// </summary>
+    public System.Collections.Generic.IEnumerable<MobileCache.OvercommittedQuantityInfo> OvercommittedQtyInfos
+    {
+      get
+      {
+        foreach (OrderBlob orderBlob in Orders)
+        {
+          OrderCutMobile cut = new OrderGauntlet((MobileCache)databaseCache, orderBlob, null).GetAutoCutHelper();
+          if (cut == null) continue;
+          foreach (OrderCut.OrderLineWithCuts line in cut.OvercommittedLines())
+          {
+            yield return new MobileCache.OvercommittedQuantityInfo
+            {
+              ItemNid = line.OriginalLine.ItemNid,
+              OrderNumber = orderBlob.OrderNumber,
+              WhseNid = orderBlob.HostWhseNid,
+              QtyOvercommitted = line.OriginalLine.QtyOrdered - line.CutQtyOrdered
+            };
+          }
+        }
+      }
+    }
+
+    /// <summary>
     /// Used only when replaying the file: it parses and stores the order but writes no journal
     /// line.
     /// </summary>

@@ -29,6 +29,7 @@ namespace sollevik.VendLib
 		LegacyQty, 
 		SaleAdjustment, 
 		SwapColumn,
+		FillDEX,
 	}
 
 	public enum eVendTicketMeterStatus

@@ -213,7 +213,7 @@ namespace ralteVan
                 throw new ArgumentException("usage: login EMPNID PASSWORD");
             var cache = session.RequireCache();
             int empNid = int.Parse(args[0], CultureInfo.InvariantCulture);
-            var employee = cache.MobileDownload.GetEmployeeLookup(false).FirstOrDefault(x => x.RecNid == empNid);
+            var employee = cache.MobileDownload.GetEmployeesWhoCanLogin(false).FirstOrDefault(x => x.RecNid == empNid);
             if (employee == null)
                 throw new InvalidOperationException("employee " + empNid + " cannot log in on this handheld");
             string password = EmployeePasswordManager.GetPasswordToMatch(cache, ePasswordType.Access, empNid);

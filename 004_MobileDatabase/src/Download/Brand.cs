@@ -56,6 +56,10 @@ namespace MobileDatabase.Download
         public int BeerStyleNid { get; set; }
         public int BeerTypeNid { get; set; }
         public eBrandBeverageType BrandBeverageType { get; set; }
+        /// <summary>
+        /// The brand heads a brand family; only such brands are offered as UX survey choices.
+        /// </summary>
+        public bool FamilyBrandFlag { get; private set; }
 
         public Brand()
         {
@@ -96,6 +100,7 @@ namespace MobileDatabase.Download
             // A missing value counts as active, matching the default for records built without
             // download data.
             isActive = rr.FetchNullableBool() ?? true;
+            FamilyBrandFlag = rr.FetchBool();
         }
     }
 }

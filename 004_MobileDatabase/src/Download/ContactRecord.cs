@@ -27,6 +27,8 @@ namespace MobileDatabase.Download
 		bool serviceFlag;
 		bool autoFaxFlag;
 		bool autoEmailFlag;
+		bool visible;
+		int empNid;
 
 		public ContactRecord() { }
 
@@ -167,6 +169,28 @@ namespace MobileDatabase.Download
 		}
 
 		/// <summary>
+		/// Whether the contact is shown on the handheld (MobileCache.GetMobileContacts).
+		/// </summary>
+		public bool Visible
+		{
+			get
+			{
+				return visible;
+			}
+		}
+
+		/// <summary>
+		/// The employee this contact is, or 0 when it is not one of the distributor's employees.
+		/// </summary>
+		public int EmpNid
+		{
+			get
+			{
+				return empNid;
+			}
+		}
+
+		/// <summary>
 		/// The fetch order must match the field order of the download record exactly; moving one
 		/// line shifts every field after it.
 		/// </summary>
@@ -186,6 +210,8 @@ namespace MobileDatabase.Download
 			email = rr.FetchNullableUtf8String();
 			emailType = (byte)rr.FetchInt();
 			sequence =(short) rr.FetchInt();
+			visible = rr.FetchBool();
+			empNid = rr.FetchInt();
 		}
 
 		/// <summary>

@@ -393,6 +393,10 @@ namespace MobileDatabase.Download
 		public string DEXCommID { get { return this.dexCommID; } }
 		public string LocationNum{ get{ return this.locationNum; } }
 		public string BlacklistedItems { get; private set; }
+		/// <summary>
+		/// Only a customer with this flag has its BlacklistedItems applied (IDatabaseCache.GetBlacklistedAltPackFamilyNids).
+		/// </summary>
+		public bool IsBlackListFlagSet { get; private set; }
 		public bool HasStrictCreditLimitEnforcement { get; private set; }
 		public decimal PendingOrderCreditBalance { get; private set; }
 		public bool RollAdditionalFeesIntoPrice { get; private set; }
@@ -982,6 +986,7 @@ namespace MobileDatabase.Download
 			this.hhInvoicesIgnoreItemSequence = flags[nByteIndex++] == '1';
 			this.DoNotOptimizePallets = flags[nByteIndex++] == '1';
 			this.exemptFromCRVCharges = flags[nByteIndex++] == '1';
+			this.IsBlackListFlagSet = flags[nByteIndex++] == '1';
 		}
 
 		#region read statments

@@ -302,6 +302,28 @@ namespace MobileDatabase.Download
         }
         public string Email { get; private set; }
 
+        // Read by the login list (MobileDownload.GetEmployeesWhoCanLogin).
+        public bool IsInactive { get; private set; }
+        public bool IsCallCenter { get; private set; }
+        public bool IsCrossDockDriverToday { get; private set; }
+        public EmployeeLevel Level { get; private set; }
+        public bool IsHomeWhseToday { get; private set; }
+        public EmployeeLoginInformation LoginInformation { get; private set; }
+
+        /// <summary>
+        /// The warehouses (RecNids) the employee may log in at, downloaded as a comma-separated list;
+        /// an empty field gives none.
+        /// </summary>
+        public class EmployeeLoginInformation
+        {
+            public int[] Warehouses { get; private set; }
+
+            public EmployeeLoginInformation(string whseNids)
+            {
+                Warehouses = string.IsNullOrEmpty(whseNids) ? new int[0] : whseNids.Split(',').Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            }
+        }
+
         /// <summary>
         /// The fields are read positionally from the scanner, so this order must match the download
         /// layout exactly. Inserting or reordering a fetch shifts every later field.
@@ -333,6 +355,12 @@ namespace MobileDatabase.Download
             IsRestrictedToAssignedWarehouse = rr.FetchBool();
             Email = rr.FetchField();
             PhoneNumber = rr.FetchField();
+            IsInactive = rr.FetchBool();
+            IsCallCenter = rr.FetchBool();
+            IsCrossDockDriverToday = rr.FetchBool();
+            Level = (EmployeeLevel)rr.FetchInt();
+            IsHomeWhseToday = rr.FetchBool();
+            LoginInformation = new EmployeeLoginInformation(rr.FetchField());
         }
 
         /// <summary>
@@ -487,4 +515,14 @@ namespace MobileDatabase.Download
             return s;
         }
     } // Employee
+
+    /// <summary>
+    /// The employee's access level, downloaded as an int; Noaccess keeps the employee off the login
+    /// list.
+    /// </summary>
+    public enum EmployeeLevel
+    {
+        Normal = 0,
+        Noaccess = 1,
+    }
 } //mobdb

@@ -106,6 +106,16 @@ namespace MobileDatabase.Download
 
         public bool InMarketSameProduct { get; private set; }
 
+        /// <summary>
+        /// Where the warehouse stands in the login list's warehouse order.
+        /// </summary>
+        public int DisplayOrder { get; private set; }
+
+        /// <summary>
+        /// The warehouse as an option of an employee's login warehouses (EmployeeLoginInformation.Warehouses): its RecNid.
+        /// </summary>
+        public int Wropt { get { return this.RecNid; } }
+
         internal
         Warehouse(FieldScanner rr)
             : base(rr)
@@ -234,6 +244,8 @@ namespace MobileDatabase.Download
             this.TruckReplenSettings = TruckReplenSettings.FromBlob(rr.FetchField());
 
             this.InMarketSameProduct = rr.FetchBool();
+
+            this.DisplayOrder = rr.FetchInt();
         }
         
         /// <summary>

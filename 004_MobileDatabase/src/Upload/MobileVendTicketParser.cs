@@ -300,6 +300,7 @@ namespace MobileDatabase.Upload
                                                                         legacyOldVendPrice));
                                         break;
                                     case eVendTicketLineType.Fill:
+                                    case eVendTicketLineType.FillDEX:
                                         newLines.Add(new VendFill(legacyIsQtyVendedBasedOnFills, vendTicketNumber, legacyColumnSequence, legacyColumnID, legacyItemNid,
                                                                   legacyQtyFilled,
                                                                   legacyQtyOverfilled,
@@ -690,6 +691,7 @@ namespace MobileDatabase.Upload
                             }
                             break;
                         case eVendTicketLineType.Fill:
+                        case eVendTicketLineType.FillDEX:
                             {
                                 var asFill = (VendFill)curLine;
                                 if (legacyItemNid != asFill.ItemNid)
