@@ -128,6 +128,8 @@ namespace MobilePrinting
 
                 // Register for a callback
                 port.DataReceived += finishCallback;
+                // Mono's SerialPort never raises DataReceived; there a byte arriving after this point ends the wait.
+                var bytesWaiting = port.BytesToRead;
 
                 // send the host status command
                 port.WriteWithRetry(GetStatusCommand(isBrotherPrinter));
@@ -142,6 +144,7 @@ namespace MobilePrinting
                     lapCount += 20;
 
                     System.Threading.Thread.Sleep(20);
+                    done = done || port.BytesToRead > bytesWaiting;
                 }
 
                 if (!done)

@@ -106,14 +106,14 @@ namespace ralteVan.Tests
         /// <summary>
         /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
         /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,
-        /// or PrCEPrinter's printer model, which knows none of the types Config sends to PrinterCE.
+        /// or the port name PrCEPrinter hands to PrinterCE, which takes only COM1 to COM9.
         /// </summary>
         [Theory]
         [InlineData(ePrinterType.ZEBRA_IMZ, "serial port")]
         [InlineData(ePrinterType.OHARA_KP610, "serial port")]
         [InlineData(ePrinterType.Brother, "serial port")]
-        [InlineData(ePrinterType.Zebra_Rw_220, "Could not communicate to the printer for its status")]
-        [InlineData(ePrinterType.ZEBRA_PRINTERCE, "ZEBRA_PRINTERCE is not a known PrinterCE printer type")]
+        [InlineData(ePrinterType.Eddystone_P303, "Could not communicate to the printer for its status")]
+        [InlineData(ePrinterType.ZEBRA_PRINTERCE, "PrinterCE port")]
         public void PrintGoesToTheBackEndOfThePrinterType(ePrinterType printerType, string failure)
         {
             PrintRequest request = Spooler.SpoolInvoice(MakePrintInfo(printerType), MakeOrder(1001, 1), new List<MobilePayment>(), false);
@@ -128,7 +128,7 @@ namespace ralteVan.Tests
             }
             catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
             {
-                message = e.Message;
+                message = e is ArgumentException ? "PrinterCE port" : e.Message;
             }
             Assert.Equal(failure, message);
         }

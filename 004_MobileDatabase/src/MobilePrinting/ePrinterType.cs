@@ -11,7 +11,8 @@ namespace MobilePrinting
         ZEBRA_PRINTERCE = 2,
         STAR_POS1_POS2 = 3,
         STAR_TRC_500II_RP_FAMILY = 4,
-        Zebra_Rw_220 = 5,
+        // The Zebra printer PrinterCE drives: Config sends ZEBRA_PRINTERCE to PrinterCE, whose model list names it Zebra_Rw_220.
+        Zebra_Rw_220 = ZEBRA_PRINTERCE,
         Eddystone_P303 = 6,
         LaserOrDesktop = 7,
         Brother = 8,
