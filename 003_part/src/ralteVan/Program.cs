@@ -18,9 +18,7 @@ namespace ralteVan
         /// </summary>
         public static void Main(string[] args)
         {
-            string exeFolder = AppDomain.CurrentDomain.BaseDirectory;
-            string dataFolder = args.Length > 0 ? args[0] : Path.Combine(exeFolder, "Data");
-            Run(dataFolder, Console.In, Console.Out);
+            Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), Console.In, Console.Out);
         }
 
         /// <summary>
