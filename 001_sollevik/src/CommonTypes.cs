@@ -111,7 +111,8 @@ namespace sollevik
         Empty = 1,
         Unavailable = 2,
         Competitor = 3,
-        Own = 4
+        Own = 4,
+        Inactive = 5
     }
 
     /// <summary>

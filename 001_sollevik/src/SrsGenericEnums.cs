@@ -54,7 +54,8 @@ namespace sollevik
     {
         NoPlacementInfo,
         IsAisle,
-        IsRegister
+        IsRegister,
+        Cold
     }
 
     public enum eRetailerListAutomationLevel : int
@@ -84,6 +85,7 @@ namespace sollevik
         NonAlcoholic,
         Beer,
         Wine,
+        Spotted,
     };
 
     public enum eRetailerListSectionBy : int
@@ -94,6 +96,7 @@ namespace sollevik
         Country,
         Package,
         Category,
+        GRavityFlow,
     };
 
     public enum eRouteTransactionPeriod : int
@@ -196,6 +199,12 @@ namespace sollevik
         AlternateDeliveryDriver,
         Merchandiser,
         VendingDriver,
+        // Tasks the handheld's files test for by these names; appended so the numbers above keep
+        // their values.
+        Inspection,
+        Floater,
+        ExtraVend,
+        Fetch,
     };
 
     public enum eTriggerBasis
@@ -384,5 +393,7 @@ namespace sollevik
         Warehouse,
         CustomerWeb,
         eoTouchXMerchandiser,
+        Oasis,
+        RetailSales,
     }
 }

@@ -384,12 +384,12 @@ namespace MobileDatabase
             }
 
             // Returns and returns by trucker never change sellable stock here.
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.HotShotTransferIn)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Return)
             {
                 return;
             }
 
-            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.HotShotTransferOut)
+            if (itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.ReturnByTrucker)
             {
                 return;
             }
@@ -529,8 +529,8 @@ namespace MobileDatabase
                                     // On returns the shipped quantity minus the ordered quantity
                                     // is what goes against the allocation, so the figure can be
                                     // negative.
-                                    if (orderBlob.OrderType == eOrderType.OrderRequest ||
-                                        orderBlob.OrderType == eOrderType.OrderRequest)
+                                    if (orderBlob.OrderType == eOrderType.Return ||
+                                        orderBlob.OrderType == eOrderType.ReturnByTrucker)
                                     {
                                         customerAllocationRecord.QtyPending += line.QtyShipped - line.QtyOrdered;
                                     }
@@ -543,8 +543,8 @@ namespace MobileDatabase
                                     // QtyPendingOnDeliveries, which GetUsedAndAvailable subtracts.
                                     if (!orderBlob.IsPresell)
                                     {
-                                        if (orderBlob.OrderType == eOrderType.OrderRequest ||
-                                            orderBlob.OrderType == eOrderType.OrderRequest)
+                                        if (orderBlob.OrderType == eOrderType.Return ||
+                                            orderBlob.OrderType == eOrderType.ReturnByTrucker)
                                         {
                                             customerAllocationRecord.QtyPendingOnDeliveries += line.QtyShipped -
                                                                                            line.QtyOrdered;

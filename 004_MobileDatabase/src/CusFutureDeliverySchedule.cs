@@ -77,14 +77,14 @@ namespace MobileDatabase
                 {
                     // Alternate drivers and inspections count here regardless of
                     // includeAlternateDrivers or considerOffTruckInDeliverySchedule.
-                    isValidEvent = ( cusEvent.Task == sollevik.eTask.DeliverPresoldOrder || cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver || cusEvent.Task == sollevik.eTask.OffTruck) && mobileCache.MobileDownload.Employee(cusEvent.EmpNid).DoesFullServiceVending;
+                    isValidEvent = ( cusEvent.Task == sollevik.eTask.DeliverPresoldOrder || cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver || cusEvent.Task == sollevik.eTask.Inspection) && mobileCache.MobileDownload.Employee(cusEvent.EmpNid).DoesFullServiceVending;
                 }
                 else
                 {
                     isValidEvent = 
                         cusEvent.Task == sollevik.eTask.DeliverPresoldOrder || 
                         ( includeAlternateDrivers && cusEvent.Task == sollevik.eTask.AlternateDeliveryDriver ) ||
-                        ( considerOffTruckInDeliverySchedule && cusEvent.Task == sollevik.eTask.OffTruck );
+                        ( considerOffTruckInDeliverySchedule && cusEvent.Task == sollevik.eTask.Inspection );
                 }
 
                 if(isValidEvent)
@@ -176,7 +176,7 @@ namespace MobileDatabase
             var cusEvents2 = cusEvents.CustomerEvents;
             foreach( var evt in cusEvents2 )
             {
-                if( evt.Task == sollevik.eTask.DeliverPresoldOrder || evt.Task == sollevik.eTask.OffTruck )
+                if( evt.Task == sollevik.eTask.DeliverPresoldOrder || evt.Task == sollevik.eTask.Inspection )
                 {
                     if( evt.EmpNid != 0 && evt.EmpNid == driverNid && evt.IsScheduled( dt ) )
                         return true;

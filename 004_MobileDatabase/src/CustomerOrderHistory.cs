@@ -201,7 +201,7 @@ namespace MobileDatabase {
         /// </summary>
         private void AddOrder(MobileCache mobileCache, Dictionary<string, OneDay> tempDays, string status, OrderBlob orderBlob) {
             DateTime date;
-            bool isDelivering = orderBlob.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder || orderBlob.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered;
+            bool isDelivering = orderBlob.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder || orderBlob.OrderType == sollevik.PricingLogic.eOrderType.Stop;
             if (isDelivering) {
                 date = orderBlob.DeliveredDate.Value;
             } else {

@@ -9,7 +9,7 @@ namespace MobileDatabase {
         public static void VoidDelivery(MobileCache mobileCache, Order invoice, string voidReason, int voidReasonNid, int voidedByNid, bool isSolroRio) {
             // Only a non-final, non-void order that is not on Eo-mobile takes this early exit. It
             // is removed from upload and logged, and none of the void fields below are set on it.
-            if (invoice.OrderType != eOrderType.DeliveryOfDownloadedOrder && !isSolroRio && invoice.OrderType != eOrderType.DownloadedOrderToBeDelivered) {
+            if (invoice.OrderType != eOrderType.DeliveryOfDownloadedOrder && !isSolroRio && invoice.OrderType != eOrderType.VoidOrder) {
                 //                          If it's an offtruck, then for now we don't want to upload this voided off-truck to Eo.Server via Mobile.Server
                 //                            this is because we really don't know what we would do on the Eo.Server end - Nothing can be adjusted - allowing this would
                 //               potentially cause confusion on the customers 
@@ -45,7 +45,7 @@ namespace MobileDatabase {
             // together.
             invoice.SkipReason = voidReason;
             invoice.VoidReasonNid = voidReasonNid;
-            invoice.OrderType = eOrderType.DownloadedOrderToBeDelivered;
+            invoice.OrderType = eOrderType.VoidOrder;
 
             //
             //We need to recompute costs, so call Order.Recompute(), but we need to set QtyShipped to 0 in all the OrderLines.  However, this normally happens with database triggers
@@ -97,7 +97,7 @@ namespace MobileDatabase {
             invoice.SkipReason = "";
             invoice.VoidReasonNid = 0;
             // Only a VoidOrder goes back to FinalOrder. Any other order type is left as it is.
-            if (invoice.OrderType == eOrderType.DownloadedOrderToBeDelivered) {
+            if (invoice.OrderType == eOrderType.VoidOrder) {
                 invoice.OrderType = eOrderType.DeliveryOfDownloadedOrder;
             }
 
@@ -148,9 +148,9 @@ namespace MobileDatabase {
                     MobileDatabase.Download.CusEvent preferredDeliveryEvent;
                     // A Floater event is preferred. Failing that, the first Vending or ExtraVend
                     // event whose employee does full-service vending is used.
-                    preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.AlternateDeliveryDriver).FirstOrDefault();
+                    preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.Floater).FirstOrDefault();
                     if (preferredDeliveryEvent == null)
-                        preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.VendingDriver, eTask.VendingDriver).FirstOrDefault(x => mobileCache.MobileDownload.Employee(x.EmpNid).DoesFullServiceVending);
+                        preferredDeliveryEvent = MobileCache.GetCustomerScheduledEvents(mobileCache, cusNid, eTask.VendingDriver, eTask.ExtraVend).FirstOrDefault(x => mobileCache.MobileDownload.Employee(x.EmpNid).DoesFullServiceVending);
 
                     DateTime nextOffDayScheduleDeliveryDate;
                     // GetNextScheduleDateAfter returning DateTime.MaxValue is treated as having no

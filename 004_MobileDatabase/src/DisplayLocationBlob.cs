@@ -55,7 +55,7 @@ namespace MobileDatabase
             {
                 blob.AddString((char)eTokens.Note, displayLocation.Note);
             }
-            if (displayLocation.Status != eDisplayLocationStatus.Unknown)
+            if (displayLocation.Status != eDisplayLocationStatus.Inactive)
             {
                 blob.AddInt((char)eTokens.Status, (int)displayLocation.Status);
             }

@@ -40,7 +40,9 @@ namespace MobileDatabase
         DownloadedDelivery = 1,
         UploadedAlready = 2,
         ReadyToUpload = 3,
-        OrderToPick = 4
+        OrderToPick = 4,
+        Scanned = 5,
+        Processed = 6
     }
 
     public enum ePaymentType

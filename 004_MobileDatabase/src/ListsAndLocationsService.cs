@@ -171,7 +171,7 @@ namespace MobileDatabase
 		{
 			Customer customer = cache.MobileDownload.Customer(retailerList.CusNid);
 			ShortDate earliestDateForSalesHistory = cache.GetEarliestDateForSalesHistory(customer);
-			IEnumerable<CusItemSale> orderedBy = cache.GetCusItemSalesSortedByOrderedDateCanSellOnly(customer, earliestDateForSalesHistory, eOrderTypeOnMobileDevice.Presale);
+			IEnumerable<CusItemSale> orderedBy = cache.GetCusItemSalesSortedByOrderedDateCanSellOnly(customer, earliestDateForSalesHistory, eOrderTypeOnMobileDevice.Order);
 			// Only lines with a positive ordered or shipped quantity and a positive unit price
 			// count as recent purchases. Zero-priced lines are ignored.
 			IEnumerable<CusItemSale> wasSoldRecently = from cusItemSale in orderedBy
@@ -183,7 +183,7 @@ namespace MobileDatabase
 			cache.OrderCalculatorCache.CusNid = retailerList.CusNid;
 			IEnumerable<ItemRecord> itemRecords = from cusItemSale in wasSoldRecently
 			select cache.MobileDownload.ItemRecord(cusItemSale.ItemNid) into item
-			where item.IsCanSellItem(cache.OrderCalculatorCache, eOrderTypeOnMobileDevice.Presale, false)
+			where item.IsCanSellItem(cache.OrderCalculatorCache, eOrderTypeOnMobileDevice.Order, false)
 			select item;
 			// A null section admits items for any section of the list.
 			IEnumerable<ItemRecord> candidates = ListsAndLocationsService.GetCandidateItemsToAddToRetailerList(cache, retailerList, null, itemRecords);
@@ -361,7 +361,7 @@ namespace MobileDatabase
 				{
 					continue;
 				}
-				bool employeeCanSell = cache.EmployeeCanSell(customer, item, eOrderTypeOnMobileDevice.Presale);
+				bool employeeCanSell = cache.EmployeeCanSell(customer, item, eOrderTypeOnMobileDevice.Order);
 				if (!employeeCanSell)
 				{
 					continue;

@@ -412,7 +412,7 @@ namespace MobileDatabase
 			currentOrder.PushOffDate = pushOffDate;
 			currentOrder.PushOffReason = pushOffNote;
 			currentOrder.SkipReason = pushOffNote;
-			currentOrder.OrderType = eOrderType.DownloadedOrderToBeDelivered;
+			currentOrder.OrderType = eOrderType.NotDelivery;
 
 			MobileUpload.AddOrReplaceOrder(
 				new OrderBlob(this, currentOrder, null));

@@ -29,7 +29,7 @@ namespace MobileDatabase
             // Only downloaded transfers still queued are considered. Any other status is left out,
             // and with none queued the method yields nothing.
             foreach( var itemTransferDownloaded in MobileDownload.GetItemTransfers( OrderCalculatorCache ) )
-                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.WaitingForConfirmation )
+                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.TransferQueued )
                     ticketsFound.Add( itemTransferDownloaded.TicketNumber );
 
             int numberOfTickets = ticketsFound.Count;
@@ -63,7 +63,7 @@ namespace MobileDatabase
 
             // The remaining were not found in currently cached route stops.  Must be in out of order route.
             foreach( var itemTransferDownloaded in MobileDownload.GetItemTransfers( OrderCalculatorCache ) )
-                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.WaitingForConfirmation
+                if( itemTransferDownloaded.Status == ItemTransfer.eStatus.TransferQueued
                     && !ticketsViewed.Contains( itemTransferDownloaded.TicketNumber ) )
                 {
                     // A clone is yielded for tickets in neither upload, so setting the status does

@@ -102,7 +102,7 @@ namespace MobileDatabase {
         public UploadabilityInfo UploadabilityInfo {
             get {
                 if ( _uploadabilityInfo == null) {
-                    _uploadabilityInfo = new UploadabilityInfo( this, App == eoTouchApp.Merchandiser, App == eoTouchApp.None );
+                    _uploadabilityInfo = new UploadabilityInfo( this, App == eoTouchApp.Merchandiser, App == eoTouchApp.Delivery );
                 }
                 return _uploadabilityInfo;
             }

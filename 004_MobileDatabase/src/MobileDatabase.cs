@@ -311,18 +311,18 @@ namespace MobileDatabase.Download
         public bool IsEFT
         {
             get {
-                return ((PaymentProcessing == ePaymentProcessing.Fintech) ||
+                return ((PaymentProcessing == ePaymentProcessing.EnhancedACHSTP) ||
                         (PaymentProcessing == ePaymentProcessing.Nacha) ||
-                        (PaymentProcessing == ePaymentProcessing.UffSend) ||
-                        (PaymentProcessing == ePaymentProcessing.UffReceive) ||
-                        (PaymentProcessing == ePaymentProcessing.Uff) ||
-                        (PaymentProcessing == ePaymentProcessing.X12Send) ||
-                        (PaymentProcessing == ePaymentProcessing.X12Receive) ||
-                        (PaymentProcessing == ePaymentProcessing.X12) ||
-                        (PaymentProcessing == ePaymentProcessing.CokeFintech) ||
-                        (PaymentProcessing == ePaymentProcessing.iControl) ||
-                        (PaymentProcessing == ePaymentProcessing.AB_BofA) ||
-                        (PaymentProcessing == ePaymentProcessing.AB)); 
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CTP) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_PPD) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_IAT) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CTP_IAT) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_Plus) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_CCD_Plus_IAT) ||
+                        (PaymentProcessing == ePaymentProcessing.NachaACH_PPD_Plus) ||
+                        (PaymentProcessing == ePaymentProcessing.EnhancedACHHSD) ||
+                        (PaymentProcessing == ePaymentProcessing.Legacy_ACHSTP_HSD)); 
             }
         }
         public bool IsCharge { get; private set; }

@@ -225,7 +225,7 @@ namespace MobileDatabase
 				// Fetch-task customer events. An employee in ReportsToEmpNids who appears in
 				// neither is dropped.
 				var customerSlsEmpNids  = AllCustomers.Select(x => x.SlsEmpNid).Where(x => x > 0).Distinct().ToArray();
-				var eventOwnerEmpNids   =  AllCustomers.SelectMany(x => x.GetEvents(this).CustomerEvents).Where(x => x.Task == eTask.Presell).Select(x => x.EmpNid).Distinct().ToArray();
+				var eventOwnerEmpNids   =  AllCustomers.SelectMany(x => x.GetEvents(this).CustomerEvents).Where(x => x.Task == eTask.Fetch).Select(x => x.EmpNid).Distinct().ToArray();
 
 				// The filter runs against ReportsToEmpNids, so the result can only shrink the
 				// allowed list and never add to it. For example, if ReportsTo is {5,7,9} and the

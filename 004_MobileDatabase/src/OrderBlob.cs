@@ -565,7 +565,7 @@ namespace MobileDatabase
             // empty list, never null.
             if (!IsPresell)
                 return new OrderMinimum[0];
-            if (IsVoided || Lines.Count == 0 || IsHotShot || OrderType == eOrderType.OrderRequest)
+            if (IsVoided || Lines.Count == 0 || IsHotShot || OrderType == eOrderType.Return)
                 return new OrderMinimum[0];
             if (!Lines.Any(x => x.ItemNid > 0 && x.QtyShipped > 0 && !x.IsDiscountOnlyLine)) {
                 // i have to keep support for len 0 because there was an early design that put 0 len blobs into legacy text files. Eg, no order lines since it was just a csr billing customer and not selling anything.

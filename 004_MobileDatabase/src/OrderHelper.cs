@@ -324,7 +324,7 @@ namespace MobileDatabase
                 return null;
             }
             var orderType = mobileCache.GetOrderTypeOnMobileDevice(order);
-            bool IsSale = (orderType == eOrderTypeOnMobileDevice.Offtruck);
+            bool IsSale = (orderType == eOrderTypeOnMobileDevice.Presale);
             int ToCusNid = order.ToCusNid;
             int HostWhseNid = order.HostWhseNid;
             var QtyAvailable = availableInventory.GetQtyAvailableForSaleConsideringAllocations(HostWhseNid, item, IsSale, ToCusNid);

@@ -24,7 +24,7 @@ namespace MobileDatabase
 
             // Add all the pending uploads.  If we don't count, for normal deliveries, we miscount when the user creates a new one from custom search!!!
             foreach (OrderBlob orderBlob in mobileCache.MobileUpload.Orders)
-                if (orderBlob.OrderType == eOrderType.DeliveryOfDownloadedOrder || orderBlob.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (orderBlob.OrderType == eOrderType.DeliveryOfDownloadedOrder || orderBlob.OrderType == eOrderType.PickUp)
                     if (orderBlob.HeldStatus == false)
                         numberOfDeliveries++;
 

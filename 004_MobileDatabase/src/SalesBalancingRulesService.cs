@@ -221,7 +221,7 @@ namespace MobileDatabase
 				return;
 			}
 			if ( orderType != PricingLogic.eOrderType.FreshPresellOrder &&
-				 orderType != PricingLogic.eOrderType.FreshOfftruckOrder )
+				 orderType != PricingLogic.eOrderType.ConsignedRead )
 			{
 				return;
 			}

@@ -256,7 +256,7 @@ namespace MobileDatabase
             }
 
             // Inventory reassignments never block the upload, whatever their status is.
-            if (transfer.TransferTicketType == ItemTransfer.eTransferTicketType.Repacks)
+            if (transfer.TransferTicketType == ItemTransfer.eTransferTicketType.InventoryReassignment)
             {
                 return null;
             }

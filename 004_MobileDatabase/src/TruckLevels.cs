@@ -571,7 +571,18 @@ namespace MobileDatabase
             /// <summary>
             /// all items with Exp &lt;&gt; 0x0x0 or Pushed_LOT &lt;&gt; 0x0x0
             /// </summary>
-            AllWithExpectedLevelsOrLOT
+            AllWithExpectedLevelsOrLOT,
+
+            /// <summary>
+            /// The report entries' filters; GetLevels has no case for them, so they pass like AllWithLevels
+            /// </summary>
+            BelowStockUpLevel,
+            AboveStockUpLevel,
+            Default,
+            Transferred,
+            Returned,
+            Overage,
+            NotReturned
         }
 
         public enum eSort
@@ -599,7 +610,15 @@ namespace MobileDatabase
             /// <summary>
             /// Sort by item pack and than rec name
             /// </summary>
-            PackName
+            PackName,
+
+            /// <summary>
+            /// The report entries' sorts; GetLevels has no case for them, so they leave the list unsorted
+            /// </summary>
+            Status,
+            ItemCode,
+            ItemNid,
+            ItemNumber
         }
 
         #endregion Public: Level

@@ -639,7 +639,7 @@ namespace MobileDatabase
 			{
 				if (	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.Load
 					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.SummaryTransfer
-					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.SummaryTransferFromOTL)
+					||	itemTransfer.TransferTicketType == ItemTransfer.eTransferTicketType.BackhaulTicket)
 				{
 					return true;
 				}
@@ -667,7 +667,7 @@ namespace MobileDatabase
 					}
 				}
 
-				if (orderBlob.OrderType == eOrderType.FreshPresellOrder
+				if (orderBlob.OrderType == eOrderType.Standard
 					|| orderBlob.IsDelivered
 					|| orderBlob.IsVoided
 					|| !String.IsNullOrEmpty(orderBlob.PushOffReason))

@@ -359,7 +359,7 @@ namespace MobileDatabase
         {
             // Survey holds are enforced only in the Oasis, Sales and RetailSales apps. Any other
             // app never withholds orders for surveys.
-            if (_cache.App != eoTouchApp.Delivery && _cache.App != eoTouchApp.PreSell && _cache.App != eoTouchApp.Merchandiser) {
+            if (_cache.App != eoTouchApp.Oasis && _cache.App != eoTouchApp.PreSell && _cache.App != eoTouchApp.RetailSales) {
                 return false;
             }
 
@@ -392,7 +392,7 @@ namespace MobileDatabase
         /// </summary>
         public bool MustCompleteTapSurveys(Customer customer, Employee employee)
         {
-            if (_cache.App != eoTouchApp.Delivery && _cache.App != eoTouchApp.PreSell) {
+            if (_cache.App != eoTouchApp.Oasis && _cache.App != eoTouchApp.PreSell) {
                 return false;
             }
             if (!HandheldRecord.RequireTapSurveyForOnPremiseBeerCustomers) {

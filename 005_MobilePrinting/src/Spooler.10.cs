@@ -123,7 +123,7 @@ namespace MobilePrinting {
                     } else {
                         // When there are no recorded payments on an EFT order, the whole invoice
                         // total is shown as paid (negated) and Due is printed as zero.
-                        if(_printInfo.GetPaymentTermsRecord(_order.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile) {
+                        if(_printInfo.GetPaymentTermsRecord(_order.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.Mc2Credit) {
                             s.Add("", "CC payment", String.Format("{0,11:#####0.00}", _order.TotalChargedOrCredited * (-1)));
                         } else {
                             s.Add("", "EFT payment", String.Format("{0,11:#####0.00}", _order.TotalChargedOrCredited * (-1)));
@@ -212,7 +212,7 @@ namespace MobilePrinting {
 
                     // Discrepancies are collected only for shorted or voided out-of-stock orders,
                     // and printed only if the setting allows and at least one list is non-empty.
-                    if(_order.OrderType == eOrderType.DeliveryOfDownloadedOrder || _order.OrderType == eOrderType.DownloadedOrderToBeDelivered) {
+                    if(_order.OrderType == eOrderType.OutOfStock_OrderShorted || _order.OrderType == eOrderType.OutOfStock_OrderVoided) {
                         List<Discrepency> Delivery_DiscrepenciesBasedOnQuantity;
                         List<Discrepency> Delivery_DiscrepenciesBasedOnWeight;
 

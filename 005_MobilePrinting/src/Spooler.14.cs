@@ -471,7 +471,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for presale and credit orders. They print only
                 // when the customer setting enables them and at least one exists.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.FreshPresellOrder || o.OrderType == eOrderType.Credit)
                 {
                     List<Discrepency> deliveryDiscrepencies;
                     List<Discrepency> returnDiscrepencies;

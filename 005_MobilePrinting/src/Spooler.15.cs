@@ -289,7 +289,7 @@ namespace MobilePrinting
 
 				// Discrepancies are only collected for Invoice and QRO orders, and they print only
 				// when there are some and the setting allows it.
-				if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+				if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.QRO)
 				{
 					List<Discrepency> deliveryD, pickupD;
 					CollectDeliveryAndReturnDiscrepencies(o, out deliveryD, out pickupD);

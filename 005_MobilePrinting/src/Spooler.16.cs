@@ -252,7 +252,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for invoices and credit memos. They print only
                 // when the print setting allows it and at least one list is non-empty.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.CreditMemo)
                 {
                     List<Spooler.Discrepency> delDiscrepency;
                     List<Spooler.Discrepency> retDiscrepency;

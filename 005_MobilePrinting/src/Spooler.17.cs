@@ -352,7 +352,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for customer and vendor credit orders. They
                 // print only when there are some and the print flag is set.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.CustomerCredit || o.OrderType == eOrderType.VendorCredit)
                 {
                     List<Discrepency> discrepenciesQty, discrepenciesPost;
                     CollectDeliveryAndReturnDiscrepencies(o, out discrepenciesQty, out discrepenciesPost);

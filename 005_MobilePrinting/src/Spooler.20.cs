@@ -390,7 +390,7 @@ namespace MobilePrinting
                 if (pi.GetCusIDORFlag(o.ToCusNid))
                     PrintIDOR(pi, o, report);
 
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.Returned)
                 {
                     List<Discrepency> lstDiscrepencies;
                     List<Discrepency> lstTeamTrac;

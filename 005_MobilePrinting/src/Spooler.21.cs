@@ -123,8 +123,8 @@ namespace MobilePrinting
 
 							// Scanned orders are always listed. Processed orders are listed only
 							// if they were pushed off, voided or not yet delivered.
-							if ((eOrderLocation == MobileDatabase.eOrderLocation.ReadyToUpload)
-								|| ((eOrderLocation == MobileDatabase.eOrderLocation.DownloadedDelivery) &&
+							if ((eOrderLocation == MobileDatabase.eOrderLocation.Scanned)
+								|| ((eOrderLocation == MobileDatabase.eOrderLocation.Processed) &&
 									((order.PushOffDate != DateTime.MinValue) || order.IsVoided || !order.IsDelivered))) //Order is unscanned, or haulaway/push/void
 							{
 								// Any nonzero equipment nid marks a vend order, which prints as a

@@ -448,7 +448,7 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCardOnFile)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == sollevik.PricingLogic.ePaymentProcessing.VisaAmex)
                             bottom.Add("", "CC Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         else
                             bottom.Add("", "EFT Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
@@ -527,7 +527,7 @@ namespace MobilePrinting
                 {
                     // Discrepancies are collected only for delivery and return orders. They print
                     // only when some exist and the setting allows it.
-                    if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                    if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.Return)
                     {
                         List<Discrepency> deliveryDiscrepancyLines, returnDiscrepancyLines;
                         CollectDeliveryAndReturnDiscrepencies(o, out deliveryDiscrepancyLines, out returnDiscrepancyLines);

@@ -308,7 +308,7 @@ namespace MobilePrinting
                     {
                         // Discrepancies are checked only for item deliveries and miscellaneous
                         // returns, and print only when the setting is on.
-                        if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                        if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.MISC_RETURN)
                         {
                             List<Discrepency> missingList, overList;
                             CollectDeliveryAndReturnDiscrepencies(o, out missingList, out overList);

@@ -631,7 +631,7 @@ namespace MobilePrinting
                     {
                         // With no payment records, CC or EFT is assumed to cover the full invoice,
                         // so the amount due prints as zero.
-                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
+                        if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.eCreditCardInPersonMobile)
                             sectionLines1.Add(new string[3]
                             {
                 string.Empty,
@@ -734,7 +734,7 @@ namespace MobilePrinting
                 }
                 if (pi.GetCusIDORFlag(o.ToCusNid))
                     Spooler.PrintIDOR(pi, o, report);
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.Return)
                 {
                     List<Spooler.Discrepency> delDisc;
                     List<Spooler.Discrepency> retDisc;

@@ -21,16 +21,16 @@ namespace MobilePrinting
                 switch (re.Filter)
                 {
                     case 0:
-                        filter = TruckLevels.eFilter.AllWithLevels;
+                        filter = TruckLevels.eFilter.Transferred;
                         break;
                     case 1:
-                        filter = TruckLevels.eFilter.AllWithOS;
+                        filter = TruckLevels.eFilter.Returned;
                         break;
                     case 2:
-                        filter = TruckLevels.eFilter.AllWithExpectedLevels;
+                        filter = TruckLevels.eFilter.Overage;
                         break;
                     default:
-                        filter = TruckLevels.eFilter.AllWithLevels;
+                        filter = TruckLevels.eFilter.NotReturned;
                         break;
                 }
 
@@ -41,16 +41,16 @@ namespace MobilePrinting
                 switch (re.Sort)
                 {
                     case 0:
-                        sort = TruckLevels.eSort.ItemRecName;
+                        sort = TruckLevels.eSort.Status;
                         break;
                     case 1:
                         sort = TruckLevels.eSort.Category;
                         break;
                     case 2:
-                        sort = TruckLevels.eSort.Expected;
+                        sort = TruckLevels.eSort.ItemCode;
                         break;
                     case 3:
-                        sort = TruckLevels.eSort.PackName;
+                        sort = TruckLevels.eSort.ItemRecName;
                         break;
                     default:
                         sort = TruckLevels.eSort.None;
@@ -64,7 +64,7 @@ namespace MobilePrinting
                 // with the Returned filter and Category sort, so whatever Filter value the entry
                 // carries is ignored on this path.
                 if (sort == TruckLevels.eSort.None) // we would use standard, but that is not supported
-                    return SpoolInventoryOverShortByCategory(trkNid, pi, truckLevels, TruckLevels.eFilter.AllWithOS,
+                    return SpoolInventoryOverShortByCategory(trkNid, pi, truckLevels, TruckLevels.eFilter.Returned,
                                                   TruckLevels.eSort.Category, useSingleLineFormat);
                 else
                     return SpoolInventoryOverShortAsDisplayed(trkNid, pi, truckLevels, filter, sort, useSingleLineFormat);
@@ -90,7 +90,7 @@ namespace MobilePrinting
                 var tl = new TruckLevels(mobileCache, mobileCache.OrderCalculatorCache);
                 // Levels are requested already sorted by category, so each category's list keeps
                 // the order in which GetLevels returned its items.
-                TruckLevels.Level[] levels = tl.GetLevels(TruckLevels.eFilter.AllWithExpectedLevels, TruckLevels.eSort.Category);
+                TruckLevels.Level[] levels = tl.GetLevels(TruckLevels.eFilter.Overage, TruckLevels.eSort.Category);
 
                 foreach (TruckLevels.Level l in levels)
                 { 

@@ -646,7 +646,7 @@ namespace MobilePrinting
                     }
                     // Discrepancies print only for invoice and non-sales orders, and only when the
                     // setting is on and at least one discrepancy exists.
-                    if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered) // PBI#16265 only print for invoices
+                    if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.NonSales) // PBI#16265 only print for invoices
                     {
                         List<Discrepency> delivery_discrepencies, return_discrepencies;
                         Spooler.CollectDeliveryAndReturnDiscrepencies(o, out delivery_discrepencies, out return_discrepencies);

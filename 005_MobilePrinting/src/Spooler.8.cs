@@ -199,7 +199,7 @@ namespace MobilePrinting
                     PrintIDOR(pi, o, report);
                 }
 
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DeliveryCredit)
                 {
                     List<Discrepency> deliveryDiscrepencies;
                     List<Discrepency> returnDiscrepencies;

@@ -398,7 +398,7 @@ namespace MobilePrinting
                 #region check delivery/return discrepencies
                 // Discrepancies are collected only for delivery and return orders, and printed
                 // only when the setting allows and at least one exists.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.Return)
                 {
                     List<Spooler.Discrepency> RealDeliveryDiscrepencies;
                     List<Spooler.Discrepency> RealReturnDiscrepancies;

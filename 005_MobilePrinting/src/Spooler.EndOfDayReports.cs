@@ -187,10 +187,10 @@ namespace MobilePrinting
             {
                 // Filter 0 means below the stock-up level, 1 means no filter and 2 means above it.
                 // Any other value uses the default.
-                var filter = re.Filter == 0 ? TruckLevels.eFilter.AllWithLevels : (re.Filter == 1 ? TruckLevels.eFilter.AllWithOS : (re.Filter == 2 ? TruckLevels.eFilter.AllWithExpectedLevels : TruckLevels.eFilter.AllWithLevels));
+                var filter = re.Filter == 0 ? TruckLevels.eFilter.BelowStockUpLevel : (re.Filter == 1 ? TruckLevels.eFilter.AllWithLevels : (re.Filter == 2 ? TruckLevels.eFilter.AboveStockUpLevel : TruckLevels.eFilter.Default));
                 // Sort 0 to 3 means category, name, item nid and item number. Any other value uses
                 // the default.
-                var sort = re.Sort == 0 ? TruckLevels.eSort.Category : (re.Sort == 1 ? TruckLevels.eSort.ItemRecName : (re.Sort == 2 ? TruckLevels.eSort.Expected : (re.Sort == 3 ? TruckLevels.eSort.PackName : TruckLevels.eSort.None)));
+                var sort = re.Sort == 0 ? TruckLevels.eSort.Category : (re.Sort == 1 ? TruckLevels.eSort.ItemRecName : (re.Sort == 2 ? TruckLevels.eSort.ItemNid : (re.Sort == 3 ? TruckLevels.eSort.ItemNumber : TruckLevels.eSort.None)));
                 var trkNid = mobileCache.MobileDownload.HandheldRecord.TrkNid;
                 var tL = new TruckLevels(mobileCache, mobileCache.OrderCalculatorCache);
                 // The default sort prints grouped by category, and any explicit sort prints in the

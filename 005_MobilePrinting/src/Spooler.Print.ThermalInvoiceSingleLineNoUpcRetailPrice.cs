@@ -397,8 +397,8 @@ namespace MobilePrinting
 
                 // Discrepancies apply only to return orders, and print only when some exist and
                 // the print flag is on.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder
-                 || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.OrderReturn
+                 || o.OrderType == eOrderType.StampedOrderReturn)
                 {
                     List<Discrepency> deliveryLines;
                     List<Discrepency> returnLines;

@@ -163,7 +163,7 @@ namespace MobilePrinting
                         // An EFT order with no recorded payments is treated as paid in full, so
                         // the whole total is shown as paid and Due is always 0.
                         if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing
-                            == ePaymentProcessing.CreditCardOnFile) 
+                            == ePaymentProcessing.PaymentProcessing) 
                         {
                             s.Add(String.Empty, "CC Payment", String.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited));
                         }
@@ -234,7 +234,7 @@ namespace MobilePrinting
                 }
                 // Discrepancies are only gathered for return and adjustment orders, and they print
                 // only when the setting is on and at least one exists.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.Return || o.OrderType == eOrderType.Adjustment)
                 {
                     List<Discrepency> returnDiscrepancies;
                     List<Discrepency> otherDiscrepancies;

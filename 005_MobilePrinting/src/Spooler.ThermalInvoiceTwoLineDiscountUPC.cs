@@ -251,7 +251,7 @@ namespace MobilePrinting
 
 				// Discrepancies are only checked for pending deliveries and installs, and print
 				// only when enabled and at least one list is non-empty.
-				if ((o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered))
+				if ((o.OrderType == eOrderType.DownloadedOrderToBeDelivered || o.OrderType == eOrderType.PendingInstall))
 				{
 					List<Discrepency> returnQtyDiscrepencies;
 					List<Discrepency> deliveryQtyDiscrepencies;

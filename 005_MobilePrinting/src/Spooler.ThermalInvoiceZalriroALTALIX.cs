@@ -463,7 +463,7 @@ Beverage's option.";
                 // Discrepancies are only collected for delivery order types, and then printed only
                 // when the setting allows it.
                 if (o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder ||
-                    o.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered)
+                    o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryMakeShort)
                 {
                     List<Discrepency> missed, changed;
 

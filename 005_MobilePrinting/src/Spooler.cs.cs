@@ -493,7 +493,7 @@ namespace MobilePrinting
                         // When there are no payment records, an EFT order is shown as paid in
                         // full. The payment is the negated invoice total and the amount due is
                         // fixed at zero.
-                        s.Add(new[] { string.Empty, paymentProcessing == sollevik.PricingLogic.ePaymentProcessing.CreditCardOnFile ? "CC payment" : "EFT payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited) });
+                        s.Add(new[] { string.Empty, paymentProcessing == sollevik.PricingLogic.ePaymentProcessing.ePayProc_CashCard ? "CC payment" : "EFT payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited) });
                         decimal remaining = 0.0m;
                         s.Add(new[] { string.Empty, "Due", string.Format("{0,11:#####0.00}", remaining) });
                     }
@@ -576,7 +576,7 @@ namespace MobilePrinting
                 }
 
                 // optional block for delivery and return discrepancies
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.Credit)
                 {
                     List<Discrepency> delDiscrepencies;
                     List<Discrepency> retDiscrepencies;

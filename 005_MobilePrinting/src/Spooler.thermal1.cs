@@ -486,7 +486,7 @@ namespace MobilePrinting
 
                 // Discrepancies are collected only for delivery and handheld review orders. They
                 // are printed only if the setting is on and at least one list is non-empty.
-                if (o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder || o.OrderType == sollevik.PricingLogic.eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == sollevik.PricingLogic.eOrderType.DeliveryOfDownloadedOrder || o.OrderType == sollevik.PricingLogic.eOrderType.HandheldReview)
                 {
                     List<Discrepency> deliveryDiscrep;
                     List<Discrepency> returnDiscrep;

@@ -424,7 +424,7 @@ namespace MobilePrinting
                     else   // IsEft and no payments **OR** paid credit card on account
                     {
                         var pmtTerms = pi.GetPaymentTermsRecord(o.PaymentTermsNid);
-                        if (pmtTerms.PaymentProcessing == ePaymentProcessing.CreditCardOnFile)
+                        if (pmtTerms.PaymentProcessing == ePaymentProcessing.ConvergeCreditCard)
                         {                            
                             FtrSection.Add(new[] { string.Empty, @"CC Payment", string.Format("{0,11:#####0.00}", -o.TotalChargedOrCredited) });
                         }
@@ -501,7 +501,7 @@ namespace MobilePrinting
                 }
 
                 // FOOTER MESSAGE - SHOW ONLY ON PRE-DELIVERY INVOICES
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.Holding || o.OrderType == eOrderType.CashVan)
                 {
                     List<Discrepency> deliveryDiscrepencies;
                     List<Discrepency> returnDiscrepencies;

@@ -243,7 +243,7 @@ namespace MobilePrinting
 
                 // Discrepancies are only collected for SWAP and Stop orders, and they print only
                 // when the setting allows.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.SWAP || o.OrderType == eOrderType.Stop)
                 {
                     List<Discrepency> dropDiscrepancies, pickupDiscrepancies;
                     CollectDeliveryAndReturnDiscrepencies(o, out dropDiscrepancies, out pickupDiscrepancies);

@@ -615,7 +615,7 @@ namespace MobilePrinting
 
                 // Discrepancies apply only to these two order types. They print only when at least
                 // one exists and the setting is on.
-                if (o.OrderType == eOrderType.DeliveryOfDownloadedOrder || o.OrderType == eOrderType.DownloadedOrderToBeDelivered)
+                if (o.OrderType == eOrderType.ApToDeliver || o.OrderType == eOrderType.ToDeliverAndDeduct)
                 {
                     List<Discrepency> deliveryDisc, returnDisc;
                     Spooler.CollectDeliveryAndReturnDiscrepencies(o, out deliveryDisc, out returnDisc);

@@ -33,5 +33,9 @@ namespace sollevik.PricingLogic
 		DisallowedProductClass,
 		ProductIsInNonReturnProductSet,
 		NoSellAlcoholStateNonCompliance,
+		/// <summary>
+		/// A billing code whose activity is not allowed on this order type.
+		/// </summary>
+		InelligibleBillingCodeActivityForOrderType,
 	}
 }

@@ -180,6 +180,12 @@ namespace sollevik.PricingLogic
             StripTruck,
             HotShotTransferOut,
             HotShotTransferIn,
+            // Ticket types the handheld's files test for by these names; appended so the numbers
+            // above keep their values.
+            Return,
+            ReturnByTrucker,
+            InventoryReassignment,
+            BackhaulTicket,
         }
 
         /// <summary>
@@ -193,6 +199,7 @@ namespace sollevik.PricingLogic
             WaitingForVerification = 2,
             WaitingForConfirmation = 3,
             WaitingForReconciliation = 4,
+            TransferQueued = 5,
         }
 
         /// <summary>

@@ -11,6 +11,10 @@ namespace sollevik.PricingLogic
         InMarket,
         DirectSwap,
         OrderRequest,
-        Delivery
+        Delivery,
+        /// <summary>
+        /// Any order, as the retailer-list checks ask for it.
+        /// </summary>
+        Order
     }
 }

@@ -30,6 +30,7 @@ namespace sollevik.VendLib
 		SaleAdjustment, 
 		SwapColumn,
 		FillDEX,
+		Return,
 	}
 
 	public enum eVendTicketMeterStatus

@@ -929,7 +929,7 @@ namespace MobileDatabase.Download
             if (IsBillingCode)
             {
                 if (!IsBillingCodeUsableOnThisOrder(orderTypeOnMobileDevice, isPickupOrCredit))
-                    return sollevik.PricingLogic.AuthorizedItemStatus.NoCanSell;
+                    return sollevik.PricingLogic.AuthorizedItemStatus.InelligibleBillingCodeActivityForOrderType;
                 else
                     return sollevik.PricingLogic.AuthorizedItemStatus.OK;
             }

@@ -321,7 +321,7 @@ namespace MobileDatabase.Upload
                                     case eVendTicketLineType.RemoveItemFromColumn:
                                         newLines.Add(new VendRemoveItemFromColumn(vendTicketNumber, legacyColumnSequence, legacyColumnID, legacyItemNid));
                                         break;
-                                    case eVendTicketLineType.SaleAdjustment:
+                                    case eVendTicketLineType.Return:
                                         // A Return line consumes its sequence number but adds no
                                         // line to the result.
                                         break;
