@@ -45,12 +45,8 @@ namespace ralteVan
             if (equipment == null || !equipment.IsVendingMachine)
                 throw new ArgumentException("no vending machine " + args[0]);
             var customer = cache.MobileDownload.Customer(equipment.CusNid);
-            SharedCache.ResetCachedDataAfterNewMobileDownload(cache);
-            int empNid = SharedCache.LoggedInEmpNid;
-            VendStop stop = VendStop.GetVendStopOrNull(cache, customer.RecNid, ShortDate.Today, true);
-            VendMachine machine = stop == null ? null : stop.IncludedVendMachines.FirstOrDefault(x => x.EquipNid == equipNid);
-            if (machine == null)
-                throw new ArgumentException(string.Format("no vending machine {0} at customer {1} for employee {2}", equipNid, customer.RecNid, empNid));
+            VendMachine machine;
+            VendEntryController controller = GetVendEntry(cache, customer.RecNid, equipNid, out machine);
 
             var data = new DexInterface.DexInterfaceData(cache, null, customer, null, session.Config.DEXCommPort, 0);
             string text = new DexInterface(data, 0, new RS232(session.Config.DEXCommPort, DexInterface.BaudRate)).ReceiveVendingMachineString(new DexProgress());
@@ -58,7 +54,7 @@ namespace ralteVan
             var last = cache.MobileUpload.VendingMachineDEXDumpEntries.LastOrDefault(x => x.EquipNid == equipNid);
             VendDexData prior = last != null ? new VendDexData(last.DEXFileText, last.EntryTime)
                 : equipment.DEXData != null ? new VendDexData(equipment.DEXData, null) : null;
-            cache.MobileUpload.AddVendingMachineDEXDumpEntry(new VendingMachineDEXDump(customer.RecNid, equipNid, empNid, audit.InterfaceTime, text));
+            cache.MobileUpload.AddVendingMachineDEXDumpEntry(new VendingMachineDEXDump(customer.RecNid, equipNid, SharedCache.LoggedInEmpNid, audit.InterfaceTime, text));
 
             session.Out.WriteLine("audit of {0} {1} serial {2}: cash sales {3:0.00}, {4} columns", machine.RecName, audit.VendMachineName, audit.MachineSerialNumber,
                 audit.CumulativeVendedCash / 100m, audit.NumberOfColumns);
@@ -68,8 +64,6 @@ namespace ralteVan
             foreach (var sale in sales)
                 session.Out.WriteLine("  column {0}: vended {1} (vends {2} -> {3})", sale.ColumnID, (object)sale.QtyDexed ?? "-", (object)sale.PriorQty ?? "-", (object)sale.CurrentQty ?? "-");
 
-            VendEntryController controller = stop.GetOrCreateVendEntryController(cache, customer.RecNid, empNid, equipNid);
-            VendStop.InitializeVendEntryController(cache, controller, machine);
             controller.SetQtyDexed(sales.Where(x => x.QtyDexed != null).Select(x => new DexResults.DexQtyPair(x.QtyDexed.Value, x.ColumnID)).ToArray(), controller.VendFillsAreInCases);
             foreach (VendItemController item in controller.ItemControllers)
                 session.Out.WriteLine("  column {0} {1}: level {2}, dexed {3}, counted {4}", item.ColumnIDs, item.ItemRecKey, item.OldClosing, item.QtyDexed, item.QtyCounted);

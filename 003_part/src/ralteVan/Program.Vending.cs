@@ -29,14 +29,8 @@ namespace ralteVan
             int cusNid = int.Parse(args[0]);
             int equipNid = int.Parse(args[1]);
             int empNid = SharedCache.LoggedInEmpNid;
-
-            VendStop stop = VendStop.GetVendStopOrNull(cache, cusNid, ShortDate.Today, true);
-            VendMachine machine = stop == null ? null : stop.IncludedVendMachines.FirstOrDefault(x => x.EquipNid == equipNid);
-            if (machine == null)
-                throw new ArgumentException(string.Format("no vending machine {0} at customer {1} for employee {2}", equipNid, cusNid, empNid));
-
-            VendEntryController controller = stop.GetOrCreateVendEntryController(cache, cusNid, empNid, equipNid);
-            VendStop.InitializeVendEntryController(cache, controller, machine);
+            VendMachine machine;
+            VendEntryController controller = GetVendEntry(cache, cusNid, equipNid, out machine);
             foreach (string arg in args.Skip(2))
             {
                 string[] pair = arg.Split('=');
@@ -66,6 +60,22 @@ namespace ralteVan
             session.Out.WriteLine("cash expected {0:0.00}", ticket.ComputeCashExpected());
             VendStop.SaveVendTicket(cache, empNid, cusNid, ticket, controller.ReplenishmentOrder);
             session.Out.WriteLine("saved vend ticket {0}: {1} lines", ticket.TicketNumber, ticket.Lines.Count);
+        }
+
+        /// <summary>
+        /// The machine at the customer's vend stop for the logged-in employee, and its vend entry
+        /// (the ticket already in the upload, or a new one) set up on the machine.
+        /// </summary>
+        static VendEntryController GetVendEntry(MobileCache cache, int cusNid, int equipNid, out VendMachine machine)
+        {
+            int empNid = SharedCache.LoggedInEmpNid;
+            VendStop stop = VendStop.GetVendStopOrNull(cache, cusNid, ShortDate.Today, true);
+            machine = stop == null ? null : stop.IncludedVendMachines.FirstOrDefault(x => x.EquipNid == equipNid);
+            if (machine == null)
+                throw new ArgumentException(string.Format("no vending machine {0} at customer {1} for employee {2}", equipNid, cusNid, empNid));
+            VendEntryController controller = stop.GetOrCreateVendEntryController(cache, cusNid, empNid, equipNid);
+            VendStop.InitializeVendEntryController(cache, controller, machine);
+            return controller;
         }
     }
 }
