@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using DEXLib;
@@ -188,22 +187,9 @@ namespace ralteVan.Tests
     /// handheld SOLLEVIK01 (signature key 4321).
     /// </summary>
     [Collection("MoneyX.Decimals")] // loading the route sets MoneyX.Decimals
-    public class DexDeliveryTests : IDisposable
+    public class DexDeliveryTests
     {
-        readonly string _folder = Path.Combine(Path.GetTempPath(), "ralteVan002_" + Guid.NewGuid().ToString("N"));
-        readonly MobileCache _cache;
-
-        public DexDeliveryTests()
-        {
-            Directory.CreateDirectory(_folder);
-            File.Copy(Path.Combine(Route.SampleFolder, "download.dat"), Path.Combine(_folder, "download.dat"));
-            _cache = MobileCache.LoadFromDisk(new MobileFolders(_folder));
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
+        readonly MobileCache _cache = MobileCache.LoadFromDisk(new MobileFolders(Route.NewDataFolder(true)));
 
         /// <summary>
         /// The handheld sends the 894 for Cola x2 (1.00 off, 1.20 deposit) and Water x3; the store

@@ -18,13 +18,11 @@ namespace ralteVan.Tests
     [Collection("MoneyX.Decimals")] // loading the route sets MoneyX.Decimals
     public class PrintingTests : IDisposable
     {
-        readonly string _folder = Path.Combine(Path.GetTempPath(), "ralteVan005_" + Guid.NewGuid().ToString("N"));
+        readonly string _folder = Route.NewDataFolder(true);
         readonly MobileCache _cache;
 
         public PrintingTests()
         {
-            Directory.CreateDirectory(_folder);
-            File.Copy(Path.Combine(Route.SampleFolder, "download.dat"), Path.Combine(_folder, "download.dat"));
             _cache = MobileCache.LoadFromDisk(new MobileFolders(_folder));
         }
 
