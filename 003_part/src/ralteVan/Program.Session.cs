@@ -46,8 +46,7 @@ namespace ralteVan
                 value = Security.Encrypt(value);
             session.SaveConfig();
             File.AppendAllText(session.Folders.ConfigFileName, name + "\t" + value + "\r\n", Encoding.UTF8);
-            session.Config = Config.LoadFromFile(session.DataFolder, session.Folders.ConfigFileName, session.Folders.MobileDownloadFileName, false);
-            MobileCache.SetFolders(session.DataFolder, session.BackupFolder);
+            session.LoadConfig();
             session.SaveConfig();
             var saved = File.ReadAllLines(session.Folders.ConfigFileName, Encoding.UTF8).Where(x => x.StartsWith(name + "\t")).ToList();
             foreach (var line in saved)
@@ -195,12 +194,9 @@ namespace ralteVan
             if (!MobileCache.RestoreEverythingNow(session.Folders, null))
                 throw new InvalidOperationException("no backup folder");
             session.Out.WriteLine("restored {0} files from {1}", Directory.GetFiles(session.Folders.DataFolder).Length, session.Folders.BackupDataFolder);
-            MobileCache.SetSingleton(null);
-            if (MobileCache.HasMobileDownloadFile(session.Folders))
-            {
-                session.ReloadCache();
+            session.LoadCache();
+            if (session.Cache != null)
                 session.Out.WriteLine("{0} uploads loaded", session.Cache.AllMobileUploads.Length);
-            }
         }
 
         /// <summary>

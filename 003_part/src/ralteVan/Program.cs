@@ -124,11 +124,27 @@ namespace ralteVan
                 Directory.CreateDirectory(DataFolder);
                 Directory.CreateDirectory(BackupFolder);
                 MobileCache.SetFolders(DataFolder, BackupFolder);
-                Config = Config.LoadFromFile(DataFolder, Folders.ConfigFileName, Folders.MobileDownloadFileName, false);
-                // LoadFromFile sets the folders again, with the backup folder the settings name.
-                MobileCache.SetFolders(DataFolder, BackupFolder);
-                MobileCache.SetSingleton(null);
+                LoadConfig();
                 SharedCache.ResetCachedDataAfterNewMobileDownload(null);
+                LoadCache();
+            }
+
+            /// <summary>
+            /// Loads config.txt through Config. LoadFromFile sets the folders again, with the backup
+            /// folder the settings name, so they are set back to this session's.
+            /// </summary>
+            public void LoadConfig()
+            {
+                Config = Config.LoadFromFile(DataFolder, Folders.ConfigFileName, Folders.MobileDownloadFileName, false);
+                MobileCache.SetFolders(DataFolder, BackupFolder);
+            }
+
+            /// <summary>
+            /// The MobileCache of the data folder's download.dat, when there is one, as the singleton.
+            /// </summary>
+            public void LoadCache()
+            {
+                MobileCache.SetSingleton(null);
                 if (MobileCache.HasMobileDownloadFile(Folders))
                     ReloadCache();
             }
