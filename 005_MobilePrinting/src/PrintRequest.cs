@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using sollevik;
 using sollevik.PricingLogic;
@@ -14,11 +13,6 @@ namespace MobilePrinting
     /// </summary>
     public class PrintRequest
     {
-        /// <summary>
-        /// Signature images are drawn across the full label width, one bit per dot.
-        /// </summary>
-        private const int SignatureStride = ZebraRW420.LabelWidth / 8;
-
         /// <summary>
         /// The requests a merged request prints, in order; null for a plain request.
         /// </summary>
@@ -112,22 +106,11 @@ namespace MobilePrinting
             if (signature == null || signature.Length == 0)
                 return;
 
-            using (Bitmap image = new SignatureRendering(signature).RenderSignatureToImage(1))
-            {
-                int height = image.Height;
-                byte[] dots = new byte[SignatureStride * height];
-                for (int y = 0; y < height; y++)
-                {
-                    for (int x = 0; x < Math.Min(image.Width, ZebraRW420.LabelWidth); x++)
-                    {
-                        if (image.GetPixel(x, y).GetBrightness() < 0.5f)
-                            dots[y * SignatureStride + x / 8] |= (byte)(0x80 >> (x % 8));
-                    }
-                }
-                PrintReport.Section section = Report.CreateSectionButDontAddIt("L1");
-                section.Lines.AddIcon(0, (height + lineHeight - 1) / lineHeight, 1, 80, dots, null, "AUTOGRAF", SignatureStride, height);
-                _automaticSections.Add(section);
-            }
+            SignatureVector.RasterizedSignature image = SignatureVector.GetSignatureBytes(signature);
+            byte[] dots = image.GetRows().SelectMany(x => x).ToArray();
+            PrintReport.Section section = Report.CreateSectionButDontAddIt("L1");
+            section.Lines.AddIcon(0, (image.Height + lineHeight - 1) / lineHeight, 1, 80, dots, null, "AUTOGRAF", image.Stride, image.Height);
+            _automaticSections.Add(section);
         }
 
         /// <summary>

@@ -55,7 +55,6 @@ namespace MobilePrinting
 
             using (var graphics = Graphics.FromImage(signatureImage))
             {
-                graphics.Clear(Color.White); // a new bitmap is black, as the strokes are
                 var pen = new Pen(Color.Black);
                 foreach (var stroke in Signature)
                 {
