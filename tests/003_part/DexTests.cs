@@ -51,17 +51,18 @@ namespace ralteVan.Tests
 
         /// <summary>
         /// Machine 501 (Cola, Diet Cola, Lemon-lime, Water in columns 1-4) sells 3, 2, 0 and 1
-        /// between two reads; the vend entry counts each column's opening level less its vends.
+        /// between two reads; the vend entry counts each column's opening level less its vends and
+        /// is saved, so the next vend of the machine starts from them: 3 x 1.50 + 2 x 1.50 + 1 x 1.25.
         /// </summary>
         [Fact]
-        public void DexVendHandsTheVendsBetweenTwoAuditsToTheVendEntry()
+        public void DexVendSavesTheVendsBetweenTwoAuditsInTheVendEntry()
         {
             using (var line = new SerialLine())
             using (var machine = new VendingMachine(line.B, "0000501", "VM-CS30", "1=125:120,2=125:95,3=150:60,4=100:40", "1=3,2=2,4=1"))
             {
                 machine.Start();
 
-                string[] reads = Regex.Split(Route.Run(DataFolderOn(line), "dexvend 501", "dexvend 501").Replace("\r", ""), "(?m)(?=^audit of)");
+                string[] reads = Regex.Split(Route.Run(DataFolderOn(line), "login 7 1234", "dexvend 501", "dexvend 501", "vend 103 501 1=5 2=4").Replace("\r", ""), "(?m)(?=^audit of)");
 
                 Assert.Equal(3, reads.Length);
                 Assert.Contains("no earlier audit of machine 501", reads[1]);
@@ -69,6 +70,10 @@ namespace ralteVan.Tests
                     + "  column 3: vended - (vends 60 -> 60)\n  column 4: vended 1 (vends 40 -> 41)\n", reads[2]);
                 Assert.Contains("  column 1 COLA24: level 12, dexed 3, counted 9\n", reads[2]);
                 Assert.Contains("  column 4 WATER24: level 15, dexed 1, counted 14\n", reads[2]);
+                string vend = reads[2].Substring(reads[2].IndexOf("vend machine 501"));
+                Assert.Contains("  column 1 COLA24: level 12, fill 5, sold 3 @ 1.50, new level 14, par 20\n", vend);
+                Assert.Contains("  column 2 DCOLA24: level 9, fill 4, sold 2 @ 1.50, new level 11, par 20\n", vend);
+                Assert.Contains("cash expected 8.75\n", vend);
             }
         }
     }

@@ -46,10 +46,15 @@ namespace ralteVan.Tests
         public void SetKeepsConfigSettingsInConfigTxtAndRefusesWhatConfigDoesNotTake()
         {
             var dataFolder = Route.NewDataFolder(false);
-            var printed = Route.Run(dataFolder, "set MobileWebSite backoffice.example", "set DEXCommPort /dev/ttyS3", "set MobileWebSitePortNumber x81", "set Bogus 1");
+            var printed = Route.Run(dataFolder, "set MobileWebSite backoffice.example", "set DEXCommPort /dev/ttyS3", "set MobileWebSitePortNumber x81", "set Bogus 1",
+                "set PrinterType 1", "set PrinterType 0", "set PrinterType abc");
             Assert.Contains("error: MobileWebSitePortNumber x81 was not taken", printed);
             Assert.Contains("error: Bogus 1 was not taken", printed);
+            Assert.Contains("PrinterType 0 (the default", printed);
+            Assert.Contains("error: PrinterType abc was not taken", printed);
+            Assert.Equal(3, printed.Split('\n').Count(x => x.StartsWith("error:")));
             printed = Route.Run(dataFolder, "settings");
+            Assert.Contains("PrinterType 0 (ZEBRA_IMZ)", printed);
             Assert.Contains("MobileWebSite backoffice.example", printed);
             Assert.Contains("MobileWebSitePortNumber 80", printed);
             Assert.Contains("DEXCommPort /dev/ttyS3", printed);

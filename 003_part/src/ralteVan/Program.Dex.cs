@@ -33,7 +33,7 @@ namespace ralteVan
         /// dexvend EQUIPNID: reads the vending machine's audit on the DEX port, compares it with the
         /// machine's last audit (the last one read into this upload, else the download's) and hands
         /// the vends per column to the machine's vend entry as its DEX quantities; the audit is kept
-        /// in the upload.
+        /// in the upload, and the vend entry is saved as vend saves it.
         /// </summary>
         static void DexVend(Session session, List<string> args)
         {
@@ -67,6 +67,7 @@ namespace ralteVan
             controller.SetQtyDexed(sales.Where(x => x.QtyDexed != null).Select(x => new DexResults.DexQtyPair(x.QtyDexed.Value, x.ColumnID)).ToArray(), controller.VendFillsAreInCases);
             foreach (VendItemController item in controller.ItemControllers)
                 session.Out.WriteLine("  column {0} {1}: level {2}, dexed {3}, counted {4}", item.ColumnIDs, item.ItemRecKey, item.OldClosing, item.QtyDexed, item.QtyCounted);
+            SaveVendEntry(session, cache, controller, customer.RecNid);
         }
 
         /// <summary>

@@ -35,7 +35,8 @@ namespace ralteVan
         /// set NAME VALUE: one config.txt setting under Config's own name (MobileWebSite, MobileWebSitePortNumber,
         /// MobileUserName, MobilePassword, PrinterType, PrinterCommPort, DEXCommPort ...). The pair is added to
         /// config.txt and read back through Config's loader, so a later line wins as on any load; then the file is
-        /// saved again through Config. The password is stored encrypted, as config.txt holds it.
+        /// saved again through Config. The password is stored encrypted, as config.txt holds it. config.txt keeps no line
+        /// for a setting at its default, so a default value is taken when Config holds that setting at it.
         /// </summary>
         static void Set(Session session, List<string> args)
         {
@@ -51,8 +52,30 @@ namespace ralteVan
             var saved = File.ReadAllLines(session.Folders.ConfigFileName, Encoding.UTF8).Where(x => x.StartsWith(name + "\t")).ToList();
             foreach (var line in saved)
                 session.Out.WriteLine(line.Replace('\t', ' '));
-            if (!saved.Any(x => string.Equals(x, name + "\t" + value, StringComparison.OrdinalIgnoreCase)))
-                throw new ArgumentException(name + " " + args[1] + " was not taken: not a setting, a value Config cannot read, or a default config.txt does not keep");
+            if (saved.Any(x => string.Equals(x, name + "\t" + value, StringComparison.OrdinalIgnoreCase)))
+                return;
+            if (saved.Count > 0 || !IsDefaultSetting(session.Config, name, value))
+                throw new ArgumentException(name + " " + args[1] + " was not taken: not a setting, or a value Config cannot read");
+            session.Out.WriteLine("{0} {1} (the default, which config.txt keeps no line for)", name, args[1]);
+        }
+
+        /// <summary>
+        /// Whether Config has a setting NAME (Invoice.NAME for the invoice's) that holds the value a new Config
+        /// has, and VALUE is that value as config.txt writes it (1 or 0 for a flag, a number for a type).
+        /// </summary>
+        static bool IsDefaultSetting(Config config, string name, string value)
+        {
+            object current = config, blank = Config.LoadBlankConfig();
+            foreach (string part in name.Split('.'))
+            {
+                var property = current.GetType().GetProperty(part);
+                if (property == null || !property.CanRead)
+                    return false;
+                current = property.GetValue(current, null);
+                blank = property.GetValue(blank, null);
+            }
+            string text = blank is bool ? ((bool)blank ? "1" : "0") : blank is Enum ? ((Enum)blank).ToString("D") : Convert.ToString(blank, CultureInfo.InvariantCulture);
+            return Equals(current, blank) && string.Equals(text, value, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -28,7 +28,6 @@ namespace ralteVan
             MobileCache cache = session.RequireCache();
             int cusNid = int.Parse(args[0]);
             int equipNid = int.Parse(args[1]);
-            int empNid = SharedCache.LoggedInEmpNid;
             VendMachine machine;
             VendEntryController controller = GetVendEntry(cache, cusNid, equipNid, out machine);
             foreach (string arg in args.Skip(2))
@@ -46,6 +45,15 @@ namespace ralteVan
             foreach (VendItemController item in controller.ItemControllers)
                 session.Out.WriteLine("  column {0} {1}: level {2}, fill {3}, sold {4} @ {5:0.00}, new level {6}, par {7}",
                     item.ColumnIDs, item.ItemRecKey, item.OldClosing, item.QtyFilled ?? 0, item.QtySold ?? 0, item.OldPrice, item.NewClosing, item.NewPar);
+            SaveVendEntry(session, cache, controller, cusNid);
+        }
+
+        /// <summary>
+        /// Saves the vend entry's ticket to the upload with its cash expected, unless it has errors
+        /// preventing posting: those are printed and nothing is saved.
+        /// </summary>
+        static void SaveVendEntry(Session session, MobileCache cache, VendEntryController controller, int cusNid)
+        {
             string[] errors = controller.GetErrorsPreventingPosting(cache).ToArray();
             foreach (string error in errors)
                 session.Out.WriteLine("error preventing posting: {0}", error);
@@ -58,7 +66,7 @@ namespace ralteVan
 
             VendTicket ticket = controller.GetTicket();
             session.Out.WriteLine("cash expected {0:0.00}", ticket.ComputeCashExpected());
-            VendStop.SaveVendTicket(cache, empNid, cusNid, ticket, controller.ReplenishmentOrder);
+            VendStop.SaveVendTicket(cache, SharedCache.LoggedInEmpNid, cusNid, ticket, controller.ReplenishmentOrder);
             session.Out.WriteLine("saved vend ticket {0}: {1} lines", ticket.TicketNumber, ticket.Lines.Count);
         }
 
