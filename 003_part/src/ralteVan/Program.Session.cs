@@ -54,28 +54,27 @@ namespace ralteVan
                 session.Out.WriteLine(line.Replace('\t', ' '));
             if (saved.Any(x => string.Equals(x, name + "\t" + value, StringComparison.OrdinalIgnoreCase)))
                 return;
-            if (saved.Count > 0 || !IsDefaultSetting(session.Config, name, value))
+            if (saved.Count > 0 || !IsDefaultSetting(name, value))
                 throw new ArgumentException(name + " " + args[1] + " was not taken: not a setting, or a value Config cannot read");
             session.Out.WriteLine("{0} {1} (the default, which config.txt keeps no line for)", name, args[1]);
         }
 
         /// <summary>
-        /// Whether Config has a setting NAME (Invoice.NAME for the invoice's) that holds the value a new Config
-        /// has, and VALUE is that value as config.txt writes it (1 or 0 for a flag, a number for a type).
+        /// Whether Config has a setting NAME (Invoice.NAME for the invoice's) and VALUE is the value a new Config
+        /// holds there, as config.txt writes it (1 or 0 for a flag, a number for a type).
         /// </summary>
-        static bool IsDefaultSetting(Config config, string name, string value)
+        static bool IsDefaultSetting(string name, string value)
         {
-            object current = config, blank = Config.LoadBlankConfig();
+            object blank = Config.LoadBlankConfig();
             foreach (string part in name.Split('.'))
             {
-                var property = current.GetType().GetProperty(part);
+                var property = blank.GetType().GetProperty(part);
                 if (property == null || !property.CanRead)
                     return false;
-                current = property.GetValue(current, null);
                 blank = property.GetValue(blank, null);
             }
             string text = blank is bool ? ((bool)blank ? "1" : "0") : blank is Enum ? ((Enum)blank).ToString("D") : Convert.ToString(blank, CultureInfo.InvariantCulture);
-            return Equals(current, blank) && string.Equals(text, value, StringComparison.OrdinalIgnoreCase);
+            return string.Equals(text, value, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
