@@ -148,7 +148,7 @@ namespace sollevik
             {
                 try
                 {
-                    Version = new Version(0, 0);
+                    Version = new Version(version);
                 }
                 catch
                 {
