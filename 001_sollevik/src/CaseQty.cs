@@ -356,7 +356,7 @@ namespace sollevik
         {
             // there are some requirements around hash code / Equals implementations when Equals is overridden
             // https://msdn.microsoft.com/en-us/library/system.object.gethashcode(v=vs.110).aspx
-            return (int)Qty;
+            return ((double)this).GetHashCode();
         }
 
         /// <summary>
