@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using sollevik;
@@ -324,10 +325,10 @@ namespace CommonTypes
                 var parts = blob.Split(',');
                 var latitude = parts[0];
                 var longitude = parts[1];
-                // Parses with the current culture, while GetBlob also formats with it. A culture
-                // that uses ',' as the decimal mark would break the comma split.
-                this.Latitude = double.Parse(latitude);
-                this.Longitude = double.Parse(longitude);
+                // Parses with the invariant culture, and GetBlob also formats with it, so the
+                // decimal mark is always '.' and never collides with the comma split.
+                this.Latitude = double.Parse(latitude, CultureInfo.InvariantCulture);
+                this.Longitude = double.Parse(longitude, CultureInfo.InvariantCulture);
             }
 
             public MobileLocation(DateTime eventTime, int empNid, string blob)
@@ -341,7 +342,7 @@ namespace CommonTypes
                 // ".5" and 0 writes as an empty string. An empty value fails double.Parse on
                 // read-back, and that line is then dropped.
                 return GetBlobPrefix()
-                       + string.Format("{0:#.#####},{1:#.#####}", Latitude, Longitude);
+                       + string.Format(CultureInfo.InvariantCulture, "{0:#.#####},{1:#.#####}", Latitude, Longitude);
             }
         };
 
@@ -438,8 +439,8 @@ namespace CommonTypes
 
             public override string GetBlob()
             {
-                // Throws if Message is null, which happens when the message was constructed empty.
-                var protectedString = GetProtectedString(Message);
+                // Message is null when the message was constructed empty; that writes an empty body.
+                var protectedString = GetProtectedString(Message ?? "");
                 return GetBlobPrefix() + protectedString;
             }
 
