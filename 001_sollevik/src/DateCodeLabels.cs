@@ -100,15 +100,16 @@ namespace sollevik
                     return DatePyra;
                 case eDateCodeLabelFormat.Anchor:
                     // Anchor codes are exactly three characters: the year digit, a month letter
-                    // and a day character. Single() throws if a field is not exactly one
-                    // character, for example when the length does not match and the fields stay
-                    // empty.
+                    // and a day character. A label of another length, or one whose first
+                    // character is not a digit, gives DateTime.MinValue.
                     DateComponents anchorComponents = DateComponents.Parse("yMd", DateLabel, true);
+                    if (anchorComponents.Year.Length != 1 || anchorComponents.Year[0] < '0' || anchorComponents.Year[0] > '9')
+                        return DateTime.MinValue;
                     int year = ProcessSingleDigitYear(anchorComponents.Year);
                     int? month = ConvertAnchorFormatMonthLetterToNumber(anchorComponents.Month.ToUpper()
                                                                .Single());
                     int? day = ConvertAnchorFormatDayToNumber(anchorComponents.Day.ToUpper().Single());
-                    if (!month.HasValue || !day.HasValue)
+                    if (!month.HasValue || !day.HasValue || day.Value > DateTime.DaysInMonth(year, month.Value))
                         return DateTime.MinValue;
                     return new DateTime(year, month.Value, day.Value);
 
@@ -196,7 +197,7 @@ namespace sollevik
                     letterYearMap2.Add('I', "9");
                     letterYearMap2.Add('K', "0");
                     DateComponents letterYearDate2 = DateComponents.Parse("yddd", DateLabel, false);
-                    if (letterYearDate2.Year.Any(x => !letterYearMap2.ContainsKey(x)))
+                    if (letterYearDate2.Year.Length <= 0 || letterYearDate2.Year.Any(x => !letterYearMap2.ContainsKey(x)))
                         return DateTime.MinValue;
                     letterYearDate2.Year = letterYearMap2[letterYearDate2.Year[0]];
                     return DefaultConversion(letterYearDate2);
