@@ -257,21 +257,25 @@ namespace sollevik {
             List<DateRange> result = new List<DateRange>(overlappingRanges.Length);
 
             for(int i = 0; i < overlappingRanges.Length; i++) {
+                DateRange current = overlappingRanges[i];
                 bool isMatched = false;
                 for(int j = 0; j < result.Count; j++) {
                     // A merged range is built with the two-date constructor, so its type, Period,
                     // Caption and SortSeq are lost. An unmatched input is kept as the same
                     // instance.
-                    if(result[j].Intersects(overlappingRanges[i])) {
-                        DateTime from = result[j].From < overlappingRanges[i].From ? result[j].From : overlappingRanges[i].From;
-                        DateTime thru = result[j].Thru > overlappingRanges[i].Thru ? result[j].Thru : overlappingRanges[i].Thru;
-                        result[j] = new DateRange(from, thru);
+                    if(result[j].Intersects(current)) {
+                        DateTime from = result[j].From < current.From ? result[j].From : current.From;
+                        DateTime thru = result[j].Thru > current.Thru ? result[j].Thru : current.Thru;
+                        current = new DateRange(from, thru);
+                        result.RemoveAt(j);
+                        j--;
                         isMatched = true;
-                        break;
                     }
                 }
                 if(!isMatched) {
                     result.Add(overlappingRanges[i]);
+                } else {
+                    result.Add(current);
                 }
             }
 
