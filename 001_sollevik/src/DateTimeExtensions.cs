@@ -65,7 +65,7 @@ namespace sollevik
 		public static DateTime GetTimeWithoutSecondsOrMilliseconds(this DateTime src)
 		{
 			int TSeconds = (src.Second * 1000) + src.Millisecond;
-			return src.AddMilliseconds(-TSeconds);
+			return src.AddMilliseconds(-TSeconds).AddTicks(-(src.Ticks % TimeSpan.TicksPerMillisecond));
 		}
 
 		public static DateTime GetEndOfDay(this DateTime src)
