@@ -62,7 +62,7 @@ namespace sollevik
         public static Decimal2? FromObject(object x)
         {
             if (x == null || x == DBNull.Value) return null;
-            return Parse(x.ToString());
+            return Parse(Convert.ToString(x, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -442,7 +442,7 @@ namespace sollevik
                 new XAttribute("IonReportLayoutNid", this.IonReportLayoutNid),
                 new XAttribute("IonReportType", this.IonReportType),
                 new XAttribute("FormatsAvailable", string.Format("{0}, {1}, {2}", HTMLFormat, XMLFormat, PDFFormat)),
-                new XElement("DxFormats", from f in this.DxFormats select f.GetXElement())
+                new XElement("DxFormats", from f in this.DxFormats ?? new DxFormat[0] select f.GetXElement())
                 );
 
             return x;
