@@ -159,7 +159,7 @@ namespace sollevik
 
         public override string ToString()
         {
-            if (this.Date.DayOfWeek == DayOfWeek.Monday)
+            if (this.Day == 1)
             {
                 return string.Format(FormatWithoutDay, this.Year, this.Week);
             }
@@ -356,7 +356,7 @@ namespace sollevik
                 return new IsoWeek[] { startWeek };
 
             // how many weeks are there between end and start, whole weeks?
-            int weeks = endWeek.Week - startWeek.Week + 1 + ((endWeek.Year - startWeek.Year) * 52);
+            int weeks = (((DateTime)endWeek.Date - (DateTime)startWeek.Date).Days / 7) + 1;
 
             // Range(0, weeks - 1) leaves out the end week. The inclusive variant below keeps it.
             return System.Linq.Enumerable.ToArray(Enumerable.Select(Enumerable.Range(0, weeks - 1), x => startWeek.ShiftWeeks(x)));
@@ -374,7 +374,7 @@ namespace sollevik
                 return new IsoWeek[] { startWeek };
 
             // how many weeks are there between end and start, whole weeks?
-            int weeks = endWeek.Week - startWeek.Week + 1 + ((endWeek.Year - startWeek.Year) * 52);
+            int weeks = (((DateTime)endWeek.Date - (DateTime)startWeek.Date).Days / 7) + 1;
 
             return Enumerable.ToArray(Enumerable.Select(Enumerable.Range(0, weeks), x => startWeek.ShiftWeeks(x)));
         }
@@ -483,8 +483,11 @@ namespace sollevik
         {
             // The cache holds one Monday per year from _FirstYear to _LastYear with no gaps, at
             // index year - _FirstYear.
-            if (year >= _FirstYear && year <= _LastYear)
-                return _W01s[year - _FirstYear];
+            lock (_syncRoot)
+            {
+                if (year >= _FirstYear && year <= _LastYear)
+                    return _W01s[year - _FirstYear];
+            }
 
             if (year < 1)
                 throw new ArgumentException("year < 1", "year");
@@ -496,6 +499,9 @@ namespace sollevik
             {
                 lock (_syncRoot)
                 {
+                    if (year >= _FirstYear)
+                        return _W01s[year - _FirstYear];
+
                     ShortDate[] dn = new ShortDate[_LastYear - year + 1];
 
                     // Existing entries move up by the number of new earlier years. For example, a
@@ -508,27 +514,34 @@ namespace sollevik
 
                     _W01s = dn;
                     _FirstYear = year;
-                }
 
-                return _W01s[0];
+                    return _W01s[0];
+                }
             }
 
             if (year > _LastYear)
             {
                 lock (_syncRoot)
                 {
+                    if (year <= _LastYear)
+                        return _W01s[year - _FirstYear];
+
                     Array.Resize(ref _W01s, year - _FirstYear + 1);
 
                     for (int i = _LastYear + 1; i <= year; i++)
                         _W01s[i - _FirstYear] = CalculateWeekOne(i);
 
                     _LastYear = year;
-                }
 
-                return _W01s[_LastYear - _FirstYear];
+                    return _W01s[_LastYear - _FirstYear];
+                }
             }
 
-            throw new InvalidOperationException("Unable to calculate W01 for the specified year.");
+            // Another thread cached the year after the first check.
+            lock (_syncRoot)
+            {
+                return _W01s[year - _FirstYear];
+            }
         }
 
         private static ShortDate CalculateWeekOne(int year)
