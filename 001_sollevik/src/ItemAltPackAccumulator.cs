@@ -156,7 +156,9 @@ namespace sollevik {
 				// With no partial pack left, the whole quantity is returned as primary packs, and
 				// the family nid is used as the item nid.
 				if(returnInPrimaryPacksIfNoLooseRemainder && !hasRemainder) {
-					yield return new ItemQty(altPackFamilyNid, (int)caseQty.Decimal);
+					var primaryPackQty = (int)caseQty.Decimal;
+					AddQty(altPackFamilyNid, -primaryPackQty);
+					yield return new ItemQty(altPackFamilyNid, primaryPackQty);
 					continue;
 				}
 				// Only conversions already cached by earlier adds or takes are considered. Pack
