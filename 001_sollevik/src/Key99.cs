@@ -25,7 +25,7 @@ namespace sollevik {
 
         public static implicit operator string(Key99 recKey) { 
             // A null key converts to a null string, not "".
-            return recKey == null ? null : recKey.ToString();       
+            return (object)recKey == null ? null : recKey.ToString();       
         }
 
         public Key99(string recKey) {
