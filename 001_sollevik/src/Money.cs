@@ -1080,9 +1080,9 @@ namespace sollevik
         /// <returns>Money2</returns>
         public static explicit operator Money2(Int32 val)
         {
-            // Whole units become hundredths: 7 becomes raw 700. This is not in a checked block, so
-            // the build's default overflow context applies.
-            return new Money2 { RawValue = val * 100 };
+            // Whole units become hundredths: 7 becomes raw 700. Checked, so values beyond the
+            // Int32 raw range throw OverflowException.
+            return new Money2 { RawValue = checked(val * 100) };
         }
         #endregion
         #region From Double
