@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Security.Policy;
 
 namespace sollevik
@@ -242,9 +243,9 @@ namespace sollevik
                 {
                     try
                     {
-                        // decimal.Parse uses the current culture, while DecimalPoint is always
-                        // '.'.
-                        var dValue = decimal.Parse(sValue);
+                        // Parsed with the invariant culture, matching DecimalPoint, which is
+                        // always '.'.
+                        var dValue = decimal.Parse(sValue, CultureInfo.InvariantCulture);
                         integralPortion = (int)dValue;
                         fractionPortion = dValue - integralPortion;
                         return dValue;
