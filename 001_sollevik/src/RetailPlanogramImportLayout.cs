@@ -19,7 +19,7 @@ namespace sollevik
         /// Maps a location value to a retailer list type nid. Setting an existing location replaces
         /// its nid.
         /// </summary>
-        readonly Dictionary<string, int> _locationMappings = new Dictionary<string, int>();
+        Dictionary<string, int> _locationMappings = new Dictionary<string, int>();
 
         public IEnumerable<KeyValuePair<string, int>> GetAllLocationMappings()
         {
@@ -93,6 +93,7 @@ namespace sollevik
         public RetailPlanogramImportLayout Clone()
         {
             var @this = (RetailPlanogramImportLayout)this.MemberwiseClone();
+            @this._locationMappings = new Dictionary<string, int>();
             Accumulator.Accumulate(@this._locationMappings, _locationMappings);
             return @this;
         }
