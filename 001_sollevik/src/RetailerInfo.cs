@@ -208,7 +208,7 @@ namespace sollevik
             // set stops a list already reported by the resequence from appearing twice.
             foreach (RetailerList newList in newLists)
             {
-                bool added = retailerListsWithChangedDisplaySequence.Add(newList.RetailerListTypeNid);
+                bool added = allRetailerLists.Contains(newList) && retailerListsWithChangedDisplaySequence.Add(newList.RetailerListTypeNid);
                 if (added)
                 {
                     changedLists.Add(newList);
