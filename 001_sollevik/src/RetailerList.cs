@@ -106,14 +106,13 @@ namespace sollevik
 
         public RetailerListSection GetSectionContainingItem(int itemNid)
         {
-            return Sections.FirstOrDefault(x => x.ContainsItem(itemNid));
+            return Sections.FirstOrDefault(x => x != null && x.ContainsItem(itemNid));
         }
 
         public RetailerListItem GetItem(int itemNid)
         {
-            // Unlike AllItems, this searches Sections directly. It does not skip null entries, and
-            // it returns only the first match.
-            return Sections.SelectMany(x => x.Items).FirstOrDefault(x => x.ItemNid == itemNid);
+            // Like AllItems, this skips null entries, and it returns only the first match.
+            return SectionsExcludingGravityPoint.SelectMany(x => x.ItemsExcludingGravityPoint).FirstOrDefault(x => x.ItemNid == itemNid);
         }
 
         public IEnumerable<RetailerListItem> AllItems
@@ -239,9 +238,14 @@ namespace sollevik
             int sectionNumber = 0;
             foreach (var section in this.Sections)
             {
+                if (section == null)
+                {
+                    continue;
+                }
+
                 var newRLS = section.Clone();
-                // Every section, including any null entry, is cloned and numbered, so section
-                // numbers follow the original positions.
+                // A null entry is not copied and takes no number, so section numbers
+                // match ResequenceSections.
                 newRLS.SectionNumber = sectionNumber++;
                 newRLS.Items = new List<RetailerListItem>();
 
