@@ -17,7 +17,7 @@ namespace sollevik
 
         public bool ContainsItem(int itemNid)
         {
-            return Items.Any(x => x.ItemNid == itemNid);
+            return Items.Any(x => x != null && x.ItemNid == itemNid);
         }
 
         public RetailerListSection()
@@ -34,7 +34,7 @@ namespace sollevik
             // is appended.
             for (int i = Items.Count - 1; i >= 0; i--)
             {
-                if (followTheseItemNids.Contains(Items[i].ItemNid))
+                if (Items[i] != null && followTheseItemNids.Contains(Items[i].ItemNid))
                 {
                     Items.Insert(i + 1, toAdd);
                     ResequenceItems();
