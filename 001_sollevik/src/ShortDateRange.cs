@@ -356,11 +356,21 @@ namespace sollevik
 
 		public ShortDateRange AddMonths(int nMonths)
 		{
+			if (ShortDateRangeType == eShortDateRangeType.Month)
+			{
+				ShortDate fromMonth = FromDate.AddMonths(nMonths);
+				return new ShortDateRange(fromMonth, fromMonth.AddMonths(1).AddDays(-1));
+			}
 			return new ShortDateRange(FromDate.AddMonths(nMonths), ThruDate.AddMonths(nMonths));
 		}
 
 		public ShortDateRange AddQuarters(int nQuarters)
 		{
+			if (ShortDateRangeType == eShortDateRangeType.Quarter)
+			{
+				ShortDate fromQuarter = FromDate.AddQuarters(nQuarters);
+				return new ShortDateRange(fromQuarter, fromQuarter.AddMonths(3).AddDays(-1));
+			}
 			return new ShortDateRange(FromDate.AddQuarters(nQuarters), ThruDate.AddQuarters(nQuarters));
 		}
 
@@ -599,9 +609,13 @@ namespace sollevik
 		{
 			get
 			{
-				ShortDate weekOne = IsoWeek.WeekOne(FromDate.Year);
+				ShortDate weekOne = IsoWeek.WeekOne(FromDate.Year + 1);
+				if (FromDate < weekOne)
+				{
+					weekOne = IsoWeek.WeekOne(FromDate.Year);
+				}
 				TimeSpan difference = ((DateTime) FromDate).Subtract(weekOne);
-				// This counts whole weeks from week one of FromDate's year. A FromDate 14 days
+				// This counts whole weeks from week one of the ISO year holding FromDate. A FromDate 14 days
 				// after that Monday gives week 3.
 				int weekOffset = (int)difference.TotalDays / 7;
 				return 1 + weekOffset;
@@ -838,7 +852,8 @@ namespace sollevik
 				// Lower-case m tokens are mapped to .NET's capital M month specifiers, because
 				// lower-case m means minutes in .NET.
 				case "m":
-					longFormat = "M";
+				case "M":
+					longFormat = "%M";
 					break;
 				case "mm":
 					longFormat = "MM";
@@ -849,8 +864,9 @@ namespace sollevik
 				case "mmmm":
 					longFormat = "MMMM";
 					break;
+				case "d":
 				case "D":
-					longFormat = "d";
+					longFormat = "%d";
 					break;
 				case "DD":
 					longFormat = "dd";
