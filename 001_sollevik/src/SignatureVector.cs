@@ -128,20 +128,32 @@ namespace sollevik
                 {
                     if (y1 == y0) { return; }
 
-                    // Vertical lines assume y1 > y0; if y1 < y0 only the two endpoints are drawn.
-                    for (int yi = y0 + 1; yi < y1; yi++)
+                    // Vertical lines are drawn between the lower and higher endpoint.
+                    for (int yi = Math.Min(y0, y1) + 1; yi < Math.Max(y0, y1); yi++)
                     {
                         PlotFat(x0, yi);
                     }
                 }
                 else
                 {
-                    // Steps one pixel per x, so steep lines leave gaps between dots.
+                    // Steps one pixel along the longer axis, so steep lines stay continuous.
                     var slope = (float) (y1 - y0)/(x1 - x0);
-                    for (int xi = x0 + 1; xi < x1; xi++)
+                    if (Math.Abs(y1 - y0) > x1 - x0)
                     {
-                        var y = (int) (slope*(xi - x0)) + y0;
-                        PlotFat(xi, y);
+                        var step = y1 > y0 ? 1 : -1;
+                        for (int yi = y0 + step; yi != y1; yi += step)
+                        {
+                            var x = (int) ((yi - y0)/slope) + x0;
+                            PlotFat(x, yi);
+                        }
+                    }
+                    else
+                    {
+                        for (int xi = x0 + 1; xi < x1; xi++)
+                        {
+                            var y = (int) (slope*(xi - x0)) + y0;
+                            PlotFat(xi, y);
+                        }
                     }
                 }
                 PlotFat(x1, y1);
