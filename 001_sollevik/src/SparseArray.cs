@@ -40,8 +40,20 @@ namespace sollevik {
 		}
 
 		public void AddRange(IEnumerable<T> values) {
+			int next = 0;
+			var blocks = Items;
+			for( var b = blocks.Length - 1; b >= 0 && next == 0; b-- ) {
+				var page = blocks[b];
+				if( page == null ) continue;
+				for( var k = BlockSize - 1; k >= 0; k-- ) {
+					if( !Equals( page[k], default(T) ) ) {
+						next = b * BlockSize + k + 1;
+						break;
+					}
+				}
+			}
 			foreach( var value in values ) {
-				this[_count] = value;
+				this[next++] = value;
 			}
 		}
 
@@ -101,7 +113,13 @@ namespace sollevik {
 				var blocks = Items;
 				var pageIndex = RecNid % BlockSize;
 				var page = blocks[pageNbr];
-				if( page == null ) blocks[pageNbr] = page = new T[BlockSize];
+				if( page == null ) {
+					lock( _growSyncRoot ) {
+						blocks = Items;
+						page = blocks[pageNbr];
+						if( page == null ) blocks[pageNbr] = page = new T[BlockSize];
+					}
+				}
 				var oldValue = page[pageIndex];
 				// Count changes only when a slot goes from empty to filled or from filled to
 				// empty. Overwriting one record with another leaves it unchanged.
