@@ -61,12 +61,9 @@ namespace sollevik
         public static string CleanStringForXML(this string s)
         {
             if (s == null) return "";
-            s = RE.Regex.Replace(s, @"[^\x09|" +
-                              @"\x0A|" +
-                              @"\x0D|" +
-                              @"[\u0020-\uD7FF]|" +
-                              @"[\uE000-\uFFFD]|" +
-                              @"[\u10000-\u10FFFF]]", "");
+            s = RE.Regex.Replace(s, @"[^\x09\x0A\x0D\u0020-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|" +
+                              @"[\uD800-\uDBFF](?![\uDC00-\uDFFF])|" +
+                              @"(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]", "");
             return s.Trim();
         }
 
@@ -204,7 +201,7 @@ namespace sollevik
                 // Each word must be found after the start of the previous match, so the search
                 // words have to appear in order; "red car" matches "a red sports car" but not
                 // "car, red".
-                p2 = TargetText.IndexOf(word, p + 1, StringComparison.OrdinalIgnoreCase);
+                p2 = TargetText.IndexOf(word, Math.Min(p + 1, TargetText.Length), StringComparison.OrdinalIgnoreCase);
                 if (p2 < 0)
                     return false;
                 p = p2;
@@ -349,11 +346,11 @@ namespace sollevik
 
         public static string EscapeStringForJSON(string s)
         {
-            // Runs XML cleaning first, which also trims, then escapes CR and LF before the quote,
-            // slash and backslash pass.
-            s = CleanStringForXML(s).Replace("\r", "\\r").Replace("\n", "\\n");
+            // Runs XML cleaning first, which also trims, then runs the quote, slash and backslash
+            // pass before escaping CR and LF.
+            s = CleanStringForXML(s);
             // Prefixes each double quote, forward slash or backslash with a backslash.
-            return Regex.Replace(s, "([\"\\/])", "\\$1");
+            return Regex.Replace(s, "([\"\\\\/])", "\\$1").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
         public static List<string> GetSplitLines(int maxChars, string msg)
