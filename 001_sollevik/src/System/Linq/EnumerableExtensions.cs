@@ -35,13 +35,16 @@ namespace System.Linq {
                     var gapSize = current - previous.Value - 1;
                     if (gapSize >= minRangeSize) {
                         var gapRange = new Range(previous.Value + 1, current - 1);
-                        // Once the list holds maxRanges gaps, the smallest is dropped before each
-                        // add, so the kept gaps are the largest seen so far. The incoming gap is
-                        // added even when it is smaller than the one dropped.
+                        // Once the list holds maxRanges gaps, the smallest is replaced only when
+                        // the incoming gap is larger, so the kept gaps are the largest seen so far.
                         if (maxRanges > 0 && ranges.Count() == maxRanges) {
-                            ranges.Remove(ranges.OrderBy(x => x.Size).First()); //drops the smallest gap, but only check for it this way when we exceed our size because there's no point in doing it otherwise
-                        }
-                        ranges.Add(gapRange);
+                            var smallest = ranges.OrderBy(x => x.Size).First();
+                            if (smallest.Size < gapRange.Size) {
+                                ranges.Remove(smallest); //drops the smallest gap, but only check for it this way when we exceed our size because there's no point in doing it otherwise
+                                ranges.Add(gapRange);
+                            }
+                        } else
+                            ranges.Add(gapRange);
                     }
                 }
                 previous = current;
