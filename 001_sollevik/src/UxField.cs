@@ -187,17 +187,15 @@ namespace sollevik
                             }
                             u.IsLevelInitialized = true;
                         }
-                        // A part's level is copied from its container at the moment the container
-                        // is visited, and it overwrites any base level the part got earlier.
+                        // A part's level is derived from its container and carried down to the
+                        // part's own parts, and it overwrites any base level the part got earlier.
                         foreach (var p in u.RepeatingParts)
                         {
-                            p._Level = 1 + u._Level;
-                            p.IsLevelInitialized = true;
+                            SetLevel(p, 1 + u._Level);
                         }
                         foreach (var p in u.NonRepeatingParts)
                         {
-                            p._Level = u._Level;
-                            p.IsLevelInitialized = true;
+                            SetLevel(p, u._Level);
                         }
                     }
                     // Reached when this field is neither in Context nor a part of a field in
@@ -418,6 +416,20 @@ namespace sollevik
                 previousChar = thisChar;
             }
             return scn.ToString();
+        }
+
+        private static void SetLevel(UxField f, int level)
+        {
+            f._Level = level;
+            f.IsLevelInitialized = true;
+            foreach (var p in f.RepeatingParts)
+            {
+                SetLevel(p, level + 1);
+            }
+            foreach (var p in f.NonRepeatingParts)
+            {
+                SetLevel(p, level);
+            }
         }
 
         private static bool IsRepeatingField(int UxFieldNid, IEnumerable<UxField> UxFields)
