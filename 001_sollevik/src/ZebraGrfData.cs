@@ -97,7 +97,7 @@ namespace sollevik
                 // this gives us a high number for pictures with a mostly dark background, a low number for pictures with a mostly light background,
                 // but a medium number if half the background is light and the other half is dark (preventing a 99% black picture of a man in white pants from becoming 99% white)
                 var mode = floatPixelLightnesses.GroupBy(x => x).OrderByDescending(x => x.Count()).First().Key;
-                lightThreshold = floatPixelLightnesses.Where(x => Math.Abs(x - mode) > (1.0 / 255)).Average();
+                lightThreshold = floatPixelLightnesses.Where(x => Math.Abs(x - mode) > (1.0 / 255)).DefaultIfEmpty(lightThreshold).Average();
             }
             foreach (var pixel in PixelAddress.RasterScan(bounds.Size))
             {
