@@ -118,13 +118,14 @@ namespace DEXLib
         }
 
         /// <summary>
-        /// Keeps every block and the current write position unchanged, so new bytes still go to the
-        /// last block.
+        /// Keeps every block but moves the write position back to the first block, so new bytes
+        /// go there.
         /// </summary>
         public void eraseAllBytes()
         {
             for (var p = bab_first; p != null; p = p.next)
                 p.nbytes = 0;
+            bab = bab_first;
         }
 
         /// <summary>
