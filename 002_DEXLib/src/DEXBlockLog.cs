@@ -228,6 +228,8 @@ namespace DEXLib
         // refilled from the start.
         FlushBufferToFile();
         position = 0;
+        if (bytesNeeded >= buffer.Length)
+          buffer = new byte[bytesNeeded + 1];
       }
     }
 
