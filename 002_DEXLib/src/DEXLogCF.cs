@@ -269,6 +269,7 @@ namespace DEXLib
             {
                 TraceBuffer.addByte(DexLogEsc);
                 TraceBuffer.addByte(chr);
+                RawTraceBuffer.addByte(chr);
                 nDataBytes = 0;
                 return;
             }
