@@ -197,6 +197,9 @@ namespace DEXLib
 
             foreach (DEXResponse r in Responses)
             {
+                // Replies without a map were already reported by the loop above.
+                if (!Map.Any(x => x.DexOrderNumber == r.OrderNumber))
+                    continue;
                 Boolean bIsHandled = false; // Stores whether we generated something that was handled
                 #region Handle changes at the individual line level
 
