@@ -147,7 +147,7 @@ namespace DEXLib
             // OrderLineIndex is zero-based and the line number is one-based, so index 0 is sent as
             // line 1.
             buffer.AppendFormat(seg, line.OrderLineIndex + 1);
-            buffer.AppendFormat(seg, line.QtyShipped);
+            buffer.AppendFormat(seg, Math.Abs(line.QtyShipped));
             buffer.AppendFormat(seg, "");
             buffer.AppendFormat(seg, "");
             buffer.AppendFormat(seg, "");
