@@ -395,6 +395,7 @@ namespace DEXLib
 
 					if (cc != RS232Error.RS232_TIMEOUT)
 					{
+						n_receive_errors++;
 						continue;
 					}
 					return cc;
@@ -504,6 +505,7 @@ namespace DEXLib
 				if (cc != RS232Error.DEX_SUCCEEDED)
 				{
 					nfb = 0;
+					n_receive_errors++;
 					dex_putc(NAK);
 					continue;
 				}
@@ -512,6 +514,7 @@ namespace DEXLib
 				if (cc != RS232Error.DEX_SUCCEEDED)
 				{
 					nfb = 0;
+					n_receive_errors++;
 					dex_putc(NAK);
 					continue;
 				}
@@ -558,6 +561,7 @@ namespace DEXLib
 						else
 						{
 							++numberOfOutOfOrderCRCErrors;
+							n_receive_errors++;
 							if (isUserData)
 							{
 								DexLog.traceToken(DexLogToken.DexLogDiscardBadCRC);
@@ -571,6 +575,7 @@ namespace DEXLib
 					else
 					{
 						numberOfOutOfOrderCRCErrors = 1;
+						n_receive_errors++;
 						if (isUserData)
 						{
 							DexLog.traceToken(DexLogToken.DexLogDiscardBadCRC);
