@@ -27,6 +27,7 @@ namespace DEXLib
         /* initialize port. This also opens the port */
         public void Initialize()
         {
+            isCancelled = false;
             try
             { // Make sure we can open the port
                 // Reinitializing closes any earlier handle first so that two handles are never
