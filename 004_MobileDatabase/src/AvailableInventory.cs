@@ -161,12 +161,17 @@ namespace MobileDatabase
 
         /// <summary>
         /// Rebuilds the depletions from prior uploads plus the current upload. This runs again
-        /// whenever the warehouse changes, and allocation pending quantities keep adding up across
-        /// those rebuilds.
+        /// whenever the warehouse changes, and allocation pending quantities are cleared before
+        /// each rebuild.
         /// </summary>
         private void ResetDepletionsInMobileUploads()
         {
             depletionsInMobileUploads = new ItemQtys(_mobileCache.OrderCalculatorCache);
+            foreach (var itemAllocation in _allCustomerAllocations.AllCustomerAllocations)
+            {
+                itemAllocation.QtyPending = 0;
+                itemAllocation.QtyPendingOnDeliveries = 0;
+            }
             foreach (var mobileUpload in _mobileCache.PriorMobileUploads)
             {
                 AddMobileUpload(mobileUpload);
