@@ -216,7 +216,7 @@ namespace MobileDatabase
         {
             get
             {
-                return (MobileUserName != null) &&
+                return (MobileUserName != null) && (MobileUserName.IndexOf('.') >= 0) &&
                     (AllowAutoUploadWebSiteAndConnectionString == MobileWebSite + ":" + MobileUserName.Substring(0, MobileUserName.IndexOf('.')));
             }
         }
