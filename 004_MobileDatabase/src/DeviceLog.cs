@@ -140,9 +140,9 @@ namespace MobileDatabase
 
             this.Simulator = dict.ContainsKey("Simulator") ? bool.Parse(dict["Simulator"]) : false;
             this.ApplicationName = dict.GetOrDefault("ApplicationName", "unknown");
-            // A null version written out becomes an empty value, and new Version then throws on
-            // it.
-            this.ApplicationVersion = dict.ContainsKey("ApplicationVersion") ? new Version(dict["ApplicationVersion"])
+            // A null version written out becomes an empty value, which is read back as version
+            // 0.0.
+            this.ApplicationVersion = dict.ContainsKey("ApplicationVersion") && dict["ApplicationVersion"].Length > 0 ? new Version(dict["ApplicationVersion"])
                 : new Version(0, 0);
             this.DeviceType = dict.GetOrDefault("DeviceType", "unknown");
             this.DeviceName = dict.GetOrDefault("DeviceName", "unknown");
