@@ -49,8 +49,8 @@ namespace MobileDatabase
             List<string> list = new List<string>();
             list.Add(string.Format("HighMarginItemNid={0}", this.HighMarginItemNid));
             list.Add(string.Format("LowMarginItemNid={0}", this.LowMarginItemNid));
-            list.Add(string.Format("SpaceBias={0}", this.SpaceBias));
-            list.Add(string.Format("CaseBias={0}", this.CaseBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SpaceBias={0}", this.SpaceBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "CaseBias={0}", this.CaseBias));
             return string.Join(",", list.ToArray());
         }
 

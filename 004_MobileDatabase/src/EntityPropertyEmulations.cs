@@ -188,10 +188,10 @@ namespace MobileDatabase
 
             l.Add(String.Format("{0}={1}", "DisplayProductName", GetCleanedUpProductName(this.DisplayProductName)));
             l.Add(String.Format("{0}={1}", "DisplayNCases", this.DisplayNCases));
-            l.Add(String.Format("{0}={1}", "DisplayUnitPrice", this.DisplayUnitPrice));
+            l.Add(String.Format(CultureInfo.InvariantCulture, "{0}={1}", "DisplayUnitPrice", this.DisplayUnitPrice));
             l.Add(String.Format("{0}={1}", "DisplayItemNid", this.DisplayItemNid));
             l.Add(String.Format("{0}={1}", "DisplayUnitsPerCase", this.DisplayUnitsPerCase));
-            l.Add(String.Format("{0}={1}", "DisplayCostPerCase", this.DisplayCostPerCase));
+            l.Add(String.Format(CultureInfo.InvariantCulture, "{0}={1}", "DisplayCostPerCase", this.DisplayCostPerCase));
 
             return String.Join(",", l.ToArray());
         }
