@@ -134,7 +134,7 @@ namespace MobileDatabase.Download
         /// </summary>
         public DateTime GetNextScheduleDateAfter(DateTime date)
         {
-            for (int i = 0; i < CycleLength * 7; i++)
+            for (int i = 0; i < Math.Max(CycleLength, 1) * 7; i++)
             {
                 date = date.AddDays(1);
                 if (IsScheduled(date))
