@@ -817,7 +817,7 @@ namespace MobileDatabase.Download
                 return DateTime.MinValue;
             // "O" is the round-trip format, so the offset or UTC marker in the text carries
             // through to the parsed value.
-            return DateTime.ParseExact(s, "O", null);
+            return DateTime.ParseExact(s, "O", null, System.Globalization.DateTimeStyles.RoundtripKind);
         }
 
         public DateTime? FetchNullableDateTimeWithTimezone()
@@ -825,7 +825,7 @@ namespace MobileDatabase.Download
             string s = this.FetchField();
             if (string.IsNullOrEmpty(s))
                 return null;
-            return DateTime.ParseExact(s, "O", null);
+            return DateTime.ParseExact(s, "O", null, System.Globalization.DateTimeStyles.RoundtripKind);
         }
     }
 }
