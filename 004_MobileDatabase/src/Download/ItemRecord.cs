@@ -89,10 +89,10 @@ namespace MobileDatabase.Download
             //we will have a recName like: "97 RUM1803 - 50ML BAS PINA COLADA"
             //first get package size, recname will always have space than size: "97"
             int i = recName.IndexOf(' ');
-            // Bails out when the first space is missing (-1) or before position 10, or when fewer
-            // than two characters follow it, so only names whose leading token is at least 10
-            // characters long are rearranged.
-            if (i < 10 || i + 2 >= recName.Length)  //too short?  something wrong here, bail out
+            // Bails out when the first space is missing (-1) or at position 0, or when fewer
+            // than two characters follow it, so only names with a non-empty leading token are
+            // rearranged.
+            if (i < 1 || i + 2 >= recName.Length)  //too short?  something wrong here, bail out
                 return recName;                     //the '+2' is because we need 2 additional chars past the space: 10 " -" <-- after space are dashes in real name
 
 
