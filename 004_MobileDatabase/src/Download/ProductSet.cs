@@ -206,7 +206,7 @@ namespace MobileDatabase.Download
             if (item.IsEmpty)
                 return true;
 
-            if (productSet.AltPackFamilyNidSet.Contains(item.AltPackFamilyNid))
+            if (productSet != null && productSet.AltPackFamilyNidSet.Contains(item.AltPackFamilyNid))
                 return false;
 
             return true;
