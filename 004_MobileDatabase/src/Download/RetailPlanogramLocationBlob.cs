@@ -99,9 +99,9 @@ namespace MobileDatabase.Download
                         {
                             DisplaySequence = displaySequence++
                         };
-                        // Item sequence restarts per location, but the pending item already took
-                        // the old counter, so it keeps its earlier number.
+                        // Item sequence restarts per location, including for the pending item.
                         displaySequenceItem = 0;
+                        retailPlanItem.DisplaySequence = displaySequenceItem++;
                         break;
                     case eTokens.ItemNid:
                         retailPlanItem.ItemNid = token.IntValue;
