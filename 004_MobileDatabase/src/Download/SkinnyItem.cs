@@ -76,12 +76,11 @@ namespace MobileDatabase.Download
 			{
 				if (oneIsSecondaryPack)
 				{
-					// Here the divisions are integer divisions with no X4Scale, unlike the other
-					// branches, so CaseEquiv and Gallons keep the scaled units and lose the
-					// remainder.
+					// Here the divisions remove the X4Scale as in the other branches, and keep
+					// the remainder.
 					QtyOfPrimaryPacks = 1.0 / primaryPackMultipler;
-					CaseEquiv = cases36 / primaryPackMultipler;
-					Gallons = size128oz / primaryPackMultipler;
+					CaseEquiv = cases36 / (primaryPackMultipler * X4Scale);
+					Gallons = size128oz / (primaryPackMultipler * X4Scale);
 				}
 				else
 				{
