@@ -27,8 +27,8 @@ namespace MobileDatabase.Download
 		{
 			var Result = new XElement(Name,
 				new XAttribute("PickEquipmentNid", PickEquipmentNid),
-				new XAttribute("RecKey", RecKey),
-				new XAttribute("RecName", RecName));
+				RecKey == null ? null : new XAttribute("RecKey", RecKey),
+				RecName == null ? null : new XAttribute("RecName", RecName));
 
 			if (VocollectEquipmentDescription != null)
 				Result.Add(new XAttribute("VocollectEquipmentDescription", VocollectEquipmentDescription));

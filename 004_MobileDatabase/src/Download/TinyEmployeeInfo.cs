@@ -27,8 +27,8 @@ namespace MobileDatabase.Download
 		{
 			var Result = new XElement(Name,
 				new XAttribute("ZoneNid", ZoneNid),
-				new XAttribute("RecKey", RecKey),
-				new XAttribute("RecName", RecName),
+				RecKey == null ? null : new XAttribute("RecKey", RecKey),
+				RecName == null ? null : new XAttribute("RecName", RecName),
 				new XAttribute("WhseNid", WhseNid));
 
 			return Result;
@@ -77,8 +77,8 @@ namespace MobileDatabase.Download
 		{
 			var Result = new XElement(Name,
 				new XAttribute("EmpNid", EmpNid),
-				new XAttribute("RecKey", RecKey),
-				new XAttribute("RecName", RecName),
+				RecKey == null ? null : new XAttribute("RecKey", RecKey),
+				RecName == null ? null : new XAttribute("RecName", RecName),
 				new XAttribute("VoicePickNumberOfPalletsForEmployee", VoicePickNumberOfPalletsForEmployee),
 				new XAttribute("IsLayerPicker", IsLayerPicker),
 				new XAttribute("CanChangeEquipment", CanChangeEquipment),
