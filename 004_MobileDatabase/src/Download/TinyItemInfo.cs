@@ -60,6 +60,7 @@ namespace MobileDatabase.Download
 				new XAttribute("AisleID", AisleID),
 				new XAttribute("AisleSequence", AisleSequence),
 				new XAttribute("PickSequence", PickSequence),
+				new XAttribute("LayerPickSequence", LayerPickSequence),
 				new XAttribute("CasesPerLayer", CasesPerLayer));
 
 			if (PackName != null)
