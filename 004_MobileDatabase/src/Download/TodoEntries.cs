@@ -148,7 +148,11 @@ namespace MobileDatabase.Download
 
             // Co-op customers get no deliveries, events or surveys here.
             if (customer.IsCoop)
+            {
+                if (_doesFullServiceVending)
+                    td.AllStopEquipNids.AddRange(mobileCache.UpdatableCustomerRecord.GetStopEquipNids(customer.RecNid));
                 return td;
+            }
 
             foreach (OrderBlob ob in _downloadedDeliveriesByCusNid[customer.RecNid])
             {
