@@ -71,15 +71,15 @@ namespace MobileDatabase
             list.Add(string.Format("DraftProductName={0}", GetCleanedUpProductName(this.DraftProductName)));
             list.Add(string.Format("DraftServingSize1={0}", this.DraftServingSize1));
             list.Add(string.Format("DraftHeadSize1={0}", this.DraftHeadSize1));
-            list.Add(string.Format("DraftServingPrice1={0}", this.DraftServingPrice1));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftServingPrice1={0}", this.DraftServingPrice1));
             list.Add(string.Format("DraftServingSize2={0}", this.DraftServingSize2));
             list.Add(string.Format("DraftHeadSize2={0}", this.DraftHeadSize2));
-            list.Add(string.Format("DraftServingPrice2={0}", this.DraftServingPrice2));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftServingPrice2={0}", this.DraftServingPrice2));
             list.Add(string.Format("DraftItemNid={0}", this.DraftItemNid));
-            list.Add(string.Format("DraftOuncesPerKeg1={0}", this.DraftOuncesPerKeg1));
-            list.Add(string.Format("DraftOuncesPerKeg2={0}", this.DraftOuncesPerKeg2));
-            list.Add(string.Format("DraftCostPerKeg1={0}", this.DraftCostPerKeg1));
-            list.Add(string.Format("DraftCostPerKeg2={0}", this.DraftCostPerKeg2));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftOuncesPerKeg1={0}", this.DraftOuncesPerKeg1));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftOuncesPerKeg2={0}", this.DraftOuncesPerKeg2));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftCostPerKeg1={0}", this.DraftCostPerKeg1));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "DraftCostPerKeg2={0}", this.DraftCostPerKeg2));
             return string.Join(",", list.ToArray());
         }
 
