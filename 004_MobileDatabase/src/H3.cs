@@ -139,7 +139,7 @@ namespace MobileDatabase
                     if (String.IsNullOrEmpty(fileName) || fileName == "." || fileName == "..")
                         throw new Exception("Invalid file name in Content-Disposition header: " + fileheader);
                     var path = Path.Combine(tempFolder, fileName);
-                    using (Stream output = new FileStream(path, FileMode.OpenOrCreate))
+                    using (Stream output = new FileStream(path, FileMode.Create))
                     {
                         const int bufferSize = 4096;
                         var buffer = new byte[bufferSize];
