@@ -258,9 +258,9 @@ namespace MobileDatabase
 			var first = order.OrderLines.FirstOrDefault();
 			if (first == null)
 			{
-				// On an empty order only a pickup or credit skips enforcement.
+				// An empty order never needs enforcement, whichever direction is being entered.
 				if (isEnteringPickupOrCredit) return false;
-				return true;
+				return false;
 			}
 			// Enforcement is needed only when the first line's direction is the opposite of what
 			// is being entered.
