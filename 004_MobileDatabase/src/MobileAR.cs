@@ -284,8 +284,15 @@ namespace MobileDatabase
             var record = new MobileDatabase.Download.ArInfoRecord(Payment);
             var arinfo = new MobileARInfo(record, false, false);
 
+            MobileARInfo oldInfo;
+            if (this.ArInfoMap.TryGetValue(new MobileARKey(record), out oldInfo))
+            {
+                arinfo.AppliesFrom = oldInfo.AppliesFrom;
+                arinfo.AppliesTo = oldInfo.AppliesTo;
+            }
+
             // Replaces the map entry for this payment number, so a modified amount takes effect;
-            // the apply lists held by the old entry are dropped along with it.
+            // the apply lists held by the old entry are carried over to the new one.
             this.ArInfoMap[new MobileARKey(record)] = arinfo;
 
             // Only the first covering payment is remembered; a later payment flagged as covering
