@@ -378,13 +378,12 @@ namespace MobileDatabase
 		public int GetNextTemporaryCustomerNoteNid()
 		{
 			// Temporary notes count down from -1 below the lowest recorded id; for example with
-			// ids -1 and -3 the next is -4. If a positive id is the minimum, the result is one
-			// below it.
+			// ids -1 and -3 the next is -4. If no recorded id is negative, the result is -1.
 			var usedNids = AllMobileUploads.SelectMany(upload =>
 				upload.RecordedCustomerNotes,
 				(upload, note) => note.RecNid).ToArray();
 			if (!usedNids.Any()) return -1;
-			var foundNegative = usedNids.Min();
+			var foundNegative = Math.Min(0, usedNids.Min());
 			return foundNegative - 1;
 		}
 
