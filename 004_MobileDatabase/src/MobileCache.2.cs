@@ -78,7 +78,8 @@ namespace MobileDatabase
             if (_uploadAfterDelivery == null)
             {
                 _uploadAfterDelivery = mobileDownload.HandheldRecord.UploadAfterDelivery;
-                _uploadPresellAfterSave = mobileDownload.HandheldRecord.UploadPresellAfterSave;
+                if (_uploadPresellAfterSave == null)
+                    _uploadPresellAfterSave = mobileDownload.HandheldRecord.UploadPresellAfterSave;
             }
         }
 
