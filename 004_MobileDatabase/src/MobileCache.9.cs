@@ -476,7 +476,7 @@ namespace MobileDatabase
                                 // a limit of 5 and lines of 3 and 4 (7 in total), the first line
                                 // keeps 3 and the limit drops to 2. The second line is then cut to
                                 // 2 and marked as a mis-pick.
-                                if (line.QtyShipped < shortage && itemOrderLines.Length > 1)
+                                if (line.QtyShipped <= shortage && itemOrderLines.Length > 1)
                                 {
                                     shortage -= line.QtyShipped;
                                 }
