@@ -274,7 +274,7 @@ namespace MobileDatabase
         /// <returns>The first barcode.</returns>
         internal string GetBarcode(int ItemNid, string StringIfMissing)
         {
-            if (HasBarcode(ItemNid) == false)
+            if (HasBarcode(ItemNid) == false || GetBarcodes(ItemNid) == null)
                 return StringIfMissing;
             else
                 return GetBarcodes(ItemNid)[0];
