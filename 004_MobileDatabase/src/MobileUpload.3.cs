@@ -115,7 +115,8 @@ namespace MobileDatabase
                         NbrReplenishmentOrdersToUpload +
                         NbrRecordedRetailDatecodes +
                         NbrDisplayLocations +
-                        NbrDisplayLocationSurveys;
+                        NbrDisplayLocationSurveys +
+                        NbrCustomerRetailPlanograms;
 
         return totalCount;
       }
