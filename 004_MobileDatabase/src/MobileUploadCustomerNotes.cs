@@ -16,7 +16,7 @@ namespace MobileDatabase
     }
 
     /// <summary>
-    /// A note with no server id can get a temporary id of the lowest stored id minus 1. For
+    /// A note with no server id can get a temporary id of the lowest stored non-positive id (or zero) minus 1. For
     /// example, stored ids 0 and -2 give -3, and an empty list gives -1.
     /// </summary>
     public void AddOrReplaceCustomerNote(Download.CustomerNote customerNote, bool noteNeedsTempRecNid)
@@ -26,7 +26,7 @@ namespace MobileDatabase
       {
         if (noteNeedsTempRecNid)
         {
-          var minRecnid = _recordedCustomerNotes.Any() ? _recordedCustomerNotes.Min(x => x.RecNid) : 0;
+          var minRecnid = _recordedCustomerNotes.Select(x => x.RecNid).Where(id => id < 1).DefaultIfEmpty(0).Min();
           customerNote.SetTempRecNid(minRecnid - 1); // note temp of zero is also possible, don't test for _recordedCustomerNotes.Length!
         }
       }
