@@ -277,17 +277,17 @@ namespace MobileDatabase {
 
         /// <summary>
         /// Prior uploads are scanned in order and then the open upload, so the last learned
-        /// location found wins, with the open upload taking priority. SingleOrDefault throws if one
-        /// upload holds two locations for the item. With none learned, the downloaded item record's
-        /// location is used.
+        /// location found wins, with the open upload taking priority; within one upload, which may hold
+        /// a location for the item per warehouse, the last one wins. With none learned, the downloaded
+        /// item record's location is used.
         /// </summary>
         public string GetItemStockLocation(int itemNid) {
             LearnedLocation mostRecentLocation = null;
             foreach (var mobileUpload in PriorMobileUploads) {
-                var found = mobileUpload.NewLocations.SingleOrDefault(x => x.ItemNid == itemNid);
+                var found = mobileUpload.NewLocations.LastOrDefault(x => x.ItemNid == itemNid);
                 if (found != null) mostRecentLocation = found;
             }
-            var foundLocation = MobileUpload.NewLocations.SingleOrDefault(x => x.ItemNid == itemNid);
+            var foundLocation = MobileUpload.NewLocations.LastOrDefault(x => x.ItemNid == itemNid);
             if (foundLocation != null) mostRecentLocation = foundLocation;
             return mostRecentLocation != null ? mostRecentLocation.Location : MobileDownload.ItemRecord(itemNid).StockLocation;
         }
@@ -295,10 +295,10 @@ namespace MobileDatabase {
         public string GetItemBackStockLocation(int itemNid) {
             LearnedLocation mostRecentLocation = null;
             foreach (var mobileUpload in PriorMobileUploads) {
-                var found = mobileUpload.NewLocations.SingleOrDefault(x => x.ItemNid == itemNid);
+                var found = mobileUpload.NewLocations.LastOrDefault(x => x.ItemNid == itemNid);
                 if (found != null) mostRecentLocation = found;
             }
-            var foundLocation = MobileUpload.NewLocations.SingleOrDefault(x => x.ItemNid == itemNid);
+            var foundLocation = MobileUpload.NewLocations.LastOrDefault(x => x.ItemNid == itemNid);
             if (foundLocation != null) mostRecentLocation = foundLocation;
             return mostRecentLocation != null ? mostRecentLocation.Backstock : MobileDownload.ItemRecord(itemNid).BackStockLocation;
         }

@@ -24,14 +24,14 @@ namespace MobileDatabase
     }
     /// <summary>
     /// An existing entry for the item is changed in place and then journaled. A match is by ItemNid
-    /// only, whereas the loader matches ItemNid and WhseNid.
+    /// and WhseNid, as in the loader.
     /// </summary>
     public void AddNewLearnedLocation(int itemNid, string oldLocation, string location, string oldBackstock, string backstock, int empNid, int whseNid)
     {
       LearnedLocation newLearnedLocation;
-      if (NewLocations.Any(x => x != null && x.ItemNid == itemNid))
+      if (NewLocations.Any(x => x != null && x.ItemNid == itemNid && x.WhseNid == whseNid))
       {
-        newLearnedLocation = NewLocations.First(x => x != null && x.ItemNid == itemNid);
+        newLearnedLocation = NewLocations.First(x => x != null && x.ItemNid == itemNid && x.WhseNid == whseNid);
         newLearnedLocation.Location = location;
         newLearnedLocation.Backstock = backstock;
         newLearnedLocation.EnteredTime = DateTime.Now;
