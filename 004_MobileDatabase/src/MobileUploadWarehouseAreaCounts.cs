@@ -35,11 +35,11 @@ namespace MobileDatabase
       RemoveWarehouseAreaCountCore(TicketNumber);
     }
     /// <summary>
-    /// Capacity Count - 1 throws when the list is empty.
+    /// Capacity is the current Count, which is never negative.
     /// </summary>
     private void RemoveWarehouseAreaCountCore(int TicketNumber)
     {
-      var newWarehouseAreaCounts = new System.Collections.Generic.List<WarehouseAreaCount>(_WarehouseAreaCounts.Count - 1);
+      var newWarehouseAreaCounts = new System.Collections.Generic.List<WarehouseAreaCount>(_WarehouseAreaCounts.Count);
       foreach (var WarehouseAreaCount in _WarehouseAreaCounts)
       {
         if (WarehouseAreaCount.TicketNumber != TicketNumber)
