@@ -585,15 +585,15 @@ namespace MobileDatabase
                             {
                                 int _orderNumber = orderGroup.Key;
                                 int _orderQty = orderGroup.Sum(y => y.QtyExpected);
-                                // Every cut line for an item carries the item's full original and
-                                // new totals, not per-order quantities. QtyToCut is therefore the
-                                // item-level shortfall on each line.
-                                int _newQty = item.QtyAvailable ?? item.QtyExpected;
                                 int _qtyCutFromThisOrder = Math.Min(_qtyLeftToCut, _orderQty);
+                                // Every cut line carries this order's own original and new
+                                // quantities. QtyToCut is therefore this order's share of the
+                                // shortfall.
+                                int _newQty = _orderQty - _qtyCutFromThisOrder;
 
                                 if (_qtyCutFromThisOrder > 0)
                                 {
-                                    yield return new OrderCut(pallet.PalletID, _orderNumber, item.ItemNid, item.QtyExpected, _newQty);
+                                    yield return new OrderCut(pallet.PalletID, _orderNumber, item.ItemNid, _orderQty, _newQty);
                                 }
 
                                 _qtyLeftToCut -= _qtyCutFromThisOrder;
