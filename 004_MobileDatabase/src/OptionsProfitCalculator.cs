@@ -74,10 +74,10 @@ namespace MobileDatabase
             List<string> list = new List<string>();
             list.Add(string.Format("HighMarginItemNid={0}", this.HighMarginItemNid));
             list.Add(string.Format("LowMarginItemNid={0}", this.LowMarginItemNid));
-            list.Add(string.Format("PriceBias={0}", this.PriceBias));
-            list.Add(string.Format("CostBias={0}", this.CostBias));
-            list.Add(string.Format("CaseBias={0}", this.CaseBias));
-            list.Add(string.Format("SpaceBias={0}", this.SpaceBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "PriceBias={0}", this.PriceBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "CostBias={0}", this.CostBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "CaseBias={0}", this.CaseBias));
+            list.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SpaceBias={0}", this.SpaceBias));
             return string.Join(",", list.ToArray());
         }
 
