@@ -506,6 +506,8 @@ namespace MobileDatabase
 
 			SalesBalancingRuleInfo info = GetSalesBalancingRuleInfo( cache, order, itemNids );
 
+			if ( info != null && !info.IsCustomerLimitExceeded && !info.IsEmployeeLimitExceeded )
+				return null;
 			return info;
 		}
 
@@ -516,6 +518,8 @@ namespace MobileDatabase
 
 			SalesBalancingRuleInfo info = GetSalesBalancingRuleInfo( cache, orderBlob, itemNids );
 
+			if ( info != null && !info.IsCustomerLimitExceeded && !info.IsEmployeeLimitExceeded )
+				return null;
 			return info;
 		}
 	}
