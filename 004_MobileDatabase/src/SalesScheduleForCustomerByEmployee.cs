@@ -100,7 +100,7 @@ namespace MobileDatabase
         /// <summary>
         /// This is false before the window opens, and false if the alert sets none of the three
         /// compliance modes. First-visit alerts require recording from fromDate onward. The other
-        /// two modes require it once today reaches the last stored visit, or at once if there are
+        /// two modes require it once today reaches the latest stored visit, or at once if there are
         /// no visits.
         /// </summary>
         public bool MustRecordCompliancesOnOrBeforeThisVisit(AdAlert adAlert)
@@ -129,7 +129,7 @@ namespace MobileDatabase
                 }
                 else
                 {
-                    return DateTime.Today >= scheduledSalesDatesForCustomerByEmployee[scheduledSalesDatesForCustomerByEmployee.Length - 1]; // has passed the last scheduled visit
+                    return DateTime.Today >= scheduledSalesDatesForCustomerByEmployee.Max(); // has passed the last scheduled visit
                 }
             }
             else if (adAlert.AdAlertOnOrBeforeLastVisitCompliance)
@@ -143,7 +143,7 @@ namespace MobileDatabase
                 }
                 else
                 {
-                    return DateTime.Today >= scheduledSalesDatesForCustomerByEmployee[scheduledSalesDatesForCustomerByEmployee.Length - 1]; // has passed the last scheduled visit
+                    return DateTime.Today >= scheduledSalesDatesForCustomerByEmployee.Max(); // has passed the last scheduled visit
                 }
             }
             return false;
