@@ -133,7 +133,7 @@ namespace MobileDatabase
             {
                 if (Question.SurveyQuestionType == QuestionType.MultiPartQuestion) return null;
                 else if (NonRepeaterIndex != null) return MultiPartInstance.GetNonRepeaterAnswer(NonRepeaterIndex.Value);
-                else if (RepeaterInstanceIndex != null) return MultiPartInstance.RepeaterInstances[RepeaterInstanceIndex.Value].GetRepeaterAnswer(RepeaterQuestionIndex.Value);
+                else if (RepeaterInstanceIndex != null && RepeaterQuestionIndex != null) return MultiPartInstance.RepeaterInstances[RepeaterInstanceIndex.Value].GetRepeaterAnswer(RepeaterQuestionIndex.Value);
                 else return Question.Answer;
             }
         }
