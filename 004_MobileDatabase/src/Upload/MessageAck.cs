@@ -20,6 +20,7 @@ namespace MobileDatabase.Upload
         {
             //SEE COMMANDACKSTORE::LoadFromBlob
             return String.Format(
+                CultureInfo.InvariantCulture,
                 "{0},{1},{2},{3}", 
                 MessageNid, 
                 EmpNid, 
