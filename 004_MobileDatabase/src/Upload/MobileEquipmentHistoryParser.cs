@@ -27,9 +27,13 @@ namespace MobileDatabase.Upload
             int toCusNid = 0;
             int toWhseNid = 0;
             string placement = null;
+            bool equipJustYielded = false;
             foreach (var field in TokenBlob.Tokens(decode))
             {
                 eToken eToken = (eToken)field.Token;
+                // A date right after an equipment change is that equipment's own date.
+                bool dateFollowsEquipChange = equipJustYielded;
+                equipJustYielded = false;
                 switch (eToken)
                 {
                     case eToken.EquipNid:
@@ -48,11 +52,12 @@ namespace MobileDatabase.Upload
                                 FromCusNid = fromCusNid == 0 ? default(int?) : fromCusNid,
                                 FromWhseNid = fromWhseNid == 0 ? default(int?) : fromWhseNid,
                             };
+                            equipJustYielded = true;
                         }
                         equipNid = field.IntValue;
                         break;
                     case eToken.TransferDate:
-                        if (currentDate != DateTime.MinValue) // in case MobileFromDate or MobileToDate is placed ahead of EquipmentNid
+                        if (currentDate != DateTime.MinValue && !dateFollowsEquipChange) // in case MobileFromDate or MobileToDate is placed ahead of EquipmentNid
                         {
                             yield return new EquipmentTransferEntry()
                             {
