@@ -399,7 +399,7 @@ namespace MobileDatabase.Upload
 				{
 					// Fields are order number, apply amount and amount due. On read, a three-field
 					// entry (no fourth value) gets 0 for the missing amount.
-					t.AddString((char)eToken.CommaCommand, string.Format("OrdersCreditInvoiceAppliedTo,{0},{1},{2}", inv.OrderNumber, inv.ApplyAmount, inv.OrderAmountDue));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "OrdersCreditInvoiceAppliedTo,{0},{1},{2}", inv.OrderNumber, inv.ApplyAmount, inv.OrderAmountDue));
 				}
 			}
 			// Always written, so the parser always sets IsCoopDeliveryPoint explicitly, even when
@@ -411,11 +411,11 @@ namespace MobileDatabase.Upload
 			}
 			if(order.POAAmount != 0)
 			{
-				t.AddString((char)eToken.CommaCommand, string.Format("POAAmount,{0}", order.POAAmount));
+				t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "POAAmount,{0}", order.POAAmount));
 			}
 			if(order.POAExpected != null)
 			{
-				t.AddString((char)eToken.CommaCommand, string.Format("POAExpected,{0}", order.POAExpected));
+				t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "POAExpected,{0}", order.POAExpected));
 			}
 			if(order.IncludeChargeOrderInTotalDue)
 			{
@@ -432,8 +432,8 @@ namespace MobileDatabase.Upload
 			// SalesTaxStateB and SalesTaxStateC are always written. The parser holds them in
 			// locals and passes them to SetSalesTax once all tokens are read.
 			t.AddString((char)eToken.CommaCommand, string.Format("DeliverySequence,{0}", order.DeliverySequence));
-			t.AddString((char)eToken.CommaCommand, string.Format("SalesTaxStateB,{0}", order.SalesTaxStateB));
-			t.AddString((char)eToken.CommaCommand, string.Format("SalesTaxStateC,{0}", order.SalesTaxStateC));
+			t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "SalesTaxStateB,{0}", order.SalesTaxStateB));
+			t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "SalesTaxStateC,{0}", order.SalesTaxStateC));
 			// The DEX status is written as its byte value. The parser reads it back with
 			// byte.Parse.
 			t.AddString((char)eToken.CommaCommand, "OrderDEXStatus," + (byte)order.OrderDEXStatus);
@@ -539,12 +539,12 @@ namespace MobileDatabase.Upload
 				if(ol.BagCredit != bagCredit)
 				{
 					bagCredit = ol.BagCredit;
-					t.AddString((char)eToken.CommaCommand, string.Format("BagCredit,{0}", ol.BagCredit));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "BagCredit,{0}", ol.BagCredit));
 				}
 				if(ol.StatePickupCredit != statePickupCredit)
 				{
 					statePickupCredit = ol.StatePickupCredit;
-					t.AddString((char)eToken.CommaCommand, string.Format("StatePickupCredit,{0}", ol.StatePickupCredit));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "StatePickupCredit,{0}", ol.StatePickupCredit));
 				}
 				if(ol.UnitFreight != unitFreight)
 				{
@@ -663,7 +663,7 @@ namespace MobileDatabase.Upload
 				t.AddBool((char)eToken.AutoFreeGoodsLine, ol.AutoFreeGoodsLine);
 				t.AddBool((char)eToken.IsPreferredFreeGoodLine, ol.IsPreferredFreeGoodLine);
 				// The parent and opened fields are written only when present. The parser resets
-				// qtyShippedWhenOpened per line but carries the parent values over.
+				// qtyShippedWhenOpened and the parent values per line.
 				if(ol.ParentOrderedDate != null)
 					t.AddDateTime((char)eToken.ParentOrderedDate, ol.ParentOrderedDate.Value);
 				if(ol.ParentSlsEmpNid != null)
@@ -699,27 +699,27 @@ namespace MobileDatabase.Upload
 				}
 				if(ol.CMAOnAmt != null && (ol.CMAOnAmt != 0 || ol.CMAOnAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CMAOnAmt,{0}", ol.CMAOnAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CMAOnAmt,{0}", ol.CMAOnAmt));
 				}
 				if(ol.CTMOnAmt != null && (ol.CTMOnAmt != 0 || ol.CTMOnAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CTMOnAmt,{0}", ol.CTMOnAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CTMOnAmt,{0}", ol.CTMOnAmt));
 				}
 				if(ol.CCFOnAmt != null && (ol.CCFOnAmt != 0 || ol.CCFOnAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CCFOnAmt,{0}", ol.CCFOnAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CCFOnAmt,{0}", ol.CCFOnAmt));
 				}
 				if(ol.CMAOffAmt != null && (ol.CMAOffAmt != 0 || ol.CMAOffAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CMAOffAmt,{0}", ol.CMAOffAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CMAOffAmt,{0}", ol.CMAOffAmt));
 				}
 				if(ol.CTMOffAmt != null && (ol.CTMOffAmt != 0 || ol.CTMOffAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CTMOffAmt,{0}", ol.CTMOffAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CTMOffAmt,{0}", ol.CTMOffAmt));
 				}
 				if(ol.CCFOffAmt != null && (ol.CCFOffAmt != 0 || ol.CCFOffAmt == null))
 				{
-					t.AddString((char)eToken.CommaCommand, string.Format("CCFOffAmt,{0}", ol.CCFOffAmt.ToString()));
+					t.AddString((char)eToken.CommaCommand, string.Format(CultureInfo.InvariantCulture, "CCFOffAmt,{0}", ol.CCFOffAmt));
 				}
 				if(ol.CommOverrideSlsEmpNid != null)
 				{
@@ -1865,14 +1865,15 @@ namespace MobileDatabase.Upload
 
 						// If we didn't have QtyDiscounted, and this is not a DiscountOnlyLine, and the price is less than the discount, fix the discount value
 						// (There is no UnitDisc for DiscountOnlyLines)
+						decimal lineUnitDisc = unitDisc;
 						if(qtyDiscounted == null && unitDisc > unitPrice && !OrderLine.IsDiscountOnly(unitPrice,unitDisc))
 						{
-							unitDisc = unitPrice;
+							lineUnitDisc = unitPrice;
 						}
 						decimal driverPromoAdjust = 0;
 						// The discount quantity, promo and manual flag must be known before this
 						// call. That is why it waits for the ItemNid token.
-						line.SetPromoData(promo1Nid, qtyDiscountedTmp, unitDisc, driverPromoAdjust, isManualDiscount, true);
+						line.SetPromoData(promo1Nid, qtyDiscountedTmp, lineUnitDisc, driverPromoAdjust, isManualDiscount, true);
 						line.ForceManualRebate(isManualRebate);
 						line.IsManualDeposit = isManualDeposit;
 						line.BasePricesAndPromosOnQtyOrdered = basePricesAndPromosOnQtyOrdered;
@@ -1985,6 +1986,9 @@ namespace MobileDatabase.Upload
 						qtyCloseDateShipped = null;
 						qtyShippedWhenVoidedOnlyForEarlyWarning = null;
 						originalQtyShipped = null;
+						originalItemWriteoffNid = null;
+						parentSlsEmpNid = null;
+						parentOrderedDate = null;
 
 						preservePricing = false;
 						noteLink = 0;
