@@ -36,8 +36,8 @@ namespace MobileDatabase.Upload
             string recordName = "";
             int UxFieldNid = 0;
             int UxSubFieldNid = 0;
-            // Answer-level locals other than the three flags are never reset between answers. An
-            // answer that omits a token inherits the previous answer's value for it.
+            // Answer-level locals other than the three flags and the image are never reset between
+            // answers. An answer that omits a token inherits the previous answer's value for it.
             int MultiPart_index = -1;
             int Repeater_index = -1;
             eUxFieldType UxFieldType = eUxFieldType.IsInteger;
@@ -206,6 +206,7 @@ namespace MobileDatabase.Upload
                             case eUxFieldType.IsSignature: uxSurveyAnswer.SignatureValue = signatureValue; break;
                         }
                         list.Add(uxSurveyAnswer);
+                        imageValue = null;
                         break;
                     default:
                         break;
@@ -284,8 +285,8 @@ namespace MobileDatabase.Upload
                     case eUxFieldType.IsDecimal: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
                     case eUxFieldType.IsPercent: tb.AddDecimal4((char)eToken.DecimalValue, answer.DecimalValue); break;
                     case eUxFieldType.IsRecord: tb.AddInt((char)eToken.RecNidValue, answer.RecNidValue); tb.AddString((char)eToken.RecordName, answer.RecordName); break;
-                    // A null image writes no token, so on read the answer gets whatever image the
-                    // previous answer carried, or null if there was none.
+                    // A null image writes no token. FromBlob clears the image after each answer, so
+                    // it reads back as null.
                     case eUxFieldType.IsImage: if (answer.ImageValue != null) tb.AddString((char)eToken.ImageValue, GetImageBytesAsString(answer.ImageValue)); break;
                     case eUxFieldType.IsMoney: tb.AddDecimal2((char)eToken.DecimalValue, answer.DecimalValue); break;
                     case eUxFieldType.IsChoice: tb.AddString((char)eToken.TextValue, answer.TextValue); break;
