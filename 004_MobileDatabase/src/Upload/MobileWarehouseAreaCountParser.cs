@@ -138,15 +138,15 @@ namespace MobileDatabase.Upload
 						break;
 
 					case eToken.AltPackItemNid:
-						altPackItemNid = field.IntValue;
+						altPackItemNid = field.GetRecNid();
 						break;
 
 					case eToken.LargeItemNid:
-						largeItemNid = field.IntValue;
+						largeItemNid = field.GetRecNid();
 						break;
 
 					case eToken.SmallItemNid:
-						smallItemNid = field.IntValue;
+						smallItemNid = field.GetRecNid();
 						break;
 
 					case eToken.CountedByEmpNid:
