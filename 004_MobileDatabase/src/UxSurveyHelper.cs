@@ -365,8 +365,8 @@ namespace MobileDatabase
 
             foreach (SurveyInfo surveyInfo in SurveyInfo.GetSurveyInfos(_cache, customer)) {
                 UxSurvey uxSurvey = surveyInfo.UxSurveyRecordInMobileDownload;
-                // This returns on the first mandatory survey that reaches a decision, so later
-                // surveys are not checked. A one-time survey with visits still scheduled before
+                // This returns true on the first mandatory survey that is still incomplete, and
+                // moves on past completed ones. A one-time survey with visits still scheduled before
                 // ThruDate is skipped, because it is not yet blocking.
                 if (!customer.UxSurveyPerformedDuringActivePeriod(uxSurvey.UxSurveyNid) || uxSurvey.MandatoryAlways) {
                     if (uxSurvey.IsMandatory) {
@@ -376,9 +376,14 @@ namespace MobileDatabase
                                 continue;
                             }
 
-                            return !SurveyWasCompleted(uxSurvey, customer);
+                            if (!SurveyWasCompleted(uxSurvey, customer)) {
+                                return true;
+                            }
+                            continue;
                         }
-                        return !SurveyWasCompleted(uxSurvey, customer);
+                        if (!SurveyWasCompleted(uxSurvey, customer)) {
+                            return true;
+                        }
                     }
                 }
             }
