@@ -202,9 +202,8 @@ namespace MobileDatabase
 		public TradeReturnLines(string blob)
 		: this()
 		{
-			// Splitting an empty blob gives one empty piece, so an empty string decodes to one
-			// line with default values, not to an empty list.
-			foreach (var i in blob.Split(';'))
+			// Empty pieces are skipped, so an empty string decodes to an empty list.
+			foreach (var i in blob.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 				this.Add(new TradeReturnLine(i));
 		}
 
@@ -217,7 +216,7 @@ namespace MobileDatabase
 				blob.Append(this[k].ToBlob());
 
 				// The separator goes only between lines, so a ToBlob of no lines gives "", and
-				// that decodes back to one default line.
+				// that decodes back to an empty list.
 				if (k + 1 != this.Count)
 					blob.Append(";");
 			}
