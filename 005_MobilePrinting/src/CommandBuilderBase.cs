@@ -245,10 +245,10 @@ namespace MobilePrinting
         private int GetColEndingX(string text, int size, int col, ColumnDefinition.Justification alignment)
         {
             var begin = GetColStartingX(text, size, col, alignment);
-            // The end uses width plus spacing per character at scale 1 and ignores the font size,
-            // so for large text the end falls short of the drawn width; a 5-character string ends
-            // 60 dots after its start.
-            var len = (_characterWidth + _characterSpacing) * text.Length;
+            // The end uses width plus spacing per character at the text's font scale, so large
+            // text ends where it is drawn; a 5-character string at scale 1 ends 60 dots after
+            // its start.
+            var len = (_characterWidth * (size <= 0 ? SmallFont : _largeFont) + _characterSpacing) * text.Length;
             var end = begin + len;
             return end;
         }
