@@ -272,6 +272,7 @@ namespace MobilePrinting
                         lastY += (lineHeight + defaultLineHeight) * (curLine.Row - currentRow);
                         currentRow = curLine.Row;
                         lastX = 0;
+                        charWidth = 0;
                     }
                     double startX = CalculateStartOfX(widthPerLogicalColumn, lastX, colInfo, thisStrWidth);
                     
@@ -341,9 +342,9 @@ namespace MobilePrinting
                         double adjustXForTxtChunk = halfBoxWidth - (adjustX / 2);
 
                         
-                        // Only Y is moved into the box. adjustXForTxtChunk is measured from the
-                        // left of the box's width, not from startX.
+                        // Both X and Y are moved into the box from its start corner.
                         adjustYForTxtChunk += startY;
+                        adjustXForTxtChunk += startX;
                         Prce.DrawText(b.TextFillContent, adjustXForTxtChunk, adjustYForTxtChunk);
                         Prce.FontSize = savedFontSize;
 
@@ -478,8 +479,8 @@ namespace MobilePrinting
         /// </summary>
         static void RenderCollidingColumn(BarcodeCE Prce, PrintReport.Section section, double widthPerLogicalColumn, double defaultLineHeight, ref double x, ref double y, List<PrintReport.PrintLine> pushedToNextLine, ref int currentRow, int curLineIndex, PrintReport.PrintLine v, List<PrintReport.PrintBox> boxesInSameSection)
         {
-            // The row is captured before the shift loop, so currentRow ends up as the row v had
-            // before it moved down by one.
+            // The row is captured before the shift loop; currentRow ends up one row past its
+            // value on entry, the row the deferred lines are printed on.
             int saved = v.Row;
             y += (Prce.GetStringHeight + defaultLineHeight);
             //print the leftover..
@@ -511,7 +512,9 @@ namespace MobilePrinting
                 }
             }
             x = 0;
-            currentRow = saved;
+            // currentRow does not pass v's row before the shift: after a page eject v was
+            // renumbered to the caller's row, and on the last row v is on that row already.
+            currentRow = Math.Min(currentRow + 1, saved);
 
         }
         static void PrintSignature(PrintRequest request, PrintInfo pi, BarcodeCE Prce)
@@ -648,10 +651,10 @@ namespace MobilePrinting
                 && request.TruckInspection.SignatureVectors.Length > 0))
             {
                 sollevik.SignatureVector[] ret;
-                // PrintSignatureOnOrder is checked here without checking the order's vectors
-                // again. When it is true but only the inspection part matched, the order's vectors
-                // are returned.
-                if(request.PrintSignatureOnOrder)
+                // The order's vectors are returned only when the order part matched; otherwise
+                // the inspection's vectors are returned.
+                if(request.Order != null && request.PrintSignatureOnOrder && request.Order.DriverSignatureVectors != null
+                    && request.Order.DriverSignatureVectors.Length > 0)
                     ret = request.Order.DriverSignatureVectors;
                else
                     ret = request.TruckInspection.SignatureVectors;

@@ -210,6 +210,7 @@ namespace MobilePrinting {
 								}
 							}
 							maxRow = line.Row;
+							overlapX = 0;
 						}
 						decimal CurrentYB = line.Row * LINE_SPACING - leftMostRow;
 						double currentXB = CalculateStartOfX(widthOfCourier20, 0, forThisField, widthOfText);
@@ -287,11 +288,11 @@ namespace MobilePrinting {
 						decimal textstartY = boxWidth / 2 - strFontHeight / 2;
 						decimal textwidth = strFontWidth * textToRender.Length;
 						decimal boxheight = endX - startX;
-						// This x is relative to the box, not the page, because startX is never
-						// added.
+						// This x is relative to the box, so startX is added to it like startY.
 						decimal textStartX = boxheight / 2 - textwidth / 2;
 
 						textstartY += startY;
+						textStartX += startX;
 
 						var crb = new CpclTextItem(CpclTextOrientation._0_Degrees, "4", 0, textStartX, textstartY, textToRender);
 						pout.Add(crb);
