@@ -351,13 +351,13 @@ namespace MobilePrinting {
 			int casecount = 1; //Don't ever want a casecount of one returned, so just initialize casecount to something bigger than 1
 
 			foreach (int altItemNid in this.databaseCache.GetAltPackNids(itemNid)) {
-				retItem = this.databaseCache.GetItemInfo(itemNid);
+				retItem = this.databaseCache.GetItemInfo(altItemNid);
 
 				if (retItem.CanSell == true && retItem.AltPackIsFractionOfPrimaryPack == true) { //looking for "InMarket" == true on front-end -okay to use CanSell -nw
 					// A larger case count on a fractional alt pack means a smaller unit, so
 					// keeping the largest count finds the smallest sellable pack.
 					if (retItem.AltPackCasecount > casecount) { //Bigger alt pack than we already had
-						altNid = itemNid;
+						altNid = altItemNid;
 						casecount = retItem.AltPackCasecount;
 					}
 				}
