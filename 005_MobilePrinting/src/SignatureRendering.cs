@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 
@@ -47,21 +48,20 @@ namespace MobilePrinting
 		/// <returns></returns>
 		public Bitmap RenderSignatureToImage(int scalingFactor)
 		{
-			// Bounds are in unscaled stroke units while the strokes below are multiplied by
-			// scalingFactor; for example a factor of 2 makes points up to twice as far out as the
-			// bitmap is wide.
-			var bitmapSize = Rectangle.Round(SignatureBounds).Size; // width and height of the signature
-            var signatureImage = new Bitmap(bitmapSize.Width, bitmapSize.Height, PixelFormat.Format24bppRgb);
+			// Bounds are in unscaled stroke units, so both the bitmap size and the stroke offsets
+			// below are multiplied by scalingFactor.
+			var bitmapSize = Size.Round(new SizeF(SignatureBounds.Width * scalingFactor, SignatureBounds.Height * scalingFactor)); // width and height of the signature
+            var signatureImage = new Bitmap(Math.Max(1, bitmapSize.Width), Math.Max(1, bitmapSize.Height), PixelFormat.Format24bppRgb);
 
             using (var graphics = Graphics.FromImage(signatureImage))
             {
                 var pen = new Pen(Color.Black);
                 foreach (var stroke in Signature)
                 {
-                    var fromX = (int)((stroke.FromX * scalingFactor) - SignatureBounds.Left);
-                    var fromY = (int)((stroke.FromY * scalingFactor) - SignatureBounds.Top);
-                    var toX = (int)((stroke.ToX * scalingFactor) - SignatureBounds.Left);
-                    var toY = (int)((stroke.ToY * scalingFactor) - SignatureBounds.Top);
+                    var fromX = (int)((stroke.FromX - SignatureBounds.Left) * scalingFactor);
+                    var fromY = (int)((stroke.FromY - SignatureBounds.Top) * scalingFactor);
+                    var toX = (int)((stroke.ToX - SignatureBounds.Left) * scalingFactor);
+                    var toY = (int)((stroke.ToY - SignatureBounds.Top) * scalingFactor);
 
                     graphics.DrawLine(pen, fromX, fromY, toX, toY);
                 }
