@@ -271,8 +271,11 @@ namespace MobilePrinting
 
 
 
-						grandTotalNonEFT += total;
-						thisCoGrandTotalNonEFT  += total;
+						if (pmtGrp.Key.ReportSection != PaymentOrDelivery.eReportSection.EFTPayment && pmtGrp.Key.ReportSection != PaymentOrDelivery.eReportSection.CreditCardPayment)
+						{
+							grandTotalNonEFT += total;
+							thisCoGrandTotalNonEFT  += total;
+						}
 					}
 
 
