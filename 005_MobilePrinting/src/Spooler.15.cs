@@ -116,6 +116,9 @@ namespace MobilePrinting
 				}
 				#endregion Free Products
 
+				if (deliveredIndexes.Count > 0 || freeIndexes.Count > 0)
+					CaseSubtotals(pi, o, report, deliveredGallons + freeGallons, SubtotalsType.DeliveredAndFree);
+
 				#region Returned Products
 				if (returnedIndexes.Count > 0)
 				{
@@ -363,6 +366,7 @@ namespace MobilePrinting
 				else
 				{
 					w.Add(o.ToCusRecName, "PO#", po);
+					w.Add(o.ShipAdr1, string.Empty, string.Empty);
 					w.Add(o.ShipAdr2, "Driver", o.DrvEmpRecName);
 					w.Add(csz, "Sold By", o.SlsEmpRecName);
 					if (cityStateZip.Trim() != csz.Trim())
