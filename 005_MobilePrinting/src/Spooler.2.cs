@@ -24,7 +24,7 @@ namespace MobilePrinting
             {
                 // Negative unit discounts on the linked discount-only lines count as per-unit
                 // fees, and they feed the per-unit tax lookup.
-                CalculateFees(o, line, out thisLineFees, out thisUnitFees);
+                CalculateFees(o, line, out thisUnitFees, out thisLineFees);
 
                 var tax = o.OrderCalculatorCache.GetDetailedUnitSalesTaxes(line, thisUnitFees);
 
