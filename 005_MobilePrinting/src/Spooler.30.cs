@@ -283,9 +283,9 @@ namespace MobilePrinting
                         }
                     }
 
-                    // Packs are counted from the delivered indexes only, even though the variable
-                    // name and the subtotal type cover free product too.
-                    int DeliveredAndFreePacks = GetPacks(pi, o, deliveredIndexes);
+                    // Packs are counted from both the delivered and the free indexes, matching the
+                    // variable name and the subtotal type.
+                    int DeliveredAndFreePacks = GetPacks(pi, o, deliveredIndexes.Concat(freeIndexes).ToList());
 
                     CaseSubtotals(pi, o, report, DeliveredQty, CombinedCrvContainerTypeCrvTotals, CombinedcrvContainerTypeQtyTotals, DeliveredAndFreePacks, SubtotalsType.DeliveredAndFree);
                 }
