@@ -251,7 +251,7 @@ namespace MobilePrinting
                 foreach (var line in o.OrderLines)
                 {
                     if (line.ItemNid != 0 && line.QtyShipped != 0 &&
-                        ((subtotalType == SubtotalsType.Delivered) ? line.QtyShipped >= 0 :
+                        ((subtotalType == SubtotalsType.DeliveredAndFree) ? line.QtyShipped >= 0 :
                         (line.HasInventoryImpact && line.QtyShipped <= 0)))
                     {
                         if (pi.IsWineOrLiquorBottle(line.ItemNid))
