@@ -296,16 +296,15 @@ namespace MobilePrinting
 						LineWriter(pi, returnedColoumns, o.OrderLines[orderlineIndex]);
 					}
 
-					// Returned price, discount, deposit and amount are negated here. The CRV sum
-					// arrives already negated, and returnedNetAmount is passed as computed,
-					// without negation.
+					// Returned price, discount, deposit, amount and net amount are negated here.
+					// The CRV sum arrives already negated.
 					Subtotal(pi, o, report,
 							  -returnedKegs,
 					 		  -returnedDiscounts,
 							  -returnedDeposits,
 							  -returnedAmount,
 							  returnedCaseKegCrvTaxAmounts.Sum(x => x.Value),
-							  returnedNetAmount,
+							  -returnedNetAmount,
 							  SubtotalsType.Returned);
 					// Returned cases are negated here. The deposit amounts and quantities were
 					// already negated when built.
