@@ -201,7 +201,8 @@ namespace MobilePrinting
 					OrderLine x,
 					OrderLine y)
 				{
-					return x.Seq.CompareTo(y.Seq);
+					int seqCompare = x.Seq.CompareTo(y.Seq);
+					return seqCompare != 0 ? seqCompare : order.OrderLines.IndexOf(x).CompareTo(order.OrderLines.IndexOf(y));
 				});
 			ResetOrderLines(order, copiedOrderLines);
 		}
@@ -731,7 +732,8 @@ namespace MobilePrinting
 				if (!curTicket.GetVendFills().Any()) continue;
 
 					PrintReport report = new PrintReport(PrintReportType.VendCustomerInvoice);
-					report.LoadXml(pi.VendServiceTransactionLogoDef + ".prn");
+					if (pi.VendServiceTransactionLogoDef != null)
+						report.LoadXml(pi.VendServiceTransactionLogoDef + ".prn");
 					report.SubTitleText = Common.GetFormattedDateTime(curTicket.TimeOfService);
 					report.CurrentAppendingLine(Common.GetFormattedWidthDataWithExtender("CUSTOMER TICKET COPY", 40));
 
@@ -741,9 +743,6 @@ namespace MobilePrinting
 					Common.AppendVendTicketServiceInformation(report, currentMaterials, curTicket);
 					Common.AppendVendTicketSignatureInformation(report, curTicket);
 					Common.AppendVendTicketFooterInformation(report, pi, curTicket);
-
-					if (pi.VendServiceTransactionLogoDef != null)
-						report.LoadXml(pi.VendServiceTransactionLogoDef + ".prn");
 
 					PrintRequest req = new PrintRequest(pi, report, "Customer Vend Invoice") { Rotation = PrintConfigCF.Orientation.OneEighty };
 
