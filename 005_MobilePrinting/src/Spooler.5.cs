@@ -24,11 +24,10 @@ namespace MobilePrinting
                 // labels than the list passed in. An empty list still prints an empty report.
                 if (brandName != null)
                 {
-                    // The brand name gets " with spaghetti" appended, then is split into
-                    // upper-case words with empty entries dropped; the word count picks the layout
-                    // below, so the appended words always add two to it.
+                    // The brand name is split into upper-case words with empty entries dropped;
+                    // the word count picks the layout below.
                     var lines =
-                        (brandName + " with spaghetti")
+                        brandName
                             .ToUpper()
                             .Split(' ')
                             .Select(x => x.Trim())
@@ -38,8 +37,7 @@ namespace MobilePrinting
                     // this label section.
                     var section = report.AddSection("C40", "C20");
                     // One word prints at triple size, two words at double size on separate lines,
-                    // and three or more are word-wrapped to 20 characters at normal size. Because
-                    // of the appended words, the single-word branch is never reached here.
+                    // and three or more are word-wrapped to 20 characters at normal size.
                     if (lines.Length == 1)
                         section.AddBigText(3, null, lines[0]);
                     else if (lines.Length == 2)
