@@ -145,10 +145,10 @@ namespace MobilePrinting
                     qtyInCases += predictedVendInfo != null ? predictedVendInfo.QtyToFill : 0;
                     qtyPar += par;
 
-                    // Reassigned rather than accumulated on every pass, so only the last family's
-                    // case count is applied to the whole running qtyInCases. Example: 4 cases to
-                    // fill so far with a last family of 24 per case gives 96 units.
-                    qtyInUnits = levels.Any() ? qtyInCases * mobileCache.MobileDownload.ItemRecord(levels.First().ItemNid).AltPackCasecount : 0;
+                    // Accumulated on every pass, so each family's cases to fill use that family's
+                    // own case count. Example: 4 cases to fill for a family of 24 per case adds
+                    // 96 units.
+                    qtyInUnits += levels.Any() && predictedVendInfo != null ? predictedVendInfo.QtyToFill * mobileCache.MobileDownload.ItemRecord(levels.First().ItemNid).AltPackCasecount : 0;
                 }
 
                 itemList.Add(new string[] { EightyProportionalUnders });
