@@ -478,7 +478,7 @@ namespace MobilePrinting
                 header.Add(EightyProportionalUnders);
                 var store = report.AddSection("L1");
                 var invoiceHeaderLine = pi.GetHandheldInvoiceHeaderLine(1);
-                store.Add("Store #:   " + pi.GetCusRecName(o.ToCusNid));
+                store.Add("Store #:   " + pi.GetCusStoreNum(o.ToCusNid));
                 // The delivered date is the print time, not a date stored on the order.
                 store.Add("Delivered: " + System.DateTime.Now.ToString("MM/dd/yyyy"));
                 store.Add("Route #:   " + o.TrkRecName);
