@@ -113,8 +113,8 @@ namespace MobilePrinting
 
             /// <summary>
             /// Sums wine lines of at most one unit per case as bottles. On the shipped side only
-            /// lines with non-negative QtyShipped count; on the returned side every such line
-            /// counts, with signs flipped, so a return line of -3 adds 3 bottles.
+            /// lines with non-negative QtyShipped count; on the returned side only lines with
+            /// negative QtyShipped count, with signs flipped, so a return line of -3 adds 3 bottles.
             /// </summary>
             void CountBtls(PrintInfo pi, sollevik.PricingLogic.Order o, bool returned, out int btls, out decimal dolBtls)
             {
@@ -128,7 +128,7 @@ namespace MobilePrinting
 
                     // Lines with more than one unit per case are left out here, since CountBtls
                     // counts them as cases instead.
-                    if (isWine && (returned || line.QtyShipped >= 0)
+                    if (isWine && (returned ? line.QtyShipped < 0 : line.QtyShipped >= 0)
                         && pi.GetItemUnitsPerCase(line.ItemNid) <= 1)
                     {
                         if (returned)
