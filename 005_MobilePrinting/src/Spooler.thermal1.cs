@@ -195,14 +195,18 @@ namespace MobilePrinting
                 bool altPackIsFractionOfPrimaryPack = pi.GetAltPackIsFractionOfPrimaryPack(itemNid);
                 decimal altPackCaseCount = pi.GetAltPackCaseCount(itemNid);
 
+                if (altPackCaseCount == 0)
+                {
+                    return 1;
+                }
+
                 decimal eachesPerUnit;
                 if (altPackIsFractionOfPrimaryPack)
                 {
                     // Eaches per sale unit. When the alternate pack is a fraction of the primary
                     // pack, divide; otherwise multiply. Example: 24 packs per unit with an
                     // alternate case count of 2 gives 12 as a fraction, or 48 as a multiple. A
-                    // zero alternate case count on the fraction path would throw
-                    // DivideByZeroException.
+                    // zero alternate case count returns 1 above, as with zero packs per unit.
                     eachesPerUnit = packsPerUnit / altPackCaseCount;
                 }
                 else
