@@ -297,11 +297,11 @@ namespace MobilePrinting
                         LineWriter(pi, nextSl, o.OrderLines[orderlineIndex]);
                     }
                     // The price, discount, deposit and net-plus-deposit sums are negated here.
-                    // returnedUnitLessDisc is passed as it is, and the CRV sum comes already
+                    // returnedUnitLessDisc is negated too, and the CRV sum comes already
                     // negated from its map.
                     Subtotal(pi, o, report, -returnedUnitPrice, -returnedUnitDisc, -returnedUnitDeposit,
                         -returnedUnitLessDiscPlusDeposit, crvReturnedByContainerNid.Sum(x => x.Value),
-                        returnedUnitLessDisc, SubtotalsType.Returned);
+                        -returnedUnitLessDisc, SubtotalsType.Returned);
                     // Gallons are negated here to match the negated CRV and unit maps.
                     CaseKegSubtotals(pi, o, report, -returnedGallons, crvReturnedByContainerNid, tagsByContainerNid, SubtotalsType.Returned);
                 }
