@@ -163,10 +163,9 @@ namespace MobilePrinting
 					CusPaymentApply[] appliesFromThis = allCusPaymentApplies.Where(x => x.FromCusPaymentNid == payment.PaymentNumber && x.FromCusPaymentNid.HasValue).ToArray();
 					CusPaymentApply[] appliesToThis = allCusPaymentApplies.Where(x => x.ToCusPaymentNid == payment.PaymentNumber && x.ToCusPaymentNid.HasValue).ToArray();
 
-					// One entry is yielded per distinct FromCusPaymentNid among applies to this
-					// payment, and each copy carries the same full totals. A payment with nothing
-					// applied to it yields no entry and so never appears on the recap.
-					var grouped = from q in appliesToThis group q by q.FromCusPaymentNid;
+					// Exactly one entry is yielded for each payment, carrying its full totals,
+					// whether or not anything is applied to it.
+					var grouped = new[] { appliesToThis };
 
 					foreach (var groupedByFromPayment in grouped)
 					{
