@@ -788,7 +788,10 @@ namespace AlveZo.Connection
                             // Register before Start. The static worker looks up its instance by
                             // its own managed thread id on its first line, and would not find it
                             // if it ran first.
-                            m_ThisLookup[m_WorkerThread.ManagedThreadId] = this;
+                            lock (m_ThisLookup)
+                            {
+                                m_ThisLookup[m_WorkerThread.ManagedThreadId] = this;
+                            }
                             m_Reconnecting = false;
                             m_IsClosing = false;
                             m_WorkerThread.Start();
@@ -908,7 +911,10 @@ namespace AlveZo.Connection
             {
                 // Internal calls run on the worker thread, so this drops its own lookup entry. The
                 // entry is only read when the thread starts.
-                m_ThisLookup.Remove(Thread.CurrentThread.ManagedThreadId);
+                lock (m_ThisLookup)
+                {
+                    m_ThisLookup.Remove(Thread.CurrentThread.ManagedThreadId);
+                }
             }
 
             // During a reconnect both buffers are kept, so pending sends and unread data survive.
@@ -931,7 +937,11 @@ namespace AlveZo.Connection
         protected static void ThreadCommunicationBackend() // WorkerThreadComms
         {
             // Fails if Open did not register this thread first.
-            ConnectionBase cbaseObject = m_ThisLookup[Thread.CurrentThread.ManagedThreadId];
+            ConnectionBase cbaseObject;
+            lock (m_ThisLookup)
+            {
+                cbaseObject = m_ThisLookup[Thread.CurrentThread.ManagedThreadId];
+            }
             int recvByteCount;
 
             bool first = true;
