@@ -63,6 +63,10 @@ namespace InTheHand.Net.Sockets
         {
             this.m_Listener.Start();
         }
+        public void Stop()
+        {
+            this.m_Listener.Stop();
+        }
         public Boolean Pending()
         {
             return this.m_Listener.Pending();

@@ -45,10 +45,19 @@ namespace AlveZo.Connection
         }
         protected override void Dispose(bool disposing)
         {
-            // Only the client is disposed here. The listener is neither stopped nor disposed.
+            // The client is disposed and the listener is stopped here.
             if (disposing == true && this.m_BluetoothClient != null)
             {
                 this.m_BluetoothClient.Dispose();
+            }
+            if (disposing == true && this.m_BluetoothListener != null)
+            {
+                try
+                {
+                    this.m_BluetoothListener.Stop();
+                }
+                catch
+                { }
             }
             try
             {
