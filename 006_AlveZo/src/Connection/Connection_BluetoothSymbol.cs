@@ -71,7 +71,7 @@ namespace AlveZo.Connection
         static extern void BT_GetLocalAddress(UInt32 pConnection, [Out] byte[] address);
 
         [DllImport("BluetoothSymbolWM.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern string BT_GetRemoteAddress(UInt32 pConnection, [Out] byte[] address);
+        static extern void BT_GetRemoteAddress(UInt32 pConnection, [Out] byte[] address);
 
 
 
@@ -101,7 +101,7 @@ namespace AlveZo.Connection
         static extern void BT_GetLinkKey(UInt32 pConnection, [Out] byte[] linkKey);
 
         [DllImport("BluetoothSymbolWM.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern string BT_GetLocalDeviceName(UInt32 pConnection, [Out] byte[] pName, Int32 length);
+        static extern void BT_GetLocalDeviceName(UInt32 pConnection, [Out] byte[] pName, Int32 length);
 
         [DllImport("BluetoothSymbolWM.dll", CallingConvention = CallingConvention.Cdecl)]
         static extern void BT_SetLocalDeviceName(UInt32 pConnection, [In] byte[] pName, Int32 length);
@@ -135,11 +135,15 @@ namespace AlveZo.Connection
         {
             get
             {
-                // Reads into a fixed 256-byte buffer and decodes all of it, so any unused tail
-                // bytes stay in the returned string.
+                // Reads into a fixed 256-byte buffer and decodes up to the first NUL byte.
                 byte[] name = new byte[256];
                 BT_GetLocalDeviceName(m_CPP_Bluetooth_Pointer, name, name.Length);
-                return Encoding.Default.GetString(name, 0, name.Length);
+                int nameLength = Array.IndexOf(name, (byte)0);
+                if (nameLength < 0)
+                {
+                    nameLength = name.Length;
+                }
+                return Encoding.Default.GetString(name, 0, nameLength);
             }
             set
             {
