@@ -24,8 +24,8 @@ namespace AlveZo.Connection
             private System.Net.Sockets.NetworkStream m_NetworkStream;
             private IPEndPoint m_EndPoint;
             /// <summary>
-            /// Field starts at 515, but the constructor always overwrites it with the passed port,
-            /// so a caller's 0 reaches the endpoint and listener as 0.
+            /// Field starts at 515; the constructor overwrites it with the passed port unless
+            /// the caller passes 0, which keeps this default.
             /// </summary>
             private int m_Port = 515;
         #endregion
@@ -81,7 +81,8 @@ namespace AlveZo.Connection
             {
                 // The port is stored even in server mode, because innerOpen binds the listener to
                 // it later.
-                m_Port = port;
+                if( port != 0 )
+                    m_Port = port;
                 // Server mode has no target to resolve; the listener binds to any local address
                 // when opened.
                 if( IsServerMode )
