@@ -164,9 +164,16 @@ namespace AlveZo.Connection
             IPEndPoint remoteEp = null;
             // Blocks until a datagram arrives; remoteEp is filled with the sender's address.
             byte[] data = m_UdpClient.Receive(ref remoteEp);
-            // Connecting to the sender makes later writes reply to whoever sent last. This is how
+            // Recording the sender makes later writes reply to whoever sent last. This is how
             // server mode learns its peer.
-            m_UdpClient.Connect(remoteEp);
+            if (IsServerMode)
+            {
+                m_EndPoint = remoteEp;
+            }
+            else
+            {
+                m_UdpClient.Connect(remoteEp);
+            }
             // Bytes past the end of the caller's buffer are dropped. A 100-byte datagram read into
             // 64 bytes returns 64.
             int count = Math.Min(data.Length, buffer.Length);
@@ -178,9 +185,16 @@ namespace AlveZo.Connection
         }
         protected override void innerWrite(byte[] buffer)
         {
-            // This send has no endpoint, so the client must already be connected. In server mode
-            // that happens only after the first read.
-            m_UdpClient.Send(buffer, buffer.Length);
+            // Client mode sends on the connected socket. Server mode sends to the last sender,
+            // which is known only after the first read.
+            if (IsServerMode)
+            {
+                m_UdpClient.Send(buffer, buffer.Length, m_EndPoint);
+            }
+            else
+            {
+                m_UdpClient.Send(buffer, buffer.Length);
+            }
         }
         protected override bool innerPending()
         {
@@ -206,7 +220,7 @@ namespace AlveZo.Connection
         protected override String ConfigCompact()
         {
             String retVal = "";
-            // In server mode the endpoint is never set, so this always reads "No Connection".
+            // In server mode the endpoint is unset until the first datagram arrives, so this reads "No Connection".
             if (m_EndPoint == null)
             {
                 retVal = "No Connection";
