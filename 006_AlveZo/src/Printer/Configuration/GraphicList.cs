@@ -31,7 +31,8 @@ namespace AlveZo.Printer.Configuration
             get
             {
                 // An absent key parses as an empty string, so callers get a list rather than null.
-                return GraphicData.Parse(ContainsData("") ? QueryResult("") : "");
+                string data = ContainsData("") ? QueryResult("") : "";
+                return string.IsNullOrEmpty(data) ? new List<GraphicData>() : GraphicData.Parse(data);
             }
         }
 
