@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System;
+using System.Globalization;
 
 namespace AlveZo.Printer.Configuration {
     /// <summary>
@@ -229,7 +230,7 @@ namespace AlveZo.Printer.Configuration {
             // If no double then return default value
             if (pos == 0) { return false; }
             try {
-                double.Parse(value.Substring(0, pos));
+                double.Parse(value.Substring(0, pos), CultureInfo.InvariantCulture);
             } catch {
                 // Exception, so return default value
                 return false;
@@ -299,7 +300,7 @@ namespace AlveZo.Printer.Configuration {
                 }
 
                 try {
-                    result = double.Parse(value.Substring(0, pos));
+                    result = double.Parse(value.Substring(0, pos), CultureInfo.InvariantCulture);
                 } catch {
                     // Do nothing, leave default values
                 }
