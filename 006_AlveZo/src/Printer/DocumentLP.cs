@@ -194,7 +194,8 @@ namespace AlveZo.Printer
                 // 3-bytes-per-pixel layout that the loop below expects.
                 Bitmap bmp = new Bitmap( imageObject.Width, imageObject.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb );
                 Graphics gra = Graphics.FromImage( bmp );
-                gra.DrawImage( imageObject, 0, 0 );
+                gra.Clear( Color.White );
+                gra.DrawImage( imageObject, 0, 0, imageObject.Width, imageObject.Height );
                 System.Drawing.Imaging.BitmapData data =
                 bmp.LockBits(
                     new Rectangle( 0, 0, bmp.Width, bmp.Height ),
