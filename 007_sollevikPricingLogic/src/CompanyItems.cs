@@ -29,7 +29,7 @@ namespace sollevik.PricingLogic
       else
       {
         // When every item is a default, AllCompanyItems is emptied, so lookups short-circuit to
-        // DefaultCompanyItem and ToBlob writes an empty string.
+        // DefaultCompanyItem and ToBlob writes the default items instead.
         if (AllCompanyItems.Length == DefaultCompanyItem.Length)
           AllCompanyItems = new CompanyItem[0]; //just that 1 default company item
       }
@@ -206,7 +206,7 @@ namespace sollevik.PricingLogic
     {
       // Each item is written as "HostWhseNid,ProductSetNid,CompanyNid" with ";" between items,
       // e.g. "3,0,7;0,12,9"; FromBlob reads exactly this format.
-      return string.Join(";", AllCompanyItems.Select(x => string.Format("{0},{1},{2}", x.HostWhseNid, x.ProductSetNid, x.CompanyNid)).ToArray());
+      return string.Join(";", (AllCompanyItems.Any() ? AllCompanyItems : DefaultCompanyItem).Select(x => string.Format("{0},{1},{2}", x.HostWhseNid, x.ProductSetNid, x.CompanyNid)).ToArray());
     }
 
     private static IEnumerable<CompanyItem> FromBlob(string companyItemsBlob)
