@@ -58,6 +58,7 @@ namespace sollevik.PricingLogic
         public DiscountCalculator(CustomerPrices customerPrices, KegConversions KegConversions)
         {
             this.customerPrices = customerPrices;
+            this.KegConversions = KegConversions;
             cusNid = customerPrices.CusNid;
             PromoDate = (ShortDate)DateTime.Today;
 
