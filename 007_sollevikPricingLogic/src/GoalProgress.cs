@@ -62,9 +62,8 @@ namespace sollevik.PricingLogic
 				{
 					case "GoalProgress":
 						Result.Version = Words[1];
-						// Parsing uses the invariant culture, while Serialize writes these values
-						// with the current culture, so a round trip is reliable only where the two
-						// formats agree.
+						// Parsing uses the invariant culture, matching how Serialize writes these
+						// values.
 						Result.CreationTime = DateTime.Parse(Words[2], CultureInfo.InvariantCulture);
 						Result.TimeToComputeProgress = Double.Parse(Words[3], CultureInfo.InvariantCulture);
 						break;
@@ -88,8 +87,8 @@ namespace sollevik.PricingLogic
 
 		public void Serialize(StreamWriter fp)
 		{
-			// Values are written with the current culture's default formatting.
-			fp.WriteLine("GoalProgress\t{0}\t{1}\t{2}", Version, CreationTime, TimeToComputeProgress);
+			// Values are written with the invariant culture's default formatting.
+			fp.WriteLine(String.Format(CultureInfo.InvariantCulture, "GoalProgress\t{0}\t{1}\t{2}", Version, CreationTime, TimeToComputeProgress));
 			WriteSalesPerson(SalesPerson, fp);
 			WriteCustomers(Customers.Values, fp);
 			WriteGoals(Goals, fp);
@@ -175,10 +174,10 @@ namespace sollevik.PricingLogic
 					GoalKeyCaptions[i] = Line[o++];
 			}
 			// Dates use the fixed yyyyMMdd layout written by WriteGoal, independent of culture.
-			DateTime FromDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", null);
-			DateTime ThruDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", null);
-			DateTime BaseFromDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", null);
-			DateTime BaseThruDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", null);
+			DateTime FromDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", CultureInfo.InvariantCulture);
+			DateTime ThruDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", CultureInfo.InvariantCulture);
+			DateTime BaseFromDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", CultureInfo.InvariantCulture);
+			DateTime BaseThruDate = DateTime.ParseExact(Line[o++], "yyyyMMdd", CultureInfo.InvariantCulture);
 			string Description = Line[o++];
 			int SellingDaysUsed = Int32.Parse(Line[o++], CultureInfo.InvariantCulture);
 			int SellingDaysRemaining = Int32.Parse(Line[o++], CultureInfo.InvariantCulture);
@@ -311,13 +310,13 @@ namespace sollevik.PricingLogic
 			fp.WriteLine("Customers\t{0}\t{1}", Custs.Length, "CusNid,RecKey,RecName,ShipAdr2,ShipLatitude,ShipLongitude");
 			foreach (GoalCustomer Cust in Custs)
 			{
-				fp.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
+				fp.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
 					Cust.CusNid,
 					Cust.RecKey,
 					Cust.RecName,
 					Cust.ShipAdr2,
 					Cust.ShipLatitude,
-					Cust.ShipLongitude);
+					Cust.ShipLongitude));
 			}
 		}
 		#endregion
@@ -332,7 +331,7 @@ namespace sollevik.PricingLogic
 
 		static void WriteGoal(Goal Goal, StreamWriter fp)
 		{
-			fp.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7:yyyyMMdd}\t{8:yyyyMMdd}\t{9:yyyyMMdd}\t{10:yyyyMMdd}\t{11}\t{12}\t{13}\t{14}\t{15}",
+			fp.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7:yyyyMMdd}\t{8:yyyyMMdd}\t{9:yyyyMMdd}\t{10:yyyyMMdd}\t{11}\t{12}\t{13}\t{14}\t{15}",
 				"Goal",
 				Goal.GoalNid,
 				Goal.RecKey,
@@ -349,7 +348,7 @@ namespace sollevik.PricingLogic
 				Goal.SellingDaysRemaining,
 				Goal.IsSalespersonSpecific,
 				Goal.IsCustomerSpecific
-				);
+				));
 			// The root group is not written as a 'g' line; its children are written directly and
 			// the following 'x' closes the root, matching the reader's root GetGoalGroup call.
 			foreach (GoalGroup Child in Goal.Group.Children)
@@ -373,7 +372,7 @@ namespace sollevik.PricingLogic
 					if (cg.Base == 0.0 && cg.Actual == 0.0 && cg.Goal == 0)
 						fp.WriteLine("c{0}", cg.CusNid);
 					else
-						fp.WriteLine("c{0}\t{1}\t{2}\t{3}", cg.CusNid, cg.Base, cg.Actual, cg.Goal);
+						fp.WriteLine(String.Format(CultureInfo.InvariantCulture, "c{0}\t{1}\t{2}\t{3}", cg.CusNid, cg.Base, cg.Actual, cg.Goal));
 				}
 				fp.WriteLine("x");
 			}
