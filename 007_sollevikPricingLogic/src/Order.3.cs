@@ -514,9 +514,11 @@ namespace sollevik.PricingLogic
             {
                 if (value != trkRecKey)
                 {
+                    InvalidatePartitions();
                     trkRecKey = value;
                     f.TrkNid = _databaseCache.GetTruckRecNid(trkRecKey);
                     NotifyTrkNidChanged();
+                    HostWhseNid = _databaseCache.GetHostWhseNid(WhseNid, TrkNid, DropPointNid);
                 }
             }
         }
@@ -570,9 +572,11 @@ namespace sollevik.PricingLogic
             {
                 if (value != whseRecKey)
                 {
+                    InvalidatePartitions();
                     whseRecKey = value;
                     f.WhseNid = _databaseCache.GetWhseRecNid(whseRecKey);
                     NotifyWhseNidChanged();
+                    HostWhseNid = _databaseCache.GetHostWhseNid(WhseNid, TrkNid, DropPointNid);
                 }
             }
         }
@@ -624,6 +628,7 @@ namespace sollevik.PricingLogic
                     dropPointRecKey = value;
                     f.DropPointNid = _databaseCache.GetDropPointRecNid(dropPointRecKey);
                     NotifyDropPointNidChanged();
+                    HostWhseNid = _databaseCache.GetHostWhseNid(WhseNid, TrkNid, DropPointNid);
                 }
             }
         }
@@ -842,6 +847,7 @@ namespace sollevik.PricingLogic
                 {
                     toCusRecKey = value;
                     f.ToCusNid = _databaseCache.GetCusRecNid(toCusRecKey);
+                    InvalidatePartitions();
                     NotifyToCusNidChanged();
                 }
             }
