@@ -454,6 +454,8 @@ namespace sollevik.PricingLogic
 			{
 				if ( value != paymentTermsRecKey )
 				{
+					this.InvalidatePartitions();
+
 					paymentTermsRecKey = value;
 					// A key that matches no record resolves to a Nid, possibly 0, while the typed
 					// key is kept. This is what lets the RecName property report "#key: NOT ON
