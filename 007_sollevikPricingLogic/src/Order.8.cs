@@ -168,6 +168,7 @@ namespace sollevik.PricingLogic
             // customer, driver and date.
             foreach (var partitionGroup in ordersToCheck.GroupBy(x => new df(x.DrvEmpNid, x.ShippedDate)))
             {
+                var groupResultStart = result.Count;
                 var relatedOrderLines = databaseCache.GetRelatedOrderLinesForMinimumOrderQuantities(OrderNumber, ToCusNid, partitionGroup.Key.DriverNid, partitionGroup.Key.DeliveryDate);
 
                 var itemsInvolvedInCurrentOrder =
@@ -211,10 +212,10 @@ namespace sollevik.PricingLogic
 
                     if (amountFromQualifyingItemsInPreviousAndCurrentOrder >= min.MinQty)
                     {
-                        // One satisfied minimum clears every failure collected so far and stops
-                        // checking this group, so meeting any single applicable minimum is enough
-                        // for the whole group.
-                        result.Clear();
+                        // One satisfied minimum clears every failure collected so far for this
+                        // group and stops checking this group, so meeting any single applicable
+                        // minimum is enough for the whole group.
+                        result.RemoveRange(groupResultStart, result.Count - groupResultStart);
                         break;
                     }
 
@@ -228,10 +229,10 @@ namespace sollevik.PricingLogic
                     });
                 }
 
-                // If any positive-quantity item in the group belongs to no applicable minimum, all
-                // failures are discarded, so such an order is never reported as short.
+                // If any positive-quantity item in the group belongs to no applicable minimum, the
+                // group's failures are discarded, so such a group is never reported as short.
                 if (orderItems.Count > 0)
-                    result.Clear();
+                    result.RemoveRange(groupResultStart, result.Count - groupResultStart);
             }
 
             return result;
@@ -393,7 +394,7 @@ namespace sollevik.PricingLogic
                 var orderLinesLayerPackageGroups = orderLines.GroupBy(x =>
                 {
                     var itemInfo = _databaseCache.GetItemInfo(x.ItemNid);
-                    return new di(itemInfo.PackageNid, _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.AltPackFamilyNid));
+                    return new di(itemInfo.PackageNid, _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.ItemNid));
                 }).Where(x => packageFillItemsByPackageNidAndCasesPerLayer.Contains(x.Key));
 
                 foreach (var currentLayerPackageGroup in orderLinesLayerPackageGroups)
@@ -429,9 +430,11 @@ namespace sollevik.PricingLogic
                         if (packageFillItemToAddTo == null)
                         {
                             // When no uncut fill item is on the order yet, a new line is added for
-                            // the first uncut fill item by Sequence. First throws if every fill
+                            // the first uncut fill item by Sequence. Nothing is added if every fill
                             // item for the group is cut.
-                            packageFillItemToAddTo = packageFillItemsForOrder.OrderBy(x => x.Sequence).First(x => !packageFillItemsWithCuts.Contains(x.AltPackFamilyNid));
+                            packageFillItemToAddTo = packageFillItemsForOrder.OrderBy(x => x.Sequence).FirstOrDefault(x => !packageFillItemsWithCuts.Contains(x.AltPackFamilyNid));
+                            if (packageFillItemToAddTo == null)
+                                continue;
 
                             packageOrderLineToAddTo = AddOrderLine(packageFillItemToAddTo.AltPackFamilyNid, 0, 0);
                         }
