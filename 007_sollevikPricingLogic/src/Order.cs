@@ -110,10 +110,9 @@ namespace sollevik.PricingLogic
 
         public static Order CloneOrderWithNoLines(Order Order)
         {
-            // The clone starts as a new order numbered 0, and its constructor points the shared
-            // calculator cache at allocation number 0. The real number arrives through the copied
-            // fields on the next line.
-            Order ClonedOrder = new Order(Order.orderCalculatorCache, 0, true);
+            // The clone takes the source order's number and new-order flag, so its constructor
+            // leaves the shared calculator cache at the same allocation number as the source.
+            Order ClonedOrder = new Order(Order.orderCalculatorCache, Order.OrderNumber, Order.IsNewOrder);
             ClonedOrder.f = Order.f;
 
             ClonedOrder.authenticatedByRecKey = Order.authenticatedByRecKey;
