@@ -172,7 +172,7 @@ namespace sollevik.PricingLogic {
 			}
 
 			// Recalculate message for cutting order
-			bool anythingToCut = excessCaseQtyHashTable.Any( pair => pair.Value != 0 );
+			bool anythingToCut = excessCaseQtyHashTable.Any( pair => pair.Value > 0 );
 			this.OrderIsOkByInventory = !anythingToCut;
 			this.PromptTitle = this.GetAutoCutTitle();
 			this.PromptMessage = this.GetAutoCutMessage();
