@@ -2620,11 +2620,12 @@ namespace sollevik.PricingLogic
             if (UnitDeposit == 0 && ItemNid != AltPackFamilyNid)
             {
                 var altPackOrderLine = new OrderLine(this);
-                altPackOrderLine.Parent = Parent;
                 altPackOrderLine.QtyOrdered = 1;
                 altPackOrderLine.QtyShipped = 1;
                 altPackOrderLine.ItemNid = AltPackFamilyNid; //use alt pack to get the deposit
+                altPackOrderLine.Parent = Parent;
                 Parent.OrderCalculatorCache.ComputeDepositsAndCRV(altPackOrderLine); // Just use 1 ea. to get the Unit Values
+                altPackOrderLine.Parent = null;
                 UnitDeposit = altPackOrderLine.UnitDeposit / _databaseCache.GetItemInfo(ItemNid).AltPackCasecount;
                 f.IsManualDeposit = true;
             }
