@@ -469,6 +469,7 @@ namespace sollevik.PricingLogic
             }
 
             newOrder.CompanyNid = partition.CompanyNid;
+            newOrder.IsBillAndHold = partition.IsBillAndHold;
 
             // Hotshots keep the copied warehouse and truck.
             if (newOrder.IsHotShot)
