@@ -876,6 +876,7 @@ namespace sollevik.PricingLogic {
             if (saved.TotalCustomsOtherPayments != this.c.TotalCustomsOtherPayments) NotifyPropertyChanged("TotalCustomsOtherPayments");
 
             if (saved.TotalCustomsTax != this.c.TotalCustomsTax) NotifyPropertyChanged("TotalCustomsTax");
+            if (saved.TotalCustoms != this.c.TotalCustoms) NotifyPropertyChanged("TotalCustoms");
 
             if (saved.TotalDeposit != this.c.TotalDeposit) NotifyPropertyChanged("TotalDeposit");
 
@@ -890,6 +891,7 @@ namespace sollevik.PricingLogic {
             if (saved.UnitCost != this.c.UnitCost) NotifyPropertyChanged("UnitCost");
 
             if (saved.TotalWeight != this.c.TotalWeight) NotifyPropertyChanged("TotalWeight");
+            if (saved.LineTotal != this.c.LineTotal) NotifyPropertyChanged("LineTotal");
 
             // Item descriptors go through the display-change notification rather than
             // NotifyPropertyChanged.
