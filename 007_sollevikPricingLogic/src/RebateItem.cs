@@ -72,10 +72,10 @@ namespace sollevik.PricingLogic
                                 r.RebateSupNid = Int32.Parse(sb.ToString(), CultureInfo.InvariantCulture);
                                 break;
                             case 'F':
-                                r.FromDate = DateTime.ParseExact(sb.ToString(), "yyyyMMdd", null);
+                                r.FromDate = DateTime.ParseExact(sb.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
                                 break;
                             case 'T':
-                                r.ThruDate = DateTime.ParseExact(sb.ToString(), "yyyyMMdd", null);
+                                r.ThruDate = DateTime.ParseExact(sb.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
                                 break;
                             case 'M':
                                 r.MaxAllowance = Decimal.Parse(sb.ToString(), CultureInfo.InvariantCulture);
