@@ -113,10 +113,10 @@ namespace sollevik.PricingLogic
 
             private XElement ToXml()
             {
-                // The XAttribute constructor throws on a null value, so Description must be set
-                // before serializing a section. Items have no such rule.
+                // The XAttribute constructor throws on a null value, so a null Description is
+                // written as an empty string, as items do.
                 var section = new XElement(XmlTags.Section,
-                    new XAttribute(XmlTags.Description, this.Description),
+                    new XAttribute(XmlTags.Description, this.Description ?? string.Empty),
                     new XAttribute(XmlTags.Sequence, this.Sequence),
                     RetailInitiativeItem.GetXmlFromItems(this.Items));
 
