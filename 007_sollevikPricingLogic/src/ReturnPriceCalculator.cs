@@ -236,7 +236,7 @@ namespace sollevik.PricingLogic
 
             List<FreebieNeedingNewOrderLine> ret = new List<FreebieNeedingNewOrderLine>();
 
-            foreach (CusItemHistoryLine history in HistoryLine.AutoDiscLines)
+            foreach (CusItemHistoryLine history in HistoryLine.AutoDiscLines ?? Enumerable.Empty<CusItemHistoryLine>())
             {
                 // roundup needed to avoid going below the order amount.
                 ret.Add(new FreebieNeedingNewOrderLine
@@ -451,10 +451,11 @@ namespace sollevik.PricingLogic
                 discs += hLine.CMAOnAmt ?? 0;
                 discs += hLine.CCFOnAmt ?? 0;
 
-                // A line whose discounts equal its full price is skipped as entirely free.
+                // A line with no discounts is skipped as not on sale, and one whose discounts
+                // equal its full price is skipped as entirely free.
                 decimal checkPrice = discs;
 
-                if (checkPrice == hLine.UnitPrice)
+                if (discs == 0 || checkPrice == hLine.UnitPrice)
                     continue;
 
                 // Keeps the first usable line for each of item and primary pack, so the history
