@@ -284,9 +284,10 @@ namespace sollevik.PricingLogic
             {
                 salesRevenue = line.TotalNet;
             }
-            else if (oneTaxRate.IsRatePerGallon && !line.IsDiscountOnly)
+            else if (oneTaxRate.IsRatePerGallon)
             {
-                gallonsShipped = line.PrimaryPackInfo.GallonsPerCase * line.CaseQtyShipped.Decimal;
+                if (!line.IsDiscountOnly)
+                    gallonsShipped = line.PrimaryPackInfo.GallonsPerCase * line.CaseQtyShipped.Decimal;
             }
             else if (oneTaxRate.IsRatePerLiter)
             {
