@@ -452,10 +452,10 @@ namespace sollevik.VendLib
                     }
                     fromNumber = int.Parse(_from.NumericSuffix);
                     thruNumber = int.Parse(_thru.NumericSuffix);
-                    // A single-digit start above the end, such as "A5-1", may still become
-                    // "A5-12", so it stays partial; from 10 up it cannot recover.
+                    // A start above the end, such as "A5-1" or "A10-1", may still become
+                    // "A5-12" or "A10-15", so it stays partial while the end has one digit.
                     if (fromNumber > thruNumber) {
-                        if (fromNumber <= 9) {
+                        if (fromNumber <= 9 || _thru.NumericSuffix.Length == 1) {
                             _status = eStatus.Partial;
                             return;
                         }
