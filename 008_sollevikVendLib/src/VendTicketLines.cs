@@ -104,10 +104,10 @@ namespace sollevik.VendLib
 		{
 			if (t.MeterStatus == eVendTicketMeterStatus.Pull)
 			{
-				// Undoing a pull rebuilds the meter from the ticket, preferring the new values,
-				// and replaces any meter already present with the same equipment, type and
-				// sequence instead of adding a duplicate.
-				var tmp = new VendMeter(vi.EquipNid, t.MeterType, t.MeterSequence, t.NewPrice ?? t.OldPrice, t.NewReading ?? t.OldReading);
+				// Undoing a pull rebuilds the meter from the ticket's old values, and replaces
+				// any meter already present with the same equipment, type and sequence instead
+				// of adding a duplicate.
+				var tmp = new VendMeter(vi.EquipNid, t.MeterType, t.MeterSequence, t.OldPrice, t.OldReading);
 				var note = vi.Meters.FirstOrDefault(x => x.EquipNid == tmp.EquipNid && x.MeterType == tmp.MeterType && x.MeterSequence == tmp.MeterSequence);
 				if (note != null)
 					vi.Meters[vi.Meters.IndexOf(note)] = tmp;
@@ -273,13 +273,13 @@ namespace sollevik.VendLib
 			if (vi.VendLevels.Any(x => x.Level <= 0 && string.IsNullOrEmpty(x.ColumnID)))
 			{
 				// Items with a zero level and no column are kept here, since only negative levels
-				// without a column are dropped; the next filter then removes every columnless
-				// level anyway.
+				// without a column are dropped; the next filter then removes columnless levels
+				// that are zero.
 				vi.VendLevels = vi.VendLevels.Where(x => x.Level >= 0 || !string.IsNullOrEmpty(x.ColumnID)).ToList();
 			}
-			// After this step every remaining level has a column, so a ticket can never leave
-			// stock recorded for an item that has no column.
-			vi.VendLevels = vi.VendLevels.Where(x => !string.IsNullOrEmpty(x.ColumnID)).ToList();
+			// After this step every remaining level without a column holds positive stock, so
+			// that stock is kept for a later undo.
+			vi.VendLevels = vi.VendLevels.Where(x => x.Level > 0 || !string.IsNullOrEmpty(x.ColumnID)).ToList();
 		}
 
 		private static void ApplyAddColumn(VendInventory vi, VendAddColumn vx)
