@@ -228,13 +228,13 @@ namespace sollevik.VendLib {
         }
 
         /// <summary>
-        /// This is the smallest all-nines value not below NewReading, e.g. a reading of 20 gives 99
+        /// This is the smallest all-nines value not below OldReading, e.g. a reading of 20 gives 99
         /// and 120 gives 999.
         /// </summary>
         public int? RolloverNines {
             get {
                 var rolloverNines=9;
-                while(rolloverNines < NewReading) {
+                while(rolloverNines < OldReading) {
                     rolloverNines=(rolloverNines*10)+9;
                 }
                 return rolloverNines;
