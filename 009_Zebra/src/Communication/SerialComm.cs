@@ -413,13 +413,13 @@ namespace Zebra.Communication
 
 			try 
 			{
-				// The buffer is sized from the offset to the end of the stream, but filled from
-				// index offset with count bytes from the current stream position. The whole buffer
-				// is then sent.
-				int length = (int)stream.Length - offset;
+				// The buffer holds count bytes, limited to what lies from the offset to the end of
+				// the stream, filled from the offset in the stream. Only the bytes read are sent.
+				int length = Math.Min(count, (int)stream.Length - offset);
 				byte[] byStr = new byte[length];
-				stream.Read(byStr, offset, count);
-				return Send(byStr, length);
+				stream.Position = offset;
+				int read = stream.Read(byStr, 0, length);
+				return Send(byStr, read);
 			}
 			catch {return false;}
 		}
@@ -498,7 +498,7 @@ namespace Zebra.Communication
 				bool bKeepListening = true;
 				int iQuoteCounter = 0;
                 // Read timeout is polled in 100 ms steps. The wait counts only the sleeps and goes
-                // back to zero when the first byte arrives; from then on the 500 ms intercharacter
+                // back to zero whenever a byte arrives; after the first byte the 500 ms intercharacter
                 // timeout applies.
                 int iIncrement = 100;   // Number of msec to wait before checking if
                                         // data is ready to be read again
@@ -521,9 +521,9 @@ namespace Zebra.Communication
 							if (iTotalRead == 0) 
 							{ 
 								iReadTimeout = _iReadIntercharacterTimeout;
-                                iWaittime = 0;  // reset our idea how long we've waited
-                                                // because we don't have our first character yet
 							}
+                            iWaittime = 0;  // reset our idea how long we've waited
+                                            // because a character has just arrived
 
 							// byStr must hold at least iMaxReceiveLength bytes, because the length
 							// check only runs after each byte is stored.
