@@ -61,7 +61,7 @@ namespace Zebra.Communication
                 set
                 {
                     _iReadTimeout = value;
-                    // Before connecting the value is only stored; Connect doesn't apply it to the
+                    // Before connecting the value is only stored; Connect applies it to the
                     // new stream.
                     if (ns != null)
                     {
@@ -341,6 +341,10 @@ namespace Zebra.Communication
                 // catch.
                 _tcpClient = new TcpClient(sIpAddress, Convert.ToInt32(sPort));
                 ns = _tcpClient.GetStream();
+                try { ns.ReadTimeout = _iReadTimeout; }
+                catch { }
+                try { ns.WriteTimeout = _iWriteTimeout; }
+                catch { }
                 bConnected = true;
 
                 return true;
@@ -435,12 +439,11 @@ namespace Zebra.Communication
 
                 try
                 {
-                    // The buffer size ignores count and the offset is used as the position in the
-                    // destination array, so only offset 0 with count equal to the stream length
-                    // fills the whole buffer.
-                    int len = (int)(stream.Length - offset);
+                    // Up to count bytes are read starting at offset in the stream.
+                    int len = (int)Math.Min((long)count, stream.Length - offset);
                     byte[] byStr = new byte[len];
-                    stream.Read(byStr, offset, count);
+                    stream.Position = offset;
+                    len = stream.Read(byStr, 0, len);
                     return Send(byStr, len);
                 }
                 catch
@@ -587,11 +590,10 @@ namespace Zebra.Communication
                             {
                                 //change timeout to read remain data or one terminated record
                                 iReceiveTimeout = _iReadIntercharacterTimeout; 
-                                // Only the first byte resets the wait count, so later pauses add
-                                // up toward the 1000 ms timeout instead of each starting from
-                                // zero.
-                                iLoopTimeoutCount = 0;
                             }
+                            // Every byte resets the wait count, so each pause starts from zero
+                            // toward the 1000 ms timeout.
+                            iLoopTimeoutCount = 0;
 
                             byStr[count] = (byte)ns.ReadByte();
 
