@@ -49,9 +49,9 @@ namespace Zebra.Printing
         {
             get 
             { 
-                // Uses the current culture's decimal format; for example, "SETBOLD" with value 2
+                // Uses the invariant culture's decimal format; for example, "SETBOLD" with value 2
                 // gives "SETBOLD 2\r\n".
-                _Command = this._Name + " " + val + "\r\n" ;
+                _Command = this._Name + " " + val.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\r\n" ;
                 return _Command;    
             }
 
