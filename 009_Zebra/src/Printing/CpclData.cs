@@ -100,8 +100,14 @@ namespace Zebra.Printing
             }
 
             long pos = source.Position;
-            source.Read(this.PrintByteData, this.PrintByteDataCount, len);
-            this.PrintByteDataCount += len;
+            source.Position = pos + sourceIndex;
+            int read = 0;
+            int n;
+            while (read < len && (n = source.Read(this.PrintByteData, this.PrintByteDataCount + read, len - read)) > 0)
+            {
+                read += n;
+            }
+            this.PrintByteDataCount += read;
             // The stream position is restored, so the same stream can be read again on the next
             // build.
             source.Position = pos;
@@ -129,16 +135,13 @@ namespace Zebra.Printing
         {
             try
             {
-                // The check uses the character count. This matches the byte count only while the
-                // encoding writes one byte per character.
-                if (source.Length > (this.PrintByteData.Length - this.PrintByteDataCount))
+                // The check uses the encoded byte count.
+                if (this.encoding.GetByteCount(source) > (this.PrintByteData.Length - this.PrintByteDataCount))
                 {
                     return;
                 }
-                this.encoding.GetBytes(source, 0, source.Length, this.PrintByteData, this.PrintByteDataCount);
-                // Advances by character count, which assumes a single-byte encoding. For example,
-                // "PRINT\r\n" adds 7.
-                this.PrintByteDataCount += source.Length;
+                // Advances by the number of bytes written. For example, "PRINT\r\n" adds 7.
+                this.PrintByteDataCount += this.encoding.GetBytes(source, 0, source.Length, this.PrintByteData, this.PrintByteDataCount);
             }
             catch
             {
