@@ -398,10 +398,10 @@ namespace Zebra.Printing
                         // For example, xOffset 0, resolution 200 by 200, Height 100 and Quantity 1
                         // give "! 0 200 200 100 1\r\n".
                         this._Header += "! " +
-                            Convert.ToString(this.xOffset) + " " +
+                            Convert.ToString(this.xOffset, System.Globalization.CultureInfo.InvariantCulture) + " " +
                             this.xResolution + " " +
                             this.yResolution + " " +
-                            Convert.ToString(Height) + " " +
+                            Convert.ToString(Height, System.Globalization.CultureInfo.InvariantCulture) + " " +
                             this.Quantity + "\r\n";
                     }
                     header = _Header;
