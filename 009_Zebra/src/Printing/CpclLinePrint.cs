@@ -339,6 +339,9 @@ namespace Zebra.Printing
                         CommandString.Append(((Zebra.UI.SignaturePrintControl)item).Command);
                         CommandString.Append("PRINT\r\n");
                         break;
+                    case "CpclPrintDataSourceItem":
+                        CommandString.Append(((CpclPrintDataSourceItem)item).Str);
+                        break;
                 }
 
                 // Called for every item, including ones no case matched, which add an empty
@@ -349,8 +352,8 @@ namespace Zebra.Printing
                 if (item.GetType().Name == "CpclPrintDataSourceItem" &&
                      ((CpclPrintDataSourceItem)item).Str == null)
                 {
-                    // A data source item given a string adds only an empty string here, because
-                    // Str excludes it from this branch and no case above appends it.
+                    // A data source item given a string is appended by the case above, so Str
+                    // excludes it from this branch.
                     if (((CpclPrintDataSourceItem)item).Stream != null)
                         printData.AddByteData(((CpclPrintDataSourceItem)item).Stream, 0, (int)((CpclPrintDataSourceItem)item).Stream.Length);
                     else if (((CpclPrintDataSourceItem)item).ByteData != null)
