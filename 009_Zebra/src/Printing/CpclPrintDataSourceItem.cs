@@ -38,10 +38,9 @@ namespace Zebra.Printing
                             System.Text.Encoder e = System.Text.Encoding.UTF8.GetEncoder();
                             int count = _Str.Length;
 
-                            // The buffer is sized by character count, which only fits when every
-                            // character encodes to one UTF-8 byte; otherwise GetBytes throws and
-                            // the catch below returns the unfilled buffer.
-                            _ByteData = new byte[count];
+                            // The buffer is sized by the UTF-8 byte count of Str, so characters
+                            // that encode to more than one byte fit.
+                            _ByteData = new byte[System.Text.Encoding.UTF8.GetByteCount(_Str)];
                             char[] charData = new char[count];
                             charData = _Str.ToCharArray();
                             e.GetBytes(charData, 0, count, _ByteData, 0, true);
@@ -51,9 +50,9 @@ namespace Zebra.Printing
                 }
                 catch
                 {
-                    // The exception is swallowed and the caller gets whatever _ByteData holds,
-                    // which may be null or a zero-filled array.
-                    return this._ByteData;
+                    // A partly filled buffer is not kept; the exception reaches the caller.
+                    this._ByteData = null;
+                    throw;
                 } 
             }
 
