@@ -56,13 +56,14 @@ namespace Zebra.Printing
 		internal bool Print(PrintData pd)
 		{
 			int num = 0;
+			bool flag = true;
 			try
 			{
 				if (!this.CommHelper.CheckConnection())
 				{
 					return false;
 				}
-				bool flag = true;
+				flag = true;
 				foreach (PrintDataSegment current in pd.PrintDataSegments)
 				{
 					if (flag && current.AtPrintByteDataOffset > num)
@@ -109,9 +110,9 @@ namespace Zebra.Printing
 				return false;
 			}
 			this.CommHelper.CloseConditional();
-			// Returns true even if a send reported failure without throwing. Only an exception
-			// gives false after the connection check.
-			return true;
+			// Returns false if any send reported failure, and also when an exception occurred
+			// after the connection check.
+			return flag;
 		}
 		public bool Print(CpclLabel label)
 		{
