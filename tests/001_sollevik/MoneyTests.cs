@@ -34,6 +34,7 @@ namespace ralteVan.Tests
             Assert.Throws<OverflowException>(() => Money2.MaxValue + Money2.FromRawValue(1));
             Assert.Throws<OverflowException>(() => (Money4)Money2.FromRawValue(21474837));
             Assert.Throws<OverflowException>(() => Decimal2.MaxValue * 2);
+            Assert.Throws<OverflowException>(() => (Money2)21474837);
             Assert.Throws<ArgumentException>(() => Decimal2.Parse("1,5"));
         }
 

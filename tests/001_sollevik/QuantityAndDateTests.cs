@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using sollevik;
 using Xunit;
 
@@ -47,6 +48,7 @@ namespace ralteVan.Tests
             Assert.True(CaseQty.Zero == new CaseQty(0, 6));
             Assert.Equal(1, (int)new CaseQty(7, 4));
             Assert.Equal(1.75m, (decimal)new CaseQty(7, 4));
+            Assert.Single(new[] { new CaseQty(1, 2), new CaseQty(2, 4) }.Distinct());
         }
 
         [Fact]
@@ -114,5 +116,36 @@ namespace ralteVan.Tests
             Assert.Equal(monday, new IsoWeek(year, week).Date.yyyyMMdd);
             Assert.Equal(new ShortDate(monday).AddDays(6), w.EndDate);
         }
+
+        // 2004 has 53 ISO weeks: 20 Dec 2004 to 10 Jan 2005 spans W52, W53, 2005-W01 and W02.
+        [Fact]
+        public void IsoWeeksSpanningA53WeekYear() =>
+            Assert.Equal(new[] { 20041220, 20041227, 20050103, 20050110 },
+                IsoWeek.GetIsoWeeksSpanningRangeInclusive(new DateTime(2004, 12, 20), new DateTime(2005, 1, 10)).Select(w => w.Date.yyyyMMdd).ToArray());
+
+        // A whole month or quarter shifts to the whole next one, whatever its length.
+        [Theory]
+        [InlineData(20160201, 20160229, 20160301, 20160331)]
+        [InlineData(20160701, 20160930, 20161001, 20161231)]
+        public void ShortDateRangeShiftsByWholePeriods(int from, int thru, int nextFrom, int nextThru)
+        {
+            ShortDateRange next = new ShortDateRange(new ShortDate(from), new ShortDate(thru)).AddPeriods(1);
+            Assert.Equal(new[] { nextFrom, nextThru }, new[] { next.FromDate.yyyyMMdd, next.ThruDate.yyyyMMdd });
+        }
+
+        // Mon 29 Dec 2014 starts 2015-W01; 'm' and 'd' are the month and day numbers.
+        [Theory]
+        [InlineData(20141229, 20150104, "p#", "w1")]
+        [InlineData(20160201, 20160229, "m/d", "2/1-29")]
+        public void ShortDateRangeFormatTokens(int from, int thru, string format, string text) =>
+            Assert.Equal(text, new ShortDateRange(new ShortDate(from), new ShortDate(thru)).ToString(format, null));
+
+        // Anchor labels are digit year, month letter, day; a wrong length or an impossible date is no date.
+        [Theory]
+        [InlineData(eDateCodeLabelFormat.Anchor, "6F0")]
+        [InlineData(eDateCodeLabelFormat.Anchor, "6F")]
+        [InlineData(eDateCodeLabelFormat.yddd_Letter_Year_Skip_J, "")]
+        public void DateLabelsThatHoldNoDate(eDateCodeLabelFormat format, string label) =>
+            Assert.Null(DateCodeLabels.LabelToDateTimeOrNull(format, label));
     }
 }

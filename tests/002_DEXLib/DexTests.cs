@@ -117,6 +117,33 @@ namespace ralteVan.Tests
             Assert.Equal(stored, received.GetString());
             Assert.Equal(stored == "", peer.Written.Contains(DexDataComm.NAK));
         }
+
+        /// <summary>
+        /// The handheld's ack of the first data block is lost on a noisy line: the store sends that
+        /// block again, first garbled (NAKed), then whole. The block is kept once.
+        /// </summary>
+        [Fact]
+        public void ABlockSentAgainAfterALostAckIsKeptOnce()
+        {
+            string first = "ST*895*0001\r\nG87*R*D*1234*AB12*0\r\n", last = "G85*AB12\r\nSE*4*0001\r\n";
+            var crc = new Crc16();
+            var b = new List<byte> { DexDataComm.ENQ };
+            foreach (var block in new[] { new { Text = first, End = DexDataComm.ETB, Garbled = false }, new { Text = first, End = DexDataComm.ETB, Garbled = true },
+                new { Text = first, End = DexDataComm.ETB, Garbled = false }, new { Text = last, End = DexDataComm.ETX, Garbled = false } })
+            {
+                byte[] text = Encoding.ASCII.GetBytes(block.Text);
+                int c = crc.ComputeChecksum(text.Concat(new[] { block.End }).ToArray()) ^ (block.Garbled ? 0x0100 : 0);
+                b.AddRange(new byte[] { DexDataComm.DLE, DexDataComm.STX });
+                b.AddRange(text);
+                b.AddRange(new byte[] { DexDataComm.DLE, block.End, (byte)c, (byte)(c >> 8) });
+            }
+            b.Add(DexDataComm.EOT);
+            var peer = new DexPeer(DexPeer.Block(DexDataComm.SOH, "00VENDMACH01R01L01", 0x84F1).Concat(b).ToArray());
+            var received = new BufferAccumulator();
+
+            Assert.Equal(RS232Error.DEX_SUCCEEDED, new DexDataComm("0123456789", new DexLog(peer), peer).dex_initiate_receive(received));
+            Assert.Equal(first + last, received.GetString());
+        }
     }
 
     public class DexResponseTests
@@ -154,6 +181,21 @@ namespace ralteVan.Tests
             Assert.Empty(ack.LineLevelChanges);
 
             Assert.Throws<DEXException>(() => DEXResponseParser.ParseResponse("ST*894*0001\n").ToArray());
+        }
+
+        /// <summary>
+        /// The store answers with line changes for an invoice the handheld did not send: it is
+        /// reported as unexpected, and reading the changes goes on.
+        /// </summary>
+        [Fact]
+        public void AReplyToAnInvoiceNotSentIsReportedAsUnexpected()
+        {
+            DEXResponse[] replies = DEXResponseParser.ParseResponse(string.Format(Reply, "D")).ToArray();
+
+            DEXOrderChange[] changes = DEXResponseParser.GetOrderChanges(replies, new Order[0], new DEXSequenceMap[0], new sollevik.HashSet<int>(),
+                false, false, false, msg => { }, itemNid => "CA", itemNid => true, itemNid => 1).ToArray();
+
+            Assert.Equal(new[] { "UnexpectedOrderNumberNeedingResponse 1234" }, changes.Select(x => x.AdjustmentType + " " + x.OrderNumber));
         }
     }
 

@@ -101,6 +101,64 @@ namespace ralteVan.Tests
             Assert.Contains(image.RawBytesToPrint, b => b == 0);
         }
 
+        [Fact]
+        public void LargeTextPushesACollisionCheckedColumnStartingWithinItsDrawnWidthToTheNextRow()
+        {
+            var report = new PrintReport(PrintReportType.Invoice);
+            PrintReport.SectionLines section = report.AddSection("L1", "L10");
+            section.PreventCollisionBetween(0, 1);
+            section.AddBigText(2, "TOTAL", "DUE");
+
+            string zpl = string.Concat(new CommandBuilderForZebra(new PrintRequest(MakePrintInfo(ePrinterType.ZEBRA_IMZ), report)).Render());
+
+            int totalY = int.Parse(Regex.Match(zpl, @"\^FO0,(\d+)\^FDTOTAL\^FS").Groups[1].Value);
+            int dueY = int.Parse(Regex.Match(zpl, @"\^FO90,(\d+)\^FDDUE\^FS").Groups[1].Value);
+            Assert.Equal(totalY + 24, dueY);
+        }
+
+        /// <summary>
+        /// Each row of the request's sections, its columns' trimmed texts joined by "|".
+        /// </summary>
+        static List<string> Rows(PrintRequest request)
+        {
+            return request.AllSections.SelectMany(x => x.Lines.Lines.GroupBy(y => y.Row)
+                .Select(y => string.Join("|", y.OrderBy(z => z.Column).Select(z => (z.Text ?? "").Trim())).TrimEnd('|'))).ToList();
+        }
+
+        [Fact]
+        public void PaymentsRecapListsACashPaymentWithNothingAppliedToItOnceInTheNonEftTotal()
+        {
+            var customer = _cache.MobileDownload.Customer(101);
+            var ar = new MobileAR(_cache, customer, true);
+            var payment = new MobilePayment(customer.RecNid, _cache.GetWarehouseCompanyNid(_cache.MobileDownload.HandheldRecord.RouteWhseNid), 7, 7, DateTime.Now)
+            {
+                PaymentNumber = ar.GetNextPaymentNumber(_cache.MobileUpload),
+                PaymentType = ePaymentType.Cash,
+                PaymentAmount = 200m,
+            };
+            ar.AddOrModifyPayment(payment, false);
+            _cache.RecordOffInvoicePayment(customer.RecNid, payment);
+            ar.PostChangesToUpload(_cache.MobileUpload);
+
+            List<string> rows = Rows(Spooler.SpoolPaymentsRecap(_cache, MakePrintInfo(ePrinterType.ZEBRA_IMZ)));
+
+            Assert.Single(rows, "N/A|200.00|CORNER");
+            Assert.Contains("|200.00|TOTAL CASH PAYMENTS", rows);
+            Assert.Contains(">>>>> TOTAL FOR ALL NON-EFT PAYMENT TYPES|200.00", rows);
+        }
+
+        [Fact]
+        public void TransferTicketOntoTheTruckFromNoSourcePrintsItsHeading()
+        {
+            var transfer = new ItemTransfer(_cache.OrderCalculatorCache, _cache.GetNextAvailableTransferNumber(), true);
+            transfer.ToTrkNid = _cache.MobileDownload.HandheldRecord.TrkNid;
+            string truck = _cache.MobileDownload.Truck(transfer.ToTrkNid).RecKey;
+
+            PrintRequest request = Spooler.SpoolReceipt(_cache, MakePrintInfo(ePrinterType.ZEBRA_IMZ), transfer, eMobileInventoryOperation.Reload, false);
+
+            Assert.Contains(Rows(request), x => x.StartsWith("Add To Truck " + truck + " ("));
+        }
+
         /// <summary>
         /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
         /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
@@ -125,6 +126,74 @@ namespace ralteVan.Tests
             {
                 connection.Close();
                 listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void BatteryVoltageWithADecimalPointIsReadUnderACommaCulture()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            List<string> received = new List<string>();
+            Dictionary<string, string> replies = new Dictionary<string, string>
+            {
+                { "{BT?}", "{BT!CH:Y;PS:A;V:7.42}" },
+            };
+            Thread printer = new Thread(() => ServePrinter(listener, replies, received)) { IsBackground = true };
+            printer.Start();
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Connection_TCP connection = Connection_TCP.CreateClient("127.0.0.1", port);
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                Assert.True(connection.Open());
+                BatteryCondition battery = new BatteryCondition();
+                battery.Update(connection, 3000);
+
+                Assert.True(battery.VoltageBatterySingle_IsPresent);
+                Assert.Equal(7.42, battery.VoltageBatterySingle);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                connection.Close();
+                listener.Stop();
+            }
+        }
+    }
+
+    public class AlveZoConnectionTests
+    {
+        [Fact]
+        public void UdpServerReadsAndAnswersEachPeerInTurn()
+        {
+            int port;
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            IPEndPoint serverEnd = new IPEndPoint(IPAddress.Loopback, port);
+            Connection_UDP server = Connection_UDP.CreateServer(port);
+            UdpClient first = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            UdpClient second = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            try
+            {
+                Assert.True(server.Open());
+                first.Send(Encoding.ASCII.GetBytes("one}"), 4, serverEnd);
+                Assert.Equal("one}", server.Read("}", 3000));
+
+                second.Send(Encoding.ASCII.GetBytes("two}"), 4, serverEnd);
+                Assert.Equal("two}", server.Read("}", 3000));
+                server.Write("ok");
+                second.Client.ReceiveTimeout = 3000;
+                IPEndPoint from = null;
+                Assert.Equal("ok", Encoding.ASCII.GetString(second.Receive(ref from)));
+            }
+            finally
+            {
+                server.Close();
+                first.Close();
+                second.Close();
             }
         }
     }

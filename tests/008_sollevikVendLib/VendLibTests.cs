@@ -59,6 +59,30 @@ namespace ralteVan.Tests
         }
 
         [Fact]
+        public void UndoingAMeterPullPutsTheMeterBackAsItWas()
+        {
+            VendTicket ticket = _controller.GetTicket();
+            VendTicketMeter unit = ticket.GetMeter(eVendTicketMeterType.Unit, 0);
+            unit.MeterStatus = eVendTicketMeterStatus.Pull;
+            unit.NewReading = 3126;
+            unit.NewPrice = (Money2)1.75m;
+
+            VendInventory after = VendCalculator.ApplyVendTicket(_machine, ticket);
+            Assert.Equal(new int?[] { 45250 }, after.Meters.Select(x => x.MeterReading));
+            VendInventory undone = VendCalculator.UndoVendTicket(after, ticket);
+            Assert.Equal(new object[] { 3120, (Money2)1.50m }, new object[] { undone.Meters[1].MeterReading, undone.Meters[1].MeterPrice });
+        }
+
+        [Fact]
+        public void AUnitMeterThatRollsOverCountsTheVendsPastItsTop()
+        {
+            var unit = new VendTicketMeter { MeterType = eVendTicketMeterType.Unit, MeterStatus = eVendTicketMeterStatus.Roll, OldPrice = (Money2)1.50m, OldReading = 9990, NewReading = 6 };
+
+            Assert.Equal(16, unit.Clicks);          // 9991 to 9999, 0 and 1 to 6
+            Assert.Equal((Money2)24.00m, unit.Sales);
+        }
+
+        [Fact]
         public void ACloseoutSellsEverythingLeftAndTurnsInTheChangeFund()
         {
             Column("1").QtyFilled = 5;

@@ -78,6 +78,21 @@ namespace ralteVan.Tests
             Assert.True(printed);
             Assert.Equal(expected, Encoding.ASCII.GetString(sent));
         }
+
+        [Fact]
+        public void LinePrintSendsTheTextOfAStringDataSource()
+        {
+            CpclLinePrint receipt = new CpclLinePrint();
+            CpclPrintDataSourceItem text = new CpclPrintDataSourceItem();
+            text.SetSource("Invoice 42\r\n");
+            receipt.Add(text);
+
+            bool printed = false;
+            byte[] sent = LoopbackZebraPrinter.Run(0, null, comm => printed = new Printer(comm).Print(receipt));
+
+            Assert.True(printed);
+            Assert.Equal("Invoice 42\r\n", Encoding.ASCII.GetString(sent));
+        }
     }
 
     public class CpclPrinterStatusTests
@@ -120,6 +135,58 @@ namespace ralteVan.Tests
             Assert.False(updated);
             Assert.False(printer.Status.HasPaper);
             Assert.True(printer.Status.IsReady);
+        }
+    }
+
+    public class ZebraCommTests
+    {
+        [Fact]
+        public void SendingPartOfAStreamSendsThatSlice()
+        {
+            MemoryStream data = new MemoryStream(Encoding.ASCII.GetBytes("0123456789"));
+            bool sentOk = false;
+            byte[] sent = LoopbackZebraPrinter.Run(0, null, comm => sentOk = comm.Send(data, 2, 3));
+
+            Assert.True(sentOk);
+            Assert.Equal("234", Encoding.ASCII.GetString(sent));
+        }
+
+        [Fact]
+        public void AReplyArrivingInBurstsIsReadWhole()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                // Four bursts with 600 ms pauses: each pause is within the 1000 ms intercharacter
+                // timeout, together they are not.
+                Task.Run(() =>
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    using (NetworkStream stream = client.GetStream())
+                    {
+                        foreach (string burst in new[] { "AB", "CD", "EF", "GH" })
+                        {
+                            stream.Write(Encoding.ASCII.GetBytes(burst), 0, 2);
+                            System.Threading.Thread.Sleep(600);
+                        }
+                        stream.Read(new byte[1], 0, 1);
+                    }
+                });
+
+                Comm comm = new Comm(new CommConfig { CommunicationMode = (int)CommConfig.ConnectionMode.TCPIP });
+                comm.ReceiveTimeout = 3000;
+                Assert.True(comm.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port.ToString()));
+                byte[] reply = new byte[8];
+                int count = comm.Receive(ref reply, Comm.ReceiveType.FixedLength, 8);
+                comm.Close();
+
+                Assert.Equal("ABCDEFGH", Encoding.ASCII.GetString(reply, 0, count));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
