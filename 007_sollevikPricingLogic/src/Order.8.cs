@@ -4,7 +4,6 @@ namespace sollevik.PricingLogic
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using df = df<int, System.DateTime>;
 
     /// <summary>
     /// Contains all the information necessary to describe a single order, but stored in a compact format, without caching any lookup values. 
@@ -166,7 +165,7 @@ namespace sollevik.PricingLogic
             // Orders are grouped by driver and shipped date, since minimums are checked per
             // delivery; the related lines fetched for each group are other orders for the same
             // customer, driver and date.
-            foreach (var partitionGroup in ordersToCheck.GroupBy(x => new df(x.DrvEmpNid, x.ShippedDate)))
+            foreach (var partitionGroup in ordersToCheck.GroupBy(x => new { DriverNid = x.DrvEmpNid, DeliveryDate = x.ShippedDate }))
             {
                 var groupResultStart = result.Count;
                 var relatedOrderLines = databaseCache.GetRelatedOrderLinesForMinimumOrderQuantities(OrderNumber, ToCusNid, partitionGroup.Key.DriverNid, partitionGroup.Key.DeliveryDate);
@@ -388,13 +387,13 @@ namespace sollevik.PricingLogic
                 var packageFillItemsByPackageNidAndCasesPerLayer = packageFillItems.ToLookup(x =>
                 {
                     var itemInfo = _databaseCache.GetItemInfo(x.AltPackFamilyNid);
-                    return new di(itemInfo.PackageNid, _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.AltPackFamilyNid));
+                    return new { PackageNid = itemInfo.PackageNid, CasesPerLayer = _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.AltPackFamilyNid) };
                 });
 
                 var orderLinesLayerPackageGroups = orderLines.GroupBy(x =>
                 {
                     var itemInfo = _databaseCache.GetItemInfo(x.ItemNid);
-                    return new di(itemInfo.PackageNid, _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.ItemNid));
+                    return new { PackageNid = itemInfo.PackageNid, CasesPerLayer = _databaseCache.GetCasesPerLayerForCustomerPallet(ToCusNid, x.ItemNid) };
                 }).Where(x => packageFillItemsByPackageNidAndCasesPerLayer.Contains(x.Key));
 
                 foreach (var currentLayerPackageGroup in orderLinesLayerPackageGroups)

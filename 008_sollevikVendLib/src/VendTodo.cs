@@ -53,10 +53,10 @@ namespace sollevik.VendLib {
                 var columnsForItem = inv.VendLevels.Where(col => { return col.ItemNid == todo.ItemNid; });
                 // diff is target minus current columns, e.g. target 3 with 1 current column gives
                 // +2 and "Add 2 columns".
-                return new bk<int, int>(todo.ItemNid, todo.NeededColumns - columnsForItem.Count());
+                return new { ItemNid = todo.ItemNid, diff = todo.NeededColumns - columnsForItem.Count() };
             });
             // Ascending diff lists every removal before any addition.
-            IOrderedEnumerable<bk<int, int>> deltasOrdered = neededPerItem.OrderBy(x => { return x.diff; });
+            var deltasOrdered = neededPerItem.OrderBy(x => { return x.diff; });
             foreach (var delta in deltasOrdered) {
                 var itemName = databaseCache.GetItemRecName(delta.ItemNid);
                 if (delta.diff < 0) {
@@ -82,7 +82,7 @@ namespace sollevik.VendLib {
 
             var neededPerItem = Todos.Select(todo => {
                 var columnsForItem = inv.VendLevels.Where(col => { return col.ItemNid == todo.ItemNid; });
-                return new bk<int, int>(todo.ItemNid, todo.NeededColumns - columnsForItem.Count());
+                return new { ItemNid = todo.ItemNid, diff = todo.NeededColumns - columnsForItem.Count() };
             });
             //Sort by least columns to most to ensure it's as fast as possible.
             foreach (var delta in neededPerItem.OrderBy(x => { return x.diff; })) {
