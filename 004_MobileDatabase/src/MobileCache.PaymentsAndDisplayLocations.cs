@@ -590,7 +590,7 @@ namespace MobileDatabase
             }
 
 
-#if ORIGINAL_UNBUILT // needs vend product sets per equipment model and Order.createVendingPars, which exist nowhere; the built copy follows (MobileCache.14.cs's compiled form)
+#if ORIGINAL_UNBUILT // needs vend product sets per equipment model and Order.createVendingPars, which exist nowhere; the built copy follows (MobileCache.CompiledIterators.cs's compiled form)
         public IEnumerable<VendingParAndOrderLine> PopulateOrderAndGetParsFromVendProductSet(Order order, int equipmentModelNid)
             {
             if (IsVendingPluginInstalled == false)
@@ -619,7 +619,7 @@ namespace MobileDatabase
 #endif
 
         /// <summary>
-        /// Pairs the order with the vend product set of its warehouse (as MobileCache.14.cs's
+        /// Pairs the order with the vend product set of its warehouse (as MobileCache.CompiledIterators.cs's
         /// compiled form of this method does): an empty order gets one new zero line per family
         /// of the set (the family itself when the model fills in cases, else its smallest pack);
         /// an order with lines is paired with the set by position, and only when the counts

@@ -504,7 +504,7 @@ namespace MobileDatabase
 				orderNumbers.Contains(x.ToOrderTicketNumber.Value)));
 		}
 
-#if ORIGINAL_UNBUILT // reads applies from AR records with apply fields that neither ArInfoRecord nor CusPaymentApply has; the built copy follows (MobileCache.14.cs's compiled form)
+#if ORIGINAL_UNBUILT // reads applies from AR records with apply fields that neither ArInfoRecord nor CusPaymentApply has; the built copy follows (MobileCache.CompiledIterators.cs's compiled form)
 		public IEnumerable<CusPaymentApply> GetPaymentApplies()
 		{
 			return MobileDownload.AllArInfoRecords.Select(arInfo =>
@@ -526,7 +526,7 @@ namespace MobileDatabase
 #endif
 
 		/// <summary>
-		/// The applies recorded in the uploads, oldest upload first (as MobileCache.14.cs's
+		/// The applies recorded in the uploads, oldest upload first (as MobileCache.CompiledIterators.cs's
 		/// compiled form of this method reads them).
 		/// </summary>
 		public IEnumerable<CusPaymentApply> GetPaymentApplies()
