@@ -41,7 +41,7 @@ namespace InTheHand.Net.Sockets
         }
         public void Dispose()
         {
-            ((IDisposable)this.m_Client).Dispose();
+            this.m_Client.Dispose();
         }
     }
 

@@ -48,8 +48,7 @@ namespace ralteVan
             VendMachine machine;
             VendEntryController controller = GetVendEntry(cache, customer.RecNid, equipNid, out machine);
 
-            var data = new DexInterface.DexInterfaceData(cache, null, customer, null, session.Config.DEXCommPort, 0);
-            string text = new DexInterface(data, 0, new RS232(session.Config.DEXCommPort, DexInterface.BaudRate)).ReceiveVendingMachineString(new DexProgress());
+            string text = new DexInterface(new DexInterface.DexInterfaceData(cache, null, customer, null, session.Config.DEXCommPort, 0), 0, new RS232(session.Config.DEXCommPort, DexInterface.BaudRate)).ReceiveVendingMachineString(new DexProgress());
             var audit = new VendDexData(text, DateTime.Now);
             var last = cache.MobileUpload.VendingMachineDEXDumpEntries.LastOrDefault(x => x.EquipNid == equipNid);
             VendDexData prior = last != null ? new VendDexData(last.DEXFileText, last.EntryTime)

@@ -47,7 +47,7 @@ namespace ralteVan
                 if (order == null)
                     throw new ArgumentException("no order " + args[1] + " in the open upload");
                 session.Out.WriteLine("invoice {0} for {1} {2}, layout {3}, total {4:0.00}", order.OrderNumber, order.ToCusNid,
-                    cache.MobileDownload.Customer(order.ToCusNid).RecName, pi.GetHandheldInvoiceFormat(order.ToCusNid, order.CompanyNid), (decimal)order.InvoiceTotal);
+                    cache.MobileDownload.Customer(order.ToCusNid).RecName, pi.GetHandheldInvoiceFormat(order.ToCusNid, order.CompanyNid), order.InvoiceTotal);
                 PrintOn(session, Spooler.SpoolFinalizedInvoice(cache, pi, order, cache.GetMobilePayments(order.ToCusNid).ToArray()), "Invoice");
                 return;
             }

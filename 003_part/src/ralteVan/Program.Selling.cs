@@ -229,10 +229,9 @@ namespace ralteVan
             bool load = args[0] == "load";
             var handheld = cache.MobileDownload.HandheldRecord;
             var transfer = new ItemTransfer(cache.OrderCalculatorCache, cache.GetNextAvailableTransferNumber(), true);
-            DateTime now = DateTime.Now;
             int empNid = cache.LoggedInEmpNid;
             transfer.EnteredByNid = transfer.WaybilledByNid = transfer.VerifiedByNid = transfer.ConfirmedByNid = empNid;
-            transfer.EnteredDate = transfer.WaybilledDate = transfer.VerifiedDate = transfer.ConfirmedDate = transfer.ExpectedTransferDate = now;
+            transfer.EnteredDate = transfer.WaybilledDate = transfer.VerifiedDate = transfer.ConfirmedDate = transfer.ExpectedTransferDate = DateTime.Now;
             transfer.Status = ItemTransfer.eStatus.Finished;
             if (load)
             {

@@ -440,7 +440,7 @@ namespace Zebra.Communication
                 try
                 {
                     // Up to count bytes are read starting at offset in the stream.
-                    int len = (int)Math.Min((long)count, stream.Length - offset);
+                    int len = (int)Math.Min(count, stream.Length - offset);
                     byte[] byStr = new byte[len];
                     stream.Position = offset;
                     len = stream.Read(byStr, 0, len);
