@@ -26,7 +26,7 @@ namespace MobilePrinting {
 		public int CompanyNid { get; set; }
 		public OrderLinePrintInfo[] OrderLinePrintSequence { get; set; }
 
-		//HHTSCI-2077: Review and Print dialogs now use the same PrintInfo object, but have to know if this is a review invoice.
+		//Review and Print dialogs now use the same PrintInfo object, but have to know if this is a review invoice.
 		public bool IsReviewInvoice { get; set; }
 		public bool IsPreDelivery { get; set; }
 		// Set by the host: print a discount line under each discounted item (not on review invoices).

@@ -14,7 +14,6 @@ namespace MobilePrinting
     {
         private partial class ThermalInvoiceNetByClass
         {
-            //CHG0044174 //PBIWEB-16663 //CHG0045689
             //Default network invoice 2, grouped by product class, with price projection (net by class).
             //This function uses the PrintReport class for text output with alignment and columns/tabs.
             private void SpoolDefault2Body(PrintInfo pi, Order o, PrintReport report)
@@ -315,7 +314,6 @@ namespace MobilePrinting
                 }
             }
 
-            //CHG0044174 //PBIWEB-16663
             //for ThermalInvoiceNetByClass
             private IEnumerable<IGrouping<int, IndexedLine>> OrderAndGroupLines(List<int> lineIndexes, Order o, PrintInfo pi)
             {
@@ -465,7 +463,7 @@ namespace MobilePrinting
                 footerSection.Add();
                 footerSection.Add(string.Empty, string.Empty, "_____________________________________________________________________");
 
-                //MED-1142 review invoice should show the totals
+                //review invoice should show the totals
                     footerSection.Add(prompt, "Total Less Deposits", string.Format("{0,10:#####0.00}", o.XUnitPriceLessDisc));
                         // The receiver name shares the row with the deposit total, so the
                         // signature area stays next to the figures.
@@ -646,11 +644,11 @@ namespace MobilePrinting
                     }
                     // Discrepancies print only for invoice and non-sales orders, and only when the
                     // setting is on and at least one discrepancy exists.
-                    if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.NonSales) // PBI#16265 only print for invoices
+                    if (o.OrderType == eOrderType.Invoice || o.OrderType == eOrderType.NonSales) // only print for invoices
                     {
                         List<Discrepency> delivery_discrepencies, return_discrepencies;
                         Spooler.CollectDeliveryAndReturnDiscrepencies(o, out delivery_discrepencies, out return_discrepencies);
-                        if ((return_discrepencies.Count != 0 || delivery_discrepencies.Count != 0) && pi.PrintDeliveryDiscrepanciesOnHandheldInvoices) // PBI#15304
+                        if ((return_discrepencies.Count != 0 || delivery_discrepencies.Count != 0) && pi.PrintDeliveryDiscrepanciesOnHandheldInvoices)
                         {
                             Spooler.SpoolInvoiceFooterPrintDiscrepencies(pi, report, delivery_discrepencies, return_discrepencies);
                         }
