@@ -83,15 +83,15 @@ namespace MobilePrinting
                     switch (operation)
                     {
                         case MobileDatabase.eMobileInventoryOperation.Cut:
-                            subhead.Add(string.Format("Cut From {0} {1} ({2}) To {3} {4} ({5})", fromString, null != fromRecord ? (object)fromRecord.RecKey : null, null != fromRecord ? (object)fromRecord.RecName : null, toString, null != toRecord ? (object)toRecord.RecKey : null, null != toRecord ? (object)toRecord.RecName : null));
+                            subhead.Add(string.Format("Cut From {0} {1} ({2}) To {3} {4} ({5})", fromString, null != fromRecord ? fromRecord.RecKey : null, null != fromRecord ? fromRecord.RecName : null, toString, null != toRecord ? toRecord.RecKey : null, null != toRecord ? toRecord.RecName : null));
                             break;
 
                         case MobileDatabase.eMobileInventoryOperation.Reload:
-                            subhead.Add(string.Format("Add To {0} {1} ({2}) From {3} {4} ({5})", toString, null != toRecord ? (object)toRecord.RecKey : null, null != toRecord ? (object)toRecord.RecName : null, fromString, null != fromRecord ? (object)fromRecord.RecKey : null, null != fromRecord ? (object)fromRecord.RecName : null));
+                            subhead.Add(string.Format("Add To {0} {1} ({2}) From {3} {4} ({5})", toString, null != toRecord ? toRecord.RecKey : null, null != toRecord ? toRecord.RecName : null, fromString, null != fromRecord ? fromRecord.RecKey : null, null != fromRecord ? fromRecord.RecName : null));
                             break;
 
                         case MobileDatabase.eMobileInventoryOperation.Strip:
-                            subhead.Add(string.Format("Strip From {0} {1} ({2}) To {3} {4} ({5})", fromString, null != fromRecord ? (object)fromRecord.RecKey : null, null != fromRecord ? (object)fromRecord.RecName : null, toString, null != toRecord ? (object)toRecord.RecKey : null, null != toRecord ? (object)toRecord.RecName : null));
+                            subhead.Add(string.Format("Strip From {0} {1} ({2}) To {3} {4} ({5})", fromString, null != fromRecord ? fromRecord.RecKey : null, null != fromRecord ? fromRecord.RecName : null, toString, null != toRecord ? toRecord.RecKey : null, null != toRecord ? toRecord.RecName : null));
                             
                             // Only strip transfers get the extra dashed line, and only when the
                             // handheld record asks for it.
