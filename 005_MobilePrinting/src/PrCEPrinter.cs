@@ -286,9 +286,9 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        string x2 = curLine.Text;
-                        if (x2 == null) x2 = " ";
-                        else x2 = curLine.Text.Trim();
+                        string lineText = curLine.Text;
+                        if (lineText == null) lineText = " ";
+                        else lineText = curLine.Text.Trim();
                         Prce.DrawText(drawThis,startX,lastY);
                         charWidth = startX + thisStrWidth;
 
@@ -484,16 +484,16 @@ namespace MobilePrinting
             int saved = v.Row;
             y += (Prce.GetStringHeight + defaultLineHeight);
             //print the leftover..
-            foreach (PrintReport.PrintLine temp2 in pushedToNextLine)
+            foreach (PrintReport.PrintLine deferredLine in pushedToNextLine)
             {
-                PrintReport.ColumnDefinition colInfo = section.MyColumns[temp2.Column];
-                double thisStrWidth = Prce.GetStringWidth(temp2.Text);
+                PrintReport.ColumnDefinition colInfo = section.MyColumns[deferredLine.Column];
+                double thisStrWidth = Prce.GetStringWidth(deferredLine.Text);
                 double aX = CalculateStartOfX(widthPerLogicalColumn, 0, colInfo, thisStrWidth);
-                string x2;
-                x2 = temp2.Text;
-                if (x2 == null) x2 = " ";
-                else x2 = temp2.Text.Trim();
-                Prce.DrawText(x2, aX, y);
+                string lineText;
+                lineText = deferredLine.Text;
+                if (lineText == null) lineText = " ";
+                else lineText = deferredLine.Text.Trim();
+                Prce.DrawText(lineText, aX, y);
             }
             pushedToNextLine.Clear();
             //then shift things down by one row...

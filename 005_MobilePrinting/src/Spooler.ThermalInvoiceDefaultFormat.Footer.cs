@@ -514,10 +514,10 @@ namespace MobilePrinting
                 PrintReport report = new PrintReport(PrintReportType.TruckWorksheet);
 
                 // @"Inventory Worksheet For Truck {0}"
-                PrintReport.SectionLines s1 = report.AddSection("L1", "R80");
-                s1.Add(string.Format("Inventory Worksheet For Truck {0} ({1})", pi.GetTruckRecKey(TrkNid), pi.GetTruckRecName(TrkNid)));
-                s1.Add(string.Format("Driver: {0, -56}", pi.CurrentEmployeeRecName), string.Format("{0:MM/dd/yy hh:mmt}", count.EnteredDateTime));
-                s1.Add();
+                PrintReport.SectionLines headerSection = report.AddSection("L1", "R80");
+                headerSection.Add(string.Format("Inventory Worksheet For Truck {0} ({1})", pi.GetTruckRecKey(TrkNid), pi.GetTruckRecName(TrkNid)));
+                headerSection.Add(string.Format("Driver: {0, -56}", pi.CurrentEmployeeRecName), string.Format("{0:MM/dd/yy hh:mmt}", count.EnteredDateTime));
+                headerSection.Add();
 
                 // @"Item                Pack     Expect Actual Description"
                 PrintReport.SectionLines fw = report.AddSection("R14", "L17", "R29", "R38", "L39");

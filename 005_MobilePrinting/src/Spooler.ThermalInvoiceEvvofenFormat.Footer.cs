@@ -599,7 +599,7 @@ namespace MobilePrinting
                 while (!isSorted);
 
                 int k, l;
-                String tmp1, tmp2;
+                String thisName, nextName;
                 int tmpIdx;
                 // The second pass swaps only neighbours of equal class, so the class ordering from
                 // the first pass is kept while names are ordered inside each class.
@@ -614,9 +614,9 @@ namespace MobilePrinting
                         {
                             // ItemRecName must be non-null here. The comparison is
                             // culture-sensitive after upper-casing.
-                            tmp1 = o.OrderLines[salesSection[k]].ItemRecName.ToUpper();
-                            tmp2 = o.OrderLines[salesSection[k + 1]].ItemRecName.ToUpper();
-                            if (tmp1.CompareTo(tmp2) > 0)
+                            thisName = o.OrderLines[salesSection[k]].ItemRecName.ToUpper();
+                            nextName = o.OrderLines[salesSection[k + 1]].ItemRecName.ToUpper();
+                            if (thisName.CompareTo(nextName) > 0)
                             {
                                 tmpIdx = salesSection[k]; salesSection[k] = salesSection[k + 1]; salesSection[k + 1] = tmpIdx; isSorted = false;
                             }

@@ -344,9 +344,9 @@ namespace MobilePrinting
                 lines.Add("Account: " + o.ToCusRecKey, "", "Invoice:", o.OrderNumber.ToString());
 
                 // The first address line is left out when it only repeats the customer name.
-                var sp1 = o.ShipAdr1 != o.ToCusRecName ? o.ShipAdr1 : "";
+                var shipAddress1 = o.ShipAdr1 != o.ToCusRecName ? o.ShipAdr1 : "";
                 lines.Add(o.ToCusRecName, "", "PO:", o.PoNumber);
-                lines.Add(sp1, "", "Terms:", terms);
+                lines.Add(shipAddress1, "", "Terms:", terms);
                 // The Evvofen layout shows the route number, while the tax layouts show the truck
                 // and driver beside the address.
                 if (IsEvvofenFormat)

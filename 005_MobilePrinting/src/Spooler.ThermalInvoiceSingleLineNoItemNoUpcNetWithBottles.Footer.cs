@@ -38,19 +38,19 @@ namespace MobilePrinting
               decimal XUnitNet,
               ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType subTotalsType)
             {
-                string str1 = string.Format(Spooler.Prc9Format, (object)XUnitPrice);
-                string str2 = string.Format(Spooler.Prc9Format, (object)XUnitDisc);
-                string str3 = string.Format(Spooler.Prc9Format, (object)XUnitPriceLessDiscPlusDeposit);
-                string str4 = string.Format(Spooler.Prc9Format, (object)XUnitNet);
-                PrintReport.SectionLines sectionLines1 = report.AddSection(new string[1]
+                string unitPriceText = string.Format(Spooler.Prc9Format, (object)XUnitPrice);
+                string unitDiscText = string.Format(Spooler.Prc9Format, (object)XUnitDisc);
+                string priceLessDiscPlusDepositText = string.Format(Spooler.Prc9Format, (object)XUnitPriceLessDiscPlusDeposit);
+                string unitNetText = string.Format(Spooler.Prc9Format, (object)XUnitNet);
+                PrintReport.SectionLines underlineSection = report.AddSection(new string[1]
                 {
           "R80"
                 });
-                sectionLines1.Add(new string[1]
+                underlineSection.Add(new string[1]
                 {
           Spooler.FortyProportionalUnders
                 });
-                PrintReport.SectionLines sectionLines2 = report.AddSection(new string[5]
+                PrintReport.SectionLines subtotalSection = report.AddSection(new string[5]
                 {
           "R47",
           "R54",
@@ -60,45 +60,45 @@ namespace MobilePrinting
                 });
                 // Each adjacent pair of right-aligned columns is guarded so that a wide price
                 // cannot overprint its neighbour on the 80-column layout.
-                sectionLines2.PreventCollisionBetween(0, 1);
-                sectionLines2.PreventCollisionBetween(1, 2);
-                sectionLines2.PreventCollisionBetween(2, 3);
-                sectionLines2.PreventCollisionBetween(3, 4);
+                subtotalSection.PreventCollisionBetween(0, 1);
+                subtotalSection.PreventCollisionBetween(1, 2);
+                subtotalSection.PreventCollisionBetween(2, 3);
+                subtotalSection.PreventCollisionBetween(3, 4);
                 // With the Illinois tax plugin the Free label is blank padding of the same width.
                 // This keeps the column text the same length in both cases.
-                string str5 = pi.IsIllinoisTaxPluginInstalled ? "    " : "FREE";
+                string freeLabel = pi.IsIllinoisTaxPluginInstalled ? "    " : "FREE";
                 // DeliveredAndFree has no case here, so for that type only the underline section
                 // is printed and no subtotal row.
                 switch (subTotalsType)
                 {
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.Delivered:
-                        sectionLines2.Add(new string[5]
+                        subtotalSection.Add(new string[5]
                         {
               "EXTENDED SUB-TOTALS | SOLD",
-              str1,
-              str2,
-              str4,
-              str3
+              unitPriceText,
+              unitDiscText,
+              unitNetText,
+              priceLessDiscPlusDepositText
                         });
                         break;
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.Returned:
-                        sectionLines2.Add(new string[5]
+                        subtotalSection.Add(new string[5]
                         {
               "EXTENDED SUB-TOTALS | RETURNS",
-              str1,
-              str2,
-              str4,
-              str3
+              unitPriceText,
+              unitDiscText,
+              unitNetText,
+              priceLessDiscPlusDepositText
                         });
                         break;
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.Free:
-                        sectionLines2.Add(new string[5]
+                        subtotalSection.Add(new string[5]
                         {
-              string.Format("EXTENDED SUB-TOTALS | {0}", (object) str5),
-              str1,
-              str2,
-              str4,
-              str3
+              string.Format("EXTENDED SUB-TOTALS | {0}", (object) freeLabel),
+              unitPriceText,
+              unitDiscText,
+              unitNetText,
+              priceLessDiscPlusDepositText
                         });
                         break;
                 }
@@ -117,10 +117,10 @@ namespace MobilePrinting
               Dictionary<int, int> CRVUnits,
               ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType subtotalType)
             {
-                decimal num1 = new decimal(0);
-                decimal num2 = new decimal(0);
-                int num3 = 0;
-                decimal num4 = new decimal(0);
+                decimal caseQty = new decimal(0);
+                decimal caseDollars = new decimal(0);
+                int bottleQty = 0;
+                decimal bottleDollars = new decimal(0);
                 foreach (OrderLine orderLine in (Collection<OrderLine>)o.OrderLines)
                 {
                     // Selects lines with a real item and nonzero quantity. For DeliveredAndFree
@@ -135,8 +135,8 @@ namespace MobilePrinting
                             // total below adds every selected line. A line without inventory
                             // impact can therefore move the dollars without moving the count.
                             if (orderLine.HasInventoryImpact)
-                                num3 += orderLine.QtyShipped;
-                            num4 += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
+                                bottleQty += orderLine.QtyShipped;
+                            bottleDollars += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
                         }
                         else
                         {
@@ -144,40 +144,40 @@ namespace MobilePrinting
                             // bottles shipped loose inside a case item convert to fractional cases
                             // here.
                             if (orderLine.HasInventoryImpact)
-                                num1 += (decimal)pi.GetCaseQty((int)orderLine.ItemNid, orderLine.QtyShipped);
-                            num2 += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
+                                caseQty += (decimal)pi.GetCaseQty((int)orderLine.ItemNid, orderLine.QtyShipped);
+                            caseDollars += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
                         }
                     }
                 }
                 // The cast to int drops the fractional part of the case total, so 3.75 cases
                 // prints as 3. The dollar subtotal still counts every unit.
-                int num5 = (int)num1;
-                string str1 = string.Format("{0,11:#####0.00}", (object)num2);
-                string str2 = string.Format("{0,11:#####0.00}", (object)num4);
-                string str3 = string.Format("{0,9:#0.00}", (object)gallons);
-                string str4 = string.Format("{0,11:#####0.00}", (object)(num2 + num4));
-                PrintReport.SectionLines sectionLines1 = report.AddSection(new string[1]
+                int wholeCases = (int)caseQty;
+                string caseDollarsText = string.Format("{0,11:#####0.00}", (object)caseDollars);
+                string bottleDollarsText = string.Format("{0,11:#####0.00}", (object)bottleDollars);
+                string gallonsText = string.Format("{0,9:#0.00}", (object)gallons);
+                string totalDollarsText = string.Format("{0,11:#####0.00}", (object)(caseDollars + bottleDollars));
+                PrintReport.SectionLines headingSection = report.AddSection(new string[1]
                 {
           "L1"
                 });
-                sectionLines1.Add(new string[0]);
+                headingSection.Add(new string[0]);
                 switch (subtotalType)
                 {
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.DeliveredAndFree:
-                        sectionLines1.Add(new string[1]
+                        headingSection.Add(new string[1]
                         {
               "DELIVERED"
                         });
                         break;
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.Returned:
-                        sectionLines1.Add(new string[1]
+                        headingSection.Add(new string[1]
                         {
               "RETURNED"
                         });
                         break;
                 }
-                sectionLines1.Add(new string[0]);
-                PrintReport.SectionLines sectionLines2 = report.AddSection(new string[6]
+                headingSection.Add(new string[0]);
+                PrintReport.SectionLines summarySection = report.AddSection(new string[6]
                 {
           "L1",
           "R11",
@@ -186,23 +186,23 @@ namespace MobilePrinting
           "R69",
           "R80"
                 });
-                sectionLines2.PreventCollisionBetween(0, 1);
-                sectionLines2.PreventCollisionBetween(1, 2);
-                sectionLines2.PreventCollisionBetween(4, 5);
-                sectionLines2.Add(new string[6]
+                summarySection.PreventCollisionBetween(0, 1);
+                summarySection.PreventCollisionBetween(1, 2);
+                summarySection.PreventCollisionBetween(4, 5);
+                summarySection.Add(new string[6]
                 {
           "Cases",
-          num5.ToString(),
-          str1,
+          wholeCases.ToString(),
+          caseDollarsText,
           string.Empty,
           string.Empty,
           string.Empty
                 });
-                sectionLines2.Add(new string[6]
+                summarySection.Add(new string[6]
                 {
           "Btls",
-          num3.ToString(),
-          str2,
+          bottleQty.ToString(),
+          bottleDollarsText,
           string.Empty,
           string.Empty,
           string.Empty
@@ -210,23 +210,23 @@ namespace MobilePrinting
                 // The total count adds whole cases and individual bottles together as though they
                 // were one unit, for example 3 cases plus 12 bottles prints 15. The dollar total
                 // is the exact sum of the two subtotals.
-                sectionLines2.Add(new string[6]
+                summarySection.Add(new string[6]
                 {
           "Total",
-          (num5 + num3).ToString(),
-          str4,
+          (wholeCases + bottleQty).ToString(),
+          totalDollarsText,
           string.Empty,
           "Total gallons",
-          str3
+          gallonsText
                 });
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
                 // The CRV container summary prints only when the California tax plugin is
                 // installed. Without it the section ends after the three blank lines above.
                 if (!pi.IsCaliforniaTaxPluginInstalled)
                     return;
-                sectionLines2.Add(new string[6]
+                summarySection.Add(new string[6]
                 {
           "*** CRV CONTAINER SUMMARY ***",
           string.Empty,
@@ -244,12 +244,12 @@ namespace MobilePrinting
                     // This lookup uses the indexer, so every key in XCRV must also exist in
                     // CRVUnits or it throws KeyNotFoundException. The caller has to fill both
                     // dictionaries with the same container keys.
-                    int num6 = CRVUnits[keyValuePair.Key];
+                    int containerUnits = CRVUnits[keyValuePair.Key];
                     decimal taxRate = crvContainerInfo.TaxRate;
-                    decimal num7 = keyValuePair.Value;
-                    string str5 = string.Format(" @ {0,3:0.##}", (object)taxRate);
-                    string str6 = string.Format(" = {0,9:###0.00}", (object)num7);
-                    sectionLines2.Add(new string[6]
+                    decimal containerCrv = keyValuePair.Value;
+                    string crvRateText = string.Format(" @ {0,3:0.##}", (object)taxRate);
+                    string crvAmountText = string.Format(" = {0,9:###0.00}", (object)containerCrv);
+                    summarySection.Add(new string[6]
                     {
             recName,
             string.Empty,
@@ -258,19 +258,19 @@ namespace MobilePrinting
             string.Empty,
             string.Empty
                     });
-                    sectionLines2.Add(new string[6]
+                    summarySection.Add(new string[6]
                     {
             string.Empty,
-            num6.ToString(),
-            str5,
-            str6,
+            containerUnits.ToString(),
+            crvRateText,
+            crvAmountText,
             string.Empty,
             string.Empty
                     });
                 }
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
             }
 
             /// <summary>
@@ -283,10 +283,10 @@ namespace MobilePrinting
               decimal gallons,
               ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType subtotalType)
             {
-                decimal num1 = new decimal(0);
-                decimal num2 = new decimal(0);
-                int num3 = 0;
-                decimal num4 = new decimal(0);
+                decimal caseQty = new decimal(0);
+                decimal caseDollars = new decimal(0);
+                int bottleQty = 0;
+                decimal bottleDollars = new decimal(0);
                 foreach (OrderLine orderLine in (Collection<OrderLine>)o.OrderLines)
                 {
                     // Same filter as the overload above: DeliveredAndFree takes positive
@@ -297,44 +297,44 @@ namespace MobilePrinting
                         if (pi.IsWineOrLiquorBottle((int)orderLine.ItemNid))
                         {
                             if (orderLine.HasInventoryImpact)
-                                num3 += orderLine.QtyShipped;
-                            num4 += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
+                                bottleQty += orderLine.QtyShipped;
+                            bottleDollars += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
                         }
                         else
                         {
                             if (orderLine.HasInventoryImpact)
-                                num1 += (decimal)pi.GetCaseQty((int)orderLine.ItemNid, orderLine.QtyShipped);
-                            num2 += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
+                                caseQty += (decimal)pi.GetCaseQty((int)orderLine.ItemNid, orderLine.QtyShipped);
+                            caseDollars += (decimal)orderLine.QtyShipped * orderLine.UnitPriceLessDiscPlusDeposit;
                         }
                     }
                 }
-                int num5 = (int)num1;
-                string str1 = string.Format("{0,11:#####0.00}", (object)num2);
-                string str2 = string.Format("{0,11:#####0.00}", (object)num4);
-                string str3 = string.Format("{0,9:#0.00}", (object)gallons);
-                string str4 = string.Format("{0,11:#####0.00}", (object)(num2 + num4));
-                PrintReport.SectionLines sectionLines1 = report.AddSection(new string[1]
+                int wholeCases = (int)caseQty;
+                string caseDollarsText = string.Format("{0,11:#####0.00}", (object)caseDollars);
+                string bottleDollarsText = string.Format("{0,11:#####0.00}", (object)bottleDollars);
+                string gallonsText = string.Format("{0,9:#0.00}", (object)gallons);
+                string totalDollarsText = string.Format("{0,11:#####0.00}", (object)(caseDollars + bottleDollars));
+                PrintReport.SectionLines headingSection = report.AddSection(new string[1]
                 {
           "L1"
                 });
-                sectionLines1.Add(new string[0]);
+                headingSection.Add(new string[0]);
                 switch (subtotalType)
                 {
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.DeliveredAndFree:
-                        sectionLines1.Add(new string[1]
+                        headingSection.Add(new string[1]
                         {
               "DELIVERED"
                         });
                         break;
                     case ThermalInvoiceSingleLineNoItemNoUpcNetWithBottles.SubtotalsType.Returned:
-                        sectionLines1.Add(new string[1]
+                        headingSection.Add(new string[1]
                         {
               "RETURNED"
                         });
                         break;
                 }
-                sectionLines1.Add(new string[0]);
-                PrintReport.SectionLines sectionLines2 = report.AddSection(new string[6]
+                headingSection.Add(new string[0]);
+                PrintReport.SectionLines summarySection = report.AddSection(new string[6]
                 {
           "L1",
           "R11",
@@ -343,39 +343,39 @@ namespace MobilePrinting
           "R69",
           "R80"
                 });
-                sectionLines2.PreventCollisionBetween(0, 1);
-                sectionLines2.PreventCollisionBetween(1, 2);
-                sectionLines2.PreventCollisionBetween(4, 5);
-                sectionLines2.Add(new string[6]
+                summarySection.PreventCollisionBetween(0, 1);
+                summarySection.PreventCollisionBetween(1, 2);
+                summarySection.PreventCollisionBetween(4, 5);
+                summarySection.Add(new string[6]
                 {
           "Cases",
-          num5.ToString(),
-          str1,
+          wholeCases.ToString(),
+          caseDollarsText,
           string.Empty,
           string.Empty,
           string.Empty
                 });
-                sectionLines2.Add(new string[6]
+                summarySection.Add(new string[6]
                 {
           "Btls",
-          num3.ToString(),
-          str2,
+          bottleQty.ToString(),
+          bottleDollarsText,
           string.Empty,
           string.Empty,
           string.Empty
                 });
-                sectionLines2.Add(new string[6]
+                summarySection.Add(new string[6]
                 {
           "Total",
-          (num5 + num3).ToString(),
-          str4,
+          (wholeCases + bottleQty).ToString(),
+          totalDollarsText,
           string.Empty,
           "Total gallons",
-          str3
+          gallonsText
                 });
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
-                sectionLines2.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
+                summarySection.Add(new string[0]);
             }
 
             /// <summary>
@@ -390,26 +390,26 @@ namespace MobilePrinting
                 }
                 else
                 {
-                    string str1 = string.Format(Spooler.Prc9Format, (object)line.UnitPrice);
-                    string str2 = string.Format(Spooler.Prc9Format, (object)line.XUnitPriceLessDiscPlusDeposit);
-                    string str3 = string.Format(Spooler.Prc9Format, (object)line.UnitDisc);
-                    string str4 = string.Format(Spooler.Prc9Format, (object)line.UnitPriceLessDisc);
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
+                    string unitPriceText = string.Format(Spooler.Prc9Format, (object)line.UnitPrice);
+                    string extendedText = string.Format(Spooler.Prc9Format, (object)line.XUnitPriceLessDiscPlusDeposit);
+                    string unitDiscText = string.Format(Spooler.Prc9Format, (object)line.UnitDisc);
+                    string unitPriceLessDiscText = string.Format(Spooler.Prc9Format, (object)line.UnitPriceLessDisc);
+                    string name1 = "";
+                    string name2 = "";
+                    string name3 = "";
                     // The item name is split into up to three pieces of at most 26 characters. The
                     // second and third pieces get their own continuation rows below.
-                    Spooler.SplitRecName(line.ItemRecName, 26, out str5, out str6, out str7);
+                    Spooler.SplitRecName(line.ItemRecName, 26, out name1, out name2, out name3);
                     // The quantity is printed as an absolute value. The sign of a return shows
                     // instead through the negated extended amount and the reason row.
-                    string str8 = Math.Abs(line.QtyShipped).ToString();
+                    string qtyText = Math.Abs(line.QtyShipped).ToString();
                     // The discount uses two currency decimals when MoneyX is configured for
                     // DotZero, and four otherwise.
-                    string str9 = string.Format("=> {1} discounted @ {0} off", (object)line.UnitDisc.ToString(MoneyX.Decimals == MoneyX.eDecimals.two ? "c2" : "c4"), (object)str8);
+                    string discountText = string.Format("=> {1} discounted @ {0} off", (object)line.UnitDisc.ToString(MoneyX.Decimals == MoneyX.eDecimals.two ? "c2" : "c4"), (object)qtyText);
                     // For returns the stored extended value is negated before printing. The code
                     // relies on XUnitPriceLessDiscPlusDeposit being positive for returns, so the
                     // credit prints with a minus sign.
-                    string str10 = line.QtyShipped < 0 ? string.Format(Spooler.Prc9Format, (object)(-line.XUnitPriceLessDiscPlusDeposit)) : str2;
+                    string signedExtendedText = line.QtyShipped < 0 ? string.Format(Spooler.Prc9Format, (object)(-line.XUnitPriceLessDiscPlusDeposit)) : extendedText;
                     // A discount-only line with a non-negative discount prints as a single
                     // descriptive row. A negative discount on such a line falls through to the
                     // normal item row.
@@ -419,29 +419,29 @@ namespace MobilePrinting
                         {
               "",
               "",
-              str9,
+              discountText,
               "",
               "",
               "",
-              str10
+              signedExtendedText
                         });
                     }
                     else
                     {
                         w.Add(new string[7]
                         {
-              str8,
+              qtyText,
               line.ItemPackName,
-              str5,
-              str1,
-              str3,
-              str4,
-              str10
+              name1,
+              unitPriceText,
+              unitDiscText,
+              unitPriceLessDiscText,
+              signedExtendedText
                         });
-                        if (str6 != "")
-                            w.Add(new string[7] { " ", " ", str6, " ", " ", " ", " " });
-                        if (str7 != "")
-                            w.Add(new string[7] { " ", " ", str7, " ", " ", " ", " " });
+                        if (name2 != "")
+                            w.Add(new string[7] { " ", " ", name2, " ", " ", " ", " " });
+                        if (name3 != "")
+                            w.Add(new string[7] { " ", " ", name3, " ", " ", " ", " " });
                     }
                     // Only returned lines, those with a negative quantity, get a return-reason
                     // row.
@@ -461,155 +461,155 @@ namespace MobilePrinting
             /// </summary>
             private void Footer(PrintInfo pi, Order o, List<MobilePayment> p, PrintReport report)
             {
-                string str1 = pi.IsReviewInvoice ? "REVIEW INVOICE" : "Received by:";
+                string receivedBy = pi.IsReviewInvoice ? "REVIEW INVOICE" : "Received by:";
                 // When a review invoice hides dollars, the header text changes to warn the
                 // customer. The box further down then says DO NOT PAY instead of showing the
                 // amount.
                 if (pi.IsReviewInvoice && !pi.HandheldShowDollarsForInvoiceReview)
-                    str1 = "THIS IS NOT A FINAL INVOICE";
-                string str2 = pi.IsReviewInvoice ? string.Empty : o.ReceivedBy;
-                PrintReport.SectionLines sectionLines1 = report.AddSection(new string[3]
+                    receivedBy = "THIS IS NOT A FINAL INVOICE";
+                string receivedByName = pi.IsReviewInvoice ? string.Empty : o.ReceivedBy;
+                PrintReport.SectionLines footerSection = report.AddSection(new string[3]
                 {
           "L1",
           "R69",
           "R80"
                 });
-                sectionLines1.Add(new string[1]
+                footerSection.Add(new string[1]
                 {
           Spooler.EightyProportionalUnders
                 });
-                sectionLines1.Add(new string[0]);
-                sectionLines1.Add(new string[3]
+                footerSection.Add(new string[0]);
+                footerSection.Add(new string[3]
                 {
-          str1,
+          receivedBy,
           "Total sales",
           string.Format("{0,11:#####0.00}", (object)o.XSoldTotalDollars)
                 });
-                sectionLines1.Add(new string[3]
+                footerSection.Add(new string[3]
                 {
-          str2,
+          receivedByName,
           "Total credits",
           string.Format("{0,11:#####0.00}", (object)o.XReturnedTotalDollars)
                 });
-                Spooler.PrintTaxBreakdown(sectionLines1, pi, o, "{0,11:#####0.00}");
+                Spooler.PrintTaxBreakdown(footerSection, pi, o, "{0,11:#####0.00}");
                 if (o.OffInvoiceDiscPct != 0 || o.DiscountAmt != new decimal(0))
                 {
-                    string str3 = string.Format("{0}% Customer discount", (object)o.OffInvoiceDiscPct);
-                    sectionLines1.Add(new string[3]
+                    string discountLabel = string.Format("{0}% Customer discount", (object)o.OffInvoiceDiscPct);
+                    footerSection.Add(new string[3]
                     {
             string.Empty,
-            str3,
+            discountLabel,
             string.Format("{0,11:#####0.00}", (object)o.DiscountAmt)
                     });
                 }
                 if (o.TotalAllFreightAndDeliveryCharges != new decimal(0))
-                    sectionLines1.Add(new string[3]
+                    footerSection.Add(new string[3]
                     {
             string.Empty,
             "Delivery charge",
             string.Format("{0,11:#####0.00}", (object)o.TotalAllFreightAndDeliveryCharges)
                     });
-                string str4 = string.Format("{0,11:#####0.00}", (object)o.TotalChargedOrCredited);
-                string str5 = string.Format("{0:C2}", (object)o.TotalChargedOrCredited);
-                sectionLines1.Add(new string[0]);
-                sectionLines1.Add(new string[3]
+                string orderTotalString = string.Format("{0,11:#####0.00}", (object)o.TotalChargedOrCredited);
+                string orderTotalDollarString = string.Format("{0:C2}", (object)o.TotalChargedOrCredited);
+                footerSection.Add(new string[0]);
+                footerSection.Add(new string[3]
                 {
           string.Empty,
           "Invoice total",
-          str4
+          orderTotalString
                 });
                 // The box row is 5 when a receiver name is printed and 4 otherwise, matching the
                 // extra line the name takes.
                 if (pi.IsReviewInvoice && !pi.HandheldShowDollarsForInvoiceReview)
-                    sectionLines1.AddBox(string.IsNullOrEmpty(str2) ? 4 : 5, 8, 1, 40, "DO NOT PAY");
+                    footerSection.AddBox(string.IsNullOrEmpty(receivedByName) ? 4 : 5, 8, 1, 40, "DO NOT PAY");
                 else
-                    sectionLines1.AddBox(string.IsNullOrEmpty(str2) ? 4 : 5, 8, 1, 40, str5);
-                List<string> strList = new List<string>();
+                    footerSection.AddBox(string.IsNullOrEmpty(receivedByName) ? 4 : 5, 8, 1, 40, orderTotalDollarString);
+                List<string> paymentBreakdown = new List<string>();
                 // The payment block appears when payments are recorded or the order is EFT.
                 // Recorded payments take precedence over the EFT branch.
                 if (p != null && p.Count > 0 || o.IsEft)
                 {
                     if (p != null && p.Count > 0)
                     {
-                        decimal d = new decimal(0);
+                        decimal totalPaid = new decimal(0);
                         foreach (MobilePayment mobilePayment in p)
                         {
-                            d += mobilePayment.PaymentAmount;
-                            string str6 = "";
+                            totalPaid += mobilePayment.PaymentAmount;
+                            string receipt = "";
                             switch (mobilePayment.PaymentType)
                             {
                                 case ePaymentType.Check:
                                     // Each payment type that has a reference number falls back to
                                     // a bare label when that number is empty.
-                                    string str7 = string.IsNullOrEmpty(mobilePayment.CheckNumber) ? "Check" : "Check #" + mobilePayment.CheckNumber;
-                                    string str8 = "  ";
-                                    decimal num = mobilePayment.PaymentAmount;
-                                    string str9 = num.ToString("C");
-                                    str6 = str7 + str8 + str9;
+                                    string checkLabel = string.IsNullOrEmpty(mobilePayment.CheckNumber) ? "Check" : "Check #" + mobilePayment.CheckNumber;
+                                    string checkSeparator = "  ";
+                                    decimal checkAmount = mobilePayment.PaymentAmount;
+                                    string checkAmountText = checkAmount.ToString("C");
+                                    receipt = checkLabel + checkSeparator + checkAmountText;
                                     break;
                                 case ePaymentType.Voucher:
-                                    string str10 = string.IsNullOrEmpty(mobilePayment.VoucherNumber) ? "Voucher" : "Voucher #" + mobilePayment.VoucherNumber;
-                                    string str11 = "  ";
-                                    decimal num1 = mobilePayment.PaymentAmount;
-                                    string str12 = num1.ToString("C");
-                                    str6 = str10 + str11 + str12;
+                                    string voucherLabel = string.IsNullOrEmpty(mobilePayment.VoucherNumber) ? "Voucher" : "Voucher #" + mobilePayment.VoucherNumber;
+                                    string voucherSeparator = "  ";
+                                    decimal voucherAmount = mobilePayment.PaymentAmount;
+                                    string voucherAmountText = voucherAmount.ToString("C");
+                                    receipt = voucherLabel + voucherSeparator + voucherAmountText;
                                     break;
                                 case ePaymentType.Cash:
-                                    string str13 = string.IsNullOrEmpty(mobilePayment.ReceiptNumber) ? "Cash" : "Cash receipt #" + mobilePayment.ReceiptNumber;
-                                    string str14 = "  ";
-                                    decimal num2 = mobilePayment.PaymentAmount;
-                                    string str15 = num2.ToString("C");
-                                    str6 = str13 + str14 + str15;
+                                    string cashLabel = string.IsNullOrEmpty(mobilePayment.ReceiptNumber) ? "Cash" : "Cash receipt #" + mobilePayment.ReceiptNumber;
+                                    string cashSeparator = "  ";
+                                    decimal cashAmount = mobilePayment.PaymentAmount;
+                                    string cashAmountText = cashAmount.ToString("C");
+                                    receipt = cashLabel + cashSeparator + cashAmountText;
                                     break;
                                 case ePaymentType.EFT:
-                                    string str16 = string.IsNullOrEmpty(mobilePayment.ReceiptNumber) ? "EFT" : "EFT receipt #" + mobilePayment.ReceiptNumber;
-                                    string str17 = "  ";
-                                    decimal num3 = mobilePayment.PaymentAmount;
-                                    string str18 = num3.ToString("C");
-                                    str6 = str16 + str17 + str18;
+                                    string eftLabel = string.IsNullOrEmpty(mobilePayment.ReceiptNumber) ? "EFT" : "EFT receipt #" + mobilePayment.ReceiptNumber;
+                                    string eftSeparator = "  ";
+                                    decimal eftAmount = mobilePayment.PaymentAmount;
+                                    string eftAmountText = eftAmount.ToString("C");
+                                    receipt = eftLabel + eftSeparator + eftAmountText;
                                     break;
                                 case ePaymentType.Coupon:
-                                    string str19 = string.IsNullOrEmpty(mobilePayment.CouponNumber) ? "Coupon" : "Coupon #" + mobilePayment.CouponNumber;
-                                    string str20 = "  ";
-                                    decimal num4 = mobilePayment.PaymentAmount;
-                                    string str21 = num4.ToString("C");
-                                    str6 = str19 + str20 + str21;
+                                    string couponLabel = string.IsNullOrEmpty(mobilePayment.CouponNumber) ? "Coupon" : "Coupon #" + mobilePayment.CouponNumber;
+                                    string couponSeparator = "  ";
+                                    decimal couponAmount = mobilePayment.PaymentAmount;
+                                    string couponAmountText = couponAmount.ToString("C");
+                                    receipt = couponLabel + couponSeparator + couponAmountText;
                                     break;
                                 case ePaymentType.CreditCard:
-                                    string str22 = "Credit card  ";
-                                    decimal num5 = mobilePayment.PaymentAmount;
-                                    string str23 = num5.ToString("C");
-                                    str6 = str22 + str23;
+                                    string creditCardLabel = "Credit card  ";
+                                    decimal creditCardAmount = mobilePayment.PaymentAmount;
+                                    string creditCardAmountText = creditCardAmount.ToString("C");
+                                    receipt = creditCardLabel + creditCardAmountText;
                                     break;
                                 case ePaymentType.CreditInvoice:
-                                    string str24 = "Credit invoice #";
+                                    string creditInvoiceLabel = "Credit invoice #";
                                     // The credit invoice number is read from CheckNumber. No
                                     // fallback applies, so an empty value prints "Credit invoice
                                     // #" with nothing after it.
-                                    string str25 = mobilePayment.CheckNumber;
-                                    string str26 = "  ";
-                                    decimal num6 = mobilePayment.PaymentAmount;
-                                    string str27 = num6.ToString("C");
-                                    str6 = str24 + str25 + str26 + str27;
+                                    string creditInvoiceNumber = mobilePayment.CheckNumber;
+                                    string creditInvoiceSeparator = "  ";
+                                    decimal creditInvoiceAmount = mobilePayment.PaymentAmount;
+                                    string creditInvoiceAmountText = creditInvoiceAmount.ToString("C");
+                                    receipt = creditInvoiceLabel + creditInvoiceNumber + creditInvoiceSeparator + creditInvoiceAmountText;
                                     break;
                                 default:
-                                    string str28 = "Unknown payment type  ";
-                                    decimal num7 = mobilePayment.PaymentAmount;
-                                    string str29 = num7.ToString("C");
-                                    str6 = str28 + str29;
+                                    string unknownLabel = "Unknown payment type  ";
+                                    decimal unknownAmount = mobilePayment.PaymentAmount;
+                                    string unknownAmountText = unknownAmount.ToString("C");
+                                    receipt = unknownLabel + unknownAmountText;
                                     break;
                             }
-                            if (!string.IsNullOrEmpty(str6))
-                                strList.Add(str6);
+                            if (!string.IsNullOrEmpty(receipt))
+                                paymentBreakdown.Add(receipt);
                         }
-                        sectionLines1.Add(new string[3]
+                        footerSection.Add(new string[3]
                         {
               string.Empty,
               "Payment",
-              string.Format("{0,11:#####0.00}", (object)-d)
+              string.Format("{0,11:#####0.00}", (object)-totalPaid)
                         });
                         if (o.EarlyPayDiscountAmt != new decimal(0))
-                            sectionLines1.Add(new string[3]
+                            footerSection.Add(new string[3]
                             {
                 string.Empty,
                 "Less term discount",
@@ -618,13 +618,13 @@ namespace MobilePrinting
                         // The amount due is the receivable after the early-pay discount, minus all
                         // payments printed here. A negative result is labelled Credit, for example
                         // 100.00 receivable and 120.00 paid prints Credit -20.00.
-                        decimal num8 = (decimal)o.GetReceivableInfo().TotalReceivableRemainingAfterEarlyPayDiscount - d;
-                        string str30 = num8 < new decimal(0) ? "Credit" : "Due";
-                        sectionLines1.Add(new string[3]
+                        decimal balance = (decimal)o.GetReceivableInfo().TotalReceivableRemainingAfterEarlyPayDiscount - totalPaid;
+                        string balanceLabel = balance < new decimal(0) ? "Credit" : "Due";
+                        footerSection.Add(new string[3]
                         {
               string.Empty,
-              str30,
-              string.Format("{0,11:#####0.00}", (object)num8)
+              balanceLabel,
+              string.Format("{0,11:#####0.00}", (object)balance)
                         });
                     }
                     else
@@ -632,54 +632,54 @@ namespace MobilePrinting
                         // With no payment records, CC or EFT is assumed to cover the full invoice,
                         // so the amount due prints as zero.
                         if (pi.GetPaymentTermsRecord(o.PaymentTermsNid).PaymentProcessing == ePaymentProcessing.eCreditCardInPersonMobile)
-                            sectionLines1.Add(new string[3]
+                            footerSection.Add(new string[3]
                             {
                 string.Empty,
                 "CC Payment",
                 string.Format("{0,11:#####0.00}", (object)-o.TotalChargedOrCredited)
                             });
                         else
-                            sectionLines1.Add(new string[3]
+                            footerSection.Add(new string[3]
                             {
                 string.Empty,
                 "EFT Payment",
                 string.Format("{0,11:#####0.00}", (object)-o.TotalChargedOrCredited)
                             });
-                        decimal num = new decimal(0);
-                        sectionLines1.Add(new string[3]
+                        decimal amountDue = new decimal(0);
+                        footerSection.Add(new string[3]
                         {
               string.Empty,
               "Due",
-              string.Format("{0,11:#####0.00}", (object)num)
+              string.Format("{0,11:#####0.00}", (object)amountDue)
                         });
                     }
                 }
                 // Total savings add the order-level discount and the summed unit discounts of the
                 // lines.
-                decimal num9 = o.DiscountAmt + o.XUnitDisc;
-                if (num9 != new decimal(0))
-                    sectionLines1.Add(new string[3]
+                decimal totalDiscountSavings = o.DiscountAmt + o.XUnitDisc;
+                if (totalDiscountSavings != new decimal(0))
+                    footerSection.Add(new string[3]
                     {
             string.Empty,
             "Total discount savings",
-            string.Format("{0,11:#####0.00}", (object)num9)
+            string.Format("{0,11:#####0.00}", (object)totalDiscountSavings)
                     });
                 // Keeps the payment breakdown and the lines after it from printing over the amount
                 // box.
-                sectionLines1.EnsureNextLineIsBelowLastBox();
-                if (strList.Count > 0)
+                footerSection.EnsureNextLineIsBelowLastBox();
+                if (paymentBreakdown.Count > 0)
                 {
-                    sectionLines1.Add(new string[0]);
-                    sectionLines1.Add(new string[3]
+                    footerSection.Add(new string[0]);
+                    footerSection.Add(new string[3]
                     {
             "Payment breakdown",
             string.Empty,
             string.Empty
                     });
-                    foreach (string str6 in strList)
-                        sectionLines1.Add(new string[3]
+                    foreach (string receipt in paymentBreakdown)
+                        footerSection.Add(new string[3]
                         {
-              "     " + str6,
+              "     " + receipt,
               string.Empty,
               string.Empty
                         });
@@ -688,18 +688,18 @@ namespace MobilePrinting
                 {
                     decimal arBalance = pi.GetARBalance(o.ToCusNid);
                     decimal pastDueAmount = pi.GetPastDueAmount(o.ToCusNid);
-                    sectionLines1.Add(new string[0]);
+                    footerSection.Add(new string[0]);
                     // The prior balance uses the last full sync time as its "as of" date, because
                     // the balance is as fresh as that sync.
                     if (arBalance != new decimal(0))
-                        sectionLines1.Add(new string[3]
+                        footerSection.Add(new string[3]
                         {
               string.Format("*** Prior account balance: {0:C2} as of {1:MM/dd/yyyy}", (object)arBalance, (object)pi.TimeOfLastFullSync),
               string.Empty,
               string.Empty
                         });
                     if (pastDueAmount > new decimal(0))
-                        sectionLines1.Add(new string[3]
+                        footerSection.Add(new string[3]
                         {
               string.Format("*** Past due: {0:C2}", (object)pastDueAmount),
               string.Empty,
@@ -710,22 +710,22 @@ namespace MobilePrinting
                 {
                     // The early-pay amount equals the invoice total minus the possible discount.
                     // For example, 500.00 with a 10.00 discount prints "Pay only $490.00".
-                    decimal num10 = o.TotalChargedOrCredited - o.EarlyPayDiscountAmtPossible;
-                    sectionLines1.Add(new string[0]);
-                    sectionLines1.Add(new string[0]);
-                    sectionLines1.Add(new string[3]
+                    decimal earlyPayAmount = o.TotalChargedOrCredited - o.EarlyPayDiscountAmtPossible;
+                    footerSection.Add(new string[0]);
+                    footerSection.Add(new string[0]);
+                    footerSection.Add(new string[3]
                     {
             "*** TERM DISCOUNT AVAILABLE ***",
             string.Empty,
             string.Empty
                     });
-                    sectionLines1.Add(new string[3]
+                    footerSection.Add(new string[3]
                     {
-            string.Format("Pay only {0:C2} on or before {1:MM/dd/yy}", (object)num10, (object)o.EarlyPayByDate),
+            string.Format("Pay only {0:C2} on or before {1:MM/dd/yy}", (object)earlyPayAmount, (object)o.EarlyPayByDate),
             string.Empty,
             string.Empty
                     });
-                    sectionLines1.Add(new string[3]
+                    footerSection.Add(new string[3]
                     {
             string.Format("For additional savings of {0:C2}", (object)o.EarlyPayDiscountAmtPossible),
             string.Empty,

@@ -177,13 +177,13 @@ namespace MobilePrinting
                 {
                     // The free section uses the same column layout as the delivered section so
                     // their columns line up.
-                    PrintReport.SectionLines section4 = report.AddSection("L1", "R13", "L15", "R56", "R63", "R71", "R80");
-                    section4.PreventCollisionBetween(0, 1);
-                    section4.PreventCollisionBetween(1, 2);
-                    section4.PreventCollisionBetween(2, 3);
-                    section4.PreventCollisionBetween(3, 4);
-                    section4.PreventCollisionBetween(4, 5);
-                    section4.PreventCollisionBetween(5, 6);
+                    PrintReport.SectionLines deliveredSection = report.AddSection("L1", "R13", "L15", "R56", "R63", "R71", "R80");
+                    deliveredSection.PreventCollisionBetween(0, 1);
+                    deliveredSection.PreventCollisionBetween(1, 2);
+                    deliveredSection.PreventCollisionBetween(2, 3);
+                    deliveredSection.PreventCollisionBetween(3, 4);
+                    deliveredSection.PreventCollisionBetween(4, 5);
+                    deliveredSection.PreventCollisionBetween(5, 6);
                     // With no delivered lines, the free section takes the delivered heading and
                     // prints the column headers itself. Otherwise it only prints a banner under
                     // the headers already shown.
@@ -192,21 +192,21 @@ namespace MobilePrinting
                         string freetext = pi.IsIllinoisTaxPluginInstalled ? "[IN LIEU OF DISCOUNT]" : pi.MiretoDatabaseNumber == "NH-1581-3041" ? "" : "[FREE]";
                         if (returnedIndexes.Count > 0)
                         {
-                            section4.Add();
-                            section4.Add(EightyProportionalUnders);
-                            section4.Add(string.Format("DELIVERED PRODUCTS {0}", freetext));
-                            section4.Add();
+                            deliveredSection.Add();
+                            deliveredSection.Add(EightyProportionalUnders);
+                            deliveredSection.Add(string.Format("DELIVERED PRODUCTS {0}", freetext));
+                            deliveredSection.Add();
                         }
                         else
                         {
-                            section4.Add();
-                            section4.Add();
+                            deliveredSection.Add();
+                            deliveredSection.Add();
                             // These two cases get an extra run of underscores after the heading
                             // text.
-                            section4.Add(string.Format("DELIVERED PRODUCTS {0}  _______________{1}", freetext, pi.IsIllinoisTaxPluginInstalled || pi.MiretoDatabaseNumber == "NH-1581-3041" ? "_______________" : ""));
-                            section4.Add();
+                            deliveredSection.Add(string.Format("DELIVERED PRODUCTS {0}  _______________{1}", freetext, pi.IsIllinoisTaxPluginInstalled || pi.MiretoDatabaseNumber == "NH-1581-3041" ? "_______________" : ""));
+                            deliveredSection.Add();
                         }
-                        section4.Add("ITEM "
+                        deliveredSection.Add("ITEM "
                             , "QTY"
                             , "DESCRIPTION"
                             , "PRICE"
@@ -216,7 +216,7 @@ namespace MobilePrinting
 
                         if (pi.IsCaliforniaTaxPluginInstalled)
                         {
-                            section4.Add(""
+                            deliveredSection.Add(""
                                 , ""
                                 , ""
                                 , ""
@@ -224,20 +224,20 @@ namespace MobilePrinting
                                 , "CRV"
                                 , "");
                         }
-                        section4.Add();
+                        deliveredSection.Add();
                     }
                     else
                     {
                         string bodytext = pi.IsIllinoisTaxPluginInstalled ? "IN LIEU OF DISCOUNT" : pi.MiretoDatabaseNumber == "NH-1581-3041" ? "PRODUCTS" : "FREE PRODUCTS";
-                        section4.Add();
+                        deliveredSection.Add();
                         // The banner goes in the description column so it lines up under
                         // DESCRIPTION.
-                        section4.Add(string.Empty, string.Empty, string.Format("*** {0} ***", bodytext));
-                        section4.Add();
+                        deliveredSection.Add(string.Empty, string.Empty, string.Format("*** {0} ***", bodytext));
+                        deliveredSection.Add();
                     }
                     foreach (int orderlineIndex in freeIndexes)
                     {
-                        LineWriter(pi, section4, o.OrderLines[orderlineIndex]);
+                        LineWriter(pi, deliveredSection, o.OrderLines[orderlineIndex]);
                     }
 
                     Subtotal(pi, o, report, freeBeverageGross, freeBeverageTotalDiscount, freeBeverageTotalDeposit, freeBeverageNet
@@ -291,31 +291,31 @@ namespace MobilePrinting
 
                 if (returnedIndexes.Count > 0)
                 {
-                    PrintReport.SectionLines section3 = report.AddSection("L1", "R13", "L15", "R56", "R63", "R71", "R80");
-                    section3.PreventCollisionBetween(0, 1);
-                    section3.PreventCollisionBetween(1, 2);
-                    section3.PreventCollisionBetween(2, 3);
-                    section3.PreventCollisionBetween(3, 4);
-                    section3.PreventCollisionBetween(4, 5);
-                    section3.PreventCollisionBetween(5, 6);
+                    PrintReport.SectionLines returnedSection = report.AddSection("L1", "R13", "L15", "R56", "R63", "R71", "R80");
+                    returnedSection.PreventCollisionBetween(0, 1);
+                    returnedSection.PreventCollisionBetween(1, 2);
+                    returnedSection.PreventCollisionBetween(2, 3);
+                    returnedSection.PreventCollisionBetween(3, 4);
+                    returnedSection.PreventCollisionBetween(4, 5);
+                    returnedSection.PreventCollisionBetween(5, 6);
                     // The returned heading gets a separator rule only when a delivered or free
                     // section was printed before it.
                     if (deliveredIndexes.Count > 0 || freeIndexes.Count > 0)
                     {
-                        section3.Add();
-                        section3.Add(EightyProportionalUnders);
-                        section3.Add("RETURNED PRODUCTS");
-                        section3.Add();
+                        returnedSection.Add();
+                        returnedSection.Add(EightyProportionalUnders);
+                        returnedSection.Add("RETURNED PRODUCTS");
+                        returnedSection.Add();
                     }
                     else
                     {
-                        section3.Add();
-                        section3.Add();
-                        section3.Add("RETURNED PRODUCTS  ______________________________");
-                        section3.Add();
+                        returnedSection.Add();
+                        returnedSection.Add();
+                        returnedSection.Add("RETURNED PRODUCTS  ______________________________");
+                        returnedSection.Add();
                     }
 
-                    section3.Add("ITEM "
+                    returnedSection.Add("ITEM "
                         , "QTY"
                         , "DESCRIPTION"
                         , "PRICE"
@@ -325,7 +325,7 @@ namespace MobilePrinting
 
                     if (pi.IsCaliforniaTaxPluginInstalled)
                     {
-                        section3.Add(""
+                        returnedSection.Add(""
                             , ""
                             , ""
                             , ""
@@ -334,11 +334,11 @@ namespace MobilePrinting
                             , "");
                     }
 
-                    section3.Add();
+                    returnedSection.Add();
 
                     foreach (int returnedItemIndex in returnedIndexes)
                     {
-                        LineWriter(pi, section3, o.OrderLines[returnedItemIndex]);
+                        LineWriter(pi, returnedSection, o.OrderLines[returnedItemIndex]);
                     }
 
                     // Returned gross, discount, deposit and net are negated here because their

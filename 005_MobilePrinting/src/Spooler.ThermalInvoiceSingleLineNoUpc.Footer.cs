@@ -313,55 +313,55 @@ namespace MobilePrinting
 
             private void Footer(PrintInfo pi, Order o, List<MobileDatabase.MobilePayment> p, PrintReport report)
             {
-                string s1;
-                string s2;
+                string receivedBy;
+                string receivedByName;
                 if (pi.IsReviewInvoice)
                 {
-                    s1 = "REVIEW INVOICE";
-                    s2 = string.Empty;
+                    receivedBy = "REVIEW INVOICE";
+                    receivedByName = string.Empty;
                 }
                 else
                 {
-                    s1 = "Received by:";
-                    s2 = o.ReceivedBy;
+                    receivedBy = "Received by:";
+                    receivedByName = o.ReceivedBy;
                 }
 
                 // For the review invoice, if dollars aren't to be displayed, overwrite "REVIEW INVOICE" with "THIS IS NOT A FINAL INVOICE".
                 if (pi.IsReviewInvoice && !pi.HandheldShowDollarsForInvoiceReview)
                 {
-                    s1 = "THIS IS NOT A FINAL INVOICE";
+                    receivedBy = "THIS IS NOT A FINAL INVOICE";
                 }
 
                 PrintReport.SectionLines bottom = report.AddSection("L1", "R69", "R80");
                 bottom.Add(EightyProportionalUnders);
 
                 bottom.Add();
-                bottom.Add(s1, "Total sales", String.Format("{0,11:#####0.00}", o.XSoldTotalDollars));
-                bottom.Add(s2, "Total credits", String.Format("{0,11:#####0.00}", o.XReturnedTotalDollars));
+                bottom.Add(receivedBy, "Total sales", String.Format("{0,11:#####0.00}", o.XSoldTotalDollars));
+                bottom.Add(receivedByName, "Total credits", String.Format("{0,11:#####0.00}", o.XReturnedTotalDollars));
 
                 PrintTaxBreakdown(bottom, pi, o, "{0,11:#####0.00}");
 
-                string s4;
+                string discountLabel;
 
                 // The discount row also prints when only one of the percentage or the amount is
                 // nonzero. In that case the percentage can show as 0.
                 if (o.OffInvoiceDiscPct != 0 || o.DiscountAmt != 0)
                 {
-                    s4 = string.Format("{0}% Customer discount", o.OffInvoiceDiscPct);
-                    bottom.Add("", s4, string.Format("{0,11:#####0.00}", o.DiscountAmt));
+                    discountLabel = string.Format("{0}% Customer discount", o.OffInvoiceDiscPct);
+                    bottom.Add("", discountLabel, string.Format("{0,11:#####0.00}", o.DiscountAmt));
                 }
                 if (o.TotalAllFreightAndDeliveryCharges != 0)
                 {
                     bottom.Add("", "Delivery charge", string.Format("{0,11:#####0.00}", o.TotalAllFreightAndDeliveryCharges));
                 }
 
-                string s5 = string.Format("{0,11:#####0.00}", o.TotalChargedOrCredited);
+                string orderTotalString = string.Format("{0,11:#####0.00}", o.TotalChargedOrCredited);
                 // Currency formatting of the total is used only as the boxed figure. The aligned
-                // column uses s5.
-                string s6 = string.Format("{0:C2}", o.TotalChargedOrCredited);
+                // column uses orderTotalString.
+                string orderTotalDollarString = string.Format("{0:C2}", o.TotalChargedOrCredited);
 
                 bottom.Add();
-                bottom.Add("", "Invoice total", s5);
+                bottom.Add("", "Invoice total", orderTotalString);
 
                 int boxy1;
                 int boxy2;
@@ -371,13 +371,13 @@ namespace MobilePrinting
                     // The box row offset depends on whether the received-by text occupied a line.
                     // The offset is 4 when it is empty and 5 otherwise. It must stay matched to
                     // the lines added above it in this section.
-                    boxy1 = string.IsNullOrEmpty(s2) ? 4 : 5;
+                    boxy1 = string.IsNullOrEmpty(receivedByName) ? 4 : 5;
                     bottom.AddBox(boxy1, 8, 1, 40, "DO NOT PAY");
                 }
                 else
                 {
-                    boxy2 = string.IsNullOrEmpty(s2) ? 4 : 5;
-                    bottom.AddBox(boxy2, 8, 1, 40, s6);
+                    boxy2 = string.IsNullOrEmpty(receivedByName) ? 4 : 5;
+                    bottom.AddBox(boxy2, 8, 1, 40, orderTotalDollarString);
                 }
 
                 #region Payment specifics

@@ -281,10 +281,10 @@ namespace MobilePrinting
                 decimal XUnitPriceLessDiscPlusDeposit, SubtotalsType subTotalsType)
             {
                 // All four subtotals share the nine-wide price format used for the line columns.
-                var s1 = string.Format(Prc9Format, XUnitPrice);
-                var s2 = string.Format(Prc9Format, XUnitDisc);
-                var s3 = string.Format(Prc9Format, XUnitDeposit);
-                var s4 = string.Format(Prc9Format, XUnitPriceLessDiscPlusDeposit);
+                var unitPriceText = string.Format(Prc9Format, XUnitPrice);
+                var unitDiscText = string.Format(Prc9Format, XUnitDisc);
+                var unitDepositText = string.Format(Prc9Format, XUnitDeposit);
+                var priceLessDiscPlusDepositText = string.Format(Prc9Format, XUnitPriceLessDiscPlusDeposit);
 
                 //Subtotals
                 var sIncr = report.AddSection(new[] { "R80" });
@@ -306,17 +306,17 @@ namespace MobilePrinting
                         {
                             // The BTL column is left as a blank, since no per-bottle subtotal is
                             // taken.
-                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | SOLD", s1, s2, s3, " ", s4 });
+                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | SOLD", unitPriceText, unitDiscText, unitDepositText, " ", priceLessDiscPlusDepositText });
                             break;
                         }
                     case SubtotalsType.Free:
                         {
-                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | FREE", s1, s2, s3, " ", s4 });
+                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | FREE", unitPriceText, unitDiscText, unitDepositText, " ", priceLessDiscPlusDepositText });
                             break;
                         }
                     case SubtotalsType.Returned:
                         {
-                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | RETURNS", s1, s2, s3, " ", s4 });
+                            sSubtotal.Add(new[] { "EXTENDED SUB-TOTALS | RETURNS", unitPriceText, unitDiscText, unitDepositText, " ", priceLessDiscPlusDepositText });
                             break;
                         }
                 }
@@ -338,17 +338,17 @@ namespace MobilePrinting
                     return;
                 }
 
-                var s1 = string.Format(Prc9Format, line.UnitPrice);
-                var s2 = string.Format(Prc9Format, line.XUnitPriceLessDiscPlusDeposit);
+                var unitPriceText = string.Format(Prc9Format, line.UnitPrice);
+                var extendedText = string.Format(Prc9Format, line.XUnitPriceLessDiscPlusDeposit);
                 // The deposit column shows deposit and CRV together per unit.
-                var s3 = string.Format(Prc9Format, line.UnitDeposit + line.UnitCRV);
-                var s4 = string.Format(Prc9Format, line.UnitDisc);
+                var depositAndCrvText = string.Format(Prc9Format, line.UnitDeposit + line.UnitCRV);
+                var unitDiscText = string.Format(Prc9Format, line.UnitDisc);
                 // BTL stays empty unless a per-bottle price exists in wineItemPrices for this
                 // item.
-                var s5 = ""; 
+                var bottlePriceText = ""; 
 
                 if (wineItemPrices.ContainsKey(line.ItemNid)) {
-                    s5 = String.Format(Prc9Format, wineItemPrices[line.ItemNid]);
+                    bottlePriceText = String.Format(Prc9Format, wineItemPrices[line.ItemNid]);
                 }
 
                 
@@ -361,14 +361,14 @@ namespace MobilePrinting
                 var strDiscountOnlyString = GetDiscountOnlyString(line);
                 // For a return line the amount is printed negated, so a return shows as a positive
                 // amount like the other columns.
-                var s6 = line.QtyShipped < 0 ? String.Format(Prc9Format, -line.XUnitPriceLessDiscPlusDeposit) : s2;
+                var signedExtendedText = line.QtyShipped < 0 ? String.Format(Prc9Format, -line.XUnitPriceLessDiscPlusDeposit) : extendedText;
                 
 
                 //No UPC version returns, BTL
                 if (!String.IsNullOrEmpty(strDiscountOnlyString))
                 {
                     //Dummy line to display the discount only string but maintain name spacing.
-                    w.Add(new[] { " ", " ", strDiscountOnlyString, " ", " ", " ", " ", s6 });
+                    w.Add(new[] { " ", " ", strDiscountOnlyString, " ", " ", " ", " ", signedExtendedText });
                     return;
                 }
 
@@ -380,7 +380,7 @@ namespace MobilePrinting
                     var lsvalneg = String.Format(Prc9Format, -line.XUnitPriceLessDiscPlusDeposit);
                     var neg = -line.QtyShipped;
 
-                    w.Add(new[] { line.ItemRecKey, neg.ToString(), name1, s1, s4, s3, s5, lsvalneg });
+                    w.Add(new[] { line.ItemRecKey, neg.ToString(), name1, unitPriceText, unitDiscText, depositAndCrvText, bottlePriceText, lsvalneg });
                     if (name2 != "")
                     {
                         w.Add(new[] { " ", " ", name2, " ", " ", " ", " ", " " });
@@ -395,7 +395,7 @@ namespace MobilePrinting
 
 
                 //No UPC version sales, BTL
-                w.Add(new[] { line.ItemRecKey, line.QtyShipped.ToString(), name1, s1, s4, s3, s5, s2 });
+                w.Add(new[] { line.ItemRecKey, line.QtyShipped.ToString(), name1, unitPriceText, unitDiscText, depositAndCrvText, bottlePriceText, extendedText });
                 if (name2 != "")
                 {
                     w.Add(new[] { " ", " ", name2, " ", " ", " ", " ", " " });

@@ -277,13 +277,13 @@ namespace MobilePrinting
                 if (pi.IsReviewInvoice && !pi.HandheldShowDollarsForInvoiceReview)
                     receivedBy = "THIS IS NOT A FINAL INVOICE";
                 // Review invoices leave the signer's name blank.
-                string aaa = pi.IsReviewInvoice ? string.Empty : o.ReceivedBy;
+                string receivedByName = pi.IsReviewInvoice ? string.Empty : o.ReceivedBy;
                 PrintReport.SectionLines w = report.AddSection("L1", "R69", "R80");
 
                 w.Add(EightyProportionalUnders);
                 w.Add();
                 w.Add(receivedBy, "Total sales", string.Format("{0,11:#####0.00}", o.XSoldTotalDollars));
-                w.Add(aaa, "Total credits", string.Format("{0,11:#####0.00}", o.XReturnedTotalDollars));
+                w.Add(receivedByName, "Total credits", string.Format("{0,11:#####0.00}", o.XReturnedTotalDollars));
                 w.Add(string.Empty, "Total deposit", string.Format("{0,11:#####0.00}", o.XUnitDeposit + o.XUnitCRV));
 
                 PrintTaxBreakdown(w, pi, o, "{0,11:#####0.00}");
@@ -305,13 +305,13 @@ namespace MobilePrinting
                 {
                     // The box row is one higher when there is no signer name. It assumes the name
                     // line shifts the total down by one.
-                    int xx = string.IsNullOrEmpty(aaa) ? 4 : 5;
-                    w.AddBox(xx, 8, 1, 40, "DO NOT PAY");
+                    int boxRow = string.IsNullOrEmpty(receivedByName) ? 4 : 5;
+                    w.AddBox(boxRow, 8, 1, 40, "DO NOT PAY");
                 }
                 else
                 {
-                    int xx = string.IsNullOrEmpty(aaa) ? 4 : 5;
-                    w.AddBox(xx, 8, 1, 40, orderTotalDollarString);
+                    int boxRow = string.IsNullOrEmpty(receivedByName) ? 4 : 5;
+                    w.AddBox(boxRow, 8, 1, 40, orderTotalDollarString);
                 }
 
                 // Print payment breakdown
@@ -323,11 +323,11 @@ namespace MobilePrinting
                 {
                     if (p != null && p.Count > 0)
                     {
-                        System.Decimal v = 0;
+                        System.Decimal totalPaid = 0;
 
                         foreach (MobilePayment item in p)
                         {
-                            v += item.PaymentAmount;
+                            totalPaid += item.PaymentAmount;
 
                             string receipt = string.Empty;
 
@@ -367,7 +367,7 @@ namespace MobilePrinting
                                 receivedPaymentTypes.Add(receipt);
                         }
 
-                        w.Add(string.Empty, "Payment", string.Format("{0,11:#####0.00}", -v));
+                        w.Add(string.Empty, "Payment", string.Format("{0,11:#####0.00}", -totalPaid));
                         // The term discount line shows only when non-zero. The following balance
                         // already reflects it through the receivable figure.
                         if (o.EarlyPayDiscountAmt != 0)
@@ -377,9 +377,9 @@ namespace MobilePrinting
                             // minus the payments listed here. A negative result prints under
                             // "Credit" and zero or more under "Due". For example, 120.00 remaining
                             // with 150.00 paid prints "Credit" -30.00.
-                            decimal xcj = (decimal) o.GetReceivableInfo().TotalReceivableRemainingAfterEarlyPayDiscount - v;
-                            string balanceLabel = xcj < 0 ? "Credit" : "Due";
-                            w.Add(string.Empty, balanceLabel, string.Format("{0,11:#####0.00}", xcj));
+                            decimal balance = (decimal) o.GetReceivableInfo().TotalReceivableRemainingAfterEarlyPayDiscount - totalPaid;
+                            string balanceLabel = balance < 0 ? "Credit" : "Due";
+                            w.Add(string.Empty, balanceLabel, string.Format("{0,11:#####0.00}", balance));
                         }
                     }
                     else if (pi.IsCokePluginInstalled == false)

@@ -450,15 +450,15 @@ namespace MobilePrinting
 					return;
 				}
 
-				string t1, t2, t3;
+				string name1, name2, name3;
 				// The description width shrinks by the length of the pack name so both fit on one
 				// line. For example, a 7-character pack name leaves 21 characters per description
 				// piece.
-				Spooler.SplitRecName(line.ItemRecName, 28 - line.ItemPackName.Length, out t1, out t2, out t3);
-				string x1, x2, x3;
+				Spooler.SplitRecName(line.ItemRecName, 28 - line.ItemPackName.Length, out name1, out name2, out name3);
+				string key1, key2, key3;
 				// The item key is split into 8-character pieces to fit the narrow first column.
 				// Any extra pieces go on the continuation lines below.
-				Spooler.SplitRecName(line.ItemRecKey, 8, out x1, out x2, out x3);
+				Spooler.SplitRecName(line.ItemRecKey, 8, out key1, out key2, out key3);
 				string uPrice = string.Format("{0:0.00}", line.UnitPriceLessDisc);
 				string uDeposit = string.Format("{0:0.00}", line.UnitDeposit);
 				string exten = string.Format("{0:0.00}", line.XUnitPriceLessDiscPlusDeposit);
@@ -471,11 +471,11 @@ namespace MobilePrinting
 					bod.Add(string.Empty, string.Empty, oSTRING, string.Empty, string.Empty, string.Empty, amount);
 					return;
 				}
-				bod.Add(x1, line.QtyShipped.ToString(), t1, line.ItemPackName, uPrice, uDeposit, exten);
-				if (t2 != "" || x2 != "")
-					bod.Add(x2, string.Empty, t2, string.Empty, string.Empty, string.Empty, string.Empty);
-				if (t3 != "" || x3 != "")
-					bod.Add(x3, string.Empty, t3, string.Empty, string.Empty, string.Empty, string.Empty);
+				bod.Add(key1, line.QtyShipped.ToString(), name1, line.ItemPackName, uPrice, uDeposit, exten);
+				if (name2 != "" || key2 != "")
+					bod.Add(key2, string.Empty, name2, string.Empty, string.Empty, string.Empty, string.Empty);
+				if (name3 != "" || key3 != "")
+					bod.Add(key3, string.Empty, name3, string.Empty, string.Empty, string.Empty, string.Empty);
 			}
 
 			private static void TotalsLineWriter(PrintReport.SectionLines bod, int tSold, int tReturned, string p,

@@ -56,42 +56,42 @@ namespace MobilePrinting
 
                 // ** PRINT ***
                 // header rows (2-20)
-                var h1 = report.AddSection("L1", "L42", "L53", "L55");
+                var headerSection = report.AddSection("L1", "L42", "L53", "L55");
                 // The section columns start at 1, 42, 53 and 55. The label and colon columns sit
                 // between the left block and the values.
-                h1.Add(); // first line of report always blank
+                headerSection.Add(); // first line of report always blank
                 // comapny name and addr
-                h1.Add("Harborview Beverage Company, Inc.", String.Empty, String.Empty, String.Empty);
-                h1.Add("Premier Selections", String.Empty, String.Empty, String.Empty);
-                h1.Add("100 Sample Street, Unit A", String.Empty, String.Empty, String.Empty);
-                h1.Add("Anytown, ST 00000", String.Empty, String.Empty, String.Empty);
-                h1.Add("Permit: 00000", String.Empty, String.Empty, String.Empty);
-                h1.Add();
+                headerSection.Add("Harborview Beverage Company, Inc.", String.Empty, String.Empty, String.Empty);
+                headerSection.Add("Premier Selections", String.Empty, String.Empty, String.Empty);
+                headerSection.Add("100 Sample Street, Unit A", String.Empty, String.Empty, String.Empty);
+                headerSection.Add("Anytown, ST 00000", String.Empty, String.Empty, String.Empty);
+                headerSection.Add("Permit: 00000", String.Empty, String.Empty, String.Empty);
+                headerSection.Add();
                 // sold to and customer info
-                h1.Add("Sold To:", String.Empty, String.Empty, String.Empty);
-                h1.Add(("Account: " + o.ToCusRecKey), "Delivered", ":", delivered);
-                h1.Add(String.Empty, "Due Date", ":", o.DueDate.ToString());
-                h1.Add(String.Empty, "Invoice", ":", o.OrderNumber.ToString());
+                headerSection.Add("Sold To:", String.Empty, String.Empty, String.Empty);
+                headerSection.Add(("Account: " + o.ToCusRecKey), "Delivered", ":", delivered);
+                headerSection.Add(String.Empty, "Due Date", ":", o.DueDate.ToString());
+                headerSection.Add(String.Empty, "Invoice", ":", o.OrderNumber.ToString());
                 // The customer name gets its own row only when it differs from address line 1.
                 // This keeps the same text from printing twice. The PO label is shortened on that
                 // path to share the row with the name.
                 if (o.ShipAdr1 != o.ToCusRecName)
                 {
-                    h1.Add(o.ToCusRecName, "License", ":", cusLiqLicNum);
-                    h1.Add(o.ShipAdr1, "PO", ":", o.PoNumber);
+                    headerSection.Add(o.ToCusRecName, "License", ":", cusLiqLicNum);
+                    headerSection.Add(o.ShipAdr1, "PO", ":", o.PoNumber);
                 }
                 else
                 {
-                    h1.Add(String.Empty, "License", ":", cusLiqLicNum);
-                    h1.Add(o.ShipAdr1, "PO number", ":", o.PoNumber);
+                    headerSection.Add(String.Empty, "License", ":", cusLiqLicNum);
+                    headerSection.Add(o.ShipAdr1, "PO number", ":", o.PoNumber);
                 }
-                h1.Add(o.ShipAdr2, "Truck", ":", o.TrkRecName);
-                h1.Add(ship, "Store", ":", storeNum);
+                headerSection.Add(o.ShipAdr2, "Truck", ":", o.TrkRecName);
+                headerSection.Add(ship, "Store", ":", storeNum);
                 // Terms and the sales rep are printed from the record names whether or not their
                 // Nid is zero.
-                h1.Add(String.Empty, "Terms", ":", o.PaymentTermsRecName);
-                h1.Add(String.Empty, "Driver", ":", o.DrvEmpRecName);
-                h1.Add("Ph: " + cusPhone, "Sold by", ":", o.SlsEmpRecName);
+                headerSection.Add(String.Empty, "Terms", ":", o.PaymentTermsRecName);
+                headerSection.Add(String.Empty, "Driver", ":", o.DrvEmpRecName);
+                headerSection.Add("Ph: " + cusPhone, "Sold by", ":", o.SlsEmpRecName);
             }
             private void Body(PrintInfo pi, sollevik.PricingLogic.Order o, PrintReport report)
             {
@@ -357,16 +357,16 @@ namespace MobilePrinting
                 string net =  string.Format(Prc9Format, XUnitPriceLessDiscPlusDeposit);
 
                 // proportional line
-                var pl1 = report.AddSection("R80");
-                pl1.Add(FortyFiveProportionalUnders);
+                var underlineSection = report.AddSection("R80");
+                underlineSection.Add(FortyFiveProportionalUnders);
 
                 // add subtotal
-                var l2 = report.AddSection("R39", "R49", "R56", "R63", "R71", "R80");
-                l2.PreventCollisionBetween(0, 1);
-                l2.PreventCollisionBetween(1, 2);
-                l2.PreventCollisionBetween(2, 3);
-                l2.PreventCollisionBetween(3, 4);
-                l2.PreventCollisionBetween(4, 5);
+                var subtotalSection = report.AddSection("R39", "R49", "R56", "R63", "R71", "R80");
+                subtotalSection.PreventCollisionBetween(0, 1);
+                subtotalSection.PreventCollisionBetween(1, 2);
+                subtotalSection.PreventCollisionBetween(2, 3);
+                subtotalSection.PreventCollisionBetween(3, 4);
+                subtotalSection.PreventCollisionBetween(4, 5);
                 
                 // For any other SubtotalsType, only the rule line above is printed and no subtotal
                 // row is added.
@@ -375,13 +375,13 @@ namespace MobilePrinting
                     case SubtotalsType.Delivered:
                         // The empty string leaves the column ending at 71 blank, so the
                         // charge-inclusive total lines up under the TOTAL column.
-                        l2.Add("EXTENDED SUB-TOTALS | SOLD", sTax, sTaxDisc, charges, "", net);
+                        subtotalSection.Add("EXTENDED SUB-TOTALS | SOLD", sTax, sTaxDisc, charges, "", net);
                         break;
                     case SubtotalsType.Free:
-                        l2.Add("EXTENDED SUB-TOTALS | FREE", sTax, sTaxDisc, charges, "", net);
+                        subtotalSection.Add("EXTENDED SUB-TOTALS | FREE", sTax, sTaxDisc, charges, "", net);
                         break;
                     case SubtotalsType.Returned:
-                        l2.Add("EXTENDED SUB-TOTALS | RETURNS", sTax, sTaxDisc, charges, "", net);
+                        subtotalSection.Add("EXTENDED SUB-TOTALS | RETURNS", sTax, sTaxDisc, charges, "", net);
                         break;
                 }
             }

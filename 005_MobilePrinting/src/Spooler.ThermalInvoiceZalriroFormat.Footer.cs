@@ -176,10 +176,10 @@ namespace MobilePrinting
 						string recName = cci.RecName;
 						int CRVCaseUnitsInt = CRVUnits[kvp.Key];
 						decimal cciTaxRate = cci.TaxRate;
-						decimal xcrv11 = kvp.Value;
+						decimal containerCrv = kvp.Value;
 
 						string CCIRate = string.Format(" @ {0,3:0.##}", cciTaxRate);
-						string CCITotalZ = string.Format(" = {0,9:###0.00}", xcrv11);
+						string CCITotalZ = string.Format(" = {0,9:###0.00}", containerCrv);
 
                         sl.Add(recName, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
                         sl.Add(string.Empty, CRVCaseUnitsInt.ToString(), CCIRate, CCITotalZ, string.Empty, string.Empty);

@@ -35,39 +35,39 @@ namespace MobilePrinting
                 var sections = useSingleLineFormat ? usesModernFormat ? _singleLineWithLot : _singleLine : usesModernFormat ? _doubleLineWithLot : _doubleLine;
 
                 {
-                    var s1 = report.AddSection("L1", "R80");
-                    s1.Add();
-                    s1.Add();
-                    s1.Add();
-                    s1.Add(GetReportName(trkNid, pi));
-                    s1.Add(string.Format("Driver: {0}", pi.CurrentEmployeeRecName),
+                    var headerSection = report.AddSection("L1", "R80");
+                    headerSection.Add();
+                    headerSection.Add();
+                    headerSection.Add();
+                    headerSection.Add(GetReportName(trkNid, pi));
+                    headerSection.Add(string.Format("Driver: {0}", pi.CurrentEmployeeRecName),
                         string.Format("{0:MM/dd/yy hh:mm t}M", DateTime.Now));
-                    s1.Add();
-                    s1.Add(EightyUnders);
-                    s1.Add();
-                    s1.Add("BEG = Beginning Level");
-                    s1.Add("ADD = Added to truck");
-                    s1.Add("CUT = Cut from truck");
-                    s1.Add("OFF = Written off from truck");
-                    s1.Add("USE = Delivered to customers");
-                    s1.Add("RET = Sellable returns");
-                    s1.Add("NSR = Non-sellable returns");
+                    headerSection.Add();
+                    headerSection.Add(EightyUnders);
+                    headerSection.Add();
+                    headerSection.Add("BEG = Beginning Level");
+                    headerSection.Add("ADD = Added to truck");
+                    headerSection.Add("CUT = Cut from truck");
+                    headerSection.Add("OFF = Written off from truck");
+                    headerSection.Add("USE = Delivered to customers");
+                    headerSection.Add("RET = Sellable returns");
+                    headerSection.Add("NSR = Non-sellable returns");
                     if (usesModernFormat)
                     {
-                        s1.Add("LOT = Pushed off and left on truck");
-                        s1.Add();
+                        headerSection.Add("LOT = Pushed off and left on truck");
+                        headerSection.Add();
                         // The legend formula must list the same columns the rows print. This one
                         // includes LOT because LOT columns are printed in this mode.
-                        s1.Add("EXP = Expected count (BEG + ADD - CUT - OFF - USE - LOT + RET + NSR");
+                        headerSection.Add("EXP = Expected count (BEG + ADD - CUT - OFF - USE - LOT + RET + NSR");
                     }
                     else
                     {
-                        s1.Add();
-                        s1.Add("EXP = Expected count (BEG + ADD - CUT - OFF - USE + RET + NSR)");
+                        headerSection.Add();
+                        headerSection.Add("EXP = Expected count (BEG + ADD - CUT - OFF - USE + RET + NSR)");
                     }
 
-                    var s2 = report.AddSection(sections);
-                    s2.Add();
+                    var levelsSection = report.AddSection(sections);
+                    levelsSection.Add();
                         // Header cells must match the row cell order below exactly: the
                         // single-line rows put pack first and the item name last, so the header
                         // follows that order.
@@ -75,7 +75,7 @@ namespace MobilePrinting
                         {
                             if (usesModernFormat)
                             {
-                                s2.Add("Pack", "BEG",
+                                levelsSection.Add("Pack", "BEG",
                                     "ADD", "CUT",
                                     "OFF", "USE",
                                     "LOT", "RET", "NSR",
@@ -83,7 +83,7 @@ namespace MobilePrinting
                             }
                             else
                             {
-                                s2.Add("Pack", "BEG",
+                                levelsSection.Add("Pack", "BEG",
                                     "ADD", "CUT",
                                     "OFF", "USE",
                                     "RET", "NSR",
@@ -95,10 +95,10 @@ namespace MobilePrinting
                         // In double-line mode each item takes two printed lines, description and
                         // pack first, then the key with the counts. The header mirrors that with
                         // two lines.
-                        s2.Add("Description and Pack");
+                        levelsSection.Add("Description and Pack");
                         if (usesModernFormat)
                         {
-                            s2.Add("Item #", "BEG",
+                            levelsSection.Add("Item #", "BEG",
                                 "ADD", "CUT",
                                 "OFF", "USE",
                                 "LOT", "RET", "NSR",
@@ -106,14 +106,14 @@ namespace MobilePrinting
                         }
                         else
                         {
-                            s2.Add("Item #", "BEG",
+                            levelsSection.Add("Item #", "BEG",
                                 "ADD", "CUT",
                                 "OFF", "USE",
                                 "RET", "NSR",
                                 "EXP");
                         }
                     }
-                    s2.Add(EightyUnders);
+                    levelsSection.Add(EightyUnders);
 
 
                     foreach (var level in levels)
@@ -148,7 +148,7 @@ namespace MobilePrinting
                             {
                                 // The eleven cells are pack, nine counts in the header's order
                                 // (LOT sits before RET), then the first name piece.
-                                s2.Add(level.ItemPackName,
+                                levelsSection.Add(level.ItemPackName,
                                     iBeg,
                                     iAdd, iCut,
                                     iWoff, iUsed,
@@ -159,7 +159,7 @@ namespace MobilePrinting
                                 // wrapped name text appears and counts are never printed twice.
                                 foreach (var namePart in nameList.Skip(1))
                                 {
-                                    s2.Add("",
+                                    levelsSection.Add("",
                                         "",
                                         "", "",
                                         "", "",
@@ -170,7 +170,7 @@ namespace MobilePrinting
                             }
                             else
                             {
-                                s2.Add(level.ItemPackName,
+                                levelsSection.Add(level.ItemPackName,
                                     iBeg,
                                     iAdd, iCut,
                                     iWoff, iUsed,
@@ -180,7 +180,7 @@ namespace MobilePrinting
                                 {
                                     // Ten cells here: pack, eight counts, then the name piece.
                                     // This is one fewer than the LOT layout.
-                                    s2.Add("",
+                                    levelsSection.Add("",
                                         "",
                                         "", "",
                                         "", "",
@@ -191,12 +191,12 @@ namespace MobilePrinting
                         }
                         else
                         {
-                            s2.Add(string.Format("{0} {1}", level.ItemRecName, level.ItemPackName));
+                            levelsSection.Add(string.Format("{0} {1}", level.ItemRecName, level.ItemPackName));
                                 if (usesModernFormat)
                                 {
                                     // The item key takes the first column so the counts sit under
                                     // the "Item #" header row.
-                                    s2.Add(level.ItemRecKey,
+                                    levelsSection.Add(level.ItemRecKey,
                                 iBeg,
                                 iAdd, iCut,
                                 iWoff, iUsed,
@@ -205,7 +205,7 @@ namespace MobilePrinting
                                 }
                                 else
                                 {
-                                    s2.Add(level.ItemRecKey,
+                                    levelsSection.Add(level.ItemRecKey,
                                 iBeg,
                                 iAdd, iCut,
                                 iWoff, iUsed,
@@ -213,10 +213,10 @@ namespace MobilePrinting
                                 }
                             }
                         // The blank line after each item separates the entries on the printout.
-                        s2.Add();
+                        levelsSection.Add();
                     }
                     // This rule closes the item list before the totals block starts.
-                    s2.Add(EightyUnders);
+                    levelsSection.Add(EightyUnders);
 
 
                     var sBeg = InvPrint(sumBeg);
@@ -233,15 +233,15 @@ namespace MobilePrinting
                     // The totals use the same column layout as the items, with an empty first
                     // header cell standing over the "Totals" label. The header row is repeated
                     // here because the totals may print far from the top header.
-                    var s3 = report.AddSection(sections);
-                        s3.Add();
-                        s3.Add();
+                    var totalsSection = report.AddSection(sections);
+                        totalsSection.Add();
+                        totalsSection.Add();
                     // The LOT total column is added under the same condition as the item rows. In
                     // the non-LOT layout sumLot is still accumulated (all zero or less) but never
                     // printed.
                     if (usesModernFormat)
                     {
-                        s3.Add("", "BEG",
+                        totalsSection.Add("", "BEG",
                             "ADD", "CUT",
                             "OFF", "USE",
                             "LOT", "RET",
@@ -249,7 +249,7 @@ namespace MobilePrinting
                     }
                     else
                     {
-                        s3.Add("", "BEG",
+                        totalsSection.Add("", "BEG",
                             "ADD", "CUT",
                             "OFF", "USE",
                             "RET", "NSR",
@@ -257,7 +257,7 @@ namespace MobilePrinting
                     }
                         if (usesModernFormat)
                         {
-                            s3.Add("Totals", sBeg,
+                            totalsSection.Add("Totals", sBeg,
                                 sAdd, sCut,
                                 sWoff, sUsed,
                                 sLot, sRet,
@@ -265,20 +265,20 @@ namespace MobilePrinting
                         }
                         else
                         {
-                            s3.Add("Totals", sBeg,
+                            totalsSection.Add("Totals", sBeg,
                                 sAdd, sCut,
                                 sWoff, sUsed,
                                 sRet, sNonSellable, sExp);
                         }
-                        s3.Add();
-                        s3.Add();
+                        totalsSection.Add();
+                        totalsSection.Add();
                 }
 
                 {
-                    var s4 = report.AddSection("C40");
-                    s4.Add();
-                    s4.Add(EightyUnders);
-                    s4.Add();
+                    var closingSection = report.AddSection("C40");
+                    closingSection.Add();
+                    closingSection.Add(EightyUnders);
+                    closingSection.Add();
 
                     // The request title is the same string as the report's heading line.
                     return new PrintRequest(pi, report, GetReportName(trkNid, pi));

@@ -45,7 +45,7 @@ namespace MobilePrinting
 				int totalQtyToDeliver = 0;
 
 				//And also for push off or void message at end
-				bool hasablePushOrVoid = false;
+				bool hasPushOrVoid = false;
 
 				//Look for order equipment nid other than zero
 				bool isVendOrderFlag;
@@ -150,13 +150,13 @@ namespace MobilePrinting
 										// Only non-vend voids and push-offs set this flag, so the
 										// closing note about excluded orders appears only when
 										// such an order was printed.
-										hasablePushOrVoid = true;
+										hasPushOrVoid = true;
 									}
 									else if (order.PushOffDate != DateTime.MinValue)
 									{
 										statusStr = "PUSHED TO " + order.PushOffDate.ToString("ddd M/d/yy");
 										hideOrderFromDeliver = true;
-										hasablePushOrVoid = true;
+										hasPushOrVoid = true;
 									}
 								}
 
@@ -190,8 +190,8 @@ namespace MobilePrinting
 								{
 									//Print blank line to add some space between lines.
 
-									PrintReport.SectionLines temp0 = printReport.AddSection("L1", "R79");
-									temp0.Add();
+									PrintReport.SectionLines orderLines = printReport.AddSection("L1", "R79");
+									orderLines.Add();
 
 									if (!isVendOrderFlag)
 									{
@@ -199,34 +199,34 @@ namespace MobilePrinting
 										//print customer info.
 										//print order date, charges
 
-										temp0.Add("Order # " + order.OrderNumber + "   " + order.TotalChargedOrCredited.ToString("C") + "   Qty: " + nPrimaryPacks.ToString(), statusStr);
+										orderLines.Add("Order # " + order.OrderNumber + "   " + order.TotalChargedOrCredited.ToString("C") + "   Qty: " + nPrimaryPacks.ToString(), statusStr);
 
 										//Shows the payment term name
-										temp0.Add("Payment terms: " + order.PaymentTermsRecName);
+										orderLines.Add("Payment terms: " + order.PaymentTermsRecName);
 									}
 									else
 									{
 										//Print vend order info.
 										//print order #, qty of primary packs, status
 										//print customer info.
-										temp0.Add("Vending machine " + mobileCache.GetEquipRecName(order.ToEquipNid) + "   (# " + mobileCache.GetEquipRecKey(order.ToEquipNid) + ")   Qty: " + nPrimaryPacks.ToString(), statusStr); //For vend machines, instead of order #, display vend machine recname and key.
+										orderLines.Add("Vending machine " + mobileCache.GetEquipRecName(order.ToEquipNid) + "   (# " + mobileCache.GetEquipRecKey(order.ToEquipNid) + ")   Qty: " + nPrimaryPacks.ToString(), statusStr); //For vend machines, instead of order #, display vend machine recname and key.
 									}
 								}
 
 								//Print part of invoice detail
 								{
-									PrintReport.SectionLines temp0 = printReport.AddSection("L1", "R45", "L47");
+									PrintReport.SectionLines customerLines = printReport.AddSection("L1", "R45", "L47");
 
 									//print cus name and label name
-									string tempStr = mobileCache.GetCusLabelName(order.ToCusNid);
-									var xxxHoursStr = mobileCache.GetCusBusinessHours(order.ToCusNid);
+									string labelNameStr = mobileCache.GetCusLabelName(order.ToCusNid);
+									var businessHoursStr = mobileCache.GetCusBusinessHours(order.ToCusNid);
 									// Blank text and the stored "Hours not on file" text both
 									// print as "Not on file", so the column reads the same either
 									// way.
-									var hoursStr = string.IsNullOrEmpty(xxxHoursStr) || xxxHoursStr.Trim() == "" || xxxHoursStr == "Hours not on file" ? "Not on file" : xxxHoursStr;
+									var hoursStr = string.IsNullOrEmpty(businessHoursStr) || businessHoursStr.Trim() == "" || businessHoursStr == "Hours not on file" ? "Not on file" : businessHoursStr;
 
 									//Print cus number and contact
-									string tempStr2 = "Customer # " + mobileCache.GetCusRecKey(order.ToCusNid);
+									string customerNumberStr = "Customer # " + mobileCache.GetCusRecKey(order.ToCusNid);
 									var contactNameStr = "Not on file";
 									string phone1Str = "";
 									string phone2Str = "";
@@ -255,12 +255,12 @@ namespace MobilePrinting
 									string cityStateZipStr = (mobileCache.GetCusShipCity(order.ToCusNid) + ", " + mobileCache.GetCusShipState(order.ToCusNid) + "  " + mobileCache.GetCusShipZip(order.ToCusNid)).Replace("\n", "").Trim();
 
 									//print spacer
-									temp0.Add();
+									customerLines.Add();
 
-									temp0.Add(tempStr, "Hours: ", hoursStr);
-									temp0.Add(tempStr2, "Contact: ", contactNameStr);
-									temp0.Add(shipAddress, string.Empty, phone1Str);
-									temp0.Add(cityStateZipStr, string.Empty, phone2Str);
+									customerLines.Add(labelNameStr, "Hours: ", hoursStr);
+									customerLines.Add(customerNumberStr, "Contact: ", contactNameStr);
+									customerLines.Add(shipAddress, string.Empty, phone1Str);
+									customerLines.Add(cityStateZipStr, string.Empty, phone2Str);
 								}
 
 								//If there are messages to deliver or invoice messages, print them.
@@ -276,40 +276,40 @@ namespace MobilePrinting
 								if (dloadedIsEmpty && invNoteIsEmpty)
 								{
 									//No messages to print.
-									PrintReport.SectionLines temp1 = printReport.AddSection("L1");
-									temp1.Add(EightyProportionalUnders);
+									PrintReport.SectionLines ruleLines = printReport.AddSection("L1");
+									ruleLines.Add(EightyProportionalUnders);
 								}
 								else
 								{
 									//There are messages to print.
-									PrintReport.SectionLines temp1 = printReport.AddSection("L5");
+									PrintReport.SectionLines noteLines = printReport.AddSection("L5");
 
 									if (!dloadedIsEmpty)
 									{
-										temp1.Add(); //Print the next bit on a separate line.
+										noteLines.Add(); //Print the next bit on a separate line.
 										// Notes are wrapped at 60 characters so they fit inside
 										// the indented column.
 										var msgInstr = Spooler.GetSplitLines(60, dloaded.Trim()); //60 chars per line.
 
 										foreach (var aLine in msgInstr)
 										{
-											temp1.Add(aLine);
+											noteLines.Add(aLine);
 										}
 									}
 
 									if (!invNoteIsEmpty)
 									{
-										temp1.Add(); //Print the next bit on a separate line.
+										noteLines.Add(); //Print the next bit on a separate line.
 										var msgInstr = Spooler.GetSplitLines(60, invNote.Trim());//60 chars per line.
 
 										foreach (var aLine in msgInstr)
 										{
-											temp1.Add(aLine);
+											noteLines.Add(aLine);
 										}
 									}
 
-									PrintReport.SectionLines temp2 = printReport.AddSection("L1");
-									temp2.Add(EightyProportionalUnders);
+									PrintReport.SectionLines ruleLines = printReport.AddSection("L1");
+									ruleLines.Add(EightyProportionalUnders);
 								}
 							}
 						}
@@ -319,20 +319,20 @@ namespace MobilePrinting
 				//Print summary information.
 				{
 					//Add final line.
-					PrintReport.SectionLines temp0 = printReport.AddSection("L1");
-					temp0.Add();
+					PrintReport.SectionLines summaryLines = printReport.AddSection("L1");
+					summaryLines.Add();
 
 					// These totals count only orders that were not hidden.
-					temp0.Add("TO DELIVER: " + numOrdersToDeliver.ToString() + "     TOTAL AMOUNT: " + totalAmountCharged.ToString("C") + "     TOTAL QTY: " + totalQtyToDeliver.ToString());
+					summaryLines.Add("TO DELIVER: " + numOrdersToDeliver.ToString() + "     TOTAL AMOUNT: " + totalAmountCharged.ToString("C") + "     TOTAL QTY: " + totalQtyToDeliver.ToString());
 
 					//for push off or void message at end			
-					if (hasablePushOrVoid)
+					if (hasPushOrVoid)
 					{	
-						temp0.Add();
-						temp0.Add("*** Summary does not include voids or push-offs ***");
+						summaryLines.Add();
+						summaryLines.Add("*** Summary does not include voids or push-offs ***");
 					}
 					
-					temp0.Add(EightyProportionalUnders);
+					summaryLines.Add(EightyProportionalUnders);
 				}
 				return new PrintRequest(pi, printReport, ReportName);
 			}
@@ -356,9 +356,9 @@ namespace MobilePrinting
 				PrintReport printReport = new PrintReport(PrintReportType.VendServiceRecap);
 				//Print report section header.
 				{
-					PrintReport.SectionLines temp1 = printReport.AddSection("L1");
-					temp1.Add(string.Format("Vending cash bag recap for {0}", DateTime.Now.ToString("MM/dd/yyy")));
-					temp1.Add(EightyProportionalUnders);
+					PrintReport.SectionLines titleLines = printReport.AddSection("L1");
+					titleLines.Add(string.Format("Vending cash bag recap for {0}", DateTime.Now.ToString("MM/dd/yyy")));
+					titleLines.Add(EightyProportionalUnders);
 				}
 
 				PrintReport.SectionLines headerLines = printReport.AddSection("L1");

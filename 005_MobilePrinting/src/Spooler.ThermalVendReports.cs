@@ -218,12 +218,12 @@ namespace MobilePrinting
                 headerSection.Add(pi.GetCusShipAdr2(Ticket.CusNid),
                     "Serviced by: " + pi.GetEmpRecName(Ticket.DriverNid));
 
-                string a2 = string.Format("{0}, {1} {2}",
+                string cityStateZip = string.Format("{0}, {1} {2}",
                     pi.GetCusShipCity(Ticket.CusNid),
                     pi.GetCusShipState(Ticket.CusNid),
                     pi.GetCusShipZip(Ticket.CusNid));
 
-                headerSection.Add(a2, "Route: " + pi.GetTruckRecName(Ticket.TrkNid));
+                headerSection.Add(cityStateZip, "Route: " + pi.GetTruckRecName(Ticket.TrkNid));
             }
 
             internal void AddDetailLines(PrintInfo pi, PrintReport report, VendTicket Ticket)

@@ -117,8 +117,8 @@ namespace MobilePrinting
                     s.Add(new string[0]);
                     // The total is right-aligned in ten characters with two decimals, so 1234.5
                     // prints as "   1234.50".
-                    string t1 = string.Format("{0,10:#####0.00}", totalPrice);
-                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Delivered", string.Empty, packs.ToString(), t1 });
+                    string totalPriceText = string.Format("{0,10:#####0.00}", totalPrice);
+                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Delivered", string.Empty, packs.ToString(), totalPriceText });
                     s.Add(new string[0]);
                 }
                 #endregion  
@@ -144,8 +144,8 @@ namespace MobilePrinting
                         totalPrice += li.XUnitPriceLessDiscPlusDeposit;
                     }
                     s.Add(new string[0]);
-                    string t1 = string.Format("{0,10:#####0.00}", totalPrice);
-                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Free Goods", string.Empty, packs.ToString(), t1 });
+                    string totalPriceText = string.Format("{0,10:#####0.00}", totalPrice);
+                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Free Goods", string.Empty, packs.ToString(), totalPriceText });
                     s.Add(new string[0]);
                 }
                 #endregion
@@ -171,8 +171,8 @@ namespace MobilePrinting
                         totalPrice += li.XUnitPriceLessDiscPlusDeposit;
                     }
                     s.Add(new string[0]);
-                    string t1 = string.Format("{0,10:#####0.00}", totalPrice);
-                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Picked Up", string.Empty, packs.ToString(), t1 });
+                    string totalPriceText = string.Format("{0,10:#####0.00}", totalPrice);
+                    s.Add(new[] { string.Empty, string.Empty, string.Empty, "Total Picked Up", string.Empty, packs.ToString(), totalPriceText });
                     s.Add(new string[0]);
                 }
                 #endregion
@@ -190,13 +190,13 @@ namespace MobilePrinting
             {
                 // group lines by pack names
                 var groupings = GetPackGroupings(pi, indexes, o);
-                int t0;
-                decimal t1;
+                int packUnits;
+                decimal packAmount;
                 // Each pack name gets its lines, then a rule, then the unit count and net amount.
                 // Totals reset per group.
                 foreach (String key in groupings.Keys) // put the pack name and totals below each grouping
                 {
-                    t0 = 0; t1 = 0.0m;
+                    packUnits = 0; packAmount = 0.0m;
                     w.Add(new string[0]);
                     foreach (int iLine in groupings[key])
                     {
@@ -205,17 +205,17 @@ namespace MobilePrinting
                         // pack's unit count rather than reduce it. Discount-only and
                         // service-ticket lines add nothing to the count, but their amounts are
                         // still summed.
-                        t0 += o.OrderLines[iLine].IsDiscountOnlyLine || o.OrderLines[iLine].IsUsedOnServiceTicket ? 0 : Math.Abs(o.OrderLines[iLine].QtyShipped);
+                        packUnits += o.OrderLines[iLine].IsDiscountOnlyLine || o.OrderLines[iLine].IsUsedOnServiceTicket ? 0 : Math.Abs(o.OrderLines[iLine].QtyShipped);
                         // The extended amount is multiplied by -1 when QtyShipped is negative, so
                         // a pack total nets returns against sales. Example: 24 shipped at 30.00
                         // and -6 shipped at 7.50 gives 30.00 - 7.50 = 22.50.
-                        t1 += (o.OrderLines[iLine].QtyShipped < 0 ? -1 : 1) * o.OrderLines[iLine].XUnitPriceLessDiscPlusDeposit;
+                        packAmount += (o.OrderLines[iLine].QtyShipped < 0 ? -1 : 1) * o.OrderLines[iLine].XUnitPriceLessDiscPlusDeposit;
                     }
 
                     w.Add(new[] { string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, "------------------------------------------------------------" });
                     // The pack name is uppercased on the total line, and the amount uses N2
                     // formatting, which includes group separators.
-                    w.Add(new[] { string.Empty, t0.ToString(), key.ToUpper(), string.Empty, string.Empty, string.Empty, string.Empty, t1.ToString("N2") });
+                    w.Add(new[] { string.Empty, packUnits.ToString(), key.ToUpper(), string.Empty, string.Empty, string.Empty, string.Empty, packAmount.ToString("N2") });
                 }
             }
             #endregion
@@ -322,8 +322,8 @@ namespace MobilePrinting
                 w2.PreventCollisionBetween(4, 5);
                 // The "s" is added only when there is more than one pack. Zero packs prints "(0
                 // pack)" and three print "(3 packs)".
-                string t1 = string.Format(" (" + packs + " pack{0})", packs > 1 ? "s" : "");
-                w2.Add(new[] { "Cases", st_xsoldcasesqty + t1, xextsoldcaseamtStr, xextsoldcasedepStr, string.Empty, string.Empty });
+                string packsSuffix = string.Format(" (" + packs + " pack{0})", packs > 1 ? "s" : "");
+                w2.Add(new[] { "Cases", st_xsoldcasesqty + packsSuffix, xextsoldcaseamtStr, xextsoldcasedepStr, string.Empty, string.Empty });
                 // The California tax format omits the misc quantity and gallons line. CRV
                 // containers are listed below instead, when that plugin is installed.
                 if (pi.GetHandheldInvoiceFormat(o.ToCusNid, o.CompanyNid) != eHandheldInvoiceFormat.CaliforniaTaxPlugin)
@@ -400,11 +400,11 @@ namespace MobilePrinting
                 {
                     s.Add(new[] { string.Empty, "Delivery charge", string.Format("{0,11:#####0.00}", o.TotalAllFreightAndDeliveryCharges) });
                 }
-                string t1 = string.Format("{0,11:#####0.00}", o.TotalChargedOrCredited);
-                string t2 = string.Format("{0:C2}", o.TotalChargedOrCredited);
+                string orderTotalString = string.Format("{0,11:#####0.00}", o.TotalChargedOrCredited);
+                string orderTotalDollarString = string.Format("{0:C2}", o.TotalChargedOrCredited);
 
                 s.Add(new string[0]);
-                s.Add(new[] { string.Empty, "Invoice total", t1 });
+                s.Add(new[] { string.Empty, "Invoice total", orderTotalString });
 
                 if (pi.IsReviewInvoice && !pi.HandheldShowDollarsForInvoiceReview)
                 {
@@ -415,7 +415,7 @@ namespace MobilePrinting
                 }
                 else
                 {
-                    s.AddBox(string.IsNullOrEmpty(receivedBy) ? 4 : 5, 8, 1, 40, t2);
+                    s.AddBox(string.IsNullOrEmpty(receivedBy) ? 4 : 5, 8, 1, 40, orderTotalDollarString);
                 }
 
                 List<string> paymentLines = new List<string>();

@@ -612,7 +612,7 @@ namespace MobilePrinting
                 // printed instead.
                 DateTime delTime = o.DeliveredDate == DateTime.MinValue ? DateTime.Now : o.DeliveredDate;
                 string phoneNumber = pi.GetCusPhoneNumber(o.ToCusNid);
-                string str5 = string.Format("{0:MM/dd/yy hh:mmtt}", delTime);
+                string deliveredTimeString = string.Format("{0:MM/dd/yy hh:mmtt}", delTime);
                 string custShipInfo = string.Format("{0}, {1} {2}", o.ShipCity, o.ShipState, o.ShipZip);
                 // A customer with no license number shows "Not on file" in its place.
                 string licenseNum = pi.GetCusLiquorLicenseNumber(o.ToCusNid).Length > 0 ? pi.GetCusLiquorLicenseNumber(o.ToCusNid) : "Not on file";
@@ -626,7 +626,7 @@ namespace MobilePrinting
 
                 rptLinesShippingName.Add();
 
-                rptLinesShippingName.Add("Account: " + o.ToCusRecKey, "Delivered", ":", str5);
+                rptLinesShippingName.Add("Account: " + o.ToCusRecKey, "Delivered", ":", deliveredTimeString);
                 rptLinesShippingName.Add("", "Invoice", ":", o.OrderNumber.ToString());
                 // The customer name is printed separately only when it differs from the first
                 // ship-address line, so the same text is not printed twice.

@@ -189,8 +189,8 @@ namespace MobilePrinting
          var custLabel = mobileCache.GetCusLabelName(cusNid);
          var custKeyLine = "Customer # " + mobileCache.GetCusRecKey(cusNid);
 
-         string c1 = mobileCache.GetCusShipAdr2(cusNid).Replace("\n", "").Trim();
-         string c2 = (mobileCache.GetCusShipCity(cusNid) + ", " + mobileCache.GetCusShipState(cusNid) + "  " + (mobileCache.GetCusShipZip(cusNid))).Replace("\n", "").Trim();
+         string shipAddress = mobileCache.GetCusShipAdr2(cusNid).Replace("\n", "").Trim();
+         string cityStateZip = (mobileCache.GetCusShipCity(cusNid) + ", " + mobileCache.GetCusShipState(cusNid) + "  " + (mobileCache.GetCusShipZip(cusNid))).Replace("\n", "").Trim();
 
          var bus = mobileCache.GetCusBusinessHours(cusNid);
          var hours = "";
@@ -231,8 +231,8 @@ namespace MobilePrinting
          s.Add();
          s.Add(custLabel, "Hours: " , hours);
          s.Add(custKeyLine, "Contact: " , cust_name1);
-         s.Add(c1, string.Empty, cust_phone1);
-         s.Add(c2, string.Empty, cust_phone2);
+         s.Add(shipAddress, string.Empty, cust_phone1);
+         s.Add(cityStateZip, string.Empty, cust_phone2);
 
          var deliveryInstruction = mobileCache.MobileDownload.Customer(cusNid).CusDeliveryInstruction;
          // Trim is called before the null test here, so the instruction must be non-null.
@@ -255,8 +255,8 @@ namespace MobilePrinting
        PrintReport.SectionLines shutdown = report.AddSection(new string[] { "L1" });
        shutdown.Add(EightyProportionalUnders);
        shutdown.Add();
-       string line7 = "TO DELIVER: " + totalToDeliver + "     TOTAL AMOUNT: " + totalAmount.ToString("C") + "     TOTAL QTY: " + totalQty;
-       shutdown.Add(line7);
+       string summaryLine = "TO DELIVER: " + totalToDeliver + "     TOTAL AMOUNT: " + totalAmount.ToString("C") + "     TOTAL QTY: " + totalQty;
+       shutdown.Add(summaryLine);
        // The footnote appears only when a non-vending order was voided or pushed, so the reader
        // knows the totals exclude them.
        if (anyPushOffs)

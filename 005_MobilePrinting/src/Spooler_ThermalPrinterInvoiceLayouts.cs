@@ -330,17 +330,17 @@ namespace MobilePrinting
                 // non-empty.
                 SplitRecName(line.ItemRecName, wrapWidth, out itm, out itm2, out itm3);
 
-                var item4 = GetDiscountOnlyString(line);
+                var discountOnlyString = GetDiscountOnlyString(line);
 
                 // A discount-only line prints just its description and total, with no quantity,
                 // price, UPC or deposit rows.
-                if (!string.IsNullOrEmpty(item4))
+                if (!string.IsNullOrEmpty(discountOnlyString))
                 {
                     // A negative quantity is printed as a positive amount, and the Reason row
                     // below marks it as a return.
                     var unitTotalX = line.QtyShipped < 0 ?
                                                    string.Format(Prc9Format, -line.XUnitPriceLessDiscPlusDepositFreightAndDeliveryCharge) : unitTotal;
-                    w.Add(string.Empty, string.Empty, item4, string.Empty, string.Empty, string.Empty, string.Empty, unitTotalX);
+                    w.Add(string.Empty, string.Empty, discountOnlyString, string.Empty, string.Empty, string.Empty, string.Empty, unitTotalX);
                 }
                 else
                 {
@@ -382,13 +382,13 @@ namespace MobilePrinting
                         // The UPC takes the first extra row when present; otherwise the date code
                         // does. The date code gets its own second row only when a UPC was also
                         // printed. The deposit always rides on the first extra row.
-                        var str1 = hasUpc ? embeddedUPC : dateCode;
-                        var str2 = hasUpc && hasDateCode ? dateCode : string.Empty;
+                        var upcOrDateCode = hasUpc ? embeddedUPC : dateCode;
+                        var extraDateCode = hasUpc && hasDateCode ? dateCode : string.Empty;
                         // Only seven cells are given, so the total column stays blank on this row.
-                        w.Add(string.Empty, string.Empty, str1, string.Empty, string.Empty, perUnitDepositLabel, perUnitDeposit);
-                        if (!string.IsNullOrEmpty(str2))
+                        w.Add(string.Empty, string.Empty, upcOrDateCode, string.Empty, string.Empty, perUnitDepositLabel, perUnitDeposit);
+                        if (!string.IsNullOrEmpty(extraDateCode))
                         {
-                            w.Add(string.Empty, string.Empty, str2);
+                            w.Add(string.Empty, string.Empty, extraDateCode);
                         }
                     }
 
@@ -471,50 +471,50 @@ namespace MobilePrinting
                         foreach (var mp in p)
                         {
                             paymentsTotalAmt += mp.PaymentAmount;
-                            var payment1 = "";
+                            var paymentLine = "";
                             switch (mp.PaymentType)
                             {
                                 case ePaymentType.Check:
-                                    var chk1 = string.IsNullOrEmpty(mp.CheckNumber) ? "Check" : ("Check #" + mp.CheckNumber);
-                                    payment1 = chk1 + "  " + mp.PaymentAmount.ToString("C");
+                                    var checkLabel = string.IsNullOrEmpty(mp.CheckNumber) ? "Check" : ("Check #" + mp.CheckNumber);
+                                    paymentLine = checkLabel + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Voucher:
-                                    var gcs1 = string.IsNullOrEmpty(mp.VoucherNumber) ? "Voucher" : ("Voucher #" + mp.VoucherNumber);
-                                    payment1 = gcs1 + "  " + mp.PaymentAmount.ToString("C");
+                                    var voucherLabel = string.IsNullOrEmpty(mp.VoucherNumber) ? "Voucher" : ("Voucher #" + mp.VoucherNumber);
+                                    paymentLine = voucherLabel + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Cash:
-                                    var csh1 = string.IsNullOrEmpty(mp.ReceiptNumber) ? "Cash" : ("Cash receipt #" + mp.ReceiptNumber);
-                                    payment1 = csh1 + "  " + mp.PaymentAmount.ToString("C");
+                                    var cashLabel = string.IsNullOrEmpty(mp.ReceiptNumber) ? "Cash" : ("Cash receipt #" + mp.ReceiptNumber);
+                                    paymentLine = cashLabel + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.EFT:
-                                    var eft1 = string.IsNullOrEmpty(mp.ReceiptNumber) ? "EFT" : ("EFT receipt #" + mp.ReceiptNumber);
-                                    payment1 = eft1 + "  " + mp.PaymentAmount.ToString("C");
+                                    var eftLabel = string.IsNullOrEmpty(mp.ReceiptNumber) ? "EFT" : ("EFT receipt #" + mp.ReceiptNumber);
+                                    paymentLine = eftLabel + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.Coupon:
-                                    var st1 = string.IsNullOrEmpty(mp.CouponNumber) ? "Coupon" : ("Coupon #" + mp.CouponNumber);
-                                    payment1 = st1 + "  " + mp.PaymentAmount.ToString("C");
+                                    var couponLabel = string.IsNullOrEmpty(mp.CouponNumber) ? "Coupon" : ("Coupon #" + mp.CouponNumber);
+                                    paymentLine = couponLabel + "  " + mp.PaymentAmount.ToString("C");
                                     break;
                                 case ePaymentType.CreditCard:
                                     {
-                                        payment1 = "Credit card  " + mp.PaymentAmount.ToString("C");
+                                        paymentLine = "Credit card  " + mp.PaymentAmount.ToString("C");
                                         break;
                                     }
                                 case ePaymentType.CreditInvoice:
                                     {
-                                        payment1 = "Credit invoice #" + mp.CheckNumber + "  " + mp.PaymentAmount.ToString("C");
+                                        paymentLine = "Credit invoice #" + mp.CheckNumber + "  " + mp.PaymentAmount.ToString("C");
                                         break;
                                     }
                                 default:
                                     {
-                                        payment1 = "Unknown payment type  " + mp.PaymentAmount.ToString("C");
+                                        paymentLine = "Unknown payment type  " + mp.PaymentAmount.ToString("C");
                                         break;
                                     }
                             }
                             // Every case above sets a text, so every payment, unknown types
                             // included, gets a breakdown row.
-                            if (!string.IsNullOrEmpty(payment1))
+                            if (!string.IsNullOrEmpty(paymentLine))
                             {
-                                termsList.Add(payment1);
+                                termsList.Add(paymentLine);
                             }
                         }
                         // Payments print negated so they read as deductions from the invoice
