@@ -18,7 +18,7 @@ namespace MobileDatabase {
 
     public partial class MobileCache : IDatabaseCache {
 
-        private sealed partial class oe : IEnumerable<VendingParAndOrderLine>, IEnumerable, IEnumerator<VendingParAndOrderLine>, IEnumerator, IDisposable {
+        private sealed partial class PopulateOrderAndGetParsFromVendProductSetIterator : IEnumerable<VendingParAndOrderLine>, IEnumerable, IEnumerator<VendingParAndOrderLine>, IEnumerator, IDisposable {
 
             /// <summary>
             /// Each yield leaves this at 2 (new-line phase) or 3 (existing-line phase); resuming
@@ -27,45 +27,45 @@ namespace MobileDatabase {
             /// </summary>
             bool IEnumerator.MoveNext() {
                 try {
-                    switch (this.eng) {
+                    switch (this.state) {
                         case 0:
-                            this.eng = -1;
-                            this.ens = new MobileCache.od();
-                            this.ens.end = this.eni;
+                            this.state = -1;
+                            this.closure = new MobileCache.VendProductSetClosure();
+                            this.closure.mobileCache = this.mobileCache;
                             // Read once per enumeration; every new line created in this pass
                             // follows the same cases-or-units choice.
-                            this.ens.fillInCases = this.eni.MobileDownload.EquipmentModel(this.equipmentModelNid).VendFillsAreInCases;
+                            this.closure.fillInCases = this.mobileCache.MobileDownload.EquipmentModel(this.equipmentModelNid).VendFillsAreInCases;
                             // The product set comes from the order's host warehouse, so orders
                             // from different warehouses can get different fill lines.
-                            this.enl = this.eni.GetVendProductSetNid(this.order.HostWhseNid);
+                            this.productSetNid = this.mobileCache.GetVendProductSetNid(this.order.HostWhseNid);
                             // The product-set array is built once here and read by both phases, so
                             // its order decides which par goes with which line.
-                            this.enm = this.eni.GetProductSetAltPackFamilyNidSet(this.enl, false).Select<int, oc<int, int>>(this.ens.ene).ToArray();
+                            this.entries = this.mobileCache.GetProductSetAltPackFamilyNidSet(this.productSetNid, false).Select<int, oc<int, int>>(this.closure.ToEntry).ToArray();
                             // An order with no lines gets one new line per product-set entry. An
                             // order that already has lines is paired with the product set by
                             // position instead.
                             if (!this.order.OrderLines.Any()) {
-                                this.eng = 1;
-                                this.enu = this.enm;
-                                this.env = 0;
+                                this.state = 1;
+                                this.newLineEntries = this.entries;
+                                this.newLineIndex = 0;
                                 return this.NextNewLine();
                             }
                             // Existing lines are matched to product-set entries by index alone, so
                             // the two counts must be equal. If they differ, the sequence is empty
                             // and nothing is added to the order. Example: 5 order lines against 6
                             // set entries yields no elements.
-                            if (this.order.OrderLines.Count != this.enm.Length) {
+                            if (this.order.OrderLines.Count != this.entries.Length) {
                                 return false;
                             }
-                            this.enq = 0;
+                            this.existingLineIndex = 0;
                             return this.NextExistingLine();
                         case 2:
-                            this.eng = 1;
-                            this.env++;
+                            this.state = 1;
+                            this.newLineIndex++;
                             return this.NextNewLine();
                         case 3:
-                            this.eng = -1;
-                            this.enq++;
+                            this.state = -1;
+                            this.existingLineIndex++;
                             return this.NextExistingLine();
                         default:
                             return false;
@@ -83,18 +83,18 @@ namespace MobileDatabase {
             /// the lines already yielded.
             /// </summary>
             private bool NextNewLine() {
-                if (this.env < this.enu.Length) {
-                    this.enn = this.enu[this.env];
+                if (this.newLineIndex < this.newLineEntries.Length) {
+                    this.entry = this.newLineEntries[this.newLineIndex];
                     // When the model fills in cases, the line is created for the item's alt pack
                     // family rather than the item itself. Both quantities start at zero.
-                    this.eno = this.order.AddOrderLine(this.ens.fillInCases ? this.eni.MobileDownload.ItemRecord(this.enn.ItemNid).AltPackFamilyNid : this.enn.ItemNid, 0, 0);
-                    this.enp = new VendingParAndOrderLine();
-                    this.enp.Line = this.eno;
+                    this.line = this.order.AddOrderLine(this.closure.fillInCases ? this.mobileCache.MobileDownload.ItemRecord(this.entry.ItemNid).AltPackFamilyNid : this.entry.ItemNid, 0, 0);
+                    this.newParAndLine = new VendingParAndOrderLine();
+                    this.newParAndLine.Line = this.line;
                     // The par is always labelled in units, even when the line itself was created
                     // for the case pack family.
-                    this.enp.Par = string.Format("{0} units", this.enn.Par);
-                    this.enf = this.enp;
-                    this.eng = 2;
+                    this.newParAndLine.Par = string.Format("{0} units", this.entry.Par);
+                    this.current = this.newParAndLine;
+                    this.state = 2;
                     return true;
                 }
                 // The end state is set before returning false, so further MoveNext calls fall to
@@ -108,12 +108,12 @@ namespace MobileDatabase {
             /// the product set. No lines are created or changed here.
             /// </summary>
             private bool NextExistingLine() {
-                if (this.enq < this.order.OrderLines.Count) {
-                    this.enr = new VendingParAndOrderLine();
-                    this.enr.Line = this.order.OrderLines[this.enq];
-                    this.enr.Par = string.Format("{0} units", this.enm[this.enq].Par);
-                    this.enf = this.enr;
-                    this.eng = 3;
+                if (this.existingLineIndex < this.order.OrderLines.Count) {
+                    this.existingParAndLine = new VendingParAndOrderLine();
+                    this.existingParAndLine.Line = this.order.OrderLines[this.existingLineIndex];
+                    this.existingParAndLine.Par = string.Format("{0} units", this.entries[this.existingLineIndex].Par);
+                    this.current = this.existingParAndLine;
+                    this.state = 3;
                     return true;
                 }
                 // The state is already -1 from the resume branch, so further calls return false.
@@ -123,7 +123,7 @@ namespace MobileDatabase {
             VendingParAndOrderLine IEnumerator<VendingParAndOrderLine>.Current {
                 [DebuggerHidden()]
                 get {
-                    return this.enf;
+                    return this.current;
                 }
             }
 
@@ -140,7 +140,7 @@ namespace MobileDatabase {
             /// before the first MoveNext leaves the state unchanged.
             /// </summary>
             void IDisposable.Dispose() {
-                switch (this.eng) {
+                switch (this.state) {
                     case 1:
                     case 2:
                         this.EndIteration();
@@ -151,7 +151,7 @@ namespace MobileDatabase {
             object IEnumerator.Current {
                 [DebuggerHidden()]
                 get {
-                    return this.enf;
+                    return this.current;
                 }
             }
 
@@ -160,20 +160,20 @@ namespace MobileDatabase {
             /// that thread only.
             /// </summary>
             [DebuggerHidden()]
-            public oe(int state) {
-                this.eng = state;
-                this.enh = Thread.CurrentThread.ManagedThreadId;
+            public PopulateOrderAndGetParsFromVendProductSetIterator(int state) {
+                this.state = state;
+                this.initialThreadId = Thread.CurrentThread.ManagedThreadId;
             }
 
             private void EndIteration() {
-                this.eng = -1;
+                this.state = -1;
             }
         }
 
-        private sealed class oj {
+        private sealed class PalletSequenceClosure {
             public int seq;
 
-            public oj() {
+            public PalletSequenceClosure() {
             }
 
             /// <summary>
@@ -181,7 +181,7 @@ namespace MobileDatabase {
             /// order, starting at 0: three pallet lines become (item, 0), (item, 1), (item, 2).
             /// Reusing an instance continues from where the previous pass stopped.
             /// </summary>
-            public oi<int, int> eoe(PalletLineInfoRecord x) {
+            public oi<int, int> ToItemAndSequence(PalletLineInfoRecord x) {
                 return new oi<int, int>(x.ItemNid, this.seq++);
             }
         }
@@ -190,15 +190,15 @@ namespace MobileDatabase {
         /// Lists the record number and name of every row in the named download table, restricted to
         /// the selected record numbers. Unknown table names give an empty sequence.
         /// </summary>
-        private sealed class ol : IEnumerable<RecNidAndRecName>, IEnumerable, IEnumerator<RecNidAndRecName>, IEnumerator, IDisposable {
+        private sealed class GetUxSurveyRecordChoicesIterator : IEnumerable<RecNidAndRecName>, IEnumerable, IEnumerator<RecNidAndRecName>, IEnumerator, IDisposable {
             private RecNidAndRecName current;
             private int state;
             private int initialThreadId;
-            public MobileCache eok;
+            public MobileCache mobileCache;
             public string TableName;
-            public string eol;
+            public string tableNameArgument;
             public RecNidSet SelectedNids;
-            public RecNidSet eom;
+            public RecNidSet selectedNidsArgument;
             public MobileDatabase.Download.Brand brand;
             public Package package;
             public MobileDatabase.Download.ItemRecord item;
@@ -236,20 +236,20 @@ namespace MobileDatabase {
             /// </summary>
             [DebuggerHidden()]
             IEnumerator<RecNidAndRecName> IEnumerable<RecNidAndRecName>.GetEnumerator() {
-                MobileCache.ol enumerator;
+                MobileCache.GetUxSurveyRecordChoicesIterator enumerator;
                 if (Thread.CurrentThread.ManagedThreadId == this.initialThreadId && this.state == -2) {
                     this.state = 0;
                     enumerator = this;
                 }
                 else {
-                    enumerator = new MobileCache.ol(0);
-                    enumerator.eok = this.eok;
+                    enumerator = new MobileCache.GetUxSurveyRecordChoicesIterator(0);
+                    enumerator.mobileCache = this.mobileCache;
                 }
                 // Arguments are copied from the stored fields on each call, so each enumeration
                 // starts from the values the sequence was created with, whatever an earlier pass
                 // did.
-                enumerator.TableName = this.eol;
-                enumerator.SelectedNids = this.eom;
+                enumerator.TableName = this.tableNameArgument;
+                enumerator.SelectedNids = this.selectedNidsArgument;
                 return enumerator;
             }
 
@@ -270,23 +270,23 @@ namespace MobileDatabase {
                             // Table names are matched exactly and are case-sensitive.
                             switch (this.TableName) {
                                 case "Brands":
-                                    this.brandEnumerator = this.eok.MobileDownload.AllBrands.GetEnumerator();
+                                    this.brandEnumerator = this.mobileCache.MobileDownload.AllBrands.GetEnumerator();
                                     this.state = 1;
                                     return this.NextBrand();
                                 case "Packages":
-                                    this.packageEnumerator = this.eok.MobileDownload.AllPackages.GetEnumerator();
+                                    this.packageEnumerator = this.mobileCache.MobileDownload.AllPackages.GetEnumerator();
                                     this.state = 3;
                                     return this.NextPackage();
                                 case "Items":
-                                    this.itemEnumerator = this.eok.MobileDownload.AllItemRecords.GetEnumerator();
+                                    this.itemEnumerator = this.mobileCache.MobileDownload.AllItemRecords.GetEnumerator();
                                     this.state = 5;
                                     return this.NextItem();
                                 case "Employees":
-                                    this.employeeEnumerator = this.eok.MobileDownload.AllEmployees.GetEnumerator();
+                                    this.employeeEnumerator = this.mobileCache.MobileDownload.AllEmployees.GetEnumerator();
                                     this.state = 7;
                                     return this.NextEmployee();
                                 case "Categories":
-                                    this.categoryEnumerator = this.eok.MobileDownload.AllCategories.GetEnumerator();
+                                    this.categoryEnumerator = this.mobileCache.MobileDownload.AllCategories.GetEnumerator();
                                     this.state = 9;
                                     return this.NextCategory();
                                 // Array-backed tables track a position index instead of an inner
@@ -294,35 +294,35 @@ namespace MobileDatabase {
                                 // must be moved on explicitly.
                                 case "Manufacturers":
                                     this.state = 11;
-                                    this.manufacturers = this.eok.MobileDownload.AllManufacturers;
+                                    this.manufacturers = this.mobileCache.MobileDownload.AllManufacturers;
                                     this.manufacturerIndex = 0;
                                     return this.NextManufacturer();
                                 case "EquipmentTypes":
                                     this.state = 13;
-                                    this.equipmentTypes = this.eok.MobileDownload.AllEquipmentTypes;
+                                    this.equipmentTypes = this.mobileCache.MobileDownload.AllEquipmentTypes;
                                     this.equipmentTypeIndex = 0;
                                     return this.NextEquipmentType();
                                 case "EquipmentModels":
                                     this.state = 15;
-                                    this.equipmentModels = this.eok.MobileDownload.AllEquipmentModels;
+                                    this.equipmentModels = this.mobileCache.MobileDownload.AllEquipmentModels;
                                     this.equipmentModelIndex = 0;
                                     return this.NextEquipmentModel();
                                 case "Equipment":
                                     this.state = 17;
-                                    this.equipmentList = this.eok.MobileDownload.AllEquipment;
+                                    this.equipmentList = this.mobileCache.MobileDownload.AllEquipment;
                                     this.equipmentIndex = 0;
                                     return this.NextEquipment();
                                 case "Chains":
-                                    this.chainEnumerator = this.eok.MobileDownload.AllFamilyMajorAccounts.GetEnumerator();
+                                    this.chainEnumerator = this.mobileCache.MobileDownload.AllFamilyMajorAccounts.GetEnumerator();
                                     this.state = 19;
                                     return this.NextChain();
                                 case "SalesChannels":
-                                    this.salesChannelEnumerator = this.eok.MobileDownload.AllSalesChannels.GetEnumerator();
+                                    this.salesChannelEnumerator = this.mobileCache.MobileDownload.AllSalesChannels.GetEnumerator();
                                     this.state = 21;
                                     return this.NextSalesChannel();
                                 case "GeographicAreas":
                                     this.state = 23;
-                                    this.geographicAreas = this.eok.MobileDownload.AllGeographicAreas;
+                                    this.geographicAreas = this.mobileCache.MobileDownload.AllGeographicAreas;
                                     this.geographicAreaIndex = 0;
                                     return this.NextGeographicArea();
                                 default:
@@ -636,7 +636,7 @@ namespace MobileDatabase {
             }
 
             [DebuggerHidden()]
-            public ol(int state) {
+            public GetUxSurveyRecordChoicesIterator(int state) {
                 this.state = state;
                 this.initialThreadId = Thread.CurrentThread.ManagedThreadId;
             }
@@ -740,17 +740,17 @@ namespace MobileDatabase {
         /// downloaded one, then a blank placeholder. After the groups, it adds the customer's
         /// default note when there is one.
         /// </summary>
-        private sealed class oy : IEnumerable<CompanyGroupNote>, IEnumerable, IEnumerator<CompanyGroupNote>, IEnumerator, IDisposable {
+        private sealed class GetCompanyGroupNotesIterator : IEnumerable<CompanyGroupNote>, IEnumerable, IEnumerator<CompanyGroupNote>, IEnumerator, IDisposable {
             private CompanyGroupNote current;
             private int state;
             private int initialThreadId;
-            public MobileCache eqy;
+            public MobileCache mobileCache;
             public int cusNid;
-            public int eqz;
+            public int cusNidArgument;
             public CompanyGroupNoteType noteType;
-            public CompanyGroupNoteType era;
+            public CompanyGroupNoteType noteTypeArgument;
             public IEnumerable<int> companyGroupNids;
-            public IEnumerable<int> erb;
+            public IEnumerable<int> companyGroupNidsArgument;
             public Dictionary<int, CompanyGroupNote> uploadedNotes;
             public Dictionary<int, CompanyGroupNote> downloadedNotes;
             public int companyGroupNid;
@@ -765,18 +765,18 @@ namespace MobileDatabase {
             /// </summary>
             [DebuggerHidden()]
             IEnumerator<CompanyGroupNote> IEnumerable<CompanyGroupNote>.GetEnumerator() {
-                MobileCache.oy enumerator;
+                MobileCache.GetCompanyGroupNotesIterator enumerator;
                 if (Thread.CurrentThread.ManagedThreadId == this.initialThreadId && this.state == -2) {
                     this.state = 0;
                     enumerator = this;
                 }
                 else {
-                    enumerator = new MobileCache.oy(0);
-                    enumerator.eqy = this.eqy;
+                    enumerator = new MobileCache.GetCompanyGroupNotesIterator(0);
+                    enumerator.mobileCache = this.mobileCache;
                 }
-                enumerator.cusNid = this.eqz;
-                enumerator.noteType = this.era;
-                enumerator.companyGroupNids = this.erb;
+                enumerator.cusNid = this.cusNidArgument;
+                enumerator.noteType = this.noteTypeArgument;
+                enumerator.companyGroupNids = this.companyGroupNidsArgument;
                 return enumerator;
             }
 
@@ -796,11 +796,11 @@ namespace MobileDatabase {
                             // When several uploads hold a note for the same group, the one that
                             // comes last in upload order wins, so later uploads override earlier
                             // ones.
-                            this.uploadedNotes = this.eqy.AllMobileUploads.SelectMany<MobileUpload, CompanyGroupNote>(this.filter.NotesFor).GroupBy(x => x.CompanyGroupNid).Select(y => y.Last()).ToDictionary(x => x.CompanyGroupNid);
+                            this.uploadedNotes = this.mobileCache.AllMobileUploads.SelectMany<MobileUpload, CompanyGroupNote>(this.filter.NotesFor).GroupBy(x => x.CompanyGroupNid).Select(y => y.Last()).ToDictionary(x => x.CompanyGroupNid);
                             // ToDictionary throws if the download has two matching notes for one
                             // group. The exception passes through the catch block, which disposes
                             // and rethrows.
-                            this.downloadedNotes = this.eqy.MobileDownload.CompanyGroupNotes.Where(this.filter.Matches).ToDictionary(x => x.CompanyGroupNid);
+                            this.downloadedNotes = this.mobileCache.MobileDownload.CompanyGroupNotes.Where(this.filter.Matches).ToDictionary(x => x.CompanyGroupNid);
                             // The requested group list is read lazily, one element per step, so it
                             // must stay valid until enumeration ends. Duplicate group numbers
                             // yield duplicate notes.
@@ -856,10 +856,10 @@ namespace MobileDatabase {
                 // Delivery instructions come from the downloaded customer record. All other note
                 // types come from the updatable customer record's order note.
                 if (this.filter.noteType == CompanyGroupNoteType.DeliveryInstruction) {
-                    this.defaultNote = this.eqy.MobileDownload.Customer(this.filter.cusNid).CusDeliveryInstruction;
+                    this.defaultNote = this.mobileCache.MobileDownload.Customer(this.filter.cusNid).CusDeliveryInstruction;
                 }
                 else {
-                    this.defaultNote = this.eqy.UpdatableCustomerRecord.GetOrderNote(this.filter.cusNid);
+                    this.defaultNote = this.mobileCache.UpdatableCustomerRecord.GetOrderNote(this.filter.cusNid);
                 }
                 // A null or empty default adds nothing. The sequence then holds exactly one note
                 // per group.
@@ -906,7 +906,7 @@ namespace MobileDatabase {
             }
 
             [DebuggerHidden()]
-            public oy(int state) {
+            public GetCompanyGroupNotesIterator(int state) {
                 this.state = state;
                 this.initialThreadId = Thread.CurrentThread.ManagedThreadId;
             }
@@ -919,32 +919,32 @@ namespace MobileDatabase {
             }
         }
 
-        private sealed partial class pd : IEnumerable<CusPaymentApply>, IEnumerable, IEnumerator<CusPaymentApply>, IEnumerator, IDisposable {
-            private CusPaymentApply ery;
-            private int erz;
-            private int esa;
-            public MobileCache esb;
+        private sealed partial class GetPaymentAppliesIterator : IEnumerable<CusPaymentApply>, IEnumerable, IEnumerator<CusPaymentApply>, IEnumerator, IDisposable {
+            private CusPaymentApply current;
+            private int state;
+            private int initialThreadId;
+            public MobileCache mobileCache;
             public MobileUpload esc;
             public bool esd;
             public CusPaymentApply ese;
-            public MobileUpload[] esf;
-            public int esg;
-            public IEnumerator<CusPaymentApply> esh;
+            public MobileUpload[] uploads;
+            public int uploadIndex;
+            public IEnumerator<CusPaymentApply> applyEnumerator;
 
             /// <summary>
             /// On the creating thread, an unstarted instance returns itself. Otherwise a new
-            /// instance is made, and only esb is carried over to it.
+            /// instance is made, and only mobileCache is carried over to it.
             /// </summary>
             [DebuggerHidden()]
             IEnumerator<CusPaymentApply> IEnumerable<CusPaymentApply>.GetEnumerator() {
-                MobileCache.pd enumerator;
-                if (Thread.CurrentThread.ManagedThreadId == this.esa && this.erz == -2) {
-                    this.erz = 0;
+                MobileCache.GetPaymentAppliesIterator enumerator;
+                if (Thread.CurrentThread.ManagedThreadId == this.initialThreadId && this.state == -2) {
+                    this.state = 0;
                     enumerator = this;
                 }
                 else {
-                    enumerator = new MobileCache.pd(0);
-                    enumerator.esb = this.esb;
+                    enumerator = new MobileCache.GetPaymentAppliesIterator(0);
+                    enumerator.mobileCache = this.mobileCache;
                 }
                 return enumerator;
             }
