@@ -324,7 +324,7 @@ namespace MobileDatabase
             {
                 foreach (var o in currPendingOrderBlob.Lines)
                 {
-                    var UnsentOrdersCytchString = new UnsentOrder
+                    var unsentOrderCytch = new UnsentOrder
                     {
                         CusNid = currPendingOrderBlob.ToCusNid,
                         ShippedDate = currPendingOrderBlob.ShippedDate,
@@ -335,7 +335,7 @@ namespace MobileDatabase
                         UnitDisc = (Money4Long)o.UnitDisc,
                         UnitPrice = (Money4Long)o.UnitPrice
                     };
-                    var currLine = UnsentOrder.ToStringForWebTransmission(UnsentOrdersCytchString);
+                    var currLine = UnsentOrder.ToStringForWebTransmission(unsentOrderCytch);
                     pendingOrdersCytchSb.Append(currLine);
                 }
             }

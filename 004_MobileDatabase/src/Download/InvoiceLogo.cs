@@ -24,10 +24,10 @@ namespace MobileDatabase.Download
 			LoadImages(rr.FetchField(new StringBuilder()), rr.FetchField(new StringBuilder()));
 		}
 
-		public InvoiceLogo(int recNid, Key99 recKey, string recName, byte[] logoJepg, byte[] logoThermal)
+		public InvoiceLogo(int recNid, Key99 recKey, string recName, byte[] logoJpeg, byte[] logoThermal)
 			: base(recNid, (string)recKey, recName)
 		{
-			JpgFileBytes = logoJepg;
+			JpgFileBytes = logoJpeg;
 			GrfPixelBytes = logoThermal;
 			if (logoThermal != null)
 			{
