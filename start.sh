@@ -25,4 +25,4 @@ devices=stubs/Devices/bin/Debug/net48/Devices.exe
 mono $devices dexstore "$RUN/store" >"$RUN/store.log" & pids="$pids $!"
 mono $devices vending "$RUN/machine" >"$RUN/machine.log" & pids="$pids $!"
 mono $devices printer "$RUN/printer" --record "$RUN/printer.bin" --tcp 9100 >"$RUN/printer.log" & pids="$pids $!"
-mono 003_part/bin/Debug/net48/ralteVan.exe
+mono ralteVan/bin/Debug/net48/ralteVan.exe

@@ -1,4 +1,4 @@
-// Stand-in for the mobile printer (none can be had here), for 005_MobilePrinting, 009_Zebra and 006_AlveZo: it holds
+// Stand-in for the mobile printer (none can be had here), for MobilePrinting, Zebra and AlveZo: it holds
 // the device end of the handheld's serial line (a socat pty pair, see SerialDevice.cs) and, with --tcp PORT, its
 // Bluetooth link as well: a loopback TCP port, where stubs/InTheHand connects the address 00:00:00:00:HH:LL (port
 // 0xHHLL). Every byte it receives on either is appended to its record file (--record FILE, default printer.bin in the

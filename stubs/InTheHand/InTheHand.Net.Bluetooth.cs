@@ -1,5 +1,5 @@
 // Stand-in for the 32feet.NET types InTheHand.Net.Bluetooth.BluetoothService and BluetoothRadio: only the members
-// 006_AlveZo calls. There is no radio here: the local radio's address is read from the environment variable
+// AlveZo calls. There is no radio here: the local radio's address is read from the environment variable
 // BLUETOOTH_LOCAL_ADDRESS ("AA:BB:CC:DD:EE:FF", its low 16 bits the loopback port a BluetoothListener takes);
 // without it there is no primary radio, as on a machine without Bluetooth.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the 32feet.NET types InTheHand.Net.Sockets.BluetoothClient and BluetoothListener: only the members
-// 006_AlveZo calls. An RFCOMM link is a TCP connection on 127.0.0.1 at the port named by the low 16 bits of the
+// AlveZo calls. An RFCOMM link is a TCP connection on 127.0.0.1 at the port named by the low 16 bits of the
 // device address (see InTheHand.Net.cs); a listener takes its port from the local radio's address (BluetoothRadio).
 using System;
 using System.Net;

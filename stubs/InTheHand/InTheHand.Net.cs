@@ -1,5 +1,5 @@
 // Stand-in for the 32feet.NET types InTheHand.Net.BluetoothAddress and InTheHand.Net.BluetoothEndPoint: only the
-// members 006_AlveZo calls. No Bluetooth device is reached here: the low 16 bits of a device address are a TCP port
+// members AlveZo calls. No Bluetooth device is reached here: the low 16 bits of a device address are a TCP port
 // on 127.0.0.1, so the address "00:00:00:00:23:8C" names 127.0.0.1:9100 (0x238C), where a stand-in printer listens.
 using System;
 using System.Text;

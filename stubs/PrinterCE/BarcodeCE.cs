@@ -1,5 +1,5 @@
 // Stand-in for FieldSoftware.PrinterCE_NetCF.BarcodeCE (FieldSoftware PrinterCE SDK, barcode printer object): only the
-// members 005_MobilePrinting's PrCEPrinter calls. A barcode is written as a text line, like everything drawn (see
+// members MobilePrinting's PrCEPrinter calls. A barcode is written as a text line, like everything drawn (see
 // PrinterCE_Base.cs).
 namespace FieldSoftware.PrinterCE_NetCF
 {
