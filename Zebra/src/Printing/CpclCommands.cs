@@ -259,7 +259,7 @@ namespace Zebra.Printing
         {
             get
             {
-                return this.X + " " + this.Y;
+                return this.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + this.Y.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
