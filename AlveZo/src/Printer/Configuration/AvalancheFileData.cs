@@ -45,10 +45,12 @@ namespace AlveZo.Printer.Configuration {
         }
         /// <summary>
         /// Splits on ';' and makes one entry per piece, so "a;b" gives two entries, a trailing ';'
-        /// gives an extra empty entry, and empty text gives one empty entry.
+        /// gives an extra empty entry, and empty or null text gives no entries.
         /// </summary>
         internal static List<AvalancheFileData> Parse(string text) {
             List<AvalancheFileData> fileList = new List<AvalancheFileData>();
+            if (string.IsNullOrEmpty(text))
+                return fileList;
             string[] list = text.Split(';');
             foreach (string record in list) {
                 AvalancheFileData item = new AvalancheFileData();

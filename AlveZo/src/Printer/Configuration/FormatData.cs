@@ -84,12 +84,14 @@ namespace AlveZo.Printer.Configuration
 
         /// <summary>
         /// Splits a list reply on ';' and builds one entry per piece. Every piece yields an entry,
-        /// including empty ones: "A; B;" gives three entries, the last one empty. A null text
-        /// throws.
+        /// including empty ones: "A; B;" gives three entries, the last one empty. An empty or null
+        /// text gives no entries.
         /// </summary>
         internal static List<FormatData> Parse(String text)
         {
             List<FormatData> dataList = new List<FormatData>();
+            if (String.IsNullOrEmpty(text))
+                return dataList;
             String[] formatDataList = text.Split(';');
             foreach (String formatData in formatDataList)
             {

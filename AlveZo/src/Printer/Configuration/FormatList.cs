@@ -11,7 +11,7 @@ namespace AlveZo.Printer.Configuration {
         /// An empty string is passed when there is no reply, so Formats is built from empty text
         /// rather than null.
         /// </summary>
-        public List<FormatData> Formats { get { string data = ContainsData(FORMATS_KEY) ? QueryResult(FORMATS_KEY) : ""; return string.IsNullOrEmpty(data) ? new List<FormatData>() : FormatData.Parse(data); } }
+        public List<FormatData> Formats { get { return FormatData.Parse(ContainsData(FORMATS_KEY) ? QueryResult(FORMATS_KEY) : ""); } }
 
         // Constants Definition
         private const string FORMATS_KEY = "";

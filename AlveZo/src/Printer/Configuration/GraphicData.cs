@@ -158,8 +158,10 @@ namespace AlveZo.Printer.Configuration
         {
             List<GraphicData> graphicsDataList = new List<GraphicData>();
 
-            // Every part is kept, even an empty one, so a trailing ';' or "a;;b" adds GraphicData
-            // items with nothing present, and an empty text gives one such item.
+            // An empty or absent text gives no items. Otherwise every part is kept, even an empty
+            // one, so a trailing ';' or "a;;b" adds GraphicData items with nothing present.
+            if (string.IsNullOrEmpty(text))
+                return graphicsDataList;
             string[] graphicsDataSections = text.Split(';');
 
             GraphicData g;

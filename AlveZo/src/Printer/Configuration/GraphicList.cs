@@ -31,8 +31,7 @@ namespace AlveZo.Printer.Configuration
             get
             {
                 // An absent key parses as an empty string, so callers get a list rather than null.
-                string data = ContainsData("") ? QueryResult("") : "";
-                return string.IsNullOrEmpty(data) ? new List<GraphicData>() : GraphicData.Parse(data);
+                return GraphicData.Parse(ContainsData("") ? QueryResult("") : "");
             }
         }
 

@@ -8,7 +8,7 @@ namespace AlveZo.Printer.Configuration
         /// <summary>
         /// Files
         /// </summary>
-        public System.Collections.Generic.List<AvalancheFileData> Files{ get { string data = this.ContainsData("") ? this.QueryResult("")  : ""; return string.IsNullOrEmpty( data ) ? new System.Collections.Generic.List<AvalancheFileData>() : AvalancheFileData.Parse( data ); } }
+        public System.Collections.Generic.List<AvalancheFileData> Files{ get { return AvalancheFileData.Parse( this.ContainsData("") ? this.QueryResult("")  : "" ); } }
         /// <summary>
         /// Files Is Present
         /// </summary>

@@ -21,7 +21,7 @@ namespace AlveZo.Printer.Configuration
         {
             // When the key is missing, an empty string is parsed in its place instead of reading
             // an absent result.
-            get { String data = (this.ContainsData(""))?(this.QueryResult("")):(""); return String.IsNullOrEmpty(data) ? new List<AvalancheFileData>() : AvalancheFileData.Parse(data); }
+            get { return AvalancheFileData.Parse((this.ContainsData(""))?(this.QueryResult("")):("")); }
         }
 
         #endregion
