@@ -134,8 +134,8 @@ namespace sollevik.PricingLogic {
 
 				if( productSetFamilyHash.Any() && productSetFamilyHash.Contains( originalLine.AltPackFamilyNid ) ) continue;
 
-				// Lines with no backorder that fit inventory have their backorder cleared.
-				if( originalLine.QtyBackordered == 0 && !this.IsLineOverCommitted( originalLine ) ) {
+				// Lines that fit inventory are not over-committed, backordered or not, and are left out of the cut.
+				if( !this.IsLineOverCommitted( originalLine ) ) {
 					cutLine.CutQtyBackordered = 0;
 					continue;
 				}

@@ -68,6 +68,19 @@ namespace ralteVan.Tests
             Assert.Equal(expected, string.Join("|", described.OrderBy(x => x)));
         }
 
+        /// <summary>
+        /// A line that fits the stock is no over-commit, whether or not part of it is on backorder.
+        /// </summary>
+        [Fact]
+        public void BackorderedLineThatFitsStockIsNotCut()
+        {
+            var order = NewOrder(101, 1001, 1);
+            order.OrderLines.Single().QtyBackordered = 1;
+            var inventory = new AvailableInventory(_cache, order.IsInventoryComingFromTheDeliveryTruck, order.OrderNumber, 0, 0, 0) { TicketQtys = new ItemQtys(order, false) };
+            var cut = new OrderCutMobile(_cache, order, OrderCut.CutMode.CutQtyOrderedAndShipped, false, inventory, order.ToCusNid);
+            Assert.False(cut.HasSomethingToCut());
+        }
+
         [Theory]
         [InlineData(102, 1005, AuthorizedItemStatus.Blacklisted, "Item is blacklisted")]
         [InlineData(101, 1005, AuthorizedItemStatus.OK, "")]
