@@ -106,6 +106,28 @@ namespace ralteVan.Tests
             Assert.NotNull(ex);
         }
 
+        /// <summary>
+        /// Machine 501 at customer 12 has a setup line still to put in, and its inventory blob
+        /// holds the customer's number 12 on its own, so it needs vend setup.
+        /// </summary>
+        [Fact]
+        public void EquipmentWithSetupLinesAtACustomerItsBlobNamesNeedsVendSetup()
+        {
+            string text = "SollevikMobileDatabase" + L + F
+                + "2024-01-15 05:00:00" + T + "2024-01-15 05:01:00" + T + "SRV1" + T + "DEMO_DB" + T + "2" + T + "2" + T + "1" + L + F
+                + "Handhelds" + T + "1" + T + "1" + T + "1" + L
+                + "Equipment" + T + "2" + T + "2" + T + "1" + L + F
+                + "RecNid" + T + "RecKey" + T + "RecName" + L
+                + "1" + T + "HH01" + T + "Route 1 handheld" + T + "0101" + T + "7" + T + "1" + L
+                + "501" + T + "VM-501" + T + "Drink machine" + T + "1" + T + "1" + T + "1" + T + "Lobby" + T + "" + T
+                + "\bNids\bta501\btS1/1001/20/12/150\bt" + T + "0" + T + "" + T + "" + T + "" + T + "7" + T + "" + T + "1" + T + "12" + L + F;
+
+            MobileDownload download = MobileDownload.LoadFromZippedOrUnzippedFile(WriteDownload(new UTF8Encoding(false).GetBytes(text)));
+
+            Assert.Equal(12, download.EquipmentRecord(501).CusNid);
+            Assert.True(download.EquipmentRecord(501).NeedsVendSetup);
+        }
+
         public static TheoryData<string> Endings => new TheoryData<string> { "close", "finalize" };
 
         /// <summary>

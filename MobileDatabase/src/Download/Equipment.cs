@@ -57,15 +57,15 @@ namespace MobileDatabase.Download {
             PlanogramFromDate = rr.FetchShortDate();
             PlanogramThruDate = rr.FetchShortDate();
 
-            // Grab what we need from the Vend Inventory Blob
-            DecodeVendInventoryBlob();
-
             // Last fill date arrives as a seconds value and is converted to a short date.
             LastFillDate = Misc.ConvertDtSecsToShortDate(rr.FetchInt());
             FillFrequency = rr.FetchInt();
             IsUnderReview = rr.FetchBool();
             IsVendingMachine = rr.FetchBool();
             CusNid = rr.FetchInt();
+
+            // Grab what we need from the Vend Inventory Blob, once CusNid is read
+            DecodeVendInventoryBlob();
         }
 
         private void DecodeVendInventoryBlob() {
