@@ -99,8 +99,7 @@ namespace MobileDatabase
         }
 
         /// <summary>
-        /// NonReturnablesOverride has no caption here and throws ArgumentException, unlike in
-        /// GetPasswordToMatch.
+        /// An unlisted type throws ArgumentException, as in GetPasswordToMatch.
         /// </summary>
         public static string GetPasswordPromptCaption(ePasswordType passwordType)
         {
@@ -120,6 +119,8 @@ namespace MobileDatabase
                     return eoLocale.GetText("Billing Code Price password needed");
                 case ePasswordType.OverShort:
                     return eoLocale.GetText("Over Short password needed");
+                case ePasswordType.NonReturnablesOverride:
+                    return eoLocale.GetText("This item is non-returnable. To override, please enter a password below.");
                 case ePasswordType.NonReturnablesPresellOverride:
                     return eoLocale.GetText("This item is non-returnable. To override, please enter a password below to schedule a pickup.");
                 case ePasswordType.TruckAdjustments:

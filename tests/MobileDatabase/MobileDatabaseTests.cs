@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using MobileDatabase;
+using MobileDatabase.Download;
 using Xunit;
 
 namespace ralteVan.Tests
@@ -126,6 +127,16 @@ namespace ralteVan.Tests
 
             Assert.Equal(12, download.EquipmentRecord(501).CusNid);
             Assert.True(download.EquipmentRecord(501).NeedsVendSetup);
+        }
+
+        /// <summary>
+        /// Each password type but None has a password to match, so a prompt may be asked for it.
+        /// </summary>
+        [Fact]
+        public void EveryPasswordTypeHasAPromptCaption()
+        {
+            foreach (var passwordType in Enum.GetValues(typeof(ePasswordType)).Cast<ePasswordType>().Where(x => x != ePasswordType.None))
+                Assert.NotEmpty(EmployeePasswordManager.GetPasswordPromptCaption(passwordType));
         }
 
         public static TheoryData<string> Endings => new TheoryData<string> { "close", "finalize" };
