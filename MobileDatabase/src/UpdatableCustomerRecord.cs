@@ -65,11 +65,10 @@ namespace MobileDatabase
         }
 
         // 17.04.6
-        public void SetCustomerHasDraftBeerFlag(int CusNid)
+        public void SetCustomerHasDraftBeerFlag(int CusNid, bool HasDraftBeer)
         {
-            // This records the downloaded flag, not a value passed in.
             MobileCache.MobileUpload.AddMobileChangeValue(MobileDatabase.Upload.MobileChange.eChange.CustomerHasDraftBeerFlag, CusNid,
-              MobileCache.MobileDownload.Customer(CusNid).HasDraftBeer ? "1" : "0", MobileCache.RouteEmpNid);
+              HasDraftBeer ? "1" : "0", MobileCache.RouteEmpNid);
         }
 
         // 17.04.6

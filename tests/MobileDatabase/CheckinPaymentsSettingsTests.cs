@@ -14,8 +14,8 @@ namespace ralteVan.Tests
     /// <summary>
     /// On the sample route as the program's MobileCache loads it: the pallet check-in's cuts and
     /// what they leave shipped on the stop's orders, a payment corrected after it was applied,
-    /// and the draft profit settings saved in config.txt on a device whose culture writes a
-    /// decimal comma.
+    /// a customer's draft beer flag changed on the device, and the draft profit settings saved in
+    /// config.txt on a device whose culture writes a decimal comma.
     /// </summary>
     [Collection("MoneyX.Decimals")] // loading the route sets MoneyX.Decimals
     public class CheckinPaymentsSettingsTests
@@ -101,6 +101,16 @@ namespace ralteVan.Tests
             // 100 of the 120 is still applied to Order 900, so only 20 is left to apply.
             Assert.Equal(20m, ar.GetBalance(new ArInfoRecord(corrected)));
             Assert.Equal(66.71m, ar.GetBalance(invoice));
+        }
+
+        [Fact]
+        public void ADraftBeerFlagChangedOnTheDeviceReadsBack()
+        {
+            bool downloaded = _cache.UpdatableCustomerRecord.GetCustomerHasDraftBeerFlag(101);
+
+            _cache.UpdatableCustomerRecord.SetCustomerHasDraftBeerFlag(101, !downloaded);
+
+            Assert.Equal(!downloaded, _cache.UpdatableCustomerRecord.GetCustomerHasDraftBeerFlag(101));
         }
 
         [Fact]
