@@ -68,7 +68,7 @@ namespace sollevik.VendLib
 	{
 		public string SwapWithColumnID { get; set; }
         public VendSwapColumn(int TicketNumber, int EntrySequence, string ColumnID, string SwapWithColumnID)
-            : base(TicketNumber, EntrySequence, eVendTicketLineType.AddColumn, ColumnID)
+            : base(TicketNumber, EntrySequence, eVendTicketLineType.SwapColumn, ColumnID)
         {
             this.SwapWithColumnID = SwapWithColumnID;
         }

@@ -96,6 +96,16 @@ namespace ralteVan.Tests
         }
 
         [Fact]
+        public void AColumnSwapIsReversedBySwappingBack()
+        {
+            var ticket = new VendTicket { CusNid = 103, EquipNid = 501, TicketNumber = 100 };
+            ticket.Lines.Add(VendSwapColumn.GetVendSwapColumn(_machine, "1", "2"));
+
+            var swap = Assert.IsType<VendSwapColumn>(ticket.GetReversalTicket(7).Lines.Single());
+            Assert.Equal(new object[] { eVendTicketLineType.SwapColumn, "2", "1" }, new object[] { swap.LineType, swap.ColumnID, swap.SwapWithColumnID });
+        }
+
+        [Fact]
         public void APriceAndParChangeTakesEffectAfterTheTicketAndThePlanogramAsksForItBack()
         {
             VendItemController lemonLime = Column("3");
