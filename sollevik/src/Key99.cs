@@ -36,9 +36,10 @@ namespace sollevik {
             this.recKey = recKey;
             var recKeyEncoded = new List<char>(recKey.Length * 2); //V11.13.3.0 this will contain the encoded text
             int i = 0;
-            // Digits are encoded as a run: a lead char 91+digitCount, the significant digits, then
-            // 91+zeroCount, so longer numbers sort after shorter ones under ordinal comparison.
-            // Example: "a12" encodes to "a]12[" and "a3" to "a\3[", so "a3" sorts first.
+            // Digits are encoded as a run: a lead char 64+digitCount (an uppercase letter, which the
+            // lowercased text never holds), the significant digits, then 91+zeroCount, so under
+            // ordinal comparison numbers sort before letters and longer numbers after shorter ones.
+            // Example: "a12" encodes to "aB12[" and "a3" to "aA3[", so "a3" sorts first.
             while (i < recKey.Length) { //loop through all characters in rec key
                 if (char.IsDigit(recKey[i])) {  //convert any digits to their lesser-number equivalents (up to 25 for MS SQL 
                     //find how many zeroes we have in this case (apple00 should convert into 'apple0' as opposed to 'apple00')
@@ -67,7 +68,7 @@ namespace sollevik {
                     }
 
                     //add starting number equivalent code
-                    char numEqStartChar = (char)(91 + digitCount);
+                    char numEqStartChar = (char)(64 + digitCount);
                     recKeyEncoded.Add(numEqStartChar);
                     while (--digitCount >= 0) {
                         recKeyEncoded.Add(recKey[i++]);
@@ -148,7 +149,7 @@ namespace sollevik {
             if ((object)y == null) {
                 y = Empty;
             }
-            return x.encodedRecKey.CompareTo(y.encodedRecKey) <= 0;
+            return string.CompareOrdinal(x.encodedRecKey, y.encodedRecKey) <= 0;
         }
 
         public static bool operator >=(Key99 x, Key99 y) {
@@ -158,7 +159,7 @@ namespace sollevik {
             if ((object)y == null) {
                 y = Empty;
             }
-            return x.encodedRecKey.CompareTo(y.encodedRecKey) >= 0;
+            return string.CompareOrdinal(x.encodedRecKey, y.encodedRecKey) >= 0;
         }
 
         public static bool operator <(Key99 x, Key99 y) {
@@ -168,7 +169,7 @@ namespace sollevik {
             if ((object)y == null) {
                 y = Empty;
             }
-            return x.encodedRecKey.CompareTo(y.encodedRecKey) < 0;
+            return string.CompareOrdinal(x.encodedRecKey, y.encodedRecKey) < 0;
         }
 
         public static bool operator >(Key99 x, Key99 y) {
@@ -178,7 +179,7 @@ namespace sollevik {
             if ((object)y == null) {
                 y = Empty;
             }
-            return x.encodedRecKey.CompareTo(y.encodedRecKey) > 0;
+            return string.CompareOrdinal(x.encodedRecKey, y.encodedRecKey) > 0;
         }
 
         #region IConvertible Members

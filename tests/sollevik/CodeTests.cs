@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using sollevik;
 using Xunit;
@@ -96,5 +97,17 @@ namespace ralteVan.Tests
         [Fact]
         public void OverrideCodeRejectsOtherTypes() =>
             Assert.Throws<Exception>(() => OverrideCodeGenerator.GetOverrideCode((OverrideCodeType)99, 1));
+    }
+
+    public class Key99Tests
+    {
+        // Numbers sort before letters and by value, whatever their length; letter case is ignored.
+        [Fact]
+        public void NumbersSortBeforeLettersAndByValue()
+        {
+            string[] keys = { "b", "a", "1234567", "A12", "a3", "7" };
+            Assert.Equal(new[] { "7", "1234567", "a", "a3", "A12", "b" }, keys.OrderBy(x => new Key99(x)).ToArray());
+            Assert.True(new Key99("123456") < new Key99("a"));
+        }
     }
 }
