@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO.Ports;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -161,6 +162,22 @@ namespace ralteVan.Tests
                 connection.Close();
                 listener.Stop();
             }
+        }
+
+        // A list reply ending in ';' has no blank entry after its last one.
+        [Fact]
+        public void ListRepliesEndingInASeparatorGiveNoBlankEntry()
+        {
+            FormatList formats = new FormatList();
+            formats.Update("{FM!L:F,N1:A;L:F,N1:B;}");
+            GraphicList graphics = new GraphicList();
+            graphics.Update("{GR!L:F,N1:G;}");
+            ListFilesLong files = new ListFilesLong();
+            files.Update("{LL!N:a.txt,S:12;}");
+
+            Assert.Equal(new[] { "A", "B" }, formats.Formats.Select(x => x.OneCharacterName));
+            Assert.Equal(new[] { "G" }, graphics.Graphics.Select(x => x.OneCharacterName));
+            Assert.Equal(new[] { "a.txt" }, files.Files.Select(x => x.Name));
         }
     }
 

@@ -44,14 +44,14 @@ namespace AlveZo.Printer.Configuration {
             AddName("S", "Size");
         }
         /// <summary>
-        /// Splits on ';' and makes one entry per piece, so "a;b" gives two entries, a trailing ';'
-        /// gives an extra empty entry, and empty or null text gives no entries.
+        /// Splits on ';' and makes one entry per piece, so "a;b" gives two entries; empty pieces,
+        /// such as after a trailing ';', and empty or null text give no entries.
         /// </summary>
         internal static List<AvalancheFileData> Parse(string text) {
             List<AvalancheFileData> fileList = new List<AvalancheFileData>();
             if (string.IsNullOrEmpty(text))
                 return fileList;
-            string[] list = text.Split(';');
+            string[] list = text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string record in list) {
                 AvalancheFileData item = new AvalancheFileData();
                 // Surrounding whitespace is trimmed so each record parses the same whatever

@@ -83,16 +83,15 @@ namespace AlveZo.Printer.Configuration
         #region .: Static Methods :.
 
         /// <summary>
-        /// Splits a list reply on ';' and builds one entry per piece. Every piece yields an entry,
-        /// including empty ones: "A; B;" gives three entries, the last one empty. An empty or null
-        /// text gives no entries.
+        /// Splits a list reply on ';' and builds one entry per piece. Empty pieces are dropped:
+        /// "A; B;" gives two entries. An empty or null text gives no entries.
         /// </summary>
         internal static List<FormatData> Parse(String text)
         {
             List<FormatData> dataList = new List<FormatData>();
             if (String.IsNullOrEmpty(text))
                 return dataList;
-            String[] formatDataList = text.Split(';');
+            String[] formatDataList = text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (String formatData in formatDataList)
             {
                 FormatData newFormatData = new FormatData();

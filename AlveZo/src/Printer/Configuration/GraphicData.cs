@@ -158,11 +158,11 @@ namespace AlveZo.Printer.Configuration
         {
             List<GraphicData> graphicsDataList = new List<GraphicData>();
 
-            // An empty or absent text gives no items. Otherwise every part is kept, even an empty
-            // one, so a trailing ';' or "a;;b" adds GraphicData items with nothing present.
+            // An empty or absent text gives no items. Empty parts are dropped, so a trailing ';'
+            // or "a;;b" adds no GraphicData items with nothing present.
             if (string.IsNullOrEmpty(text))
                 return graphicsDataList;
-            string[] graphicsDataSections = text.Split(';');
+            string[] graphicsDataSections = text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             GraphicData g;
             foreach (string graphic in graphicsDataSections)
