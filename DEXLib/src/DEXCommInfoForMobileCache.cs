@@ -31,12 +31,13 @@ namespace DEXLib
             _mobileDownload = mobileDownload;
             _customer = customer;
             // Only customers linked to a trading partner get retailer settings; otherwise
-            // RetailerIs4010 and ConvertCasesToPacksForEADex stay false and no pack sizes are
-            // overridden.
+            // RetailerIs4010, SendTotalsInFinalDEXAckToRetailer and ConvertCasesToPacksForEADex
+            // stay false and no pack sizes are overridden.
             if (customer.EdiPartnerNid > 0)
             {
                 var retailer = mobileDownload.TradingPartner(customer.EdiPartnerNid);
                 RetailerIs4010 = retailer.IsDEX4010;
+                SendTotalsInFinalDEXAckToRetailer = retailer.SendTotalsInFinalDEXAck;
                 _packSizeOverrides = retailer.PackSizeOverrides;
                 ConvertCasesToPacksForEADex = retailer.ConvertCasesToPacksForEADex;
             }

@@ -247,6 +247,7 @@ namespace ralteVan.Tests
             order.AddOrderLine(1004, 3, 3);
             var info = new DEXCommInfoForMobileCache(_cache, _cache.MobileDownload, customer, order);
             Assert.Empty(info.GetErrors());
+            Assert.True(info.SendTotalsInFinalDEXAckToRetailer); // as set for the store's trading partner
             var data = new DexInterface.DexInterfaceData(_cache, new[] { order }, customer, info, "COM1", 4321);
             string storeHeader = "00MARKET0101R01L01";
             string reply = "ST*895*0001\r\nG87*R*D*1000*A38C*1\r\nLS*0100\r\nG89*1*1*CA\r\nG89*2*3*CA\r\nG72*97*02***0.50\r\nG72*1*02***0.10\r\n"
