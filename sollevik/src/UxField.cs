@@ -241,8 +241,8 @@ namespace sollevik
             get {
                 if (!_IsRepeating.HasValue)
                 {
-                    // True when any field in Context lists this id in any part slot, whether or
-                    // not that slot is flagged repeating.
+                    // True when any field in Context lists this id in a part slot flagged
+                    // repeating.
                     _IsRepeating = IsRepeatingField(UxFieldNid, Context.Values);
                 }
                 return _IsRepeating.Value;
@@ -436,7 +436,7 @@ namespace sollevik
         {
             foreach (var field in UxFields)
             {
-                if (field.GetRepeatingAndNonRepeatingParts().Contains(UxFieldNid))
+                if (field.GetRepeatingParts().Contains(UxFieldNid))
                 {
                     return true;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using sollevik;
@@ -108,6 +109,20 @@ namespace ralteVan.Tests
             string[] keys = { "b", "a", "1234567", "A12", "a3", "7" };
             Assert.Equal(new[] { "7", "1234567", "a", "a3", "A12", "b" }, keys.OrderBy(x => new Key99(x)).ToArray());
             Assert.True(new Key99("123456") < new Key99("a"));
+        }
+    }
+
+    public class UxFieldTests
+    {
+        // Field 1 holds field 2 in a non-repeating slot and field 3 in a repeating one.
+        [Fact]
+        public void OnlyAPartInARepeatingSlotIsRepeating()
+        {
+            var context = new Dictionary<int, UxField>();
+            context[1] = new UxField { Context = context, UxFieldNid = 1, Part1UxFieldNid = 2, Part2UxFieldNid = 3, Part2IsRepeating = true };
+            context[2] = new UxField { Context = context, UxFieldNid = 2 };
+            context[3] = new UxField { Context = context, UxFieldNid = 3 };
+            Assert.Equal(new[] { false, false, true }, new[] { 1, 2, 3 }.Select(x => context[x].IsRepeating));
         }
     }
 }
