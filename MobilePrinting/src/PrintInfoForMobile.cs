@@ -287,11 +287,10 @@ namespace MobilePrinting
             var TimeNow = TimeOfLastFullSync;
 
             var startDate = new DateTime(TimeNow.Year, TimeOfLastFullSync.Month, 1);
-            startDate.AddMonths(-1);
 
-            //get all previous invoices for this customer
+            //get all previous invoices of this month for this customer
             //get all item recos for invoices and credits that are delivered or offtruck
-            var BeforeOrders = _mobileCache.GetAllDownloadedAndUploadedOrders(order.ToCusNid).Where(x => x.IsDelivered || x.IsOffTruck);
+            var BeforeOrders = _mobileCache.GetAllDownloadedAndUploadedOrders(order.ToCusNid).Where(x => (x.IsDelivered || x.IsOffTruck) && x.SalesHistoryDate >= startDate);
 
             foreach (var o in BeforeOrders)
             {

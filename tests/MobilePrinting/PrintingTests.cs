@@ -160,6 +160,27 @@ namespace ralteVan.Tests
         }
 
         /// <summary>
+        /// Corner Market was sold a Cola (1001) three months ago; with the route's items made IDOR taxable, that
+        /// order is not part of this month's taxable sales.
+        /// </summary>
+        [Fact]
+        public void IdorThisMonthLeavesOutAnOrderDeliveredMonthsAgo()
+        {
+            Order old = MakeOrder(1001, 5);
+            old.ShippedDate = old.DeliveredDate = DateTime.Today.AddMonths(-3);
+            _cache.SaveOrderAndUpdateRetailPrices(old, false);
+            string download = Path.Combine(_folder, "download.dat");
+            File.WriteAllText(download, File.ReadAllText(download).Replace("\t111000000001\t", "\t11100000000101\t"));
+            var cache = MobileCache.LoadFromDisk(new MobileFolders(_folder));
+            var pi = new PrintInfoForMobile(cache, Config.LoadBlankConfig(), cache.MobileDownload.Employee(7), new PlatformData());
+
+            IDORTaxableSales sales = pi.GetIDORTaxableSales(MakeOrder(1001, 1));
+
+            Assert.NotEqual(0m, sales.ThisOrder);
+            Assert.Equal(cache.MobileDownload.Customer(101).IDORtaxableSales / 100m, sales.ThisMonth);
+        }
+
+        /// <summary>
         /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
         /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,
         /// or the port name PrCEPrinter hands to PrinterCE, which takes only COM1 to COM9.
