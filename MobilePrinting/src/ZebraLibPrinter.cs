@@ -46,12 +46,14 @@ namespace MobilePrinting {
 				cpclStatus = new CpclPrinterStatusAndConfiguration(comm);
 				if(cpclStatus.UpdateStatus()) {
 					if(!cpclStatus.Status.HasPaper) {
+						comm.Close();
 						throw new ApplicationException("Printer is out of paper");
 					}
 					if(!cpclStatus.Status.IsReady) {
 						// Readiness is polled up to 40 more times at 100 ms, about 4 seconds,
 						// before giving up; being out of paper fails at once.
 						if(tryCount >= 40) {
+							comm.Close();
 							throw new ApplicationException("Timed out while waiting for the printer to become ready");
 						}
 						++tryCount;
@@ -61,6 +63,7 @@ namespace MobilePrinting {
 					ready = true;
 				}
 				else {
+					comm.Close();
 					throw new ApplicationException("Could not communicate to the printer for its status");
 				}
 			}

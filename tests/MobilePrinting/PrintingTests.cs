@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using MobileDatabase;
 using MobilePrinting;
 using sollevik;
@@ -178,6 +180,38 @@ namespace ralteVan.Tests
 
             Assert.NotEqual(0m, sales.ThisOrder);
             Assert.Equal(cache.MobileDownload.Customer(101).IDORtaxableSales / 100m, sales.ThisMonth);
+        }
+
+        /// <summary>
+        /// A CPCL printer on a serial line (played here on the line's other end) that answers its status request with
+        /// the paper-out bit: the print fails with that, and the handheld's end of the line is left closed.
+        /// </summary>
+        [Fact]
+        public void ACpclPrinterOutOfPaperFailsAndLeavesItsPortClosed()
+        {
+            using (var line = new SerialLine())
+            using (var printerEnd = new FileStream(line.B, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
+            {
+                new Thread(() =>
+                {
+                    try
+                    {
+                        for (int b; (b = printerEnd.ReadByte()) >= 0; )
+                            if (b == 'h')
+                                printerEnd.Write(new byte[] { 0x02 }, 0, 1);
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+                PrintInfo pi = MakePrintInfo(ePrinterType.Eddystone_P303);
+                pi.Config.PrinterCommPort = line.A;
+
+                PrintResult result = Spooler.SpoolInvoice(pi, MakeOrder(1001, 1), new List<MobilePayment>(), false).Print();
+
+                Assert.Equal("Printer is out of paper", result.Message);
+                string handheldEnd = Process.Start(new ProcessStartInfo("readlink", "-f " + line.A) { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd().Trim();
+                string openFiles = Process.Start(new ProcessStartInfo("sh", "-c 'readlink /proc/" + Process.GetCurrentProcess().Id + "/fd/*'") { UseShellExecute = false, RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
+                Assert.DoesNotContain(handheldEnd + "\n", openFiles);
+            }
         }
 
         /// <summary>
