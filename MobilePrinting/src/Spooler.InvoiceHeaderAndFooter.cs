@@ -11,8 +11,8 @@ namespace MobilePrinting
     {
         /// <summary>
         /// Returns each order line's taxes multiplied out by quantity shipped. When their rounded
-        /// total differs from the invoice sales tax, the invoice tax is spread back over the lines
-        /// and then over each line's tax kinds, so the printed parts add up to the invoice figure.
+        /// total differs from the invoice sales tax, the difference is spread over the lines and
+        /// then each line's tax over its tax kinds, so the printed parts add up to the invoice figure.
         /// </summary>
         static Dictionary<OrderLine, DetailedUnitSalesTaxes> GetDetailedTaxInformation(Order o)
         {
@@ -44,9 +44,8 @@ namespace MobilePrinting
             }
 
             var taxObjs = o.OrderLines.Select(x => taxdic[x]).ToArray();
-            // Magnitudes are used so that return lines with negative tax still act as positive
-            // weights when prorating.
-            var taxCalcAmts = taxObjs.Select(x => (double)Math.Abs(x.City + x.County + x.Local + x.State + x.StateB + x.StateC + x.Wholesale)).ToArray();
+            // Signed, so that the negative tax of return lines is netted as on the invoice.
+            var taxCalcAmts = taxObjs.Select(x => (double)(x.City + x.County + x.Local + x.State + x.StateB + x.StateC + x.Wholesale)).ToArray();
 
             var invoiceTax = (double)o.SalesTax;
             // The sum is rounded to two decimals before the exact comparison with the invoice tax.
@@ -60,14 +59,15 @@ namespace MobilePrinting
                 return taxdic;
             }
 
-            // Splits the invoice tax across lines in proportion to each line's share of the
-            // calculated total, to four decimals. The result keeps the same order as taxObjs and
-            // OrderLines.
-            var prorated = Prorater.Prorate(invoiceTax, taxCalcAmts, 4);
+            // Splits what the calculated total misses of the invoice tax across lines in
+            // proportion to each line's tax, to four decimals. Magnitudes are used so that return
+            // lines with negative tax still act as positive weights and keep their sign. The
+            // result keeps the same order as taxObjs and OrderLines.
+            var prorated = Prorater.Prorate(invoiceTax - taxCalcAmts.Sum(), taxCalcAmts.Select(Math.Abs).ToArray(), 4);
 
             for (int x = 0; x < taxObjs.Length; x++)
             {
-                var invoiceLineTax = prorated[x];
+                var invoiceLineTax = taxCalcAmts[x] + prorated[x];
 
                 var linetax = taxObjs[x];
 

@@ -215,6 +215,22 @@ namespace ralteVan.Tests
         }
 
         /// <summary>
+        /// Corner Market buys 2 Cola (2 x 14.99) and returns a Water (6.99) on an invoice that lists each line's tax:
+        /// at 7.25% the sale line's tax is 2.17 and the return line's -0.51, which net to the invoice's 1.67.
+        /// </summary>
+        [Fact]
+        public void LineTaxesOfAnInvoiceWithAReturnKeepTheReturnsTaxNegative()
+        {
+            Order order = MakeOrder(1001, 2, 1004, -1);
+
+            List<string> rows = Rows(Spooler.SpoolInvoice(MakePrintInfo(ePrinterType.ZEBRA_IMZ), order, new List<MobilePayment>(), false, eHandheldInvoiceFormat.EvvofenFormatUsat, false));
+
+            Assert.Equal(1.67m, order.SalesTax);
+            Assert.Contains(rows, x => x.StartsWith("COLA24|*Cola 12oz can 24pk|2|15.99|1.00|2.17|"));
+            Assert.Contains(rows, x => x.StartsWith("WATER24|*Spring Water 16.9oz|1|6.99|0.00|-0.51|"));
+        }
+
+        /// <summary>
         /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
         /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,
         /// or the port name PrCEPrinter hands to PrinterCE, which takes only COM1 to COM9.
