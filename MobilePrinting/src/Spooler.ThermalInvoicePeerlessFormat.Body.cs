@@ -77,6 +77,18 @@ namespace MobilePrinting
 				var CRVUnitsTotalsFree = new Dictionary <int, int> ();
 				var CRVUnitsTotalsReturned = new Dictionary <int, int> ();
 
+				// California CRV, by container type; returned CRV and units are negated here, so the
+				// returned subtotal takes their sum as it is.
+				if (pi.IsCaliforniaTaxPluginInstalled) {
+					CRVTotals = deliveredOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => y.XUnitCRV));
+					CRVTotalsFree = freeOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => y.XUnitCRV));
+					CRVTotalsReturned = returnedOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => -y.XUnitCRV));
+
+					CRVUnitsTotals = deliveredOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => y.QtyShipped * pi.GetItemUnitsPerCase (y.ItemNid)));
+					CRVUnitsTotalsFree = freeOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => y.QtyShipped * pi.GetItemUnitsPerCase (y.ItemNid)));
+					CRVUnitsTotalsReturned = returnedOrderLines.Where (x => x.ItemNid != 0 && x.CrvContainerTypeNid != 0).ToLookup (x => x.CrvContainerTypeNid).ToDictionary (x => x.Key, x => x.Sum (y => -y.QtyShipped * pi.GetItemUnitsPerCase (y.ItemNid)));
+				}
+
 				// INVOICE BODY
 
 				var delheading = report.AddSection ("L1", "R12", "L14", "R45", "R52", "R60", "R69", "R80");
@@ -174,15 +186,14 @@ namespace MobilePrinting
 
 				// Sub totals for delivered and free
 				if (deliveredIndexes.Count > 0 || freeIndexes.Count > 0) {
-					// Delivered and free are summarised together. Union drops only pairs that are
-					// equal in both key and value. If one container key has different values in
-					// the two maps, ToDictionary throws ArgumentException.
+					// Delivered and free are summarised together, a container type in both maps
+					// taking the sum of the two.
 					CaseKegSubtotals (pi,
 						o,
 						report,
 						totalGallons,
-						new Dictionary <int, decimal> (CRVTotals.Union (CRVTotalsFree).ToDictionary (x => x.Key, x => x.Value)),
-						new Dictionary <int, int> (CRVUnitsTotals.Union (CRVUnitsTotalsFree).ToDictionary (x => x.Key, x => x.Value)), 
+						new Dictionary <int, decimal> (CRVTotals.Concat (CRVTotalsFree).GroupBy (x => x.Key).ToDictionary (x => x.Key, x => x.Sum (y => y.Value))),
+						new Dictionary <int, int> (CRVUnitsTotals.Concat (CRVUnitsTotalsFree).GroupBy (x => x.Key).ToDictionary (x => x.Key, x => x.Sum (y => y.Value))), 
 						SubtotalsType.DeliveredAndFree);
 				}
 

@@ -231,6 +231,39 @@ namespace ralteVan.Tests
         }
 
         /// <summary>
+        /// Print information for the route with the California tax add-on, each container type named CANS at 0.05.
+        /// </summary>
+        class CaliforniaPrintInfo : PrintInfoForMobile
+        {
+            public CaliforniaPrintInfo(MobileCache cache) : base(cache, Config.LoadBlankConfig(), cache.MobileDownload.Employee(7), new PlatformData()) { }
+            public override bool IsCaliforniaTaxPluginInstalled { get { return true; } }
+            public override CrvContainerInfo GetCrvContainerTypeRecord(int crvTypeNid) { return new CrvContainerInfo("CANS", 0.05m); }
+        }
+
+        /// <summary>
+        /// Corner Market gets 2 Cola sold and 1 free, each case carrying 1.20 CRV (24 cans at 0.05), set on the lines as
+        /// the add-on would (the route has no container types): the sold subtotal's deposit column takes the sold CRV
+        /// and the container summary lists the 72 cans of both.
+        /// </summary>
+        [Fact]
+        public void PeerlessInvoiceCountsTheCrvOfSoldAndFreeLinesByContainerType()
+        {
+            Order order = MakeOrder(1001, 2, 1001, 1);
+            foreach (OrderLine line in order.OrderLines)
+            {
+                line.IsManualDeposit = true;
+                line.CrvContainerTypeNid = 1;
+                line.UnitCRV = 1.20m;
+            }
+            order.OrderLines[1].UnitDisc = order.OrderLines[1].UnitPrice;
+
+            List<string> rows = Rows(Spooler.SpoolInvoice(new CaliforniaPrintInfo(_cache), order, new List<MobilePayment>(), false, eHandheldInvoiceFormat.Peerless, false));
+
+            Assert.Contains("EXTENDED SUB-TOTALS | SOLD|31.98|2.00|4.80|34.78", rows);
+            Assert.Equal(new[] { "CANS", "|72|@ 0.05|=      3.60" }, rows.SkipWhile(x => x != "*** CRV CONTAINER SUMMARY ***").Skip(1).Take(2));
+        }
+
+        /// <summary>
         /// Each printer type reaches its back end, seen by where printing to a missing port fails: the serial
         /// port ZebraPrinter opens for ZPL, Brother and O'Neil printers, the status query of the Zebra CPCL library,
         /// or the port name PrCEPrinter hands to PrinterCE, which takes only COM1 to COM9.
